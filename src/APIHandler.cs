@@ -9,8 +9,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins;
 using DG.Tweening.Plugins.Options;
 using BestHTTP;
-using LuckyCash;
-using Stores;
 using Facebook.Unity;
 using CommonExtensions;
 

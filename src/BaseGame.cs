@@ -7,9 +7,7 @@ using Pathfinding.Serialization.JsonFx;
 using TMPro;
 using System;
 using System.Linq;
-using EvveZo.Log;
 using DG.Tweening;
-using CommonCoroutines;
 using CommonExtensions;
 
 public class BaseGame : Slot

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.Profiling;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using DG.Tweening;
 using Random = UnityEngine.Random;
-using UnityEngine.Assertions;
 
 public class BaseLoader : Singleton<BaseLoader>
 {

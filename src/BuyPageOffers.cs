@@ -1,6 +1,5 @@
 using DG;
 using DG.Tweening;
-using AwesomeTechnologies;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
-using BestHTTP.SocketIO;
 using AdColony;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using AwesomeTechnologies;
 
 using UnityEngine;
 using UnityEngine.UI;

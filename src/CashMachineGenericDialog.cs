@@ -8,9 +8,7 @@ using TMPro;
 
 using CommonExtensions;
 
-using NaughtyAttributes;
 
-using AwesomeTechnologies;
 
 /// <summary>
 /// Shared dialog for the cash machine refer, how-to-play and summary screens, selected by

@@ -8,7 +8,6 @@ using TMPro;
 
 using DG.Tweening;
 
-using AwesomeTechnologies;
 
 /// <summary>
 /// Prompts for the full account info step.

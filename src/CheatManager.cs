@@ -1,6 +1,4 @@
-using CellCards;
 using DG.Tweening;
-using JaldeVel.SlotMath;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

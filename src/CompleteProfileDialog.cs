@@ -8,7 +8,6 @@ using TMPro;
 
 using BestHTTP;
 
-using AwesomeTechnologies;
 
 public class CompleteProfileDialog : GenericDialog
 {

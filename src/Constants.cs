@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using UnityEngine;
-using UnityEngine.Purchasing.Security;
 
 using Reaper = Pathfinding.Serialization.JsonFx;
 using DialogButtonDef = System.Collections.Generic.KeyValuePair<string, System.Action<string>>;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using DG.Tweening;
 using static CommonExtensions.CommonExtensions;
-using Spine.Unity;
 public class DailyCompDialog : GenericDialog
 {
     public TMP_Text Coins;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Common;
+using static Common;
 using TMPro;
 using UnityEngine.EventSystems;
 using CommonExtensions;

@@ -7,19 +7,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 using DG.Tweening;
-using Jackpot.Scripts.Engine;
-using ChipWarEvdabex;
 using TMPro;
-using Jackpot.EngineCodes.Common;
-using Jackpot.Scripts.Common;
-using DoubleSlotsEvdabex.Controllers;
-using App.Scripts.Utilities;
-using Jackpot.Scripts.Utils;
-using IAPPriceLoader;
-using BossEvdabex.Scripts.Utils;
-using AppScriptsInternal;
-using DevilsTridentEvdabex;
-using Jackpot.Scripts.Stubs;
 using Pathfinding.Serialization.JsonFx;
 using CommonExtensions;
 

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Whisky;
 
 using Random=UnityEngine.Random;
-using MEC;
 
-using com.GaldaRex;
 using CommonExtensions;
 
 /// <summary>

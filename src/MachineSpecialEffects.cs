@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using CommonExtensions;
-using Com.LuisPedroFonseca.ProCamera2D;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Plays the expand-reels effect, then the completed effect, while the reels keep re-spinning, and

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CommonExtensions;
-using Com.LuisPedroFonseca.ProCamera2D;
 
 /// <summary>
 /// Shows one topper variant picked by free-spin mode and screen shape, and reapplies it when free

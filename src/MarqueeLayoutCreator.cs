@@ -1,5 +1,3 @@
-using Assets.Scripts.Managers;
-using Assets.Scripts.Model;
 using CommonExtensions;
 using frame8.Logic.Misc.Visual.UI;
 using TMPro;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using TMPro;
 using Pathfinding.Serialization.JsonFx;
-using FullSerializer;
 using System;
 using UnityEngine.EventSystems;
-using Stores;
-using Stores.Purchasing;
 using DG.Tweening;
-using Constants;
+using static Constants;
 using BestHTTP;
 using CommonExtensions;
 

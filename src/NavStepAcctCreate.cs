@@ -2,7 +2,7 @@ using CommonExtensions;
 using UnityEngine;
 using Pathfinding.Serialization.JsonFx;
 using TMPro;
-using Constants;
+using static Constants;
 using System;
 using UnityEngine.UI;
 

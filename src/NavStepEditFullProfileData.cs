@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 
 using DG.Tweening;
-using Crosstales.OneSky;
 using UnityEngine.UI;
 using Pathfinding.Serialization.JsonFx;
 

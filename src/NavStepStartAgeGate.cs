@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Crosstales.OneSky;
 using TMPro;
 
 using DG.Tweening;

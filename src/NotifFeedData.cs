@@ -1,9 +1,7 @@
 using UnityEngine;
 using TMPro;
 using System;
-using Pathfinding;
 using Pathfinding.Serialization.JsonFx;
-using Pathfinding.WebSocketSharp;
 using BestHTTP;
 
 /// <summary>

@@ -2,11 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using Language = I2.Loc.Localize;
 using EventHandler = System.EventHandler;
 using Array = System.Array;
 using EventType = Constants.EVENT_TYPE;
-using AssetBundleScene = Constants.AssetBundleScene;
 
 public class PaylineColorTable : MonoBehaviour 
 {

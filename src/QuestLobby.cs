@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Whisky;
 using UnityEngine;
 using UnityEngine.UI;
-using com.GaldaRex;
 using Pathfinding.Serialization.JsonFx;
 
 using Object = UnityEngine.Object;

@@ -1,4 +1,3 @@
-using pb;
 using System;
 using System.Collections;
 using System.Collections.Generic;

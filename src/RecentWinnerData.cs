@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using BestHTTP;
 using TMPro;
-using Pathfinding;
 using Pathfinding.Serialization.JsonFx;
 using System;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
-using pb;
 using Pathfinding.Serialization.JsonFx;
 using CommonExtensions;
 using UnityEngine;

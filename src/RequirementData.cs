@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Pathfinding;
 using Pathfinding.Serialization.JsonFx;
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Whisky;
 using UnityEngine;
 using UnityEngine.UI;
 using Pathfinding.Serialization.JsonFx;

@@ -1,5 +1,3 @@
-using Assets.Scripts.Managers;
-using Assets.Scripts.Components.State;
 using UnityEngine;
 
 /// <summary>

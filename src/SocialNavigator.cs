@@ -1,4 +1,3 @@
-using Whisky;
 using System.Collections;
 using System.Collections.Generic;
 

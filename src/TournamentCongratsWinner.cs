@@ -2,14 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using Assets.Scripts.Managers;
 using CommonExtensions;
 using Facebook.Unity;
-using Assets.Scripts.Components.State;
-using JalleNor.LC;
 using DG;
 using DG.Tweening;
-using Assets.Scripts.Components.Train;
 
 /// <summary>
 /// Congratulation panel for a tournament win; both Share and Close report the win as seen for

@@ -1,16 +1,9 @@
-using Assets.Scripts.Components.State;
 using Facebook.Unity;
 using frame8.ScrollRectItemsAdapter.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using JalleNor.LC;
-using Assets.Scripts.Components.Navigation;
-using Assets.Scripts.Common;
-using Assets.Scripts.Store;
-using Assets.Scripts.Model;
-using Assets.Scripts.Managers;
 using System.Collections;
 using Pathfinding.Serialization.JsonFx;
 

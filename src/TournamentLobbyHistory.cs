@@ -5,8 +5,6 @@ using System.Linq;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Assets.Scripts.Components.State;
-using Assets.Scripts.Managers;
 using CommonExtensions;
 
 /// <summary>

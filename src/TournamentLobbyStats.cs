@@ -1,15 +1,9 @@
-using Assets.Scripts.Model;
-using JalleNor.LC;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using Assets.Scripts.Managers;
-using Assets.Scripts.Common;
-using Assets.Scripts.Components.State;
 using Pathfinding.Serialization.JsonFx;
-using Assets.Scripts.Components.Navigation;
 using UnityEngine.UI;
 
 /// <summary>
