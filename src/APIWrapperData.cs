@@ -68,7 +68,7 @@ public class APIWrapperData
         data.Add(item);
         // Connection fields are fetched again on every add, so the envelope carries the values
         // current at its last added action.
-        connection = Singleton<ApplicationManager>.Instance.ConnManComponent.GetConnectionFields();
+        connection = Singleton<ApplicationManager>.Instance.ConnManComponent.GetConnectionFields(string.Empty);
     }
 
     public void Clear()

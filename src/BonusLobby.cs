@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using DG.Tweening;
 using TMPro;
 using AdColony;
+using CommonExtensions;
 
 /// <summary>
 /// Lobby panel that shows or hides each bonus tile from the user's timed bonuses, boosts and ad

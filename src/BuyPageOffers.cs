@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using AdColony;
+using CommonExtensions;
 
 /// <summary>
 /// Fills the buy page with its offers each time it becomes active: watch-to-earn, the starter pack,

@@ -17,6 +17,7 @@ public class CashMachine : MonoBehaviour
     public GameObject RankUpAnimation;
     public GameObject paylineText;
     public BaseGame BaseGame;
+    public static CashMachine getCurrentSessionReadOnly() { return FindObjectOfType<CashMachine>(); }
     private void Awake()
 	{
 		if (Singleton<ApplicationManager>.Instance

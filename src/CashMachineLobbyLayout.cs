@@ -20,7 +20,7 @@ public class CashMachineLobbyLayout : LobbyLayout
 
 		foreach (JSONNode winner in layout["winners"].AsArray)
 		{
-			Winners.Add(new LeaderboardFriendInfo(winner));
+			Winners.Add(new LeaderboardFriendInfo(winner, "global"));
 		}
 	}
 }

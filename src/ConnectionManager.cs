@@ -102,7 +102,7 @@ public class ConnectionManager : MonoBehaviour {
 	/// used later come from this response.
 	/// </summary>
 	IEnumerator DownloadAppConfig () {
-		string url=string.Format("https://static-01.studio-cdn.example/{0}/{1}/appConfig.json", (int)GameIdData.GameId.ConfettiCasino, (int)Singleton<ApplicationManager>.Instance.GetDistributionID());
+		string url=string.Format("https://static-01.studio-cdn.example/{0}/{1}/appConfig.json", (int)GameIdData.GameId.Game, (int)Singleton<ApplicationManager>.Instance.GetDistributionID());
 		Logger.Warn("Prod Build");
 
         Logger.Info("Downloading appConfig: " + url);
@@ -310,7 +310,7 @@ public class ConnectionManager : MonoBehaviour {
 		Dictionary<string, object> data = (Dictionary<string, object>)dict["data"];
 		data["dist_id"] = distId;
 		data["ff_id"] = formFactorId;
-		data["game_id"] = (int)GameIdData.GameId.ConfettiCasino;
+		data["game_id"] = (int)GameIdData.GameId.Game;
 		data["os_id"] = osId;
 		// Adds the logger's system defaults to the payload; a key already present would make Add
 		// throw.
@@ -387,7 +387,7 @@ public class ConnectionManager : MonoBehaviour {
 		wsUri = wsUri.AddOrUpdateParameter ("distId", distId.ToString ());
 		wsUri = wsUri.AddOrUpdateParameter ("osId", osId.ToString ());
 		wsUri = wsUri.AddOrUpdateParameter ("ffId", formFactorId.ToString ());
-		wsUri = wsUri.AddOrUpdateParameter ("gameId", ((int)GameIdData.GameId.ConfettiCasino).ToString ());
+		wsUri = wsUri.AddOrUpdateParameter ("gameId", ((int)GameIdData.GameId.Game).ToString ());
 		wsUri = wsUri.AddOrUpdateParameter ("buildVersion", 46.ToString ());
 
 		Logger.Info("Initiating WebSocket Connection to " + Constants.WEBSOCKET_HOST);

@@ -104,7 +104,7 @@ public class ConnectionManagerHTTP : MonoBehaviour
     /// </summary>
     IEnumerator DownloadAppConfig()
     {
-        string url = string.Format("https://static-01.example/{0}/{1}/appConfig.json",
+        string url = Environment.GetEnvironmentVariable("GAME_CONFIG_URL") ?? string.Format("https://static-01.example/{0}/{1}/appConfig.json",
        1,
        (int)Singleton<ApplicationManager>.Instance.GetDistributionID()
        );
@@ -645,7 +645,7 @@ public class ConnectionManagerHTTP : MonoBehaviour
 
         // The Google ad id only comes back through a callback. The coroutine suspends until done()
         // is called.
-        WaitForCallback<string> result = new WaitForCallback<string>((Action<Action<string>> done) =>
+        WaitForCallback<string> result = new WaitForCallback<string>((Action<string> done) =>
         {
             com.adjust.sdk.Adjust.getGoogleAdId((string s) =>
             {

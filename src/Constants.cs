@@ -191,6 +191,7 @@ public class Constants
     {
         ENTERED_ROOM,
         LEFT_ROOM,
+        INITIALIZED,
     }
 
     public enum SCENES

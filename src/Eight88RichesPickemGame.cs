@@ -68,7 +68,7 @@ public class Eight88RichesPickemGame : PickemGame
 
         foreach (TweenInfo tweenInfo in tweenAnimation.Tweens)
         {
-          if (tweenInfo.TweenType == TweenInfo.TYPE.POSITION)
+          if (tweenInfo.TweenType == TweenInfo.TWEEN_TYPE.MOVE)
           {
             // Tween positions at 2560, the off-screen curtain edge, are moved to the real screen
             // height so a stretched curtain still opens fully. After the first change they no

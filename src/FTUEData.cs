@@ -1,4 +1,5 @@
 using Pathfinding.Serialization.JsonFx;
+using CommonExtensions;
 
 public class FTUEData {
     public string FTUEKey;

@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using TMPro;
 using Pathfinding.Serialization.JsonFx;
 using System;
+using CommonExtensions;
 
 public class FriendData : MonoBehaviour
 {
@@ -86,7 +87,7 @@ public class FriendData : MonoBehaviour
     public void SetData(FriendInfo friend, bool setButton=false, bool setHeart=false, List<Int64> excludeUserIds=null, bool setRequests=false) {
         // Delegates to the timeout overload with no delay, which restarts the photo download on
         // this object.
-        SetData(friend: friend, timeout: 0);
+        SetData(info: friend, timeout: 0);
 
         UpdateUI(setFriend:setButton, setHeart:setHeart, excludeUserIds:excludeUserIds, setRequests:setRequests);
     }

@@ -7,6 +7,7 @@ using UnityEngine.UI.Extensions;
 using TMPro;
 using System.Linq;
 using System.Collections;
+using CommonExtensions;
 
 /// <summary>
 /// Builds the hearts lobby section in three parts: a senders inbox row, a row of bonus games priced

@@ -80,7 +80,7 @@ public class LobbyLayoutItem
             // All three qualities are added even if the JSON lacks them, so ContainsKey is always
             // true for these keys and a missing image shows up as a null or empty value instead.
             images.Add(Constants.QUALITY.LOW, item["images"]["low"]);
-            images.Add(Constants.QUALITY.MEDIUM, item["images"]["med"]);
+            images.Add(Constants.QUALITY.MED, item["images"]["med"]);
             images.Add(Constants.QUALITY.HIGH, item["images"]["high"]);
 
             if (type == ITEM_TYPE.MACHINE_ITEM)

@@ -643,7 +643,7 @@ public class LobbyItem : MonoBehaviour
                 // negative seconds part, within the first second after expiry.
                 if (expiryTime.Seconds < 0) {
                     Singleton<HeartData>.Instance.ClearExchanges();
-                    if (Singleton<LobbyCreator>.Instance.CurrentSection == LobbySection.HEARTS) {
+                    if (Singleton<LobbyCreator>.Instance.CurrentSection == LobbyCreator.LOBBY_TYPE.HEARTS) {
                         Singleton<BottomNavigator>.Instance.GoToHearts();
                     }
                     HeartTimer.Abort();

@@ -220,7 +220,7 @@ public class Machine {
 
   public string Name { get; private set; }
 
-  override public bool Equals(Object obj) {
+  override public bool Equals(object obj) {
     Machine objMachine = obj as Machine;
     if (objMachine == null) {
       return false;

@@ -195,7 +195,7 @@ public class MachineListSRIA : SRIA<MachineListParams, MachineListViewsHolder>
 		// Captured now because the cell may be recycled for another index before the download
 		// finishes.
 		string imageURLAtRequest = model.GetImageURL();
-        StartCoroutine(model.downloadImages(downloadedCallback: (done, cached) =>
+        StartCoroutine(model.downloadImages(done: (done, cached) =>
         {
 			// Flagged before the validity check so the FTUE image counts as downloaded even if its
 			// cell has since been recycled.
@@ -225,11 +225,11 @@ public class MachineListSRIA : SRIA<MachineListParams, MachineListViewsHolder>
 			
 			newOrRecycled.LobbyImage.DOFade(1f, 0.15f).SetEase(Ease.InFlash).Play();
 
-		}, machine: model.Machine, failDownloadCallback: (cached) =>
+		}, machine: model.Machine, pre: (cached) =>
         {
             // Failed downloads leave a dimmed 0.3 alpha image rather than hiding it.
             GameEffects.changeAlpha(newOrRecycled.LobbyImage, 0.3f);
-        }, delayBeforeCount: 0f, useACache: false));
+        }, timeout: 0f, isMarquee: false));
     }
 
     /// <summary>

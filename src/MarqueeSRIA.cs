@@ -224,7 +224,7 @@ public class MarqueeSRIA : SRIA<MarqueeParams, MarqueeViewsHolder>
 		int itemIndexAtRequest = newOrRecycled.ItemIndex;
 		string imageURLAtRequest = model.GetImageURL(true);
 		// Uses the cache and Machines.Invalid since banners are not tied to one machine.
-		StartCoroutine(model.downloadImages(downloadedCallback: (done, cached) =>
+		StartCoroutine(model.downloadImages(done: (done, cached) =>
         {
 			if(!IsRequestStillValid(newOrRecycled.ItemIndex, itemIndexAtRequest, imageURLAtRequest))
 			{
@@ -243,11 +243,11 @@ public class MarqueeSRIA : SRIA<MarqueeParams, MarqueeViewsHolder>
 			// recycled cell.
 			DoLights(newOrRecycled, model);
 
-		}, machine: Machines.Invalid, failDownloadCallback: (cached) =>
+		}, machine: Machines.Invalid, pre: (cached) =>
         {
             // A failed banner is fully transparent instead of dimmed.
             GameEffects.changeAlpha(newOrRecycled.LobbyImage, 0f);//dont show anything
-        }, delayBeforeCount: 0f, useACache: true));
+        }, timeout: 0f, isMarquee: true));
     }
 
     /// <summary>

@@ -91,7 +91,7 @@ class NavStepEmailSearch :  NavStep {
         // from this response.
         NavigationManager.Instance.UserData.lastServerResponse = DATA;
         JSONNode status = DATA["status"];
-        NavigationManager.NAV_STEPS sid = NavStepEmailSearch.STEP_ID;
+        NavigationManager.NAV_STEPS sid = STEP_ID;
         switch ((string)status)
         {
             case "no_existing_user":

@@ -613,7 +613,7 @@ public class NavigationManager : Singleton<NavigationManager>
             SceneManager.sceneLoaded += loadSceneDelegate;
           }, false);
         },
-        m: lbItem.Model.Machine
+        machine: lbItem.Model.Machine
       ));
     }
     else
@@ -748,7 +748,7 @@ public class NavigationManager : Singleton<NavigationManager>
             SceneManager.sceneLoaded += loadSceneDelegate;
           }, true);
         },
-        m: machine
+        machine: machine
       ));
     }
     else

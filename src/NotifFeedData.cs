@@ -3,6 +3,7 @@ using TMPro;
 using System;
 using Pathfinding.Serialization.JsonFx;
 using BestHTTP;
+using CommonExtensions;
 
 /// <summary>
 /// Feed row for one notification; the name and time labels are filled from child objects named
@@ -185,7 +186,7 @@ public class NotifFeedData : FriendData
             }
             else
             {
-                TimeSpan difference = (DateTime.UtcNow - CommonExtensions.FromUnixTimeMs(LastUpdatedMs));
+                TimeSpan difference = (DateTime.UtcNow - CommonExtensions.CommonExtensions.FromUnixTimeMs(LastUpdatedMs));
                 // Each unit is rounded, so 12 hours rounds to 1 and shows "1d ago", while 29
                 // minutes rounds to 0 hours and falls through to minutes.
                 if ((Math.Round(difference.TotalDays)) > 0)

@@ -126,7 +126,7 @@ public class ProfilePreviewDialog : GenericDialog
 
 		if (fd) {
 
-			((FriendData)fd).SetData((FriendInfo)friendInfo);
+			((FriendData)fd).SetData((FriendInfo)friendInfo, 0);
 
 			SetRelationship(fd);
 

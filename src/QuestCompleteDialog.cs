@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using CommonExtensions;
 
 public class QuestCompleteDialog : GenericDialog
 {
@@ -27,7 +28,7 @@ public class QuestCompleteDialog : GenericDialog
 	private IEnumerator _accept()
 	{
 		// Accept waits for the tween to finish before calling onAccept.
-		yield return tweenAnimation.PlayTweenAtIdxCoroutine();
+		yield return tweenAnimation.PlayTweenAtIdxCoroutine(1);
 		if (onAccept != null) 
 			onAccept(string.Empty); 
 	}

@@ -2,6 +2,7 @@ using Pathfinding.Serialization.JsonFx;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CommonExtensions;
 
 /// <summary>
 /// Quest screen data: exchanges and layouts, where SortedDictionary ordering by key decides the
@@ -101,7 +102,8 @@ public class QuestLayout
         QUEST_HELP,
         DAILY_QUEST,
         SPECIAL_QUEST,
-        GIFT_EXCHANGE
+        GIFT_EXCHANGE,
+        BUTTON_ONLY, ACTIVE_QUEST, ACTIVE_QUEST_WITH_JACKPOT
     }
 
     public LAYOUT_TYPE Type;
@@ -137,8 +139,8 @@ public class QuestLayout
                 
                 // These timestamps are converted with FromUnixTime, not the millisecond variant
                 // used by the feed.
-                StartDate = CommonExtensions.FromUnixTime(c["start_ts"].AsInt64);
-                EndDate = CommonExtensions.FromUnixTime(c["end_ts"].AsInt64);
+                StartDate = CommonExtensions.CommonExtensions.FromUnixTime(c["start_ts"].AsInt64);
+                EndDate = CommonExtensions.CommonExtensions.FromUnixTime(c["end_ts"].AsInt64);
 
                 // Tasks and rewards that fail to parse are dropped with a warning, so they count
                 // toward neither total.
@@ -260,6 +262,7 @@ public class QuestTask
         USE_GIFT_EXCHANGE_COUNT,
         SEND_GIFT_COUNT,
         RECEIVE_GIFT_COUNT,
+        QT_EARN_USER_GIFTS_GIFT_SENDING_ENABLED, QT_EARN_USER_GIFTS_ON_FACEBOOK_LOG_IN, QT_EARN_USER_GIFTS_IN_MACHINE,
     };
 
 

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using Pathfinding.Serialization.JsonFx;
 
 using Object = UnityEngine.Object;
+using CommonExtensions;
 
 /// <summary>
 /// Pairs a quest layout type with the prefab used to show it.

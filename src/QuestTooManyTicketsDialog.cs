@@ -1,4 +1,5 @@
 using UnityEngine;
+using CommonExtensions;
 
 /// <summary>
 /// Leads to the quests section of the lobby from a notice about too many tickets.

@@ -120,7 +120,7 @@ public class RecentWinnerData : FriendData
             Logger.Info("Showing dialog for " + Info.UserId);
             // Big wins open the recent-winner dialog with the friend info, and other wins are
             // wrapped for the profile preview.
-            if (WinnerInfo.Type == RecentWinnerInfo.WIN_TYPE.RECENT_BIGWIN)
+            if (WinnerInfo.Type == RecentWinnerInfo.WIN_TYPE.RECENT_WINNER_ITEM)
             {
                 data["winner"] = Info;
                 data["winner_profile_pic"] = ProfilePic.GetComponent<RawImage>();

@@ -95,7 +95,7 @@ public class RecentWinnerDialog : GenericDialog
 		
 		if(fd)
 		{
-			fd.SetData(rwinner);
+			fd.SetData(rwinner, 0);
 			SetRelationship(fd);
 			fd.ProfilePic.GetComponent<RawImage>().texture = ((RawImage)data["winner_profile_pic"]).texture;
 		}
@@ -115,7 +115,7 @@ public class RecentWinnerDialog : GenericDialog
 		}
 
 		// Payout over wager, rounded, such as 2500 over 100 giving "25x".
-		double multi = Math.Round((rwinner.Payout / rwinner.Wager));
+		double multi = Math.Round(((double)rwinner.Payout / rwinner.Wager));
 		string r =  Localization.GetLocString("RECENT_WINNER_BET", true, false);
 		BetAmount.GetComponent<TMP_Text>().text = string.Format("{0}x {1}", multi,r);
 

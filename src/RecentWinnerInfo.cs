@@ -1,5 +1,6 @@
 using System;
 using JSON = Pathfinding.Serialization.JsonFx.JSONNode;
+using CommonExtensions;
 
 public class RecentWinnerInfo : FriendInfo {
 	public Int64 Payout;

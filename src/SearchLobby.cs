@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using Pathfinding.Serialization.JsonFx;
 
 using Object = UnityEngine.Object;
+using CommonExtensions;
 
 /// <summary>
 /// Searches for other players and puts results in Result Content.

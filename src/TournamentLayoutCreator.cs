@@ -71,7 +71,7 @@ public class TournamentLayoutCreator : LayoutCreator
                     // built by its own creator and adds no row here.
                     if (model == null)
                         break;
-                    GetComponent<TournamentMarqueeLayoutCreator>().Populate(model);
+                    GetComponent<TournamentMarqueeLayoutCreator>().Populate(model, 0);
                     break;
                 case "tournament_history":
                     go = Instantiate(TournamentHistoryPrefab, Vector3.zero, Quaternion.identity);

@@ -1,0 +1,114 @@
+// Stand-in for Facebook Audience Network (namespace AudienceNetwork): plain stand-in, every load fails with "no fill" on the next frame.
+using UnityEngine;
+
+namespace AudienceNetwork
+{
+    public delegate void FBInterstitialAdBridgeCallback();
+    public delegate void FBInterstitialAdBridgeErrorCallback(string error);
+    public delegate void FBRewardedVideoAdBridgeCallback();
+    public delegate void FBRewardedVideoAdBridgeErrorCallback(string error);
+
+    public static class AdSettings
+    {
+        public static string GetBidderToken()
+        {
+            return string.Empty;
+        }
+    }
+
+    public class InterstitialAd
+    {
+        public string PlacementId { get; private set; }
+
+        public FBInterstitialAdBridgeCallback InterstitialAdDidLoad;
+        public FBInterstitialAdBridgeCallback InterstitialAdWillLogImpression;
+        public FBInterstitialAdBridgeCallback InterstitialAdDidClick;
+        public FBInterstitialAdBridgeCallback InterstitialAdDidClose;
+        public FBInterstitialAdBridgeErrorCallback InterstitialAdDidFailWithError;
+
+        // The lower-case spelling is the same delegate under another name (src clears it by that name).
+        public FBInterstitialAdBridgeErrorCallback interstitialAdDidFailWithError
+        {
+            get { return InterstitialAdDidFailWithError; }
+            set { InterstitialAdDidFailWithError = value; }
+        }
+
+        public InterstitialAd(string placementId)
+        {
+            PlacementId = placementId;
+        }
+
+        public void Register(GameObject gameObject)
+        {
+        }
+
+        public void LoadAd()
+        {
+            EngineLoop.Post(() =>
+            {
+                if (InterstitialAdDidFailWithError != null)
+                    InterstitialAdDidFailWithError("No fill");
+            });
+        }
+
+        public bool IsValid()
+        {
+            return false;
+        }
+
+        public bool Show()
+        {
+            return false;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class RewardedVideoAd
+    {
+        public string PlacementId { get; private set; }
+
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidLoad;
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdWillLogImpression;
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidClick;
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidClose;
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdComplete;
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidSucceed;
+        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidFail;
+        public FBRewardedVideoAdBridgeErrorCallback RewardedVideoAdDidFailWithError;
+
+        public RewardedVideoAd(string placementId)
+        {
+            PlacementId = placementId;
+        }
+
+        public void Register(GameObject gameObject)
+        {
+        }
+
+        public void LoadAd()
+        {
+            EngineLoop.Post(() =>
+            {
+                if (RewardedVideoAdDidFailWithError != null)
+                    RewardedVideoAdDidFailWithError("No fill");
+            });
+        }
+
+        public bool IsValid()
+        {
+            return false;
+        }
+
+        public bool Show()
+        {
+            return false;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

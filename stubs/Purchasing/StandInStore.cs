@@ -1,0 +1,124 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): not Unity API; the stand-in store behind UnityPurchasing. Purchases answer unpaid unless a test approves them.
+using System.Collections.Generic;
+
+namespace UnityEngine.Purchasing
+{
+    public static class StandInStore
+    {
+        static int approvals;
+        static int transactions;
+        static readonly Dictionary<string, ProductMetadata> metadata = new Dictionary<string, ProductMetadata>();
+
+        /// <summary>Product ids of every purchase started, in order.</summary>
+        public static readonly List<string> PurchaseAttempts = new List<string>();
+
+        /// <summary>Tests only: the next <paramref name="count"/> purchases are paid.</summary>
+        public static void ApproveNextPurchases(int count = 1)
+        {
+            approvals += count;
+        }
+
+        /// <summary>Tests only: the store metadata a product gets at the next initialization.</summary>
+        public static void SetMetadata(string productId, string localizedPriceString, string localizedTitle = "", string localizedDescription = "", string isoCurrencyCode = "USD", decimal localizedPrice = 0m)
+        {
+            metadata[productId] = new ProductMetadata(localizedPriceString, localizedTitle, localizedDescription, isoCurrencyCode, localizedPrice);
+        }
+
+        public static void Reset()
+        {
+            approvals = 0;
+            transactions = 0;
+            metadata.Clear();
+            PurchaseAttempts.Clear();
+        }
+
+        static ProductMetadata MetadataFor(string id)
+        {
+            ProductMetadata m;
+            if (metadata.TryGetValue(id, out m))
+                return new ProductMetadata(m.localizedPriceString, m.localizedTitle, m.localizedDescription, m.isoCurrencyCode, m.localizedPrice);
+            return new ProductMetadata("$0.01", id, string.Empty, "USD", 0.01m);
+        }
+
+        internal class Controller : IStoreController, IExtensionProvider
+        {
+            readonly IStoreListener listener;
+            readonly HashSet<Product> pending = new HashSet<Product>();
+
+            public ProductCollection products { get; private set; }
+
+            public Controller(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
+            {
+                this.listener = listener;
+                List<Product> list = new List<Product>();
+                foreach (ProductDefinition d in definitions)
+                    list.Add(new Product(d, MetadataFor(d.id)));
+                products = new ProductCollection(list);
+            }
+
+            public T GetExtension<T>() where T : IStoreExtension
+            {
+                return default(T);
+            }
+
+            public void InitiatePurchase(Product product, string payload)
+            {
+                if (product != null)
+                    PurchaseAttempts.Add(product.definition.id);
+
+                if (product == null || !product.availableToPurchase)
+                {
+                    EngineLoop.Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
+                    return;
+                }
+                if (pending.Contains(product))
+                {
+                    EngineLoop.Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
+                    return;
+                }
+                if (approvals <= 0)
+                {
+                    EngineLoop.Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
+                    return;
+                }
+
+                approvals--;
+                transactions++;
+                product.transactionID = "standin-" + transactions;
+                product.receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
+                EngineLoop.Post(() =>
+                {
+                    if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
+                        pending.Add(product);
+                });
+            }
+
+            public void InitiatePurchase(string productId, string payload)
+            {
+                Product product = products.WithID(productId);
+                if (product == null)
+                {
+                    PurchaseAttempts.Add(productId);
+                    EngineLoop.Post(() => listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable));
+                    return;
+                }
+                InitiatePurchase(product, payload);
+            }
+
+            public void InitiatePurchase(Product product)
+            {
+                InitiatePurchase(product, string.Empty);
+            }
+
+            public void InitiatePurchase(string productId)
+            {
+                InitiatePurchase(productId, string.Empty);
+            }
+
+            public void ConfirmPendingPurchase(Product product)
+            {
+                pending.Remove(product);
+            }
+        }
+    }
+}

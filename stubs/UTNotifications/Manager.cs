@@ -1,0 +1,86 @@
+// Stand-in for UTNotifications (namespace UTNotifications): plain stand-in, no push service; it hands out a made-up registration id, and tests deliver notifications with Receive.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UTNotifications
+{
+    public class ReceivedNotification
+    {
+        public readonly string title;
+        public readonly string text;
+        public readonly int id;
+        public readonly IDictionary<string, string> userData;
+        public readonly string notificationProfile;
+        public readonly int badgeNumber;
+
+        public ReceivedNotification(string title, string text, int id, IDictionary<string, string> userData, string notificationProfile, int badgeNumber)
+        {
+            this.title = title;
+            this.text = text;
+            this.id = id;
+            this.userData = userData;
+            this.notificationProfile = notificationProfile;
+            this.badgeNumber = badgeNumber;
+        }
+    }
+
+    public class Manager : MonoBehaviour
+    {
+        public delegate void OnSendRegistrationIdHandler(string providerName, string registrationId);
+        public delegate void OnNotificationsReceivedHandler(IList<ReceivedNotification> receivedNotifications);
+
+        public const string StandInProvider = "StandIn";
+        public const string StandInRegistrationId = "standin-registration-id";
+
+        public event OnSendRegistrationIdHandler OnSendRegistrationId;
+        public event OnNotificationsReceivedHandler OnNotificationsReceived;
+
+        static Manager instance;
+
+        public static Manager Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    GameObject go = new GameObject("UTNotificationsManager");
+                    DontDestroyOnLoad(go);
+                    instance = go.AddComponent<Manager>();
+                }
+                return instance;
+            }
+        }
+
+        public bool Initialized { get; private set; }
+
+        /// <summary>Ids of the notifications cancelled so far.</summary>
+        public readonly List<int> CancelledIds = new List<int>();
+
+        public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
+        {
+            Initialized = true;
+            // A push provider answers registration later; the stand-in's made-up id comes on the next frame.
+            EngineLoop.Post(() => SendRegistrationId(StandInProvider, StandInRegistrationId));
+            return true;
+        }
+
+        public void CancelNotification(int id)
+        {
+            CancelledIds.Add(id);
+        }
+
+        /// <summary>Tests: hand out a registration id as the push provider would.</summary>
+        public void SendRegistrationId(string providerName, string registrationId)
+        {
+            if (OnSendRegistrationId != null)
+                OnSendRegistrationId(providerName, registrationId);
+        }
+
+        /// <summary>Tests: deliver received notifications.</summary>
+        public void Receive(params ReceivedNotification[] notifications)
+        {
+            if (OnNotificationsReceived != null)
+                OnNotificationsReceived(new List<ReceivedNotification>(notifications));
+        }
+    }
+}

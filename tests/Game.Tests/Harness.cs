@@ -1,0 +1,29 @@
+// Builds the program as the host does: the host's scene builders, a fresh engine, and the game server's stand-in
+// on a free loopback port (or no server at all); then runs frames like `wait` does.
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Harness
+{
+    static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-playerprefs.json");
+
+    /// <summary>Starts the program from "Loading", against the given config URL, with an empty PlayerPrefs file.</summary>
+    public static void Start(string configUrl)
+    {
+        DontDestroyOnLoadComponent.DestroyAllDDOL();
+        EngineLoop.Reset();
+        System.IO.File.Delete(Prefs);
+        Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Prefs);
+        Environment.SetEnvironmentVariable("GAME_CONFIG_URL", configUrl);
+        Scenes.Register();
+        SceneManager.LoadScene("Loading");
+        EngineLoop.Step();
+    }
+
+    /// <summary>A config URL where nothing listens: the client's start stops at the config download.</summary>
+    public const string NoServer = "http://127.0.0.1:9/appConfig.json";
+}
