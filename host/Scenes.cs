@@ -110,6 +110,13 @@ public static class Scenes
             typeof(RecentWinnerLayoutCreator), typeof(CashMachineLayoutCreator), typeof(HeartLayoutCreator),
             typeof(SocialLayoutCreator), typeof(TournamentLayoutCreator));
         creator.tag = "Lobby.Creator";
+        var lobby = creator.GetComponent<LobbyCreator>();
+        lobby.LobbyScrollRect = ScrollView(canvas, "LobbyScroll");
+        lobby.HeartScrollRect = ScrollView(canvas, "HeartScroll");
+        lobby.SocialScrollRect = ScrollView(canvas, "SocialScroll");
+        lobby.BonusScrollRect = ScrollView(canvas, "BonusScroll");
+        lobby.TournamentScrollRect = ScrollView(canvas, "TournamentScroll");
+        lobby.QuestsScrollRect = ScrollView(canvas, "QuestsScroll");
         GameObject bottom = Make(canvas, "BottomNav", typeof(BottomNavigator));
         bottom.tag = "Lobby.BottomNav";
         var navigator = bottom.GetComponent<BottomNavigator>();
@@ -117,6 +124,17 @@ public static class Scenes
             .Select(t => new LobbyButton { Type = t, Button = Make(bottom, t.ToString(), typeof(Button), typeof(Image)), Bubble = Make(bottom, t + "Bubble") })
             .ToArray();
         creator.GetComponent<LobbyCreator>().BottomNavigator = navigator;
+    }
+
+    /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>
+    public static ScrollRect ScrollView(GameObject parent, string name)
+    {
+        GameObject go = Make(parent, name, typeof(CanvasGroup), typeof(ScrollRect));
+        var scroll = go.GetComponent<ScrollRect>();
+        scroll.viewport = Make(go, "Viewport").GetComponent<RectTransform>();
+        scroll.content = Make(scroll.viewport.gameObject, "Content", typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+        scroll.horizontal = false;
+        return scroll;
     }
 
     /// <summary>"Machine": the slot machine's scene.</summary>

@@ -10,19 +10,29 @@ using UnityEngine.Purchasing;
 /// </summary>
 public class BuyPageDialog : GenericDialog
 {
-    public Transform Catalogue;
+    public RectTransform Catalogue;
 
     /// <summary>
-    /// Gives the offers the starter pack buy component the page's prefab holds.
+    /// Wires the offers as the page's prefab does: the starter pack buy component, and the catalogue
+    /// as the content of their scroll view (the two-hour multiplier rows go there too).
     /// </summary>
     private void Awake()
     {
         BuyPageOffers offers = GetComponent<BuyPageOffers>();
-        if (offers != null && offers.BuyProductComponent == null)
+        if (offers == null)
+        {
+            return;
+        }
+
+        if (offers.BuyProductComponent == null)
         {
             GameObject starterPack = new GameObject("StarterPack");
             starterPack.transform.SetParent(transform, false);
             offers.BuyProductComponent = starterPack.AddComponent<LobbySpecialItem>();
+        }
+        if (offers.Scrollview != null && offers.Scrollview.content == null)
+        {
+            offers.Scrollview.content = Catalogue;
         }
     }
 

@@ -72,11 +72,13 @@ public class PlainDialog : GenericDialog
         }
 
         AcceptText.text = acceptText;
+        AcceptText.gameObject.SetActive(!acceptDisabled);
         AcceptButton.gameObject.SetActive(!acceptDisabled);
         AcceptButton.onClick.RemoveAllListeners();
         AcceptButton.onClick.AddListener(Accept);
 
         RejectText.text = rejectText;
+        RejectText.gameObject.SetActive(rejectText != string.Empty);
         RejectButton.gameObject.SetActive(rejectText != string.Empty);
         RejectButton.onClick.RemoveAllListeners();
         RejectButton.onClick.AddListener(Close);

@@ -107,6 +107,7 @@ public class Slot : MonoBehaviour
     private List<SpinOutcome> freespinOutcomes;
     private Vector2 baseGrid;
     private bool anticipationsShown = false;
+    private List<int> anticipationsToShow = new List<int>();
     private Coroutine spinTimeoutCoroutine;
     private Coroutine continueCoroutine;
 
@@ -135,6 +136,8 @@ public class Slot : MonoBehaviour
 
     protected virtual void Start()
     {
+        getSlotWins();
+
         // SlotReel reads the machine name from here to key its tease sounds.
         BaseGame baseGame = this as BaseGame;
         if (baseGame != null)
@@ -162,6 +165,14 @@ public class Slot : MonoBehaviour
 
     void Update()
     {
+        while (anticipationsToShow.Count > 0)
+        {
+            int reel0 = anticipationsToShow[0];
+            anticipationsToShow.RemoveAt(0);
+            anticipationsShown = true;
+            Singleton<ReelAnticipationManager>.Instance.createAndPositionReelAnticipation(reel0);
+        }
+
         // The reels report stopped once their last symbol is in place.
         if (waitingForReels && allReelsStopped())
         {
@@ -299,8 +310,7 @@ public class Slot : MonoBehaviour
         // The next reel (0-based index reel) starts its anticipation as this one lands.
         if (anticipations0 != null && Array.IndexOf(anticipations0, reel) >= 0 && reels.ContainsKey(reel) && !freeSpinning)
         {
-            Singleton<ReelAnticipationManager>.Instance.createAndPositionReelAnticipation(reel);
-            anticipationsShown = true;
+            anticipationsToShow.Add(reel);
         }
 
         if (OnReelLand != null)
@@ -312,6 +322,7 @@ public class Slot : MonoBehaviour
     private void beginSpin()
     {
         landedReels.Clear();
+        anticipationsToShow.Clear();
         currentStops = null;
         waitingForReels = false;
         spinEndSent = false;
@@ -351,12 +362,7 @@ public class Slot : MonoBehaviour
     /// </summary>
     private void onReelsStopped()
     {
-        if (anticipationsShown)
-        {
-            anticipationsShown = false;
-            Singleton<ReelAnticipationManager>.Instance.releaseReelAnticipations();
-        }
-
+        anticipationsToShow.Clear();
         if (isLastTumble())
         {
             isTumbling = false;
@@ -367,13 +373,26 @@ public class Slot : MonoBehaviour
             SendSpinEndEvent(lastWager, lastPayout);
         }
 
-        setState(SlotState.bigwinprompt);
-
-        // Without wins SlotWins never finishes a display cycle, so free and auto spins go on
-        // from here.
-        if (currentWins.Count == 0 && (freeSpinning || autoSpin))
+        // A free spin without wins has nothing to show: the next one follows.
+        if (freeSpinning && currentWins.Count == 0)
         {
             continueAfter(noWinContinueDelay);
+        }
+        else
+        {
+            setState(SlotState.bigwinprompt);
+
+            // Without wins SlotWins never finishes a display cycle, so auto spins go on from here.
+            if (currentWins.Count == 0 && autoSpin)
+            {
+                continueAfter(noWinContinueDelay);
+            }
+        }
+
+        if (anticipationsShown)
+        {
+            anticipationsShown = false;
+            Singleton<ReelAnticipationManager>.Instance.releaseReelAnticipations();
         }
     }
 
@@ -514,9 +533,14 @@ public class Slot : MonoBehaviour
 
     private IEnumerator continueSpinning(float delay)
     {
+        // At least a frame later, so SlotWins finishes the update that reported the cycle.
         if (delay > 0f)
         {
             yield return new WaitForSeconds(delay);
+        }
+        else
+        {
+            yield return null;
         }
         continueCoroutine = null;
 
@@ -774,6 +798,7 @@ public class Slot : MonoBehaviour
         Logger.Info("Slot free spins ended after " + numSpins + " spins, payout=" + lastPayout);
         freeSpinning = false;
         freespinOutcomes = null;
+        resetSlotWins(false);
 
         if (baseGrid.y > 0 && (int)baseGrid.y != reelHeight)
         {
@@ -851,6 +876,7 @@ public class Slot : MonoBehaviour
 
         // Pooled objects may come from older prefabs.
         clearPools();
+        getSlotWins();
 
         for (int i = 0; i < symbolPrefabs.Count; i++)
         {

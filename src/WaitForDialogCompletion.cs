@@ -9,7 +9,6 @@ using UnityEngine;
 public class WaitForDialogCompletion
 {
     public bool isAccept = false;
-    public string Result = string.Empty;
 
     private DialogData.DIALOG dialogType;
     private IDictionary data;
@@ -70,7 +69,6 @@ public class WaitForDialogCompletion
     private void OnAccept(string result)
     {
         isAccept = true;
-        Result = result;
         answered = true;
     }
 

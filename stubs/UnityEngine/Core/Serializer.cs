@@ -124,7 +124,14 @@ namespace UnityEngine
                 var ct = Concrete(t);
                 if (ct == null) return null;
                 var child = NewChild(name, owner);
-                return child.GetComponent(ct) ?? child.AddComponent(ct);
+                var component = child.GetComponent(ct) ?? child.AddComponent(ct);
+                if (component is UI.ScrollRect scroll)
+                {
+                    // a scroll view placeholder holds its viewport and content, as a scene's would
+                    scroll.viewport = (RectTransform)NewChild("Viewport", child).transform;
+                    scroll.content = (RectTransform)NewChild("Content", scroll.viewport.gameObject).transform;
+                }
+                return component;
             }
             var asset = Blank(t);
             if ((object)asset != null) asset.name = name;
