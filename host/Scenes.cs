@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
     public static void Register()
     {
@@ -34,7 +34,7 @@ public static class Scenes
     static void Basics()
     {
         Make(null, "Main Camera", typeof(Camera)).tag = "MainCamera";
-        Make(null, "EventSystem", typeof(EventSystem));
+        Make(null, "EventSystem", typeof(EventSystem)).AddComponent<DontDestroyOnLoadComponent>().ID = 2;
     }
 
     /// <summary>"Loading": the persistent managers and the navigation canvas (jobs.md section A).</summary>
@@ -42,6 +42,7 @@ public static class Scenes
     {
         Basics();
         GameObject canvas = Make(null, "LoadingCanvas", typeof(Canvas), typeof(CanvasScaler));
+        canvas.AddComponent<DontDestroyOnLoadComponent>().ID = 1;
         GameObject nav = Make(Make(canvas, "Root"), "Navigation", typeof(CanvasGroup));
         var navMan = nav.AddComponent<NavigationManager>();
         navMan.NavStepGameObjects = Enum.GetValues(typeof(NavigationManager.NAV_STEPS)).Cast<NavigationManager.NAV_STEPS>()
@@ -99,50 +100,5 @@ public static class Scenes
             case NavigationManager.NAV_STEPS.STEP_FTUE_LEVEL_UP: return "NavStepFTUELevelUpData";
         }
         return null;
-    }
-
-    /// <summary>"Lobby": the main canvas, the lobby creator and the bottom navigator, found by tag.</summary>
-    static void BuildLobby()
-    {
-        Basics();
-        GameObject canvas = Make(null, "Main Canvas", typeof(Canvas), typeof(CanvasScaler));
-        GameObject creator = Make(canvas, "Lobby", typeof(LobbyCreator), typeof(MarqueeLayoutCreator), typeof(MachineLayoutCreator),
-            typeof(RecentWinnerLayoutCreator), typeof(CashMachineLayoutCreator), typeof(HeartLayoutCreator),
-            typeof(SocialLayoutCreator), typeof(TournamentLayoutCreator));
-        creator.tag = "Lobby.Creator";
-        var lobby = creator.GetComponent<LobbyCreator>();
-        lobby.LobbyScrollRect = ScrollView(canvas, "LobbyScroll");
-        lobby.HeartScrollRect = ScrollView(canvas, "HeartScroll");
-        lobby.SocialScrollRect = ScrollView(canvas, "SocialScroll");
-        lobby.BonusScrollRect = ScrollView(canvas, "BonusScroll");
-        lobby.TournamentScrollRect = ScrollView(canvas, "TournamentScroll");
-        lobby.QuestsScrollRect = ScrollView(canvas, "QuestsScroll");
-        GameObject bottom = Make(canvas, "BottomNav", typeof(BottomNavigator));
-        bottom.tag = "Lobby.BottomNav";
-        var navigator = bottom.GetComponent<BottomNavigator>();
-        navigator.Buttons = Enum.GetValues(typeof(LobbyCreator.LOBBY_TYPE)).Cast<LobbyCreator.LOBBY_TYPE>()
-            .Select(t => new LobbyButton { Type = t, Button = Make(bottom, t.ToString(), typeof(Button), typeof(Image)), Bubble = Make(bottom, t + "Bubble") })
-            .ToArray();
-        creator.GetComponent<LobbyCreator>().BottomNavigator = navigator;
-    }
-
-    /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>
-    public static ScrollRect ScrollView(GameObject parent, string name)
-    {
-        GameObject go = Make(parent, name, typeof(CanvasGroup), typeof(ScrollRect));
-        var scroll = go.GetComponent<ScrollRect>();
-        scroll.viewport = Make(go, "Viewport").GetComponent<RectTransform>();
-        scroll.content = Make(scroll.viewport.gameObject, "Content", typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
-        scroll.horizontal = false;
-        return scroll;
-    }
-
-    /// <summary>"Machine": the slot machine's scene.</summary>
-    static void BuildMachine()
-    {
-        Basics();
-        GameObject canvas = Make(null, "Machine Canvas", typeof(Canvas), typeof(CanvasScaler));
-        Make(canvas, "Root");
-        Make(null, "SlotsBaseGame", typeof(BaseGame), typeof(FreespinGame), typeof(MachineInit));
     }
 }

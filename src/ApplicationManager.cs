@@ -309,18 +309,18 @@ public class ApplicationManager : Singleton<ApplicationManager>
 		// listeners refresh.
 		_gameUserChanges = (o, i) =>
 		{
-			Wallet.Handle(o, i);
-			Experience.Handle(o, i);
-			User.TimedBonuses.Handle(o, i);
-			User.UpdateGifting(o, i);
-			User.UpdateFTUEData(o, i);
-			User.UpdateFriendRequest(o, i);
-			User.NotifPending(o, i);
-			User.UpdateW2EData(o, i);
-			User.UpdateTournamentData(o, i);
+			Wallet.Handle(o, i, false);
+			Experience.Handle(o, i, false);
+			User.TimedBonuses.Handle(o, i, false);
+			User.UpdateGifting(o, i, false);
+			User.UpdateFTUEData(o, i, false);
+			User.UpdateFriendRequest(o, i, false);
+			User.NotifPending(o, i, false);
+			User.UpdateW2EData(o, i, false);
+			User.UpdateTournamentData(o, i, false);
 
-			User.UpdateBoostsData(o, i);
-			User.UpdateAdPlacementData(o, i);
+			User.UpdateBoostsData(o, i, false);
+			User.UpdateAdPlacementData(o, i, false);
 			
 			Event stats = new Event(
 				this,
@@ -332,7 +332,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
 		
 		_questChanges = (o, i) =>
 		{
-			User.UpdateQuestsData(o, i);
+			User.UpdateQuestsData(o, i, false);
 			Event stats = new Event(
 				this,
 				Constants.EVENT_TYPE.QUEST_UPDATE

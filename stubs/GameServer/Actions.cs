@@ -12,7 +12,7 @@ public sealed class ActionReply
     public List<JsonObject> Events = new List<JsonObject>();
     /// <summary>data.user_action_data items: { "type": EVENT_TYPE name, "data": {...} }, for handlers that read item["data"].</summary>
     public List<JsonObject> ActionData = new List<JsonObject>();
-    /// <summary>The wallet or experience changed: send them in game_user_changes.</summary>
+    /// <summary>The wallet or experience changed: send the user's state in game_user_changes.</summary>
     public bool UserChanged;
 
     public static ActionReply Ok()
@@ -40,7 +40,7 @@ public sealed class ActionReply
 
 public delegate ActionReply ActionHandler(User user, JsonNode data);
 
-public sealed class Actions
+public sealed partial class Actions
 {
     private readonly GameState state;
     private readonly Dictionary<string, ActionHandler> table;
@@ -123,11 +123,7 @@ public sealed class Actions
         }
         if (userChanged)
         {
-            data["game_user_changes"] = new JsonObject
-            {
-                ["wallet"] = GameState.Wallet(user),
-                ["experience"] = GameState.Experience(user),
-            };
+            data["game_user_changes"] = state.UserChanges(user);
         }
         data["user_action_responses"] = responses;
         summary = string.Join(", ", names);

@@ -216,6 +216,44 @@ public sealed class GameState
         };
     }
 
+    /// <summary>
+    /// The user-state blocks that both INIT_SESSION and GAME_USER_CHANGES apply: wallet, experience, friend requests,
+    /// notifications, gifting, tournaments, timed bonuses, boosts, w2e, ad placements. No ftue block: the tutorial is done.
+    /// </summary>
+    public JsonObject UserState(User u)
+    {
+        return new JsonObject
+        {
+            ["wallet"] = Wallet(u),
+            ["experience"] = Experience(u),
+            ["friend_requests"] = new JsonObject { ["last_seen"] = 0, ["recent_requests"] = new JsonArray() },
+            ["notifications"] = new JsonObject { ["last_seen"] = 0, ["notifications"] = new JsonArray() },
+            ["gifting"] = new JsonObject
+            {
+                ["hearts"] = new JsonObject { ["count"] = 5, ["used_count"] = 0, ["exchange_states"] = new JsonArray() }
+            },
+            ["tournaments"] = new JsonObject(),
+            ["timed_interval_bonuses"] = new JsonObject
+            {
+                ["daily_comp"] = TimedBonus("daily_comp", u.DailyCompNext),
+                ["two_hour_bonus"] = TimedBonus("two_hour_bonus", u.TwoHourBonusNext),
+            },
+            ["boosts"] = new JsonObject(),
+            ["w2e"] = new JsonObject { ["views_allowed"] = 0, ["views_consumed"] = 0, ["visible"] = false },
+            ["ad_placements"] = new JsonObject(),
+        };
+    }
+
+    /// <summary>data.game_user_changes: the partial update of what changed (wallet, experience), read at its top level.</summary>
+    public JsonObject UserChanges(User u)
+    {
+        return new JsonObject
+        {
+            ["wallet"] = Wallet(u),
+            ["experience"] = Experience(u),
+        };
+    }
+
     /// <summary>init_session: everything ApplicationManager._initSession and its handlers read from data.session.</summary>
     public JsonObject InitSession(string token)
     {
@@ -236,28 +274,10 @@ public sealed class GameState
             ["last_wagered_amount"] = u.LastWager.ToString(),
             ["shared_assets"] = new JsonObject { ["asset_bundle_common"] = new JsonObject { ["default"] = "c0aa0c0aa0c0aa0c0aa0c0aa0c0aa0c0" } },
             ["connection_key"] = u.ConnectionKey,
-            ["wallet"] = Wallet(u),
-            ["experience"] = Experience(u),
-            ["friend_requests"] = new JsonObject { ["last_seen"] = 0, ["recent_requests"] = new JsonArray() },
-            ["notifications"] = new JsonObject { ["last_seen"] = 0, ["notifications"] = new JsonArray() },
             ["machines"] = MachinesNode.DeepClone(),
             ["lobby_layout"] = LobbyLayoutNode.DeepClone(),
-            // No ftue block: the tutorial is done.
-            ["gifting"] = new JsonObject
-            {
-                ["hearts"] = new JsonObject { ["count"] = 5, ["used_count"] = 0, ["exchange_states"] = new JsonArray() }
-            },
-            ["tournaments"] = new JsonObject(),
-            ["timed_interval_bonuses"] = new JsonObject
-            {
-                ["daily_comp"] = TimedBonus("daily_comp", u.DailyCompNext),
-                ["two_hour_bonus"] = TimedBonus("two_hour_bonus", u.TwoHourBonusNext),
-            },
             ["quests"] = new JsonArray(),
             ["quest_exchanges"] = new JsonArray(),
-            ["boosts"] = new JsonObject(),
-            ["w2e"] = new JsonObject { ["views_allowed"] = 0, ["views_consumed"] = 0, ["visible"] = false },
-            ["ad_placements"] = new JsonObject(),
             ["iap"] = new JsonArray
             {
                 Pack("buy_page", "coins_pack_1", "coins_pack_2", "coins_pack_3"),
@@ -265,6 +285,10 @@ public sealed class GameState
                 Pack("starter", "starter_pack_1"),
             },
         };
+        foreach (KeyValuePair<string, JsonNode> block in UserState(u).ToList())
+        {
+            session[block.Key] = block.Value.DeepClone();
+        }
         return new JsonObject { ["data"] = new JsonObject { ["current_time"] = Now(), ["session"] = session } };
     }
 

@@ -19,7 +19,7 @@ public sealed class StandInServer : IDisposable
     private HttpListener listener;
     private Thread loop;
 
-    // Test hook: the next FailNext POSTs to /game/ answer HTTP 500.
+    // Test hook: the next FailNext POSTs to /game/ drop their connection (the client sees a failed request).
     private int failNext;
     // Test hook: every request type answered so far (issue_token, init_session, each action's type).
     private readonly List<string> requestLog = new List<string>();
@@ -195,8 +195,8 @@ public sealed class StandInServer : IDisposable
             if (failNext > 0)
             {
                 failNext--;
-                Reply(ctx, 500, "{\"error\":{\"message\":\"Internal Server Error\"}}");
-                Log(method, path, 500, type + " (forced failure, " + failNext + " left)");
+                ctx.Response.Abort();
+                Log(method, path, 0, type + " (connection dropped, " + failNext + " more to drop)");
                 return;
             }
 

@@ -24,6 +24,25 @@ public static class Harness
         EngineLoop.Step();
     }
 
+    /// <summary>The game server's stand-in of the running test, if it started one.</summary>
+    public static GameServerStandIn.StandInServer Server;
+
+    /// <summary>Starts the server's stand-in on a free loopback port, then the program against it.</summary>
+    public static GameServerStandIn.StandInServer StartWithServer(int minVersion = 46)
+    {
+        Server?.Stop();
+        Server = new GameServerStandIn.StandInServer(0, 1, minVersion);
+        Server.Start();
+        Start(Server.BaseUrl + "1/3/appConfig.json");
+        return Server;
+    }
+
+    /// <summary>Runs frames, as the host's `wait` does.</summary>
+    public static void Wait(float seconds)
+    {
+        EngineLoop.Run(seconds);
+    }
+
     /// <summary>A config URL where nothing listens: the client's start stops at the config download.</summary>
     public const string NoServer = "http://127.0.0.1:9/appConfig.json";
 }
