@@ -59,6 +59,7 @@ public static partial class Scenes
         {
             loader.AddComponent(t);
         }
+        SettingsParts(loader);
     }
 
     /// <summary>A navigation step's object: a canvas group with the step's data component(s).</summary>

@@ -51,6 +51,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
 	{
 		CleanUp();
 		base.StopAllCoroutines();
+		base.OnDestroy();
 	}
 
 	public void OnDisable()

@@ -18,6 +18,8 @@ public class PushNotification : Singleton<PushNotification>
     void Start()
     {
         NotifManager = Manager.Instance;
+        NotifManager.OnNotificationsReceived += handleNotifReceived;
+        NotifManager.OnNotificationClicked += handleNotifClicked;
         // Registration is deferred until INIT_SESSION, so SETPNTOKEN is only sent after session
         // setup.
         Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.INIT_SESSION, SessionInit);

@@ -14,6 +14,8 @@ public sealed class ActionReply
     public List<JsonObject> ActionData = new List<JsonObject>();
     /// <summary>The wallet or experience changed: send the user's state in game_user_changes.</summary>
     public bool UserChanged;
+    /// <summary>Other blocks of game_user_changes this action changed (e.g. "timed_interval_bonus"); sent with the user's state.</summary>
+    public JsonObject Changes;
 
     public static ActionReply Ok()
     {
@@ -59,6 +61,7 @@ public sealed partial class Actions
             ["leave_room"] = LeaveRoom,
             ["spin"] = Spin,
         };
+        RegisterSettings(table);
     }
 
     /// <summary>
@@ -81,6 +84,7 @@ public sealed partial class Actions
         var actionData = new JsonArray();
         var names = new List<string>();
         bool userChanged = false;
+        var changes = new List<KeyValuePair<string, JsonNode>>();
 
         foreach (JsonNode action in list)
         {
@@ -114,7 +118,11 @@ public sealed partial class Actions
             {
                 actionData.Add(item);
             }
-            userChanged |= reply.UserChanged;
+            userChanged |= reply.UserChanged || reply.Changes != null;
+            if (reply.Changes != null)
+            {
+                changes.AddRange(reply.Changes.Select(kv => kv));
+            }
         }
 
         if (actionData.Count > 0)
@@ -123,7 +131,12 @@ public sealed partial class Actions
         }
         if (userChanged)
         {
-            data["game_user_changes"] = state.UserChanges(user);
+            JsonObject userChanges = state.UserChanges(user);
+            foreach (KeyValuePair<string, JsonNode> kv in changes)
+            {
+                userChanges[kv.Key] = kv.Value.DeepClone();
+            }
+            data["game_user_changes"] = userChanges;
         }
         data["user_action_responses"] = responses;
         summary = string.Join(", ", names);

@@ -43,7 +43,7 @@ public sealed class MachineMath
     public Dictionary<(int, int), long> Pays = new Dictionary<(int, int), long>();
 }
 
-public sealed class GameState
+public sealed partial class GameState
 {
     private readonly Random rng;
     private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();

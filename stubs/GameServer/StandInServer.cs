@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 
 namespace GameServerStandIn;
 
-public sealed class StandInServer : IDisposable
+public sealed partial class StandInServer : IDisposable
 {
     public int Port { get; private set; }
     public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
@@ -43,6 +43,7 @@ public sealed class StandInServer : IDisposable
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
         }
+        state.Attach(BaseUrl, DataDir);
         listener = new HttpListener();
         listener.Prefixes.Add(BaseUrl);
         listener.Start();
@@ -153,6 +154,12 @@ public sealed class StandInServer : IDisposable
                 Reply(ctx, 404, "{\"error\":{\"message\":\"not found\"}}");
                 Log(method, path, 404, "");
             }
+            return;
+        }
+
+        if (method == "PUT")
+        {
+            Put(ctx, path);
             return;
         }
 

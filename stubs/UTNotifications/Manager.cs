@@ -1,4 +1,4 @@
-// Stand-in for UTNotifications (namespace UTNotifications): plain stand-in, no push service; it hands out a made-up registration id, and tests deliver notifications with Receive.
+// Stand-in for UTNotifications (namespace UTNotifications): plain stand-in, no push service; it hands out a made-up registration id, and tests deliver notifications with Receive and tap them with Click.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,12 +28,14 @@ namespace UTNotifications
     {
         public delegate void OnSendRegistrationIdHandler(string providerName, string registrationId);
         public delegate void OnNotificationsReceivedHandler(IList<ReceivedNotification> receivedNotifications);
+        public delegate void OnNotificationClickHandler(ReceivedNotification notification);
 
         public const string StandInProvider = "StandIn";
         public const string StandInRegistrationId = "standin-registration-id";
 
         public event OnSendRegistrationIdHandler OnSendRegistrationId;
         public event OnNotificationsReceivedHandler OnNotificationsReceived;
+        public event OnNotificationClickHandler OnNotificationClicked;
 
         static Manager instance;
 
@@ -81,6 +83,13 @@ namespace UTNotifications
         {
             if (OnNotificationsReceived != null)
                 OnNotificationsReceived(new List<ReceivedNotification>(notifications));
+        }
+
+        /// <summary>Tests: the player taps a notification (which opens the app).</summary>
+        public void Click(ReceivedNotification notification)
+        {
+            if (OnNotificationClicked != null)
+                OnNotificationClicked(notification);
         }
     }
 }

@@ -172,10 +172,11 @@ namespace UnityEngine
             bool wantGo = type.IsAssignableFrom(typeof(GameObject)) && type != typeof(Object);
             foreach (var go in AllLiveObjects())
             {
-                if (!go.activeInHierarchy || go.m_Destroyed) continue;
+                // An object being destroyed is no longer found (Unity deactivates it first).
+                if (!go.activeInHierarchy || go.m_Destroyed || go.m_Dying) continue;
                 if (type == typeof(GameObject) || wantGo) { yield return go; continue; }
                 foreach (var c in go.m_Components.ToArray())
-                    if (type.IsInstanceOfType(c) && !c.m_Destroyed) yield return c;
+                    if (type.IsInstanceOfType(c) && !c.m_Destroyed && !c.m_Dying) yield return c;
             }
         }
 

@@ -1,0 +1,70 @@
+// The settings area's scene parts: the deep-link receiver beside the persistent managers, and what the prefabs of
+// the settings, report-a-bug and claim-incentive dialogs hold beyond their components (children and labels).
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    /// <summary>Called from BuildLoading with the persistent loader.</summary>
+    static void SettingsParts(GameObject loader)
+    {
+        loader.AddComponent<UnityDeeplinks>();
+        // The navigation object carries the lobby item that NavigationManager.StartMachineWithNavModel reuses (deep link openmachine).
+        GameObject nav = GameObject.Find("LoadingCanvas/Root/Navigation");
+        nav.AddComponent<RawImage>();
+        LobbyItem item = nav.AddComponent<LobbyItem>();
+        item.progressMeter.AddComponent<Image>();
+        item.progressMeter.AddComponent<PulseColors>();
+        DialogManager dialogs = loader.GetComponent<DialogManager>();
+        dialogs.GetDialogData(DialogData.DIALOG.SETTINGS).Build = SettingsDialogParts;
+        dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = go => Label(go.GetComponent<ReportABugDialog>().DescText, "");
+        dialogs.GetDialogData(DialogData.DIALOG.CLAIM_INCENTIVE).Build = ClaimIncentiveParts;
+    }
+
+    /// <summary>A text on the object (added if it has none), showing text.</summary>
+    static TMP_Text Label(GameObject go, string text)
+    {
+        TMP_Text label = go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
+        label.text = text;
+        return label;
+    }
+
+    /// <summary>The clock's texts, the Facebook button's two labels, the paytable and referral buttons, and the sound and music switches.</summary>
+    static void SettingsDialogParts(GameObject go)
+    {
+        var settings = go.GetComponent<SettingsDialog>();
+        Label(settings.TimerText, "");
+        Label(settings.MerdianText, "");
+        settings.FBLoginText.text = "Connect";
+        settings.FBLogoutText.text = "Logout";
+        settings.Paytable.AddComponent<Button>();
+        Label(settings.Paytable, "Paytable");
+        settings.ReferralCode.AddComponent<Button>();
+        Label(settings.ReferralCode, "Referral Code");
+        Switch(go, "Sound", SettingsSlider.SETTINGS.SOUND);
+        Switch(go, "Music", SettingsSlider.SETTINGS.MUSIC);
+    }
+
+    static void Switch(GameObject dialog, string name, SettingsSlider.SETTINGS handles)
+    {
+        var slider = Make(dialog, name).AddComponent<SettingsSlider>();
+        slider.Handles = handles;
+        Label(slider.On, name + ": ON");
+        Label(slider.Off, name + ": OFF");
+    }
+
+    /// <summary>The success and failure groups (animated, holding their texts) and the coin trail's image.</summary>
+    static void ClaimIncentiveParts(GameObject go)
+    {
+        var claim = go.GetComponent<ClaimIncentiveDialog>();
+        claim.SuccessRoot.AddComponent<TweenAnimation>();
+        claim.FailureRoot.AddComponent<TweenAnimation>();
+        claim.CoinAmount.transform.SetParent(claim.SuccessRoot.transform, false);
+        claim.Info.transform.SetParent(claim.SuccessRoot.transform, false);
+        claim.FailureInfo.transform.SetParent(claim.FailureRoot.transform, false);
+        claim.FailureMessage.transform.SetParent(claim.FailureRoot.transform, false);
+        claim.CoinTrail.AddComponent<Image>();
+    }
+}
