@@ -17,6 +17,9 @@ public static partial class Scenes
         LobbyItem item = nav.AddComponent<LobbyItem>();
         item.progressMeter.AddComponent<Image>();
         item.progressMeter.AddComponent<PulseColors>();
+        // No tile text here: the navigation object is not a lobby tile.
+        UnityEngine.Object.DestroyImmediate(item.Downloading.gameObject);
+        item.Downloading = null;
         DialogManager dialogs = loader.GetComponent<DialogManager>();
         dialogs.GetDialogData(DialogData.DIALOG.SETTINGS).Build = SettingsDialogParts;
         dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = go => Label(go.GetComponent<ReportABugDialog>().DescText, "");

@@ -91,5 +91,11 @@ namespace UTNotifications
             if (OnNotificationClicked != null)
                 OnNotificationClicked(notification);
         }
+
+        /// <summary>The host's typed command: the player taps a notification that carries this deep link.</summary>
+        public void TapLink(string deepLink)
+        {
+            Click(new ReceivedNotification("", "", 0, new Dictionary<string, string> { { "deep_link", deepLink } }, null, 0));
+        }
     }
 }
