@@ -18,6 +18,8 @@ public class WaitForThreadedTask : CustomYieldInstruction
     public WaitForThreadedTask(Action task, System.Threading.ThreadPriority priority = System.Threading.ThreadPriority.Normal)
     {
         isRunning = true;
+        // The frame loop waits for the task as for a reply in flight (engine stand-in).
+        EngineLoop.BeginRequest();
         Thread thread = new Thread(() =>
         {
             try
@@ -31,6 +33,7 @@ public class WaitForThreadedTask : CustomYieldInstruction
             finally
             {
                 isRunning = false;
+                EngineLoop.EndRequest();
             }
         });
         thread.IsBackground = true;
