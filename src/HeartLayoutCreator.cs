@@ -101,8 +101,6 @@ public class HeartLayoutCreator : LayoutCreator
         gb2.transform.SetParent(row.transform);
         gb2.transform.localPosition = Vector3.zero;
         gb2.transform.localScale = Vector3.one;
-        // This overwrites the zero position set two lines above, so the inbox ends up at (1,1,1).
-        gb2.transform.localPosition = Vector3.one;
 
         // Senders are added over several frames, so the games row below is built before the inbox
         // is filled.

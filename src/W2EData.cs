@@ -36,9 +36,11 @@ public class W2EData
                         // A repeated provider name overwrites the earlier entry.
                         AdProviders[name] = param;
 
+                        // Only the adcolony provider's key and zone go to AdColony.
+                        if (name != "adcolony")
+                            continue;
+
                         Logger.Warn("AdColony: " + param.ApiKey + " is the appKey");
-                        // Each provider with params overwrites the AdColony app key, so the last
-                        // one in the array wins.
                         Singleton<AdColonyConfig>.Instance.AppKey = param.ApiKey;
 
                         Logger.Warn("AdColony: " + param.ZoneId + " added to Zone list");

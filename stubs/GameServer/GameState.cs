@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 namespace GameServerStandIn;
 
 /// <summary>One player as the server keeps it.</summary>
-public sealed class User
+public sealed partial class User
 {
     public long Id;
     public string Token;
@@ -43,7 +43,7 @@ public sealed class MachineMath
     public Dictionary<(int, int), long> Pays = new Dictionary<(int, int), long>();
 }
 
-public sealed class GameState
+public sealed partial class GameState
 {
     private readonly Random rng;
     private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
@@ -72,6 +72,7 @@ public sealed class GameState
             string file = Path.Combine(dataDir, "machines", key.ToLowerInvariant(), ((string)m["math_asset"]).ToLowerInvariant());
             Machines[key] = LoadMath(key, JsonNode.Parse(File.ReadAllText(file)));
         }
+        LoadBonus(dataDir);
     }
 
     public static long Now()
@@ -228,30 +229,25 @@ public sealed class GameState
             ["experience"] = Experience(u),
             ["friend_requests"] = new JsonObject { ["last_seen"] = 0, ["recent_requests"] = new JsonArray() },
             ["notifications"] = new JsonObject { ["last_seen"] = 0, ["notifications"] = new JsonArray() },
-            ["gifting"] = new JsonObject
-            {
-                ["hearts"] = new JsonObject { ["count"] = 5, ["used_count"] = 0, ["exchange_states"] = new JsonArray() }
-            },
+            ["gifting"] = GiftingNode(u),
             ["tournaments"] = new JsonObject(),
-            ["timed_interval_bonuses"] = new JsonObject
-            {
-                ["daily_comp"] = TimedBonus("daily_comp", u.DailyCompNext),
-                ["two_hour_bonus"] = TimedBonus("two_hour_bonus", u.TwoHourBonusNext),
-            },
-            ["boosts"] = new JsonObject(),
-            ["w2e"] = new JsonObject { ["views_allowed"] = 0, ["views_consumed"] = 0, ["visible"] = false },
+            ["timed_interval_bonuses"] = TimedBonusesNode(u),
+            ["boosts"] = BoostsNode(u),
+            ["w2e"] = W2ENode(u),
             ["ad_placements"] = new JsonObject(),
         };
     }
 
-    /// <summary>data.game_user_changes: the partial update of what changed (wallet, experience), read at its top level.</summary>
+    /// <summary>data.game_user_changes: the partial update (wallet, experience, the bonus area's blocks), read at its top level.</summary>
     public JsonObject UserChanges(User u)
     {
-        return new JsonObject
+        var changes = new JsonObject
         {
             ["wallet"] = Wallet(u),
             ["experience"] = Experience(u),
         };
+        BonusChanges(u, changes);
+        return changes;
     }
 
     /// <summary>init_session: everything ApplicationManager._initSession and its handlers read from data.session.</summary>
@@ -278,33 +274,13 @@ public sealed class GameState
             ["lobby_layout"] = LobbyLayoutNode.DeepClone(),
             ["quests"] = new JsonArray(),
             ["quest_exchanges"] = new JsonArray(),
-            ["iap"] = new JsonArray
-            {
-                Pack("buy_page", "coins_pack_1", "coins_pack_2", "coins_pack_3"),
-                Pack("ooc", "coins_ooc_1"),
-                Pack("starter", "starter_pack_1"),
-            },
+            ["iap"] = IapNode(),
         };
         foreach (KeyValuePair<string, JsonNode> block in UserState(u).ToList())
         {
             session[block.Key] = block.Value.DeepClone();
         }
         return new JsonObject { ["data"] = new JsonObject { ["current_time"] = Now(), ["session"] = session } };
-    }
-
-    private static JsonObject TimedBonus(string name, long nextAvailable)
-    {
-        return new JsonObject { ["name"] = name, ["next_available"] = nextAvailable, ["accepts_left"] = 1, ["accepted_interval"] = false };
-    }
-
-    private static JsonObject Pack(string type, params string[] storeKeys)
-    {
-        var packages = new JsonArray();
-        foreach (string k in storeKeys)
-        {
-            packages.Add(new JsonObject { ["store_key"] = k });
-        }
-        return new JsonObject { ["type"] = type, ["packages"] = packages };
     }
 
     /// <summary>The USER_PROFILE payload (fields at the top level, as ApplicationManager._userProfile reads them).</summary>

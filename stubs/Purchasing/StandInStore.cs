@@ -85,7 +85,8 @@ namespace UnityEngine.Purchasing
                 approvals--;
                 transactions++;
                 product.transactionID = "standin-" + transactions;
-                product.receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
+                // The payload names the product, as a store's signed purchase data does.
+                product.receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"{\\\"productId\\\":\\\"" + product.definition.id + "\\\"}\"}";
                 EngineLoop.Post(() =>
                 {
                     if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
