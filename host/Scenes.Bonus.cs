@@ -1,10 +1,9 @@
 // The bonus area's scene parts, in their plainest form: the Bonus tab (BonusLobby with its bonus tiles), the Hearts
 // tab's prefabs (HeartLayoutCreator), the mini games of "ScriptableObjects/Asset/MiniGames" (the daily wheel, the
-// two-hour gift with and without its multiplier wheel), what the heart machine dialogs hold beyond their components
-// (their lights and the mini slot machine), and the heart-friends navigation step's list. Art is blank; where a part
+// two-hour gift with and without its multiplier wheel), what the heart machine, keep-playing and buy page dialogs hold
+// beyond their components, and the heart-friends navigation step's list. Art is blank; where a part
 // would show a picture with words on it (a tile, a button), it holds a plain text instead.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -32,7 +31,7 @@ public static partial class Scenes
         EngineLoop.RegisterResource("host/TwoHourMultiplierRow", BonusArea.TwoHourMultiplierRow);
     }
 
-    /// <summary>"Loading": the heart machine dialogs' insides and the heart-friends step's list (called from BuildLoading).</summary>
+    /// <summary>"Loading": the insides of the heart machine, keep-playing and buy page dialogs, and the heart-friends step's list (called from BuildLoading).</summary>
     static void BonusLoadingParts(GameObject nav, GameObject loader)
     {
         DialogManager dialogs = loader.GetComponent<DialogManager>();
@@ -242,12 +241,15 @@ public static partial class Scenes
             return go;
         }
 
-        /// <summary>A sender in the inbox (NotifFeedData): name, picture ("FriendImage/PlayerProfile/Frame" opens the profile), the day's text.</summary>
+        /// <summary>A sender in the inbox (NotifFeedData): the message with the name, the picture ("FriendImage/PlayerProfile/Frame" opens the profile), the day ("Time").</summary>
         public static GameObject HeartLobbyFriend()
         {
             GameObject go = Make(null, "HeartLobbyFriend", typeof(CanvasGroup));
             Make(Make(Make(go, "FriendImage"), "PlayerProfile"), "Frame", typeof(Button));
+            Text(go, "Time", "");
             FriendRowParts(go.AddComponent<NotifFeedData>());
+            go.GetComponent<NotifFeedData>().GrayHeartButton.gameObject.SetActive(false);
+            go.GetComponent<NotifFeedData>().RedHeartButton.gameObject.SetActive(false);
             return go;
         }
 
