@@ -150,7 +150,7 @@ public sealed partial class Actions
     /// <summary>recalculate_daily_comp: the daily comp's state is sent again in game_user_changes.</summary>
     private ActionReply RecalculateDailyComp(User user, JsonNode data)
     {
-        return new ActionReply { Changes = new JsonObject { ["timed_interval_bonus"] = state.TimedBonuses(user) } };
+        return new ActionReply { Changes = new JsonObject { ["timed_interval_bonus"] = state.TimedBonusesNode(user) } };
     }
 
     /// <summary>reset_timed_interval_bonus {bonus_name, consume_count}: the bonus is available now.</summary>
@@ -159,14 +159,14 @@ public sealed partial class Actions
         switch ((string)data?["bonus_name"] ?? "")
         {
             case "daily_comp":
-                user.DailyCompNext = GameState.Now();
+                user.DailyWheelNext = GameState.CasinoNow();
                 break;
             case "two_hour_bonus":
-                user.TwoHourBonusNext = GameState.Now();
+                user.TwoHourNext = GameState.CasinoNow();
                 break;
             default:
                 return ActionReply.Failure();
         }
-        return new ActionReply { Changes = new JsonObject { ["timed_interval_bonus"] = state.TimedBonuses(user) } };
+        return new ActionReply { Changes = new JsonObject { ["timed_interval_bonus"] = state.TimedBonusesNode(user) } };
     }
 }

@@ -62,6 +62,7 @@ public sealed partial class Actions
             ["spin"] = Spin,
         };
         RegisterSettings(table);
+        RegisterBonus(table);
     }
 
     /// <summary>

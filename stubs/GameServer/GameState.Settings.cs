@@ -81,14 +81,4 @@ public sealed partial class GameState
     {
         return claimed.Add((u.Id, i.Key.ToLowerInvariant()));
     }
-
-    /// <summary>The timed bonuses as game_user_changes carries them ("timed_interval_bonus", read at its top level).</summary>
-    public JsonObject TimedBonuses(User u)
-    {
-        return new JsonObject
-        {
-            ["daily_comp"] = TimedBonus("daily_comp", u.DailyCompNext),
-            ["two_hour_bonus"] = TimedBonus("two_hour_bonus", u.TwoHourBonusNext),
-        };
-    }
 }
