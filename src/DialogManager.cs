@@ -109,12 +109,15 @@ public class DialogManager : Singleton<DialogManager>
         Logger.Info("DialogManager: showing " + d);
 
         // Built inactive, so that every component is on it (as on a prefab) before any of them
-        // wakes up.
-        GameObject go = new GameObject(d.ToString());
+        // wakes up. A dialog whose prefab is in Resources ("Dialogs/<DIALOG>") is made from it,
+        // with what the prefab holds.
+        GameObject prefab = Resources.Load("Dialogs/" + d) as GameObject;
+        GameObject go = prefab != null ? Instantiate(prefab) : new GameObject(d.ToString());
+        go.name = d.ToString();
         go.SetActive(false);
         go.transform.SetParent(DialogCanvas, false);
-        GenericDialog dialog = go.AddComponent(dd.DialogClass) as GenericDialog;
-        foreach (Type component in dd.Components)
+        GenericDialog dialog = prefab != null ? go.GetComponent<GenericDialog>() : go.AddComponent(dd.DialogClass) as GenericDialog;
+        foreach (Type component in prefab != null ? new Type[0] : dd.Components)
         {
             go.AddComponent(component);
         }

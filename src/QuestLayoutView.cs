@@ -158,6 +158,9 @@ public class QuestLayoutView : MonoBehaviour
 					DialogManager.Instance.Show(DialogData.DIALOG.QUESTS_HELP);
 				});
 			} break;
+			// Only a daily quest's layout carries dates, tasks and rewards (QuestLayout), so it is
+			// shown as an active quest.
+			case QuestLayout.LAYOUT_TYPE.DAILY_QUEST:
 			case QuestLayout.LAYOUT_TYPE.ACTIVE_QUEST:
 			case QuestLayout.LAYOUT_TYPE.ACTIVE_QUEST_WITH_JACKPOT: {
 				

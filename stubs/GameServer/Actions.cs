@@ -59,6 +59,7 @@ public sealed partial class Actions
             ["leave_room"] = LeaveRoom,
             ["spin"] = Spin,
         };
+        RegisterQuests(table);
     }
 
     /// <summary>
@@ -91,6 +92,7 @@ public sealed partial class Actions
             if (table.TryGetValue(type, out handler))
             {
                 reply = handler(user, action["data"]);
+                QuestsAfterAction(user, type, reply);
                 names.Add(type + (reply.Result == "success" ? "" : " (" + reply.Result + ")"));
             }
             else
@@ -126,6 +128,7 @@ public sealed partial class Actions
             data["game_user_changes"] = state.UserChanges(user);
         }
         data["user_action_responses"] = responses;
+        AnswerQuests(user, data);
         summary = string.Join(", ", names);
         return new JsonObject { ["data"] = data };
     }
@@ -144,6 +147,10 @@ public sealed partial class Actions
     private ActionReply GetLobbyLayout(User user, JsonNode data)
     {
         string lobbyKey = (string)data?["lobby_key"] ?? "default";
+        if (lobbyKey == "tournament")
+        {
+            return TournamentLayout(user);
+        }
         bool main = lobbyKey == "default";
         return ActionReply.Ok().Data("LOBBY_LAYOUT", new JsonObject
         {

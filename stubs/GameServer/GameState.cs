@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 namespace GameServerStandIn;
 
 /// <summary>One player as the server keeps it.</summary>
-public sealed class User
+public sealed partial class User
 {
     public long Id;
     public string Token;
@@ -43,7 +43,7 @@ public sealed class MachineMath
     public Dictionary<(int, int), long> Pays = new Dictionary<(int, int), long>();
 }
 
-public sealed class GameState
+public sealed partial class GameState
 {
     private readonly Random rng;
     private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
@@ -202,7 +202,7 @@ public sealed class GameState
 
     public static JsonObject Wallet(User u)
     {
-        return new JsonObject { ["credits"] = u.Credits, ["hearts"] = u.Hearts };
+        return new JsonObject { ["credits"] = u.Credits, ["hearts"] = u.Hearts, ["quest_ticket_01"] = u.QuestTickets };
     }
 
     public static JsonObject Experience(User u)
@@ -232,7 +232,7 @@ public sealed class GameState
             {
                 ["hearts"] = new JsonObject { ["count"] = 5, ["used_count"] = 0, ["exchange_states"] = new JsonArray() }
             },
-            ["tournaments"] = new JsonObject(),
+            ["tournaments"] = TournamentsNode(u),
             ["timed_interval_bonuses"] = new JsonObject
             {
                 ["daily_comp"] = TimedBonus("daily_comp", u.DailyCompNext),
@@ -276,7 +276,7 @@ public sealed class GameState
             ["connection_key"] = u.ConnectionKey,
             ["machines"] = MachinesNode.DeepClone(),
             ["lobby_layout"] = LobbyLayoutNode.DeepClone(),
-            ["quests"] = new JsonArray(),
+            ["quests"] = QuestsNode(u),
             ["quest_exchanges"] = new JsonArray(),
             ["iap"] = new JsonArray
             {
@@ -322,8 +322,8 @@ public sealed class GameState
         return new JsonObject
         {
             ["user_id"] = id,
-            ["relationship"] = s == viewer ? "self" : "none",
-            ["can_send_gift"] = false,
+            ["relationship"] = Relationship(viewer, s),
+            ["can_send_gift"] = CanSendGift(viewer, s),
             ["user_profile"] = new JsonObject
             {
                 ["user_id"] = id,

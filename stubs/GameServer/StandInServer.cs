@@ -13,6 +13,8 @@ public sealed class StandInServer : IDisposable
     public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
     public string DataDir { get; }
     public int MinVersion { get; }
+    /// <summary>The server's state, for tests that arrange it (e.g. end a tournament).</summary>
+    public GameState State { get { return state; } }
 
     private readonly GameState state;
     private readonly Actions actions;

@@ -1,0 +1,417 @@
+// The scene parts of the quests, cash tournaments, leaderboards and recent winners, in their plainest form: the Quests
+// and Tournament tabs of the lobby, the recent-winners row and its items, the dialogs these jobs open (as prefabs
+// under Resources "Dialogs/<DIALOG>", which DialogManager makes them from), and the machine scene's quest bar and
+// tournament canvas.
+using System;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+
+public static partial class Scenes
+{
+    /// <summary>Lobby hook: the Quests and Tournament tabs and the recent-winners row of the lobby creator.</summary>
+    public static void LobbyQuests(LobbyCreator lobby)
+    {
+        RegisterQuestPrefabs();
+
+        // NavigationManager.StartMachineWithNavModel (a quest task's play) carries the machine on a LobbyItem and a
+        // RawImage of the navigation object itself.
+        GameObject nav = GameObject.Find("LoadingCanvas/Root/Navigation");
+        if (nav != null && nav.GetComponent<LobbyItem>() == null)
+        {
+            nav.AddComponent<RawImage>();
+            LobbyItemParts(nav.AddComponent<LobbyItem>());
+        }
+
+        // Tabs other than the lobby are hidden until their tab button shows them (and their components start then).
+        GameObject quests = lobby.QuestsScrollRect.gameObject;
+        quests.SetActive(false);
+        var questLobby = quests.AddComponent<QuestLobby>();
+        questLobby.LayoutScrollRect = lobby.QuestsScrollRect;
+        questLobby.LayoutPrefabs = new[]
+        {
+            new QuestLayoutPrefab { Type = QuestLayout.LAYOUT_TYPE.DAILY_QUEST, LayoutPrefab = Resources.Load<GameObject>("host/QuestCard") },
+            new QuestLayoutPrefab { Type = QuestLayout.LAYOUT_TYPE.QUEST_HELP, LayoutPrefab = Resources.Load<GameObject>("host/QuestHelpCard") },
+            new QuestLayoutPrefab { Type = QuestLayout.LAYOUT_TYPE.GIFT_EXCHANGE, LayoutPrefab = Resources.Load<GameObject>("host/QuestExchangeCard") },
+        };
+
+        GameObject tournament = lobby.TournamentScrollRect.gameObject;
+        tournament.SetActive(false);
+        tournament.AddComponent<TournamentLobby>().CongratsPrefab = Resources.Load<GameObject>("host/TournamentCongrats");
+        var tlc = lobby.GetComponent<TournamentLayoutCreator>();
+        tlc.ScrollRect = lobby.TournamentScrollRect;
+        tlc.CurrentTournamentPrefab = Resources.Load<GameObject>("host/TournamentCard");
+        tlc.NextTournamentPrefab = Resources.Load<GameObject>("host/TournamentCard");
+        tlc.TournamentHowToPlayPrefab = Resources.Load<GameObject>("host/TournamentHowTo");
+        tlc.TournamentHistoryPrefab = Resources.Load<GameObject>("host/TournamentHistoryCard");
+
+        var rwlc = lobby.GetComponent<RecentWinnerLayoutCreator>();
+        rwlc.ScrollRect = lobby.LobbyScrollRect;
+        rwlc.RecentWinnerRowPrefab = Resources.Load<GameObject>("host/RecentWinnerRow");
+        rwlc.RecentWinner = Resources.Load<GameObject>("host/RecentWinnerItem");
+    }
+
+    /// <summary>Machine hook: the quest bar that slides in after spins; in a tournament machine, the tournament canvas.</summary>
+    public static void MachineQuests(GameObject machineCanvas)
+    {
+        TournamentData tournaments = ApplicationManager.Instance.User.Tournament;
+        if (tournaments != null && tournaments.isTournamentMachine())
+        {
+            CashMachineCanvas();
+        }
+        GameObject bar = Make(machineCanvas, "QuestBar");
+        bar.SetActive(false);
+        GameObject notification = Make(bar, "Notification", typeof(RectTransform), typeof(NotificationPrefab));
+        var prefab = notification.GetComponent<NotificationPrefab>();
+        Label(prefab.ShowQuestButton.gameObject, "Label", "QUEST");
+        prefab.Tasks = Enumerable.Range(0, 3).Select(i =>
+        {
+            GameObject slot = Make(notification, "Task" + i);
+            return new TaskNotification
+            {
+                TaskIcon = Make(slot, "Icon", typeof(Image)).GetComponent<Image>(),
+                TaskProgressBar = Make(slot, "Progress", typeof(Image)).GetComponent<Image>(),
+            };
+        }).ToArray();
+        prefab.Icons = Enum.GetValues(typeof(QuestTask.TASK_TYPE)).Cast<QuestTask.TASK_TYPE>()
+            .Select(t => new TaskIcons { Type = t, TaskSprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero) }).ToArray();
+        prefab.NotifTaskParticleEffect = Enumerable.Range(0, 3)
+            .Select(i => Make(notification, "TaskEffect" + i, typeof(ParticleSystem)).GetComponent<ParticleSystem>()).ToArray();
+        prefab.NotifTaskY = new[] { 400f, 250f, 100f };
+        prefab.TaskCompleteBubble = Resources.Load<GameObject>("host/TaskCompleteBubble");
+        var notificationBar = bar.AddComponent<NotificationBar>();
+        notificationBar.NotificationGO = notification;
+        bar.SetActive(true);
+    }
+
+    /// <summary>
+    /// "Cash Machine Canvas": the tournament machine's own parts: the live leaderboard, the tournament spin button
+    /// and the rank-up animation (CashMachine finds the canvas by name and the slot by SlotsBaseGame).
+    /// </summary>
+    static void CashMachineCanvas()
+    {
+        GameObject canvas = Make(null, "Cash Machine Canvas", typeof(Canvas), typeof(CanvasScaler));
+        canvas.SetActive(false);
+        var cash = canvas.AddComponent<CashMachine>();
+        cash.BaseGame = GameObject.Find("SlotsBaseGame").GetComponent<BaseGame>();
+        UnityEngine.Object.DestroyImmediate(cash.ScrollView.gameObject);
+        cash.ScrollView = LeaderboardList(canvas, "Leaderboard", false).GetComponent<ScrollRect>();
+        cash.RankUpAnimation.AddComponent<TweenAnimation>().PlayOnEnable = false;
+        Label(cash.RankUpAnimation, "Label", "RANK UP!");
+        cash.RankUpAnimation.SetActive(false);
+        GameObject spin = Make(canvas, "TournamentSpinButton", typeof(Button));
+        spin.AddComponent<SpinButton>().IsTournamentSpin = true;
+        canvas.SetActive(true);
+    }
+
+    /// <summary>A LobbyItem's download meter as a machine tile's prefab holds it.</summary>
+    static void LobbyItemParts(LobbyItem item)
+    {
+        item.progressMeter.AddComponent<Image>();
+        item.progressMeter.AddComponent<PulseColors>().enabled = false;
+    }
+
+    /// <summary>A text child showing a fixed label, as a prefab's static text does.</summary>
+    static TMP_Text Label(GameObject parent, string name, string text)
+    {
+        var t = Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        t.text = text;
+        return t;
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        return Make(parent, name, typeof(T)).GetComponent<T>();
+    }
+
+    static void Prefab(string path, Func<GameObject> build)
+    {
+        EngineLoop.RegisterResource(path, build);
+    }
+
+    /// <summary>A dialog prefab: built inactive (DialogManager wakes it once it is under the dialog canvas).</summary>
+    static void DialogPrefab<T>(DialogData.DIALOG d, Action<GameObject, T> build, params Type[] components) where T : GenericDialog
+    {
+        Prefab("Dialogs/" + d, () =>
+        {
+            var go = new GameObject(d.ToString());
+            go.SetActive(false);
+            T dialog = go.AddComponent<T>();
+            foreach (Type c in components)
+            {
+                go.AddComponent(c);
+            }
+            build(go, dialog);
+            return go;
+        });
+    }
+
+    /// <summary>Moves each part (a placeholder the serializer made for a field) under the parent.</summary>
+    static void Under(GameObject parent, params Component[] parts)
+    {
+        foreach (Component c in parts)
+        {
+            c.transform.SetParent(parent.transform, false);
+        }
+    }
+
+    static void RegisterQuestPrefabs()
+    {
+        // A quest card of the Quests tab: the active quest (title, countdown, ticket reward, progress) or the coming one.
+        Prefab("host/QuestCard", () =>
+        {
+            GameObject go = Make(null, "QuestCard", typeof(RectTransform), typeof(QuestLayoutView));
+            var view = go.GetComponent<QuestLayoutView>();
+            Under(view.ActiveSection, view.ActiveTitle, view.ActiveTimer, view.Reward, view.Progress);
+            Under(view.ComingSoonSection, view.ComingSoonTitle, view.ComingSoonTimer);
+            view.ComingSoonTitle.text = "DAILY QUEST";
+            view.ActiveSection.SetActive(false);
+            view.ComingSoonSection.SetActive(false);
+            Label(view.Button.gameObject, "Label", "VIEW");
+            return go;
+        });
+        Prefab("host/QuestHelpCard", () =>
+        {
+            GameObject go = Make(null, "QuestHelpCard", typeof(RectTransform));
+            Label(Child<Button>(go, "Button").gameObject, "Label", "HOW QUESTS WORK");
+            return go;
+        });
+        Prefab("host/QuestExchangeCard", () =>
+        {
+            GameObject go = Make(null, "QuestExchangeCard", typeof(RectTransform));
+            Label(go, "Title", "CANDY MACHINE");
+            return go;
+        });
+        // One task row of the quest dialog.
+        Prefab("host/QuestTaskRow", () =>
+        {
+            GameObject go = Make(null, "QuestTaskRow", typeof(RectTransform), typeof(QuestItemView));
+            var row = go.GetComponent<QuestItemView>();
+            Under(Make(go, "ProgressGroup"), row.Progress);
+            Label(row.TaskComplete.gameObject, "Label", "DONE");
+            row.TaskComplete.gameObject.SetActive(false);
+            Label(row.PlayButton.gameObject, "Label", "PLAY");
+            row.PlayButton.gameObject.SetActive(false);
+            return go;
+        });
+        Prefab("host/TaskCompleteBubble", () =>
+        {
+            GameObject go = Make(null, "TaskCompleteBubble", typeof(RectTransform));
+            Label(go, "Label", "TASK COMPLETE");
+            return go;
+        });
+
+        DialogPrefab<QuestTasksDialog>(DialogData.DIALOG.QUEST_TASK, (go, d) =>
+        {
+            Under(Make(go, "Countdown"), d.CountdownTimer);
+            Label(d.Collect.gameObject, "Label", "COLLECT");
+            var row = Resources.Load<GameObject>("host/QuestTaskRow");
+            d.QuestPrefabs = Enum.GetValues(typeof(QuestTask.TASK_TYPE)).Cast<QuestTask.TASK_TYPE>()
+                .Select(t => new QuestPrefab { Quest = t, Prefab = row }).ToArray();
+        });
+        DialogPrefab<QuestCompleteDialog>(DialogData.DIALOG.QUEST_COMPLETE, (go, d) =>
+        {
+            d.tweenAnimation = go.AddComponent<TweenAnimation>();
+            d.tweenAnimation.PlayOnEnable = false;
+        }, typeof(LobbySpecialItem));
+        DialogPrefab<QuestTooManyTicketsDialog>(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS, (go, d) =>
+        {
+            Label(go, "Title", "Your candy jar is almost full! Use your tickets in the candy machine.");
+        }, typeof(LobbySpecialItem));
+        RegisterTournamentPrefabs();
+        RegisterRecentWinnerPrefabs();
+    }
+
+    /// <summary>A GameObject placeholder (a field of type GameObject) that shows a text, as the prefab's text object does.</summary>
+    static TMP_Text Text(GameObject go)
+    {
+        return go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
+    }
+
+    /// <summary>A FriendData row's name and picture as its prefab holds them.</summary>
+    static void FriendParts(FriendData fd)
+    {
+        Text(fd.Name);
+        fd.ProfilePic.AddComponent<RawImage>();
+        foreach (GameObject b in new[] { fd.AddFriend, fd.AlreadyFriend, fd.PendingFriend })
+        {
+            b.AddComponent<Button>();
+            b.SetActive(false);
+        }
+        Label(fd.AddFriend, "Text", "FRIEND");
+        Label(fd.AlreadyFriend, "Label", "FRIENDS");
+        Label(fd.PendingFriend, "Label", "PENDING");
+    }
+
+    /// <summary>A leaderboard row: rank, name, score (and date), and the background the views holder looks for.</summary>
+    static GameObject LeaderboardRow(string name, string label)
+    {
+        GameObject go = Make(null, name, typeof(RectTransform), typeof(LeaderboardData), typeof(ScrollConflictManager));
+        var ld = go.GetComponent<LeaderboardData>();
+        FriendParts(ld);
+        Child<Image>(go, "Background");
+        if (label != null)
+        {
+            Label(go, "Label", label);
+        }
+        return go;
+    }
+
+    /// <summary>A leaderboard list: the scroll view with its LeaderboardSRIA, tabs and row prefab.</summary>
+    static LeaderboardSRIA LeaderboardList(GameObject parent, string name, bool dialog)
+    {
+        ScrollRect scroll = ScrollView(parent, name);
+        scroll.gameObject.AddComponent<LayoutElement>();
+        var sria = scroll.gameObject.AddComponent<LeaderboardSRIA>();
+        sria.Parameters.itemPrefab = Resources.Load<GameObject>("host/LeaderboardRow").GetComponent<RectTransform>();
+        sria.Parameters.DefaultSource = LeaderboardParams.SOURCE.GLOBAL;
+        sria.FetchFriends = dialog;
+        sria.DontWaitForSpin = dialog;
+        Label(sria.SelfTab, "Label", "ME");
+        Label(sria.GlobalTab, "Label", "TOP");
+        Label(sria.FriendsTab, "Label", "FRIENDS");
+        sria.SelfTab.SetActive(false);
+        sria.FriendsTab.SetActive(false);
+        sria.Loader.SetActive(false);
+        return sria;
+    }
+
+    static void RegisterTournamentPrefabs()
+    {
+        Prefab("host/LeaderboardRow", () => LeaderboardRow("LeaderboardRow", null));
+        Prefab("host/TournamentWinnerRow", () => LeaderboardRow("TournamentWinnerRow", "WINNER"));
+        Prefab("host/TournamentLoserRow", () => LeaderboardRow("TournamentLoserRow", "RESULT"));
+        Prefab("host/TournamentHowTo", () =>
+        {
+            GameObject go = Make(null, "TournamentHowTo", typeof(RectTransform), typeof(ScrollConflictManager));
+            Label(go, "Title", "CASH TOURNAMENTS: spin the tournament machine for points, top players win!");
+            return go;
+        });
+        // The current tournament's card: the player's rank and score, spins left, time left, and play; a basic user
+        // sees the upgrade card instead.
+        Prefab("host/TournamentCard", () =>
+        {
+            GameObject go = Make(null, "TournamentCard", typeof(RectTransform), typeof(ScrollConflictManager),
+                typeof(TournamentLobbyStats), typeof(LeaderboardData), typeof(LobbyItem), typeof(RawImage));
+            var stats = go.GetComponent<TournamentLobbyStats>();
+            LobbyItemParts(go.GetComponent<LobbyItem>());
+            FriendParts(go.GetComponent<LeaderboardData>());
+            Under(stats.FullUserRoot, stats.Spins, stats.TimeLeft);
+            foreach (GameObject part in new[] { stats.PlayButton, stats.NoSpinsLeftButton, stats.EndingSoon, stats.TournamentOverLoser,
+                stats.TournamentOverProcessingResult, stats.TournamentOverWinner })
+            {
+                part.transform.SetParent(stats.FullUserRoot.transform, false);
+                part.SetActive(false);
+            }
+            Under(stats.NoSpinsLeftButton, stats.NoSpinsTimerText);
+            Label(stats.FullUserRoot, "SpinsLabel", "SPINS");
+            Label(stats.PlayButton, "Label", "PLAY");
+            stats.PlayButton.AddComponent<Button>();
+            Label(stats.NoSpinsLeftButton, "Label", "NO SPINS LEFT");
+            Label(stats.EndingSoon, "Label", "ENDING SOON");
+            Label(stats.TournamentOverLoser, "Label", "TOURNAMENT OVER");
+            Label(stats.TournamentOverWinner, "Label", "YOU WON!");
+            Label(stats.TournamentOverProcessingResult, "Label", "PROCESSING RESULTS");
+            Label(stats.BasicUserRoot, "Label", "CREATE AN ACCOUNT TO PLAY CASH TOURNAMENTS");
+            Label(Child<Button>(stats.BasicUserRoot, "PlayButton").gameObject, "Label", "PLAY");
+            stats.BasicUserRoot.SetActive(false);
+            stats.FullUserRoot.SetActive(false);
+            return go;
+        });
+        Prefab("host/TournamentHistoryCard", () =>
+        {
+            GameObject go = Make(null, "TournamentHistoryCard", typeof(RectTransform), typeof(ScrollConflictManager), typeof(TournamentLobbyHistory));
+            var history = go.GetComponent<TournamentLobbyHistory>();
+            history.Winner = Resources.Load<GameObject>("host/TournamentWinnerRow");
+            history.Loser = Resources.Load<GameObject>("host/TournamentLoserRow");
+            Label(go, "Title", "PAST TOURNAMENTS");
+            return go;
+        });
+        Prefab("host/TournamentCongrats", () =>
+        {
+            GameObject go = Make(null, "TournamentCongrats", typeof(RectTransform), typeof(CanvasGroup), typeof(TournamentCongratsWinner));
+            var congrats = go.GetComponent<TournamentCongratsWinner>();
+            Label(go, "Title", "CONGRATULATIONS! YOU WON A CASH TOURNAMENT");
+            Label(congrats.ShareButton, "Label", "SHARE");
+            return go;
+        });
+
+        DialogPrefab<CashMachineLeaderboardDialog>(DialogData.DIALOG.CASH_MACHINE_LEADERBOARD, (go, d) =>
+        {
+            d.BannerParent.AddComponent<VerticalLayoutGroup>();
+            Under(d.BannerParent, d.InProgressBanner.transform, d.ResultsFinalBanner.transform, d.ResultsNotFinalBanner.transform);
+            Label(d.InProgressBanner, "Label", "IN PROGRESS");
+            Under(d.InProgressBanner, d.DaysRemaining.transform, d.HoursRemaining.transform);
+            Under(d.DaysRemaining, d.DaysText, d.DaysSuffix);
+            Under(d.HoursRemaining, d.HoursText);
+            Label(d.ResultsFinalBanner, "Label", "FINAL RESULTS");
+            Label(d.ResultsNotFinalBanner, "Label", "RESULTS ARE BEING PROCESSED");
+            UnityEngine.Object.DestroyImmediate(d.WinnersRect.gameObject);
+            d.WinnersRect = LeaderboardList(go, "Winners", true).GetComponent<ScrollRect>();
+        });
+        DialogPrefab<TournamentHistoryDialog>(DialogData.DIALOG.TOURNAMENT_HISTORY, (go, d) =>
+        {
+            d.Winner = Resources.Load<GameObject>("host/TournamentWinnerRow");
+            d.Loser = Resources.Load<GameObject>("host/TournamentLoserRow");
+            Label(go, "Title", "TOURNAMENT HISTORY");
+        });
+        DialogPrefab<CashMachineUpgradeDialog>(DialogData.DIALOG.CASH_MACHINE_UPGRADE, (go, d) =>
+        {
+            Label(go, "Title", "Cash tournaments are for full accounts. Create your account to play!");
+            Label(Child<Button>(go, "Accept").gameObject, "Label", "CREATE ACCOUNT");
+        });
+    }
+
+    static void RegisterRecentWinnerPrefabs()
+    {
+        // A recent winner: name, level, picture and the win (coins, or points for a tournament spin).
+        Prefab("host/RecentWinnerItem", () =>
+        {
+            GameObject go = Make(null, "RecentWinnerItem", typeof(RectTransform), typeof(RecentWinnerData));
+            go.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
+            var rw = go.GetComponent<RecentWinnerData>();
+            FriendParts(rw);
+            Text(rw.WinCreditsText);
+            Text(rw.WinPointsText);
+            Text(rw.LevelText);
+            Under(Make(go, "Level"), rw.LevelText.transform);
+            return go;
+        });
+        // The recent-winners row of the lobby: a title and a horizontal list paged from the server by offset.
+        Prefab("host/RecentWinnerRow", () =>
+        {
+            GameObject go = Make(null, "RecentWinnerRow", typeof(RectTransform));
+            GameObject parent = Make(go, "Parent");
+            Make(parent, "Text", typeof(TextMeshProUGUI));
+            ScrollRect scroll = ScrollView(parent, "ScrollView");
+            scroll.horizontal = true;
+            scroll.vertical = false;
+            scroll.viewport.sizeDelta = new Vector2(1000, 400);
+            scroll.gameObject.AddComponent<ScrollConflictManager>();
+            var sria = scroll.gameObject.AddComponent<RecentWinnerSRIA2>();
+            sria.Parameters.TrackTimestamp = true;
+            sria.Parameters.Loader.SetActive(false);
+            return go;
+        });
+
+        DialogPrefab<RecentWinnerDialog>(DialogData.DIALOG.RECENT_WINNER, (go, d) =>
+        {
+            FriendParts(go.GetComponent<FriendData>());
+            d.Poster.AddComponent<RawImage>();
+            Text(d.BetAmount);
+            Text(d.WinAmount);
+            Text(d.Time);
+            Under(d.ButtonGroup, d.ChatButton.transform, d.SendHeartButton.transform, d.ViewAllProfile.transform);
+            d.ChatButton.AddComponent<Button>();
+            Label(d.ChatButton, "Label", "CHAT");
+            d.SendHeartButton.AddComponent<Button>();
+            Label(d.SendHeartButton, "Label", "SEND HEART");
+            d.ViewAllProfile.AddComponent<Button>();
+            Label(d.ViewAllProfile, "Label", "VIEW PROFILE");
+            d.ButtonGroup.SetActive(false);
+            Label(d.Loading, "Label", "LOADING...");
+        }, typeof(FriendData));
+    }
+}

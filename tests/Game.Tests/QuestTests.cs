@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Starts and drives the program for the quest, tournament and recent-winner tests.</summary>
+public static class QuestsHarness
+{
+    public static ApplicationManager App { get { return Singleton<ApplicationManager>.Instance; } }
+
+    /// <summary>The program against a fresh server, run until the lobby is shown.</summary>
+    public static GameServerStandIn.StandInServer StartLobby()
+    {
+        GameServerStandIn.StandInServer server = Harness.StartWithServer();
+        Harness.Wait(30);
+        Assert.NotNull(App.User.Quests);
+        return server;
+    }
+
+    /// <summary>The server's record of the running player.</summary>
+    public static GameServerStandIn.User ServerUser()
+    {
+        return Harness.Server.State.UserById(App.User.UserId);
+    }
+
+    /// <summary>Starts a new session, as the client does after an account migration, and runs it to the lobby.</summary>
+    public static void NewSession()
+    {
+        App.ConnManComponent.StartInitSequence();
+        Harness.Wait(20);
+    }
+
+    /// <summary>Makes the player a full account on the server and starts a new session with it.</summary>
+    public static void BecomeFullUser()
+    {
+        ServerUser().UserType = "full";
+        NewSession();
+        Assert.True(App.User.isFullUser());
+    }
+
+    public static string Call(string path, string member, params string[] args)
+    {
+        string output = Commands.Execute("call " + path + " " + member + (args.Length > 0 ? " " + string.Join(" ", args) : ""));
+        Assert.Equal("", output);
+        return output;
+    }
+
+    /// <summary>A spin of the machine in the room, and the frames until it has ended.</summary>
+    public static void Spin()
+    {
+        Call("SlotsBaseGame", "BaseGame.onSpinButton");
+        Harness.Wait(5);
+    }
+
+    public static QuestLayout DailyQuest()
+    {
+        return App.User.Quests.Layouts.Values.First(l => l.Type == QuestLayout.LAYOUT_TYPE.DAILY_QUEST);
+    }
+}
+
+public class QuestTests
+{
+    [Fact]
+    public void TheQuestsTabShowsTheDailyQuestWhoseDialogListsTheTasksAndPlayOpensTheTaskMachine()
+    {
+        QuestsHarness.StartLobby();
+        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToQuests");
+        Harness.Wait(1);
+        string tab = Commands.Screen();
+        Assert.Contains("QuestCard(Clone)/ActiveSection/ActiveTitle: *DAILY QUEST", tab);
+        Assert.Contains("QuestCard(Clone)/ActiveSection/Reward: X5", tab);
+
+        QuestsHarness.Call("QuestCard(Clone)/Button", "Button.Press");
+        Harness.Wait(1);
+        string dialog = Commands.Screen();
+        Assert.Contains("QUEST_TASK/Title: *DAILY QUEST", dialog);
+        Assert.Contains("QuestTaskRow(Clone)/Description: Spin 5 times", dialog);
+        Assert.Contains("QuestTaskRow(Clone)/ProgressGroup/Progress: 0 / 5", dialog);
+        Assert.Contains("QuestTaskRow(Clone)/Description: Bet 500 coins", dialog);
+        Assert.Contains("QuestTaskRow(Clone)/ProgressGroup/Progress: 0%", dialog);
+        Assert.Contains("QuestTaskRow(Clone)/AmountForMinWager: Min Bet: 100", dialog);
+        // Opening it marks the quest seen: the card is rebuilt without the new-quest mark.
+        Assert.Contains("QuestCard(Clone)/ActiveSection/ActiveTitle: DAILY QUEST", dialog);
+
+        QuestsHarness.Call("QuestTaskRow(Clone)/PlayButton", "Button.Press");
+        Harness.Wait(10);
+        Assert.Equal("classic01", QuestsHarness.App.CurrentRoom.Name);
+        Assert.NotNull(GameObject.Find("SlotsBaseGame"));
+    }
+
+    [Fact]
+    public void SpinsAdvanceTheQuestTasksAndTheCompletedQuestPaysItsTickets()
+    {
+        QuestsHarness.StartLobby();
+        Singleton<NavigationManager>.Instance.StartMachineWithNavModel(CommonExtensions.CommonExtensions.GetMachine(Constants.AllMachines, "classic01"));
+        Harness.Wait(10);
+
+        QuestsHarness.Spin();
+        QuestLayout quest = QuestsHarness.DailyQuest();
+        Assert.Equal(new long[] { 1, 100, 1 }, quest.Tasks.Select(t => t.Progress).ToArray());
+        Assert.False(quest.IsComplete());
+
+        for (int i = 0; i < 4; i++)
+        {
+            QuestsHarness.Spin();
+        }
+        // The bar in the machine accepted the reward when the quest completed.
+        Assert.Equal(5L, QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01]);
+        Assert.True(QuestsHarness.ServerUser().Quest.Start > GameServerStandIn.GameState.CasinoNow());
+    }
+
+    [Fact]
+    public void CollectingACompleteQuestShowsItsTicketsAndLetsPlayWarnsAboveFortyTickets()
+    {
+        QuestsHarness.StartLobby();
+        GameServerStandIn.QuestState quest = QuestsHarness.ServerUser().Quest;
+        quest.Tasks.ForEach(t => t.Progress = t.Required);
+        quest.Complete = true;
+        QuestsHarness.App.API.GETQUESTFEATURES();
+        Harness.Wait(1);
+        Assert.True(QuestsHarness.DailyQuest().IsComplete());
+
+        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToQuests");
+        Harness.Wait(1);
+        QuestsHarness.Call("QuestCard(Clone)/Button", "Button.Press");
+        Harness.Wait(1);
+        Assert.Contains("QUEST_TASK/Collect/Label: COLLECT", Commands.Screen());
+        QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Accept");
+        Harness.Wait(2);
+        Assert.Contains("QUEST_COMPLETE/CandyReceivedText: You've received 5 tickets", Commands.Screen());
+        Assert.Equal(5L, QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01]);
+
+        // Within ten of the jar's 50: 40 tickets is no warning, 41 is.
+        QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01] = 40;
+        QuestsHarness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
+        Harness.Wait(1);
+        Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.QUEST_TASK));
+        QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Close");
+        Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS));
+
+        Singleton<DialogManager>.Instance.Show(DialogData.DIALOG.QUEST_COMPLETE, new Dictionary<string, object> { { "count", 5L } });
+        QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01] = 41;
+        QuestsHarness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
+        QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Close");
+        Assert.Contains("QUEST_TOO_MANY_TICKETS/Title: Your candy jar is almost full!", Commands.Screen());
+    }
+}
