@@ -249,6 +249,7 @@ public static partial class Scenes
     static GameObject LeaderboardRow(string name, string label)
     {
         GameObject go = Make(null, name, typeof(RectTransform), typeof(LeaderboardData), typeof(ScrollConflictManager));
+        go.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 100);
         var ld = go.GetComponent<LeaderboardData>();
         FriendParts(ld);
         Child<Image>(go, "Background");
@@ -263,6 +264,7 @@ public static partial class Scenes
     static LeaderboardSRIA LeaderboardList(GameObject parent, string name, bool dialog)
     {
         ScrollRect scroll = ScrollView(parent, name);
+        scroll.viewport.sizeDelta = new Vector2(1000, 500);
         scroll.gameObject.AddComponent<LayoutElement>();
         var sria = scroll.gameObject.AddComponent<LeaderboardSRIA>();
         sria.Parameters.itemPrefab = Resources.Load<GameObject>("host/LeaderboardRow").GetComponent<RectTransform>();
@@ -410,7 +412,6 @@ public static partial class Scenes
             Label(d.SendHeartButton, "Label", "SEND HEART");
             d.ViewAllProfile.AddComponent<Button>();
             Label(d.ViewAllProfile, "Label", "VIEW PROFILE");
-            d.ButtonGroup.SetActive(false);
             Label(d.Loading, "Label", "LOADING...");
         }, typeof(FriendData));
     }

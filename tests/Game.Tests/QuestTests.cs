@@ -41,7 +41,7 @@ public static class QuestsHarness
     public static string Call(string path, string member, params string[] args)
     {
         string output = Commands.Execute("call " + path + " " + member + (args.Length > 0 ? " " + string.Join(" ", args) : ""));
-        Assert.Equal("", output);
+        Assert.True(output == "", output);
         return output;
     }
 
@@ -143,5 +143,39 @@ public class QuestTests
         QuestsHarness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
         QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Close");
         Assert.Contains("QUEST_TOO_MANY_TICKETS/Title: Your candy jar is almost full!", Commands.Screen());
+    }
+}
+
+public class RecentWinnerTests
+{
+    [Fact]
+    public void RecentWinnersArePagedByOffsetAndAWinnerGetsAHeartAndAFriendRequest()
+    {
+        QuestsHarness.StartLobby();
+        QuestsHarness.BecomeFullUser();
+        List<GameServerStandIn.WinRecord> wins = Harness.Server.State.Wins.Where(w => w.Label != null).OrderByDescending(w => w.Id).ToList();
+        var list = Object.FindObjectOfType<RecentWinnerSRIA2>();
+        // Two pages of five, the second from where the first ended.
+        Assert.Equal(wins.Take(10).Select(w => w.Payout), list.Parameters.Data.Cast<RecentWinnerInfo>().Select(w => w.Payout));
+        Assert.Equal(wins[9].Id, list.Parameters.NextTimestampOffset);
+
+        QuestsHarness.Call("RecentWinnerItem(Clone)", "RecentWinnerData.ShowRecentWinnerDialog");
+        Harness.Wait(1);
+        GameServerStandIn.WinRecord win = wins[0];
+        string dialog = Commands.Screen();
+        Assert.Contains("RECENT_WINNER/Name: " + GameServerStandIn.GameState.DisplayName(Harness.Server.State.UserById(win.UserId), win.UserId), dialog);
+        Assert.Contains("RECENT_WINNER/BetAmount: " + System.Math.Round((double)win.Payout / win.Wager) + "x bet", dialog);
+        Assert.Contains("RECENT_WINNER/WinAmount: " + Localization.GetFormattedNumber(win.Payout), dialog);
+
+        QuestsHarness.Call("RECENT_WINNER/ButtonGroup/SendHeartButton", "Button.Press");
+        QuestsHarness.Call("RECENT_WINNER/AddFriend", "Button.Press");
+        Harness.Wait(2);
+        dialog = Commands.Screen();
+        Assert.Contains("RECENT_WINNER/ButtonGroup/SendHeartButton/Label: SENT", dialog);
+        // Still pending once the player's own profile has been refreshed after the request.
+        Assert.Contains("RECENT_WINNER/PendingFriend/Label: PENDING", dialog);
+        Assert.DoesNotContain("RECENT_WINNER/AddFriend", dialog);
+        Assert.Contains(win.UserId, QuestsHarness.ServerUser().GiftsSentTo);
+        Assert.Contains(win.UserId, QuestsHarness.ServerUser().FriendRequestsSent);
     }
 }

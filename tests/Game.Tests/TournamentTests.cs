@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+
+public class TournamentTests
+{
+    const string Active = "cash_weekly_02";
+
+    static TournamentState ActiveTournament()
+    {
+        return Harness.Server.State.Tournaments[Active];
+    }
+
+    static string[] Lines(string screen, string pathPart)
+    {
+        return screen.Split('\n').Where(l => l.Contains(pathPart)).ToArray();
+    }
+
+    [Fact]
+    public void ABasicPlayerPressingPlayOnTheTournamentCardIsOfferedTheUpgrade()
+    {
+        QuestsHarness.StartLobby();
+        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Wait(2);
+        Assert.Contains("TournamentCard(Clone)/BasicUserRoot/Label: CREATE AN ACCOUNT TO PLAY CASH TOURNAMENTS", Commands.Screen());
+
+        QuestsHarness.Call("TournamentCard(Clone)", "TournamentLobbyStats.PlayNow");
+        Harness.Wait(2);
+        Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.CASH_MACHINE_UPGRADE));
+        Assert.Equal(Machines.Lobby, QuestsHarness.App.CurrentRoom);
+    }
+
+    [Fact]
+    public void AFullPlayerSpendsTheTournamentSpinsForPointsAndRankAndThenSeesTheSummary()
+    {
+        QuestsHarness.StartLobby();
+        QuestsHarness.BecomeFullUser();
+        int rankUps = 0;
+        System.Action onRankUp = () => rankUps++;
+        CashMachine.OnRankUp += onRankUp;
+        try
+        {
+            QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+            Harness.Wait(2);
+            Assert.Contains("TournamentCard(Clone)/FullUserRoot/Spins: 10", Commands.Screen());
+
+            QuestsHarness.Call("TournamentCard(Clone)", "TournamentLobbyStats.PlayNow");
+            Harness.Wait(15);
+            Assert.Equal("cash01", QuestsHarness.App.CurrentRoom.Name);
+            Assert.Equal(Active, QuestsHarness.App.Globals.TournamentKey);
+
+            for (int i = 0; i < 10; i++)
+            {
+                QuestsHarness.Spin();
+            }
+            TournamentInfo info = QuestsHarness.App.User.Tournament.GetTournamentInfo(Active);
+            long score = ActiveTournament().Scores[QuestsHarness.App.User.UserId];
+            Assert.False(info.HasTokens());
+            Assert.True(score > 0);
+            Assert.Equal(score, info.CurrentScore);
+            Assert.Equal(Harness.Server.State.RankOf(ActiveTournament(), QuestsHarness.App.User.UserId), info.LastRank);
+            Assert.True(rankUps > 0);
+            // The live leaderboard of the machine has scrolled to the player's row.
+            Assert.Contains("Cash Machine Canvas/Leaderboard/Viewport/Content/LeaderboardRow(Clone)/Score: " + Localization.GetFormattedNumber(score), Commands.Screen());
+
+            // The last spin's wins are shown (the machine's win display moves the slot on to playing them): out of spins,
+            // the summary of the points scored opens.
+            GameObject.Find("SlotsBaseGame").GetComponent<BaseGame>().setState(SlotState.playingwins);
+            Harness.Wait(1);
+            Assert.Contains("CASH_MACHINE_SUMMARY/SummaryPoints: " + Localization.GetFormattedNumber(score) + " POINTS", Commands.Screen());
+        }
+        finally
+        {
+            CashMachine.OnRankUp -= onRankUp;
+        }
+    }
+
+    [Fact]
+    public void AWonTournamentShowsItsCongratulationsOnceAndItsPlaceInTheHistory()
+    {
+        QuestsHarness.StartLobby();
+        ActiveTournament().Scores[QuestsHarness.App.User.UserId] = 1000000;
+        Harness.Server.State.EndTournament(Active);
+        QuestsHarness.NewSession();
+
+        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Wait(2);
+        string tab = Commands.Screen();
+        Assert.Contains("TournamentScroll/TournamentCongrats(Clone)/Title: CONGRATULATIONS! YOU WON A CASH TOURNAMENT", tab);
+        Assert.Contains("TournamentHistoryCard(Clone)/Content/TournamentWinnerRow(Clone)/Score: 1,000,000", tab);
+        Assert.Single(Lines(tab, "TournamentLoserRow(Clone)/Label"));
+
+        QuestsHarness.Call("TournamentCongrats(Clone)", "TournamentCongratsWinner.Close");
+        Harness.Wait(2);
+        Assert.DoesNotContain("TournamentCongrats(Clone)", Commands.Screen());
+        Assert.False(QuestsHarness.App.User.Tournament.GetTournamentInfo(Active).ShowCongratulations);
+
+        QuestsHarness.Call("TournamentHistoryCard(Clone)", "TournamentLobbyHistory.ShowAllHistory");
+        Harness.Wait(1);
+        string history = Commands.Screen();
+        Assert.Contains("TOURNAMENT_HISTORY/Content/TournamentWinnerRow(Clone)/Rank: 1", history);
+        Assert.Single(Lines(history, "TOURNAMENT_HISTORY/Content/TournamentLoserRow(Clone)/Label"));
+    }
+
+    [Fact]
+    public void TheLeaderboardDialogOpensOnThePlayersRowAndSwitchesViews()
+    {
+        QuestsHarness.StartLobby();
+        long me = QuestsHarness.App.User.UserId;
+        ActiveTournament().Scores[me] = Harness.Server.State.Standings(ActiveTournament())[14].Value + 1;
+        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Wait(2);
+
+        QuestsHarness.Call("TournamentCard(Clone)", "TournamentLobbyStats.ShowLeaderboardDialog");
+        Harness.Wait(2);
+        string[] rows = Lines(Commands.Screen(), "CASH_MACHINE_LEADERBOARD/Winners/Viewport/Content/LeaderboardRow(Clone)/Rank: ");
+        Assert.Contains(rows, r => r.EndsWith("Rank: 15"));
+        Assert.DoesNotContain(rows, r => r.EndsWith("Rank: 1"));
+        Assert.Contains("CASH_MACHINE_LEADERBOARD/BannerParent/InProgressBanner/Label: IN PROGRESS", Commands.Screen());
+
+        QuestsHarness.Call("CASH_MACHINE_LEADERBOARD/Winners", "LeaderboardSRIA.SwitchTab", "self");
+        Harness.Wait(1);
+        // The places around the player's, on the player's row.
+        int[] ranks = Lines(Commands.Screen(), "LeaderboardRow(Clone)/Rank: ").Select(r => int.Parse(r.Substring(r.IndexOf("Rank: ") + 6))).ToArray();
+        Assert.Contains(15, ranks);
+        Assert.All(ranks, r => Assert.InRange(r, 11, 19));
+
+        QuestsHarness.Call("CASH_MACHINE_LEADERBOARD/Winners", "LeaderboardSRIA.SwitchTab", "friends");
+        Harness.Wait(1);
+        Assert.Equal(new[] { "Name: Player " + me }, Lines(Commands.Screen(), "LeaderboardRow(Clone)/Name: ").Select(r => r.Substring(r.IndexOf("Name: "))));
+    }
+}
