@@ -171,9 +171,8 @@ public class QuestTasksDialog : GenericDialog
 		if (Layout.EndDate > Constants.GetWhiskyTime())
 		{
 			TimeSpan remaining = Layout.EndDate - Constants.GetWhiskyTime();
-			// Only the Hours part is shown, so anything of a day or more is dropped: 1 day 3 h
-			// reads as "03:..".
-			var hours = (remaining.Hours > 0 ? remaining.Hours : 0).ToString().PadLeft(2, '0');
+			// All the hours left are shown, so 1 day 3 h reads as "27:..".
+			var hours = ((int)remaining.TotalHours).ToString().PadLeft(2, '0');
 			var minutes = (remaining.Minutes > 0 ? remaining.Minutes : 0).ToString().PadLeft(2, '0');
 			var seconds = (remaining.Seconds > 0 ? remaining.Seconds : 0).ToString().PadLeft(2, '0');
 

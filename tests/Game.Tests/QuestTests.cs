@@ -134,7 +134,9 @@ public class QuestTests
         QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01] = 40;
         QuestsHarness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
         Harness.Wait(1);
-        Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.QUEST_TASK));
+        // The next day's quest, whose end is more than a day away: all its hours are counted.
+        string countdown = Commands.Screen().Split('\n').Single(l => l.Contains("QUEST_TASK/Countdown/CountdownTimer: "));
+        Assert.InRange(int.Parse(countdown.Substring(countdown.IndexOf(": ") + 2).Split(':')[0]), 24, 48);
         QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Close");
         Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS));
 
