@@ -49,7 +49,10 @@ public class RecentWinnerDialog : GenericDialog
 		JSONNode data = ((EventQueueArgs)i).Item.data;
 		// Only the winner's profile is this dialog's: adding a friend refreshes the player's own
 		// profile, which must not reset the winner's relationship.
-		if (data["user_id"].AsInt64 != fd.Info.UserId) return;
+		if (data["user_id"].AsInt64 != fd.Info.UserId)
+		{
+			return;
+		}
 		
 		// The heart button is only enabled when the server allows a gift and the user has at least
 		// one heart.
