@@ -31,6 +31,7 @@ public static partial class Scenes
             .ToArray();
         creator.GetComponent<LobbyCreator>().BottomNavigator = navigator;
         BonusLobbyParts(lobby);
+        LobbyQuests(lobby);
     }
 
     /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>

@@ -63,6 +63,7 @@ public sealed partial class Actions
         };
         RegisterSettings(table);
         RegisterBonus(table);
+        RegisterQuests(table);
     }
 
     /// <summary>
@@ -96,6 +97,7 @@ public sealed partial class Actions
             if (table.TryGetValue(type, out handler))
             {
                 reply = handler(user, action["data"]);
+                QuestsAfterAction(user, type, reply);
                 names.Add(type + (reply.Result == "success" ? "" : " (" + reply.Result + ")"));
             }
             else
@@ -140,6 +142,7 @@ public sealed partial class Actions
             data["game_user_changes"] = userChanges;
         }
         data["user_action_responses"] = responses;
+        AnswerQuests(user, data);
         summary = string.Join(", ", names);
         return new JsonObject { ["data"] = data };
     }
@@ -158,6 +161,10 @@ public sealed partial class Actions
     private ActionReply GetLobbyLayout(User user, JsonNode data)
     {
         string lobbyKey = (string)data?["lobby_key"] ?? "default";
+        if (lobbyKey == "tournament")
+        {
+            return TournamentLayout(user);
+        }
         bool main = lobbyKey == "default";
         return ActionReply.Ok().Data("LOBBY_LAYOUT", new JsonObject
         {

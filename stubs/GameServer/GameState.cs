@@ -199,7 +199,7 @@ public sealed partial class GameState
 
     public static JsonObject Wallet(User u)
     {
-        return new JsonObject { ["credits"] = u.Credits, ["hearts"] = u.Hearts };
+        return new JsonObject { ["credits"] = u.Credits, ["hearts"] = u.Hearts, ["quest_ticket_01"] = u.QuestTickets };
     }
 
     public static JsonObject Experience(User u)
@@ -226,7 +226,7 @@ public sealed partial class GameState
             ["friend_requests"] = new JsonObject { ["last_seen"] = 0, ["recent_requests"] = new JsonArray() },
             ["notifications"] = new JsonObject { ["last_seen"] = 0, ["notifications"] = new JsonArray() },
             ["gifting"] = GiftingNode(u),
-            ["tournaments"] = new JsonObject(),
+            ["tournaments"] = TournamentsNode(u),
             ["timed_interval_bonuses"] = TimedBonusesNode(u),
             ["boosts"] = BoostsNode(u),
             ["w2e"] = W2ENode(u),
@@ -268,7 +268,7 @@ public sealed partial class GameState
             ["connection_key"] = u.ConnectionKey,
             ["machines"] = MachinesNode.DeepClone(),
             ["lobby_layout"] = LobbyLayoutNode.DeepClone(),
-            ["quests"] = new JsonArray(),
+            ["quests"] = QuestsNode(u),
             ["quest_exchanges"] = new JsonArray(),
             ["iap"] = IapNode(),
         };
@@ -294,8 +294,8 @@ public sealed partial class GameState
         return new JsonObject
         {
             ["user_id"] = id,
-            ["relationship"] = s == viewer ? "self" : "none",
-            ["can_send_gift"] = false,
+            ["relationship"] = Relationship(viewer, s),
+            ["can_send_gift"] = CanSendGift(viewer, s),
             ["user_profile"] = new JsonObject
             {
                 ["user_id"] = id,

@@ -7,7 +7,6 @@ namespace GameServerStandIn;
 public sealed partial class StandInServer
 {
     /// <summary>Tests: what the server keeps (client logs, uploads, push tokens, ...).</summary>
-    public GameState State { get { return state; } }
 
     /// <summary>A PUT is kept when its path was handed out as an upload URL; any other path is 404.</summary>
     private void Put(HttpListenerContext ctx, string path)
