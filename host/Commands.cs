@@ -1,7 +1,7 @@
 // The typed commands, each standing in for what a player does or sees:
 //   wait <seconds>                                  run frames for that much game time
 //   call <object path> <Component>.<Method> [args]  what a button's wired listener does
-//   screen                                          the active objects with their texts (the renderer's stand-in)
+//   screen                                          the active objects with their texts and downloaded pictures (the renderer's stand-in)
 //   quit
 using System;
 using System.Collections.Generic;
@@ -100,7 +100,7 @@ public static class Commands
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }
 
-    /// <summary>The renderer's stand-in: each active object that shows a text, by path.</summary>
+    /// <summary>The renderer's stand-in: each active object that shows a text or a downloaded picture, by path.</summary>
     public static string Screen()
     {
         var lines = new List<string>();
@@ -116,6 +116,14 @@ public static class Commands
             if (text.isActiveAndEnabled && !string.IsNullOrEmpty(text.text))
             {
                 lines.Add(PathOf(text.transform) + ": " + text.text);
+            }
+        }
+        // Downloaded art (machine tiles, marquee cards, photos): a picture, shown by its size.
+        foreach (UnityEngine.UI.RawImage image in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.RawImage>())
+        {
+            if (image.isActiveAndEnabled && image.texture != null)
+            {
+                lines.Add(PathOf(image.transform) + ": [image " + image.texture.width + "x" + image.texture.height + "]");
             }
         }
         lines.Sort(StringComparer.Ordinal);

@@ -1,12 +1,44 @@
-// The "Lobby" scene: what the lobby scene and its prefabs would hold, in their plainest form.
+// The "Lobby" scene: what the lobby scene and its prefabs would hold, in their plainest form. Art is blank; where a
+// part would show a picture with words on it (a tab's bar, a button, the loader), it holds a plain text instead.
 using System;
 using System.Linq;
+using frame8.ScrollRectItemsAdapter.Util;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 
 public static partial class Scenes
 {
+    /// <summary>The prefabs the lobby's components load or instantiate, and the Resources the start loads.</summary>
+    static void RegisterLobbyResources()
+    {
+        // LobbyData.Awake: the avatar shown for players without a photo.
+        EngineLoop.RegisterResource("avatar-square", () => new Texture2D(2, 2) { name = "avatar-square" });
+        EngineLoop.RegisterResource("host/MachineItem", MachineItemPrefab);
+        EngineLoop.RegisterResource("host/GameRow", GameRowPrefab);
+        EngineLoop.RegisterResource("host/MarqueeItem", MarqueeItemPrefab);
+        EngineLoop.RegisterResource("host/MarqueeRow", MarqueeRowPrefab);
+        EngineLoop.RegisterResource("host/Crumb", () => Make(null, "Crumb", typeof(Image)));
+        EngineLoop.RegisterResource("host/UpdatingLobby", () => Label(Make(null, "UpdatingLobby"), "Text", "Updating..."));
+        EngineLoop.RegisterResource("host/Community", () =>
+        {
+            GameObject go = Make(null, "Community");
+            Make(go, "Search", typeof(ScrollRect), typeof(ScrollConflictManager));
+            Make(go, "Invite", typeof(ScrollRect), typeof(ScrollConflictManager));
+            return go;
+        });
+    }
+
+    /// <summary>"Loading": the loading screen that SessionInitializer shows until the session is up.</summary>
+    static void LoadingForLobby(GameObject loadingCanvas, GameObject persistentLoader)
+    {
+        GameObject loader = Make(loadingCanvas.transform.Find("Root").gameObject, "Loader", typeof(CanvasGroup));
+        Label(loader, "Text", "Loading...");
+        persistentLoader.GetComponent<SessionInitializer>().Loader = loader;
+    }
+
     /// <summary>"Lobby": the main canvas, the lobby creator and the bottom navigator, found by tag.</summary>
     static void BuildLobby()
     {
@@ -23,13 +55,56 @@ public static partial class Scenes
         lobby.BonusScrollRect = ScrollView(canvas, "BonusScroll");
         lobby.TournamentScrollRect = ScrollView(canvas, "TournamentScroll");
         lobby.QuestsScrollRect = ScrollView(canvas, "QuestsScroll");
-        GameObject bottom = Make(canvas, "BottomNav", typeof(BottomNavigator));
+        // Only the lobby's own view shows at first; the tabs swap them.
+        foreach (ScrollRect other in new[] { lobby.HeartScrollRect, lobby.SocialScrollRect, lobby.BonusScrollRect, lobby.TournamentScrollRect, lobby.QuestsScrollRect })
+        {
+            other.gameObject.SetActive(false);
+        }
+        lobby.UpdatingLobbyPrefab = Resources.Load<GameObject>("host/UpdatingLobby");
+        lobby.LobbyScrollRect.gameObject.AddComponent<LobbyPullHandler>();
+
+        creator.GetComponent<MarqueeLayoutCreator>().ScrollRect = lobby.LobbyScrollRect;
+        creator.GetComponent<MarqueeLayoutCreator>().MarqueeRowPrefab = Resources.Load<GameObject>("host/MarqueeRow");
+        creator.GetComponent<MarqueeLayoutCreator>().MarqueeItemPrefab = Resources.Load<GameObject>("host/MarqueeItem");
+        creator.GetComponent<MarqueeLayoutCreator>().Crumb = Resources.Load<GameObject>("host/Crumb");
+        creator.GetComponent<MachineLayoutCreator>().ScrollRect = lobby.LobbyScrollRect;
+        creator.GetComponent<MachineLayoutCreator>().GameRowPrefab = Resources.Load<GameObject>("host/GameRow");
+        creator.GetComponent<RecentWinnerLayoutCreator>().ScrollRect = lobby.LobbyScrollRect;
+        creator.GetComponent<CashMachineLayoutCreator>().ScrollRect = lobby.LobbyScrollRect;
+        creator.GetComponent<HeartLayoutCreator>().ScrollRect = lobby.HeartScrollRect;
+        creator.GetComponent<SocialLayoutCreator>().ScrollRect = lobby.SocialScrollRect;
+        creator.GetComponent<SocialLayoutCreator>().CommunityPrefab = Resources.Load<GameObject>("host/Community");
+        creator.GetComponent<TournamentLayoutCreator>().ScrollRect = lobby.TournamentScrollRect;
+
+        // The top bar: the coin balance (StatsTracker) and one bar per tab, each shown by LobbyCreator.Show*Bar.
+        GameObject topBar = Make(canvas, "TopBar", typeof(CanvasGroup), typeof(MenuBarAnimator));
+        GameObject gold = Make(topBar, "GoldHUD", typeof(StatsTracker));
+        gold.GetComponent<StatsTracker>().creditsText = Label(gold, "Credits", "").transform.Find("Credits").GetComponent<TMP_Text>();
+        lobby.GoldHUD = gold;
+        lobby.LobbyTopBar = Label(Make(topBar, "LobbyTopBar"), "Title", "Lobby");
+        lobby.HeartsTopBar = Label(Make(topBar, "HeartsTopBar"), "Title", "Hearts");
+        lobby.SocialTopBar = Label(Make(topBar, "SocialTopBar"), "Title", "Social");
+        lobby.BonusTopBar = Label(Make(topBar, "BonusTopBar"), "Title", "Bonus");
+        lobby.TournamentTopBar = Label(Make(topBar, "TournamentTopBar"), "Title", "Tournament");
+        lobby.QuestsTopBar = Label(Make(topBar, "QuestsTopBar"), "Title", "Quests");
+        lobby.QuestsTopBar.SetActive(false);
+
+        GameObject bottom = Make(canvas, "BottomNav", typeof(CanvasGroup), typeof(BottomNavigator));
         bottom.tag = "Lobby.BottomNav";
         var navigator = bottom.GetComponent<BottomNavigator>();
+        navigator.TopBar = topBar;
+        navigator.BottomNavCVG = bottom.GetComponent<CanvasGroup>();
+        navigator.TopNavCVG = topBar.GetComponent<CanvasGroup>();
+        // One button per tab, each with its label and the highlight bubble that marks the current tab.
         navigator.Buttons = Enum.GetValues(typeof(LobbyCreator.LOBBY_TYPE)).Cast<LobbyCreator.LOBBY_TYPE>()
-            .Select(t => new LobbyButton { Type = t, Button = Make(bottom, t.ToString(), typeof(Button), typeof(Image)), Bubble = Make(bottom, t + "Bubble") })
+            .Select(t => new LobbyButton
+            {
+                Type = t,
+                Button = Label(Make(bottom, t.ToString(), typeof(Button), typeof(Image)), "Label", t.ToString()),
+                Bubble = Make(bottom, t + "Bubble"),
+            })
             .ToArray();
-        creator.GetComponent<LobbyCreator>().BottomNavigator = navigator;
+        lobby.BottomNavigator = navigator;
     }
 
     /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>
@@ -41,5 +116,98 @@ public static partial class Scenes
         scroll.content = Make(scroll.viewport.gameObject, "Content", typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
         scroll.horizontal = false;
         return scroll;
+    }
+
+    /// <summary>A horizontal scroll view (a row's inner list): viewport and content.</summary>
+    static ScrollRect RowScrollView(GameObject parent, string name, params Type[] components)
+    {
+        GameObject go = Make(parent, name, new[] { typeof(ScrollRect) }.Concat(components).ToArray());
+        var scroll = go.GetComponent<ScrollRect>();
+        scroll.viewport = Make(go, "Viewport").GetComponent<RectTransform>();
+        scroll.content = Make(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+        scroll.vertical = false;
+        return scroll;
+    }
+
+    /// <summary>Adds a text child to parent; returns parent.</summary>
+    static GameObject Label(GameObject parent, string name, string text)
+    {
+        Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = text;
+        return parent;
+    }
+
+    /// <summary>
+    /// MachineLayoutCreator's row: "Parent/Text" (the row's title) and "Parent/Games", the machine list (MachineListSRIA)
+    /// whose items are MachineItem.
+    /// </summary>
+    static GameObject GameRowPrefab()
+    {
+        GameObject row = Make(null, "GameRow");
+        GameObject parent = Label(Make(row, "Parent"), "Text", "");
+        ScrollRect games = RowScrollView(parent, "Games", typeof(ScrollConflictManager), typeof(MachineListSRIA));
+        // A screen-wide row shows three tiles at a time (MachineItem is 360 wide).
+        games.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 480);
+        games.viewport.sizeDelta = new Vector2(1080, 480);
+        games.GetComponent<MachineListSRIA>().Parameters.itemPrefab = Resources.Load<GameObject>("host/MachineItem").GetComponent<RectTransform>();
+        return row;
+    }
+
+    /// <summary>
+    /// A machine tile as MachineListViewsHolder and LobbyItem read it: "Root/Image" (the art, the button that opens the
+    /// machine), "Root/LockedIcon/LockImage/Text" (the lock reason); LobbyItem's overlays (download, progress, loading,
+    /// delete, early-access banner with its "Text") are the children the scene filler makes from its fields.
+    /// </summary>
+    static GameObject MachineItemPrefab()
+    {
+        GameObject item = Make(null, "MachineItem");
+        item.GetComponent<RectTransform>().sizeDelta = new Vector2(360, 480);
+        GameObject root = Make(item, "Root");
+        Make(root, "Image", typeof(RawImage), typeof(Button));
+        GameObject locked = Make(root, "LockedIcon");
+        Label(Make(locked, "LockImage", typeof(Image)), "Text", "");
+        var lobbyItem = item.AddComponent<LobbyItem>();
+        Label(lobbyItem.unlockedGB, "Text", "");
+        // The download ring sits in the progress overlay, hidden until a download runs.
+        lobbyItem.progressMeter.transform.SetParent(lobbyItem.progress.transform, false);
+        lobbyItem.progressMeter.AddComponent<Image>();
+        lobbyItem.progressMeter.AddComponent<PulseColors>();
+        lobbyItem.progress.SetActive(false);
+        return item;
+    }
+
+    /// <summary>MarqueeLayoutCreator's row: "Parent/Marquee/ScrollView" (MarqueeSRIA, one card a page) and "Parent/Marquee/Crumbs".</summary>
+    static GameObject MarqueeRowPrefab()
+    {
+        GameObject row = Make(null, "MarqueeRow");
+        GameObject marquee = Make(Make(row, "Parent"), "Marquee");
+        ScrollRect view = RowScrollView(marquee, "ScrollView", typeof(ScrollConflictManager), typeof(Snapper8), typeof(MarqueeSRIA));
+        // A card is as wide as the view (MarqueeSRIA sizes its items from the view's width).
+        view.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 540);
+        view.viewport.sizeDelta = new Vector2(1080, 540);
+        view.GetComponent<MarqueeSRIA>().Parameters.itemPrefab = Resources.Load<GameObject>("host/MarqueeItem").GetComponent<RectTransform>();
+        Make(marquee, "Crumbs");
+        return row;
+    }
+
+    /// <summary>A marquee card as MarqueeViewsHolder and LobbyItem read it: "Image" (the art, the button that runs its action).</summary>
+    static GameObject MarqueeItemPrefab()
+    {
+        GameObject item = Make(null, "MarqueeItem");
+        Make(item, "Image", typeof(RawImage), typeof(Button));
+        item.AddComponent<LobbyItem>();
+        return item;
+    }
+}
+
+/// <summary>
+/// Stands in for the lobby scroll view's drag handler, which src/ calls for but does not hold: a pull from the top
+/// of the list, once let go, runs LobbyCreator.RefreshLobby as this handler's own coroutine (RefreshLobby stops every
+/// coroutine of LobbyCreator's, so it cannot run there). Typed: `call LobbyScroll LobbyPullHandler.Release`.
+/// </summary>
+public class LobbyPullHandler : MonoBehaviour
+{
+    public void Release()
+    {
+        StartCoroutine(Singleton<LobbyCreator>.Instance.RefreshLobby());
     }
 }

@@ -14,6 +14,7 @@ public static partial class Scenes
         EngineLoop.RegisterScene("Loading", BuildLoading);
         EngineLoop.RegisterScene("Lobby", BuildLobby);
         EngineLoop.RegisterScene("Machine", BuildMachine);
+        RegisterLobbyResources();
     }
 
     /// <summary>A new active object under parent (or at the root) with the given components.</summary>
@@ -59,6 +60,7 @@ public static partial class Scenes
         {
             loader.AddComponent(t);
         }
+        LoadingForLobby(canvas, loader);
     }
 
     /// <summary>A navigation step's object: a canvas group with the step's data component(s).</summary>

@@ -263,11 +263,11 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         ShowLoading(LobbyScrollRect.content.gameObject);
 
         // Each list is cleared before it is refilled so entries from the previous layout are not
-        // kept.
+        // kept. update: the layout's own shape (data.machine, data.layout), not the session's.
         Singleton<LobbyData>.Instance.ClearMachines();
-        Singleton<LobbyData>.Instance.HandleMachines(sender, ea);
+        Singleton<LobbyData>.Instance.HandleMachines(sender, ea, true);
         Singleton<LobbyData>.Instance.ClearLobby();
-        Singleton<LobbyData>.Instance.HandleLobby(sender, ea);
+        Singleton<LobbyData>.Instance.HandleLobby(sender, ea, true);
     }
 
     void updatedGiftingLobby(object sender = null, System.EventArgs ea = null) {

@@ -17,6 +17,9 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     // one, Instance answers null rather than creating a ghost object during teardown.
     private static bool instanceDestroyed = false;
 
+    // Set when this getter made the instance (none was in a scene); such an instance is made again.
+    private static bool madeOnDemand = false;
+
     public static T Instance
     {
         get
@@ -31,11 +34,17 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
             {
                 if (_instance == null)
                 {
+                    // A scene's instance destroyed while a subclass's own OnDestroy hid the one below.
+                    if ((object)_instance != null && !madeOnDemand)
+                    {
+                        instanceDestroyed = true;
+                    }
                     _instance = (T)FindObjectOfType(typeof(T));
 
                     if (_instance != null)
                     {
                         instanceDestroyed = false;
+                        madeOnDemand = false;
                     }
                     else if (instanceDestroyed)
                     {
@@ -46,6 +55,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                     {
                         GameObject singleton = new GameObject();
                         _instance = singleton.AddComponent<T>();
+                        madeOnDemand = true;
                         singleton.name = "(singleton) " + typeof(T).ToString();
 
                         DontDestroyOnLoad(singleton);

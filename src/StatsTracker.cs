@@ -5,7 +5,8 @@ using TMPro;
 /// <summary>
 /// The machine HUD's credit meter. It shows the wallet's credits on every STATS_UPDATE, takes the
 /// wager off at once when a spin starts, and holds updates back while a STATS_PAUSE_RESUME pause
-/// is in force (e.g. while a bonus animation counts coins up).
+/// is in force (e.g. while a bonus animation counts coins up). In the lobby it also shows the
+/// balance once the session is up (SESSION_INITIALIZED), as the wallet arrives after the scene.
 /// </summary>
 public class StatsTracker : MonoBehaviour
 {
@@ -19,6 +20,7 @@ public class StatsTracker : MonoBehaviour
     {
         Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.STATS_UPDATE, StatsUpdate);
         Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.STATS_PAUSE_RESUME, PauseResume);
+        Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.SESSION_INITIALIZED, StatsUpdate);
         ShowWalletCredits();
     }
 
@@ -28,6 +30,7 @@ public class StatsTracker : MonoBehaviour
         {
             Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.STATS_UPDATE, StatsUpdate);
             Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.STATS_PAUSE_RESUME, PauseResume);
+            Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.SESSION_INITIALIZED, StatsUpdate);
         }
     }
 

@@ -124,6 +124,10 @@ public sealed class StandInServer : IDisposable
             {
                 ServeFile(ctx, method, path, Path.Combine(DataDir, "files", Path.GetFileName(path)));
             }
+            else if (lower.StartsWith("/marquee/"))
+            {
+                ServeFile(ctx, method, path, Path.Combine(DataDir, "marquee", Path.GetFileName(path)));
+            }
             else if (lower.StartsWith("/machines/"))
             {
                 string[] parts = lower.Substring("/machines/".Length).Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -195,6 +199,9 @@ public sealed class StandInServer : IDisposable
             if (failNext > 0)
             {
                 failNext--;
+                // Abort alone answers an empty 200 here (the managed HttpListener); a promised body that
+                // never comes makes the client's request fail, as a dropped connection does.
+                ctx.Response.ContentLength64 = 1;
                 ctx.Response.Abort();
                 Log(method, path, 0, type + " (connection dropped, " + failNext + " more to drop)");
                 return;

@@ -1,6 +1,7 @@
 // Builds the program as the host does: the host's scene builders, a fresh engine, and the game server's stand-in
 // on a free loopback port (or no server at all); then runs frames like `wait` does.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -9,14 +10,21 @@ using Xunit;
 
 public static class Harness
 {
-    static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-playerprefs.json");
+    // One file per test process: test runs of other checkouts on the same machine must not share it.
+    static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-playerprefs-" + Environment.ProcessId + ".json");
 
     /// <summary>Starts the program from "Loading", against the given config URL, with an empty PlayerPrefs file.</summary>
     public static void Start(string configUrl)
     {
+        System.IO.File.Delete(Prefs);
+        Restart(configUrl);
+    }
+
+    /// <summary>Starts the program again as a player reopens the app: the PlayerPrefs file (the stored token) is kept.</summary>
+    public static void Restart(string configUrl)
+    {
         DontDestroyOnLoadComponent.DestroyAllDDOL();
         EngineLoop.Reset();
-        System.IO.File.Delete(Prefs);
         Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Prefs);
         Environment.SetEnvironmentVariable("GAME_CONFIG_URL", configUrl);
         Scenes.Register();
@@ -35,6 +43,25 @@ public static class Harness
         Server.Start();
         Start(Server.BaseUrl + "1/3/appConfig.json");
         return Server;
+    }
+
+    /// <summary>What the server's stand-in has answered so far (GET /control/requests): issue_token, init_session, action types, "(heartbeat)".</summary>
+    public static System.Collections.Generic.List<string> Requests()
+    {
+        using (var http = new System.Net.Http.HttpClient())
+        {
+            string json = http.GetStringAsync(Server.BaseUrl + "control/requests").Result;
+            return System.Text.Json.JsonDocument.Parse(json).RootElement.GetProperty("requests").EnumerateArray().Select(e => e.GetString()).ToList();
+        }
+    }
+
+    /// <summary>The server's stand-in drops the next count connections to /game/ (POST /control/fail).</summary>
+    public static void FailNext(int count)
+    {
+        using (var http = new System.Net.Http.HttpClient())
+        {
+            http.PostAsync(Server.BaseUrl + "control/fail", new System.Net.Http.StringContent("{\"count\":" + count + "}")).Result.EnsureSuccessStatusCode();
+        }
     }
 
     /// <summary>Runs frames, as the host's `wait` does.</summary>

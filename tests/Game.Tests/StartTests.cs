@@ -1,0 +1,98 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 8: the start (J1) and keeping the session alive (J2), from an empty PlayerPrefs file.</summary>
+public class StartTests
+{
+    const string Tiles = "Main Canvas/LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem(Clone)";
+
+    static string[] LobbyMachines()
+    {
+        return Object.FindObjectsOfType<MachineListSRIA>().SelectMany(s => s.GetComponentsInChildren<LobbyItem>())
+            .Select(i => i.Machine.Name).OrderBy(n => n).ToArray();
+    }
+
+    [Fact]
+    public void TheStartGetsATokenAppliesTheSessionAndShowsTheLobbyWithTheCoins()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+
+        UserData user = Singleton<ApplicationManager>.Instance.User;
+        Assert.Equal(new[] { "issue_token", "init_session" }, Harness.Requests().Take(2));
+        Assert.NotEqual("", user.Token);
+        Assert.Equal(user.Token, PersistentDataManager.GetString(Constants.PPREF.USER_TOKEN, ""));
+        Assert.NotEqual(0, user.UserId);
+        Assert.Equal(25000, user.Wallet[Constants.CURRENCY.CREDITS]);
+        Assert.Equal(1, user.CurrentXPLevel.Level);
+        Assert.Equal(new[] { "classic01", "gold02" }, LobbyMachines());
+
+        string screen = Commands.Screen();
+        Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", screen);
+        Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
+        Assert.Contains(Tiles + "/Root/LockedIcon/LockImage/Text: Unlocks at level 5", screen);
+        Assert.Equal(2, screen.Split('\n').Count(l => l.StartsWith(Tiles + "/Root/Image: [image")));
+        Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540]", screen);
+        // SESSION_INITIALIZED has hidden the loader; a guest without a first name is asked for one.
+        Assert.DoesNotContain("Loader/Text: Loading...", screen);
+        Assert.True(Commands.Find("LoadingCanvas/Root/Navigation/STEP_START") != null);
+    }
+
+    [Fact]
+    public void ASecondStartReusesTheStoredToken()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        UserData first = Singleton<ApplicationManager>.Instance.User;
+        string token = first.Token;
+        long userId = first.UserId;
+
+        Harness.Restart(Harness.Server.BaseUrl + "1/3/appConfig.json");
+        Harness.Wait(5);
+
+        UserData user = Singleton<ApplicationManager>.Instance.User;
+        Assert.NotSame(first, user);
+        Assert.Equal(token, user.Token);
+        Assert.Equal(userId, user.UserId);
+        Assert.Equal(1, Harness.Requests().Count(r => r == "issue_token"));
+        Assert.Equal(2, Harness.Requests().Count(r => r == "init_session"));
+        Assert.Equal(new[] { "classic01", "gold02" }, LobbyMachines());
+    }
+
+    [Fact]
+    public void TheHeartbeatIsRetriedPastDroppedConnectionsAndReachesTheServer()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        Assert.DoesNotContain("(heartbeat)", Harness.Requests());
+
+        // The first heartbeat goes out 30 s after the session; its first two tries are dropped, the third (after 1 + 3 s) answered.
+        Harness.FailNext(2);
+        Harness.Wait(35);
+
+        Assert.Equal(1, Harness.Requests().Count(r => r == "(heartbeat)"));
+        Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.ONE_BUTTON));
+    }
+
+    [Fact]
+    public void ARequestDroppedFiveTimesOffersAReloadThatStartsAgainWithTheStoredToken()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        string token = Singleton<ApplicationManager>.Instance.User.Token;
+
+        // Five tries (waits 1, 3, 5, 7, 9 s), then the timeout dialog; accepting it reloads the game.
+        Harness.FailNext(5);
+        Harness.Wait(60);
+        Assert.Contains("ONE_BUTTON/Title: The action timed out", Commands.Screen());
+        Assert.Equal("", Commands.Execute("call PersistentLoader/DialogCanvas/ONE_BUTTON PlainDialog.Accept"));
+        Harness.Wait(5);
+
+        Assert.Equal(2, Harness.Requests().Count(r => r == "init_session"));
+        Assert.Equal(1, Harness.Requests().Count(r => r == "issue_token"));
+        Assert.Equal(token, Singleton<ApplicationManager>.Instance.User.Token);
+        Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", Commands.Screen());
+        Assert.Equal(new[] { "classic01", "gold02" }, LobbyMachines());
+    }
+}
