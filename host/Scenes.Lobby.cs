@@ -80,6 +80,7 @@ public static partial class Scenes
         GameObject topBar = Make(canvas, "TopBar", typeof(CanvasGroup), typeof(MenuBarAnimator));
         GameObject gold = Make(topBar, "GoldHUD", typeof(StatsTracker));
         gold.GetComponent<StatsTracker>().creditsText = Label(gold, "Credits", "").transform.Find("Credits").GetComponent<TMP_Text>();
+        gold.GetComponent<StatsTracker>().levelText = Label(gold, "Level", "").transform.Find("Level").GetComponent<TMP_Text>();
         lobby.GoldHUD = gold;
         lobby.LobbyTopBar = Label(Make(topBar, "LobbyTopBar"), "Title", "Lobby");
         lobby.HeartsTopBar = Label(Make(topBar, "HeartsTopBar"), "Title", "Hearts");
@@ -87,7 +88,6 @@ public static partial class Scenes
         lobby.BonusTopBar = Label(Make(topBar, "BonusTopBar"), "Title", "Bonus");
         lobby.TournamentTopBar = Label(Make(topBar, "TournamentTopBar"), "Title", "Tournament");
         lobby.QuestsTopBar = Label(Make(topBar, "QuestsTopBar"), "Title", "Quests");
-        lobby.QuestsTopBar.SetActive(false);
 
         GameObject bottom = Make(canvas, "BottomNav", typeof(CanvasGroup), typeof(BottomNavigator));
         bottom.tag = "Lobby.BottomNav";

@@ -461,12 +461,12 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         LobbyTopBar.SetActive(false);
         SocialTopBar.SetActive(false);
         TournamentTopBar.SetActive(false);
+        QuestsTopBar.SetActive(false);
         BonusTopBar.SetActive(true);
     }
 
     /// <summary>
-    /// Also hides the tabs' bars except quests; the other Show*Bar methods do not hide
-    /// QuestsTopBar.
+    /// Also hides the other tabs' bars.
     /// </summary>
     public void ShowQuestsLobbyBar() {
         HeartsTopBar.SetActive(false);
@@ -483,6 +483,7 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         LobbyTopBar.SetActive(false);
         SocialTopBar.SetActive(false);
         BonusTopBar.SetActive(false);
+        QuestsTopBar.SetActive(false);
         TournamentTopBar.SetActive(true);
     }
 
@@ -491,6 +492,7 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         SocialTopBar.SetActive(false);
         BonusTopBar.SetActive(false);
         TournamentTopBar.SetActive(false);
+        QuestsTopBar.SetActive(false);
         HeartsTopBar.SetActive(true);
     }
 
@@ -499,6 +501,7 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         SocialTopBar.SetActive(false);
         BonusTopBar.SetActive(false);
         TournamentTopBar.SetActive(false);
+        QuestsTopBar.SetActive(false);
         LobbyTopBar.SetActive(true);
     }
 
@@ -507,6 +510,7 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         HeartsTopBar.SetActive(false);
         BonusTopBar.SetActive(false);
         TournamentTopBar.SetActive(false);
+        QuestsTopBar.SetActive(false);
         SocialTopBar.SetActive(true);
     }
 

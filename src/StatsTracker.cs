@@ -3,7 +3,7 @@ using UnityEngine;
 using TMPro;
 
 /// <summary>
-/// The machine HUD's credit meter. It shows the wallet's credits on every STATS_UPDATE, takes the
+/// The coin/XP HUD's credit meter and level. It shows the wallet's credits on every STATS_UPDATE, takes the
 /// wager off at once when a spin starts, and holds updates back while a STATS_PAUSE_RESUME pause
 /// is in force (e.g. while a bonus animation counts coins up). In the lobby it also shows the
 /// balance once the session is up (SESSION_INITIALIZED), as the wallet arrives after the scene.
@@ -11,6 +11,7 @@ using TMPro;
 public class StatsTracker : MonoBehaviour
 {
     public TMP_Text creditsText;
+    public TMP_Text levelText;
 
     private long displayedCredits = 0;
     private bool paused = false;
@@ -75,6 +76,10 @@ public class StatsTracker : MonoBehaviour
         if (user != null && user.Wallet.TryGetValue(Constants.CURRENCY.CREDITS, out credits))
         {
             SetCredits(credits);
+        }
+        if (user != null && levelText != null && user.CurrentXPLevel.Level > 0)
+        {
+            levelText.text = user.CurrentXPLevel.Level.ToString();
         }
     }
 

@@ -36,6 +36,10 @@ public class LobbyTests
         Assert.Contains("Main Canvas/TopBar/BonusTopBar/Title: Bonus", Commands.Screen());
         Assert.Equal(LobbyCreator.LOBBY_TYPE.BONUS, LobbyCreator.Instance.CurrentSection);
 
+        Assert.Equal("", Commands.Execute("call BottomNav BottomNavigator.GoToQuests"));
+        Assert.Contains("Main Canvas/TopBar/QuestsTopBar/Title: Quests", Commands.Screen());
+        Assert.DoesNotContain("BonusTopBar", Commands.Screen());
+
         Assert.Equal("", Commands.Execute("call BottomNav BottomNavigator.GoToHearts"));
         Assert.Contains("Main Canvas/TopBar/HeartsTopBar/Title: Hearts", Commands.Screen());
         Assert.True(LobbyCreator.Instance.HeartScrollRect.gameObject.activeInHierarchy);
@@ -48,6 +52,7 @@ public class LobbyTests
         Assert.Contains("Main Canvas/TopBar/LobbyTopBar/Title: Lobby", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
         Assert.DoesNotContain("HeartsTopBar", screen);
+        Assert.DoesNotContain("QuestsTopBar", screen);
         Assert.False(LobbyCreator.Instance.HeartScrollRect.gameObject.activeInHierarchy);
         Assert.Equal(layouts, Harness.Requests().Count(r => r == "get_lobby_layout"));
     }

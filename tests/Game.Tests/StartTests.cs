@@ -30,6 +30,7 @@ public class StartTests
 
         string screen = Commands.Screen();
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", screen);
+        Assert.Contains("Main Canvas/TopBar/GoldHUD/Level: 1", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
         Assert.Contains(Tiles + "/Root/LockedIcon/LockImage/Text: Unlocks at level 5", screen);
         Assert.Equal(2, screen.Split('\n').Count(l => l.StartsWith(Tiles + "/Root/Image: [image")));
