@@ -1,5 +1,5 @@
 // The "Lobby" scene: what the lobby scene and its prefabs would hold, in their plainest form. Art is blank; where a
-// part would show a picture with words on it (a tab's bar, a button, the loader), it holds a plain text instead.
+// part would show a picture with words on it (a tab's bar, a button, the loader, the updating spinner), it holds a plain text.
 using System;
 using System.Linq;
 using frame8.ScrollRectItemsAdapter.Util;
