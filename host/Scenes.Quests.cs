@@ -65,7 +65,7 @@ public static partial class Scenes
         bar.SetActive(false);
         GameObject notification = Make(bar, "Notification", typeof(RectTransform), typeof(NotificationPrefab));
         var prefab = notification.GetComponent<NotificationPrefab>();
-        Label(prefab.ShowQuestButton.gameObject, "Label", "QUEST");
+        TextLabel(prefab.ShowQuestButton.gameObject, "Label", "QUEST");
         prefab.Tasks = Enumerable.Range(0, 3).Select(i =>
         {
             GameObject slot = Make(notification, "Task" + i);
@@ -99,7 +99,7 @@ public static partial class Scenes
         UnityEngine.Object.DestroyImmediate(cash.ScrollView.gameObject);
         cash.ScrollView = LeaderboardList(canvas, "Leaderboard", false).GetComponent<ScrollRect>();
         cash.RankUpAnimation.AddComponent<TweenAnimation>().PlayOnEnable = false;
-        Label(cash.RankUpAnimation, "Label", "RANK UP!");
+        TextLabel(cash.RankUpAnimation, "Label", "RANK UP!");
         cash.RankUpAnimation.SetActive(false);
         GameObject spin = Make(canvas, "TournamentSpinButton", typeof(Button));
         spin.AddComponent<SpinButton>().IsTournamentSpin = true;
@@ -114,7 +114,7 @@ public static partial class Scenes
     }
 
     /// <summary>A text child showing a fixed label, as a prefab's static text does.</summary>
-    static TMP_Text Label(GameObject parent, string name, string text)
+    static TMP_Text TextLabel(GameObject parent, string name, string text)
     {
         var t = Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
         t.text = text;
@@ -169,19 +169,19 @@ public static partial class Scenes
             view.ComingSoonTitle.text = "DAILY QUEST";
             view.ActiveSection.SetActive(false);
             view.ComingSoonSection.SetActive(false);
-            Label(view.Button.gameObject, "Label", "VIEW");
+            TextLabel(view.Button.gameObject, "Label", "VIEW");
             return go;
         });
         Prefab("host/QuestHelpCard", () =>
         {
             GameObject go = Make(null, "QuestHelpCard", typeof(RectTransform));
-            Label(Child<Button>(go, "Button").gameObject, "Label", "HOW QUESTS WORK");
+            TextLabel(Child<Button>(go, "Button").gameObject, "Label", "HOW QUESTS WORK");
             return go;
         });
         Prefab("host/QuestExchangeCard", () =>
         {
             GameObject go = Make(null, "QuestExchangeCard", typeof(RectTransform));
-            Label(go, "Title", "CANDY MACHINE");
+            TextLabel(go, "Title", "CANDY MACHINE");
             return go;
         });
         // One task row of the quest dialog.
@@ -190,23 +190,23 @@ public static partial class Scenes
             GameObject go = Make(null, "QuestTaskRow", typeof(RectTransform), typeof(QuestItemView));
             var row = go.GetComponent<QuestItemView>();
             Under(Make(go, "ProgressGroup"), row.Progress);
-            Label(row.TaskComplete.gameObject, "Label", "DONE");
+            TextLabel(row.TaskComplete.gameObject, "Label", "DONE");
             row.TaskComplete.gameObject.SetActive(false);
-            Label(row.PlayButton.gameObject, "Label", "PLAY");
+            TextLabel(row.PlayButton.gameObject, "Label", "PLAY");
             row.PlayButton.gameObject.SetActive(false);
             return go;
         });
         Prefab("host/TaskCompleteBubble", () =>
         {
             GameObject go = Make(null, "TaskCompleteBubble", typeof(RectTransform));
-            Label(go, "Label", "TASK COMPLETE");
+            TextLabel(go, "Label", "TASK COMPLETE");
             return go;
         });
 
         DialogPrefab<QuestTasksDialog>(DialogData.DIALOG.QUEST_TASK, (go, d) =>
         {
             Under(Make(go, "Countdown"), d.CountdownTimer);
-            Label(d.Collect.gameObject, "Label", "COLLECT");
+            TextLabel(d.Collect.gameObject, "Label", "COLLECT");
             var row = Resources.Load<GameObject>("host/QuestTaskRow");
             d.QuestPrefabs = Enum.GetValues(typeof(QuestTask.TASK_TYPE)).Cast<QuestTask.TASK_TYPE>()
                 .Select(t => new QuestPrefab { Quest = t, Prefab = row }).ToArray();
@@ -218,7 +218,7 @@ public static partial class Scenes
         }, typeof(LobbySpecialItem));
         DialogPrefab<QuestTooManyTicketsDialog>(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS, (go, d) =>
         {
-            Label(go, "Title", "Your candy jar is almost full! Use your tickets in the candy machine.");
+            TextLabel(go, "Title", "Your candy jar is almost full! Use your tickets in the candy machine.");
         }, typeof(LobbySpecialItem));
         RegisterTournamentPrefabs();
         RegisterRecentWinnerPrefabs();
@@ -240,9 +240,9 @@ public static partial class Scenes
             b.AddComponent<Button>();
             b.SetActive(false);
         }
-        Label(fd.AddFriend, "Text", "FRIEND");
-        Label(fd.AlreadyFriend, "Label", "FRIENDS");
-        Label(fd.PendingFriend, "Label", "PENDING");
+        TextLabel(fd.AddFriend, "Text", "FRIEND");
+        TextLabel(fd.AlreadyFriend, "Label", "FRIENDS");
+        TextLabel(fd.PendingFriend, "Label", "PENDING");
     }
 
     /// <summary>A leaderboard row: rank, name, score (and date), and the background the views holder looks for.</summary>
@@ -255,7 +255,7 @@ public static partial class Scenes
         Child<Image>(go, "Background");
         if (label != null)
         {
-            Label(go, "Label", label);
+            TextLabel(go, "Label", label);
         }
         return go;
     }
@@ -271,9 +271,9 @@ public static partial class Scenes
         sria.Parameters.DefaultSource = LeaderboardParams.SOURCE.GLOBAL;
         sria.FetchFriends = dialog;
         sria.DontWaitForSpin = dialog;
-        Label(sria.SelfTab, "Label", "ME");
-        Label(sria.GlobalTab, "Label", "TOP");
-        Label(sria.FriendsTab, "Label", "FRIENDS");
+        TextLabel(sria.SelfTab, "Label", "ME");
+        TextLabel(sria.GlobalTab, "Label", "TOP");
+        TextLabel(sria.FriendsTab, "Label", "FRIENDS");
         sria.SelfTab.SetActive(false);
         sria.FriendsTab.SetActive(false);
         sria.Loader.SetActive(false);
@@ -288,7 +288,7 @@ public static partial class Scenes
         Prefab("host/TournamentHowTo", () =>
         {
             GameObject go = Make(null, "TournamentHowTo", typeof(RectTransform), typeof(ScrollConflictManager));
-            Label(go, "Title", "CASH TOURNAMENTS: spin the tournament machine for points, top players win!");
+            TextLabel(go, "Title", "CASH TOURNAMENTS: spin the tournament machine for points, top players win!");
             return go;
         });
         // The current tournament's card: the player's rank and score, spins left, time left, and play; a basic user
@@ -308,16 +308,16 @@ public static partial class Scenes
                 part.SetActive(false);
             }
             Under(stats.NoSpinsLeftButton, stats.NoSpinsTimerText);
-            Label(stats.FullUserRoot, "SpinsLabel", "SPINS");
-            Label(stats.PlayButton, "Label", "PLAY");
+            TextLabel(stats.FullUserRoot, "SpinsLabel", "SPINS");
+            TextLabel(stats.PlayButton, "Label", "PLAY");
             stats.PlayButton.AddComponent<Button>();
-            Label(stats.NoSpinsLeftButton, "Label", "NO SPINS LEFT");
-            Label(stats.EndingSoon, "Label", "ENDING SOON");
-            Label(stats.TournamentOverLoser, "Label", "TOURNAMENT OVER");
-            Label(stats.TournamentOverWinner, "Label", "YOU WON!");
-            Label(stats.TournamentOverProcessingResult, "Label", "PROCESSING RESULTS");
-            Label(stats.BasicUserRoot, "Label", "CREATE AN ACCOUNT TO PLAY CASH TOURNAMENTS");
-            Label(Child<Button>(stats.BasicUserRoot, "PlayButton").gameObject, "Label", "PLAY");
+            TextLabel(stats.NoSpinsLeftButton, "Label", "NO SPINS LEFT");
+            TextLabel(stats.EndingSoon, "Label", "ENDING SOON");
+            TextLabel(stats.TournamentOverLoser, "Label", "TOURNAMENT OVER");
+            TextLabel(stats.TournamentOverWinner, "Label", "YOU WON!");
+            TextLabel(stats.TournamentOverProcessingResult, "Label", "PROCESSING RESULTS");
+            TextLabel(stats.BasicUserRoot, "Label", "CREATE AN ACCOUNT TO PLAY CASH TOURNAMENTS");
+            TextLabel(Child<Button>(stats.BasicUserRoot, "PlayButton").gameObject, "Label", "PLAY");
             stats.BasicUserRoot.SetActive(false);
             stats.FullUserRoot.SetActive(false);
             return go;
@@ -328,15 +328,15 @@ public static partial class Scenes
             var history = go.GetComponent<TournamentLobbyHistory>();
             history.Winner = Resources.Load<GameObject>("host/TournamentWinnerRow");
             history.Loser = Resources.Load<GameObject>("host/TournamentLoserRow");
-            Label(go, "Title", "PAST TOURNAMENTS");
+            TextLabel(go, "Title", "PAST TOURNAMENTS");
             return go;
         });
         Prefab("host/TournamentCongrats", () =>
         {
             GameObject go = Make(null, "TournamentCongrats", typeof(RectTransform), typeof(CanvasGroup), typeof(TournamentCongratsWinner));
             var congrats = go.GetComponent<TournamentCongratsWinner>();
-            Label(go, "Title", "CONGRATULATIONS! YOU WON A CASH TOURNAMENT");
-            Label(congrats.ShareButton, "Label", "SHARE");
+            TextLabel(go, "Title", "CONGRATULATIONS! YOU WON A CASH TOURNAMENT");
+            TextLabel(congrats.ShareButton, "Label", "SHARE");
             return go;
         });
 
@@ -344,12 +344,12 @@ public static partial class Scenes
         {
             d.BannerParent.AddComponent<VerticalLayoutGroup>();
             Under(d.BannerParent, d.InProgressBanner.transform, d.ResultsFinalBanner.transform, d.ResultsNotFinalBanner.transform);
-            Label(d.InProgressBanner, "Label", "IN PROGRESS");
+            TextLabel(d.InProgressBanner, "Label", "IN PROGRESS");
             Under(d.InProgressBanner, d.DaysRemaining.transform, d.HoursRemaining.transform);
             Under(d.DaysRemaining, d.DaysText, d.DaysSuffix);
             Under(d.HoursRemaining, d.HoursText);
-            Label(d.ResultsFinalBanner, "Label", "FINAL RESULTS");
-            Label(d.ResultsNotFinalBanner, "Label", "RESULTS ARE BEING PROCESSED");
+            TextLabel(d.ResultsFinalBanner, "Label", "FINAL RESULTS");
+            TextLabel(d.ResultsNotFinalBanner, "Label", "RESULTS ARE BEING PROCESSED");
             UnityEngine.Object.DestroyImmediate(d.WinnersRect.gameObject);
             d.WinnersRect = LeaderboardList(go, "Winners", true).GetComponent<ScrollRect>();
         });
@@ -357,12 +357,12 @@ public static partial class Scenes
         {
             d.Winner = Resources.Load<GameObject>("host/TournamentWinnerRow");
             d.Loser = Resources.Load<GameObject>("host/TournamentLoserRow");
-            Label(go, "Title", "TOURNAMENT HISTORY");
+            TextLabel(go, "Title", "TOURNAMENT HISTORY");
         });
         DialogPrefab<CashMachineUpgradeDialog>(DialogData.DIALOG.CASH_MACHINE_UPGRADE, (go, d) =>
         {
-            Label(go, "Title", "Cash tournaments are for full accounts. Create your account to play!");
-            Label(Child<Button>(go, "Accept").gameObject, "Label", "CREATE ACCOUNT");
+            TextLabel(go, "Title", "Cash tournaments are for full accounts. Create your account to play!");
+            TextLabel(Child<Button>(go, "Accept").gameObject, "Label", "CREATE ACCOUNT");
         });
     }
 
@@ -407,12 +407,12 @@ public static partial class Scenes
             Text(d.Time);
             Under(d.ButtonGroup, d.ChatButton.transform, d.SendHeartButton.transform, d.ViewAllProfile.transform);
             d.ChatButton.AddComponent<Button>();
-            Label(d.ChatButton, "Label", "CHAT");
+            TextLabel(d.ChatButton, "Label", "CHAT");
             d.SendHeartButton.AddComponent<Button>();
-            Label(d.SendHeartButton, "Label", "SEND HEART");
+            TextLabel(d.SendHeartButton, "Label", "SEND HEART");
             d.ViewAllProfile.AddComponent<Button>();
-            Label(d.ViewAllProfile, "Label", "VIEW PROFILE");
-            Label(d.Loading, "Label", "LOADING...");
+            TextLabel(d.ViewAllProfile, "Label", "VIEW PROFILE");
+            TextLabel(d.Loading, "Label", "LOADING...");
         }, typeof(FriendData));
     }
 }

@@ -15,6 +15,7 @@ public static partial class Scenes
         EngineLoop.RegisterScene("Lobby", BuildLobby);
         EngineLoop.RegisterScene("Machine", BuildMachine);
         RegisterBonusResources();
+        RegisterLobbyResources();
     }
 
     /// <summary>A new active object under parent (or at the root) with the given components.</summary>
@@ -62,6 +63,7 @@ public static partial class Scenes
         }
         SettingsParts(loader);
         BonusLoadingParts(nav, loader);
+        LoadingForLobby(canvas, loader);
     }
 
     /// <summary>A navigation step's object: a canvas group with the step's data component(s).</summary>
