@@ -86,6 +86,10 @@ public static class Commands
         {
             return Enum.Parse(type, text, true);
         }
+        if (!(typeof(IConvertible).IsAssignableFrom(type)) && type.GetConstructor(new[] { typeof(string) }) != null)
+        {
+            return Activator.CreateInstance(type, text);
+        }
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 

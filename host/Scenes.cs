@@ -59,6 +59,7 @@ public static partial class Scenes
         {
             loader.AddComponent(t);
         }
+        MachineLoadingParts(canvas, nav);
     }
 
     /// <summary>A navigation step's object: a canvas group with the step's data component(s).</summary>

@@ -265,9 +265,9 @@ public class LobbyCreator : Singleton<LobbyCreator> {
         // Each list is cleared before it is refilled so entries from the previous layout are not
         // kept.
         Singleton<LobbyData>.Instance.ClearMachines();
-        Singleton<LobbyData>.Instance.HandleMachines(sender, ea);
+        Singleton<LobbyData>.Instance.HandleMachines(sender, ea, true);
         Singleton<LobbyData>.Instance.ClearLobby();
-        Singleton<LobbyData>.Instance.HandleLobby(sender, ea);
+        Singleton<LobbyData>.Instance.HandleLobby(sender, ea, true);
     }
 
     void updatedGiftingLobby(object sender = null, System.EventArgs ea = null) {

@@ -373,6 +373,13 @@ public class Slot : MonoBehaviour
             SendSpinEndEvent(lastWager, lastPayout);
         }
 
+        // The spin's payout counts up in the payout text once the reels show the result.
+        BaseGame baseGame = this as BaseGame;
+        if (baseGame != null && !freeSpinning)
+        {
+            baseGame.SetUIWagerPayout(false);
+        }
+
         // A free spin without wins has nothing to show: the next one follows.
         if (freeSpinning && currentWins.Count == 0)
         {

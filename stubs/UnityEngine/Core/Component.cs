@@ -9,6 +9,11 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_GameObject;
+        // A MonoBehaviour's frame-loop state. Kept here, not on MonoBehaviour, so that code copying a component's
+        // declared fields by reflection (down to Component, as Common.GetCopyOf does) sees none of it, as on Unity.
+        internal bool m_Awoken, m_Running, m_Started;
+        internal int m_CoroutineCount;
+        internal Messages.Frame m_Frame;
 
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject != null ? m_GameObject.transform : null; } }
@@ -78,10 +83,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_Awoken, m_Running, m_Started;
-        internal int m_CoroutineCount;
-        internal Messages.Frame m_Frame;
-
         // ---- coroutines ----
         public Coroutine StartCoroutine(IEnumerator routine)
         {
