@@ -86,6 +86,12 @@ public static class Commands
         {
             return Enum.Parse(type, text, true);
         }
+        // A pointer (or other UI event) handler's event data: any word, e.g. `call SpinButton SpinButton.OnPointerDown pointer`.
+        if (typeof(UnityEngine.EventSystems.BaseEventData).IsAssignableFrom(type))
+        {
+            return Activator.CreateInstance(type, new object[] { UnityEngine.EventSystems.EventSystem.current });
+        }
+        // A type made from its name, e.g. a Machine: `call LoadingCanvas/Root/Navigation NavigationManager.StartMachineWithNavModel classic01`.
         if (!(typeof(IConvertible).IsAssignableFrom(type)) && type.GetConstructor(new[] { typeof(string) }) != null)
         {
             return Activator.CreateInstance(type, text);

@@ -59,6 +59,7 @@ public sealed partial class Actions
             ["leave_room"] = LeaveRoom,
             ["spin"] = Spin,
         };
+        RegisterMachine(table);
     }
 
     /// <summary>
@@ -149,7 +150,7 @@ public sealed partial class Actions
         {
             ["lobby_key"] = lobbyKey,
             ["layout"] = main ? state.LobbyLayoutNode.DeepClone() : new JsonArray(),
-            ["machine"] = main ? state.MachinesNode.DeepClone() : new JsonArray(),
+            ["machine"] = main ? state.MachinesFor(user) : new JsonArray(),
         });
     }
 
@@ -189,7 +190,8 @@ public sealed partial class Actions
         return ActionReply.Ok();
     }
 
-    /// <summary>spin: the wager is taken, the payout added, xp grows by the wager; SPIN_OUTCOME plus game_user_changes.</summary>
+    /// <summary>spin: the wager is taken, the payout added, xp grows by the wager; SPIN_OUTCOME plus game_user_changes,
+    /// and LEVEL_UP when the xp crosses a level.</summary>
     private ActionReply Spin(User user, JsonNode data)
     {
         string machine = (string)data?["machine"] ?? "";
@@ -203,8 +205,11 @@ public sealed partial class Actions
         long payout;
         JsonObject outcome = state.Spin(m, wager, out payout);
         user.Credits += payout - wager;
+        long xpBefore = user.Xp;
         user.Xp += wager;
         user.LastWager = wager;
-        return new ActionReply { UserChanged = true }.Event("SPIN_OUTCOME", outcome);
+        var reply = new ActionReply { UserChanged = true }.Event("SPIN_OUTCOME", outcome);
+        JsonObject levelUp = state.LevelUp(user, xpBefore);
+        return levelUp != null ? reply.Event("LEVEL_UP", levelUp) : reply;
     }
 }

@@ -28,7 +28,7 @@ public sealed class User
 }
 
 /// <summary>A machine's base game, read from its math file (games.game[] entry with basic_info.base_game).</summary>
-public sealed class MachineMath
+public sealed partial class MachineMath
 {
     public string Key;
     public string GameName;
@@ -43,7 +43,7 @@ public sealed class MachineMath
     public Dictionary<(int, int), long> Pays = new Dictionary<(int, int), long>();
 }
 
-public sealed class GameState
+public sealed partial class GameState
 {
     private readonly Random rng;
     private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
@@ -61,6 +61,7 @@ public sealed class GameState
         JsonNode lobby = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "lobby.json")));
         MachinesNode = lobby["machines"].AsArray();
         LobbyLayoutNode = lobby["lobby_layout"].AsArray();
+        AddMachines(dataDir);
         foreach (KeyValuePair<string, JsonNode> set in lobby["wager_sets"].AsObject())
         {
             WagerSets[set.Key] = set.Value.AsArray().Select(w => ReadLong(w)).ToArray();
@@ -115,6 +116,7 @@ public sealed class GameState
         {
             m.Pays[((int)ReadLong(p["symbol"]), (int)ReadLong(p["kind"]))] = ReadLong(p["credits"]);
         }
+        LoadFeatures(m, root, game);
         return m;
     }
 
@@ -274,7 +276,7 @@ public sealed class GameState
             ["last_wagered_amount"] = u.LastWager.ToString(),
             ["shared_assets"] = new JsonObject { ["asset_bundle_common"] = new JsonObject { ["default"] = "c0aa0c0aa0c0aa0c0aa0c0aa0c0aa0c0" } },
             ["connection_key"] = u.ConnectionKey,
-            ["machines"] = MachinesNode.DeepClone(),
+            ["machines"] = MachinesFor(u),
             ["lobby_layout"] = LobbyLayoutNode.DeepClone(),
             ["quests"] = new JsonArray(),
             ["quest_exchanges"] = new JsonArray(),
@@ -350,29 +352,76 @@ public sealed class GameState
     #region Spin
 
     /// <summary>
-    /// Draws one stop per reel, reads the window (row y of reel r shows strip[(stop + y) % length], row 0 on top),
-    /// and pays each payline's left-to-right run of one symbol (wilds stand in for it; a run of wilds alone pays
-    /// as the wild when that pays more). Credits are at basic_info.bet; the payout is credits * wager / bet.
+    /// One spin of the machine's base game: the stops (drawn, or the ones a test set), the payline wins of the window,
+    /// then the machine's features (GameState.Machine.cs: scatter free spins and pick'em, tumbles). Credits are at
+    /// basic_info.bet; the payout is credits * wager / bet.
     /// </summary>
     public JsonObject Spin(MachineMath m, long wager, out long payout)
     {
-        int[] stops = new int[m.Reels];
-        int[][] window = new int[m.Reels][];
-        for (int r = 0; r < m.Reels; r++)
+        int[] stops = NextStops(m);
+        int[][] window = Window(m.Strips, stops, m.Rows);
+        var wins = new JsonArray();
+        long totalCredits = PaylineWins(m, window, wins);
+        totalCredits += FeatureWins(m, stops, window, wins);
+
+        payout = totalCredits * wager / m.Bet;
+        var labels = new JsonArray();
+        if (payout >= 25 * wager)
         {
-            int[] strip = m.Strips[r];
-            stops[r] = rng.Next(strip.Length);
-            window[r] = new int[m.Rows];
-            for (int y = 0; y < m.Rows; y++)
+            labels.Add("mega_win");
+        }
+        else if (payout >= 10 * wager)
+        {
+            labels.Add("big_win");
+        }
+
+        return new JsonObject
+        {
+            ["machine"] = m.Key,
+            ["game_name"] = m.GameName,
+            ["wager"] = wager,
+            ["payout"] = payout,
+            ["labels"] = labels,
+            ["engine"] = new JsonObject
+            {
+                ["grid_size"] = new JsonArray(m.Reels, m.Rows),
+                ["stops"] = Ints(stops),
+                ["anticipations"] = new JsonArray(),
+                ["wins"] = wins,
+            },
+        };
+    }
+
+    /// <summary>The window: row y of reel r shows strip[(stop + y) % length], row 0 on top.</summary>
+    public static int[][] Window(int[][] strips, int[] stops, int rows)
+    {
+        int[][] window = new int[stops.Length][];
+        for (int r = 0; r < stops.Length; r++)
+        {
+            int[] strip = strips[r];
+            window[r] = new int[rows];
+            for (int y = 0; y < rows; y++)
             {
                 window[r][y] = strip[(stops[r] + y) % strip.Length];
             }
         }
+        return window;
+    }
 
-        var wins = new JsonArray();
+    /// <summary>
+    /// Pays each payline's left-to-right run of one symbol (wilds stand in for it; a run of wilds alone pays as the
+    /// wild when that pays more); lines over rows the window does not show are skipped. Adds a payline_left win per
+    /// paying line to wins and returns the credits.
+    /// </summary>
+    public static long PaylineWins(MachineMath m, int[][] window, JsonArray wins)
+    {
         long totalCredits = 0;
         foreach (KeyValuePair<string, int[]> line in m.Paylines)
         {
+            if (line.Value.Any(row => row >= window[0].Length))
+            {
+                continue;
+            }
             int[] symbols = new int[line.Value.Length];
             for (int r = 0; r < symbols.Length; r++)
             {
@@ -433,38 +482,17 @@ public sealed class GameState
                 });
             }
         }
+        return totalCredits;
+    }
 
-        payout = totalCredits * wager / m.Bet;
-        var labels = new JsonArray();
-        if (payout >= 25 * wager)
+    public static JsonArray Ints(IEnumerable<int> values)
+    {
+        var array = new JsonArray();
+        foreach (int v in values)
         {
-            labels.Add("mega_win");
+            array.Add(v);
         }
-        else if (payout >= 10 * wager)
-        {
-            labels.Add("big_win");
-        }
-
-        var stopsNode = new JsonArray();
-        foreach (int s in stops)
-        {
-            stopsNode.Add(s);
-        }
-        return new JsonObject
-        {
-            ["machine"] = m.Key,
-            ["game_name"] = m.GameName,
-            ["wager"] = wager,
-            ["payout"] = payout,
-            ["labels"] = labels,
-            ["engine"] = new JsonObject
-            {
-                ["grid_size"] = new JsonArray(m.Reels, m.Rows),
-                ["stops"] = stopsNode,
-                ["anticipations"] = new JsonArray(),
-                ["wins"] = wins,
-            },
-        };
+        return array;
     }
 
     #endregion

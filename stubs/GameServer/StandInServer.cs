@@ -181,6 +181,14 @@ public sealed class StandInServer : IDisposable
         JsonNode root = ParseOrNull(body);
         string type = (string)root?["type"] ?? "";
 
+        // Test hook: the stops of the next spin (GameState.Machine.cs).
+        if (lower == "/control/spin")
+        {
+            Reply(ctx, 200, state.ControlSpin(root).ToJsonString());
+            Log(method, path, 200, "");
+            return;
+        }
+
         if (lower.StartsWith("/auth"))
         {
             JsonObject reply = state.IssueToken();
