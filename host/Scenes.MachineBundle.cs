@@ -33,6 +33,7 @@ public static partial class Scenes
             GameObject go = BundlePrefab("SlotWins", typeof(SlotWins));
             var wins = go.GetComponent<SlotWins>();
             wins.particles = null;
+            wins.payLineText = null;
             wins.winLinePrefab.AddComponent<LineRenderer>();
             MachineTidy(wins);
             return go;

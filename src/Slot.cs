@@ -220,11 +220,16 @@ public class Slot : MonoBehaviour
 
     /// <summary>
     /// Starts every reel spinning; each keeps spinning for spinTime seconds (plus its stagger)
-    /// unless spinToStops gives it a stop first.
+    /// unless spinToStops gives it a stop first. A tumble game's reels do not spin: the result
+    /// drops in when it comes.
     /// </summary>
     public void spinReels(float spinTime)
     {
         beginSpin();
+        if (isTumbleGame())
+        {
+            return;
+        }
 
         for (int i = 0; i < numberOfReels; i++)
         {
@@ -268,7 +273,14 @@ public class Slot : MonoBehaviour
                 {
                     time += anticipationSpinTime * (i - firstAnticipation + 1);
                 }
-                reels[i].spinToStop(stops[i], time, spinSpeed);
+                if (isTumbleGame())
+                {
+                    reels[i].tumbleToStop(stops[i], time, spinSpeed);
+                }
+                else
+                {
+                    reels[i].spinToStop(stops[i], time, spinSpeed);
+                }
             }
         }
 
@@ -276,11 +288,12 @@ public class Slot : MonoBehaviour
     }
 
     /// <summary>
-    /// Player's stop: every reel still spinning stops on its stop as soon as it can.
+    /// Player's stop: every reel still spinning stops on its stop as soon as it can. Dropping
+    /// (tumbling) symbols are not stopped.
     /// </summary>
     public void snap()
     {
-        if (!canSnap)
+        if (!canSnap || isTumbleGame())
         {
             return;
         }

@@ -326,7 +326,7 @@ public sealed partial class GameState
             foreach (JsonNode win in current.Where(w => (string)w["type"] == "payline_left"))
             {
                 int[] line = m.Paylines.First(l => l.Key == (string)win["line"]).Value;
-                for (int r = 0; r < (int)ReadLong(win["count"]); r++)
+                for (int r = 0; r < (int)win["count"]; r++)
                 {
                     gone.Add((r, line[r]));
                 }

@@ -204,4 +204,165 @@ public class MachineTests
         Assert.Equal(500, outcomes.Single()["wager"].AsInt64);
         Assert.Equal(25000 - 500 + outcomes.Single()["payout"].AsInt64, Credits());
     }
+
+    [Fact]
+    public void J9_ThePayTableOpensOverTheMachineAndCloses()
+    {
+        BaseGame game = Enter("classic01");
+        Assert.Equal("", Commands.Execute("call SlotsBaseGame BaseGame.LayoutPayTableDialog"));
+        string screen = Screen();
+        Assert.Contains("Machine Canvas/Root/PayTableDialog(Clone)/Title: PAYTABLE", screen);
+        Assert.Contains("PayTableDialog(Clone)/Pays_SV: Seven: 3, 4, 5 OF A KIND", screen);
+
+        Assert.Equal("", Commands.Execute("call PayTableDialog(Clone) PayTableDialog.OnClose"));
+        Assert.DoesNotContain("PAYTABLE", Screen());
+    }
+
+    [Fact]
+    public void J10_ASpinOverALevelRaisesTheLevelPaysCoinsRaisesTheMaxBetAndUnlocksAMachine()
+    {
+        BaseGame game = Enter("classic01");
+        Machine sevens = new Machine("sevens02");
+        Assert.True(Singleton<LobbyData>.Instance.GetMachineData(sevens).isLocked());
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
+        }
+        List<JSONNode> outcomes = Outcomes();
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(12);
+
+        UserData user = Singleton<ApplicationManager>.Instance.User;
+        Assert.Equal(1000, user.XP);
+        Assert.Equal(2, user.CurrentXPLevel.Level);
+        Assert.Equal(25000 - 1000 + outcomes.Single()["payout"].AsInt64 + 2000, Credits());
+        Assert.Equal(2500, Singleton<ApplicationManager>.Instance.GameDataLoaderComponent.MaxWagerAllowed);
+        Assert.False(Singleton<LobbyData>.Instance.GetMachineData(sevens).isLocked());
+        string screen = Screen();
+        Assert.Contains("LevelUpDisplay/Portrait/Content/Master/Level/Number: 2", screen);
+        Assert.Contains("LevelUpDisplay/Portrait/Content/Master/Coins/Amount: 2000", screen);
+        Assert.Equal(SlotState.dirty, game.state);
+
+        Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4.CollectCoin"));
+        Harness.Wait(2);
+        Assert.Contains("Master/Bet/Amount: 2,500", Screen());
+        Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4.CollectBet"));
+        Harness.Wait(2);
+        Assert.Contains("Master/Game/Title: NEW GAME UNLOCKED", Screen());
+        Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4.CollectGame"));
+        Harness.Wait(2);
+        Assert.DoesNotContain("LevelUpDisplay", Screen());
+        Assert.NotEqual(SlotState.dirty, game.state);
+
+        Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
+        Assert.Contains("Bet/Amount: 2,500", Screen());
+    }
+
+    [Fact]
+    public void J8_ThreeBonusSymbolsOpenAPickemThatPaysItsPicks()
+    {
+        BaseGame game = Enter("bonus01");
+        List<JSONNode> outcomes = Outcomes();
+        NextStops(5, 5, 5, 0, 0);
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(10);
+        Assert.Contains("PickemGame(Clone)/Board/Title: PICK YOUR PRIZES!", Screen());
+        Assert.Contains("Board/Picks: 3", Screen());
+
+        JSONNode pick = outcomes.Single()["engine"]["wins"].Children.Last()["outcome"];
+        long[] prizes = pick["prize"].Children.Select(p => p["credits"].AsInt64).ToArray();
+        foreach (int i in new[] { 4, 0, 2 })
+        {
+            Assert.Equal("", Commands.Execute("call PickemGame(Clone) PickemGame.OnPickItem " + i));
+            Harness.Wait(1.5f);
+            if (i == 4)
+            {
+                Assert.Contains("Board/Pick4/Prize: " + Localization.GetFormattedNumber(prizes[0]), Screen());
+                Assert.Contains("Board/Picks: 2", Screen());
+            }
+        }
+        Assert.Contains("Outro/Total: " + Localization.GetFormattedNumber(prizes.Sum()), Screen());
+        Assert.Equal(SlotState.bonusgamesummary, game.state);
+
+        Assert.Equal("", Commands.Execute("call PickemGame(Clone) PickemGame.OnCloseOutro"));
+        Harness.Wait(8);
+        Assert.Null(GameObject.Find("PickemGame(Clone)"));
+        Assert.Equal(SlotState.ready, game.state);
+        Assert.Equal(25000 - 100 + outcomes.Single()["payout"].AsInt64, Credits());
+        Assert.True(outcomes.Single()["payout"].AsInt64 >= prizes.Sum());
+    }
+
+    [Fact]
+    public void J7_ThreeScattersPlayFreeSpinsOnReelsThatGrow()
+    {
+        BaseGame game = Enter("bonus01");
+        List<JSONNode> outcomes = Outcomes();
+        NextStops(12, 12, 12, 0, 0);
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(8);
+        Assert.Contains("IntroOutroDialog(Clone)/Intro/Text0: FREE SPINS!", Screen());
+        Assert.Contains("IntroOutroDialog(Clone)/Intro/Text2: 5", Screen());
+        Assert.True(game.freespinPending);
+        Harness.Wait(4);
+        Assert.Contains("Intro/PlayButton/Text: PLAY", Screen());
+
+        Assert.Equal("", Commands.Execute("call PlayButton Button.OnPointerClick pointer"));
+        var heights = new List<int>();
+        for (int i = 0; i < 60 && !game.freespinPending && Singleton<ApplicationManager>.Instance.EvtQueue != null; i++)
+        {
+            Harness.Wait(1);
+            heights.Add(game.reelHeight);
+            if (Screen().Contains("Outro/Text0: YOU WON"))
+            {
+                break;
+            }
+        }
+        Assert.Contains(4, heights);
+        Assert.Equal(3, game.reelHeight);
+        string screen = Screen();
+        long payout = outcomes.Single()["payout"].AsInt64;
+        Assert.Contains("IntroOutroDialog(Clone)/Outro/Text2: " + Localization.GetFormattedNumber(payout), screen);
+        Assert.Equal(SlotState.bonusgamesummary, game.state);
+
+        Harness.Wait(4);
+        Assert.Equal("", Commands.Execute("call OkButton Button.OnPointerClick pointer"));
+        Harness.Wait(1);
+        Assert.Equal(SlotState.ready, game.state);
+        Assert.False(game.freeSpinning);
+        Assert.Equal(25000 - 100 + payout, Credits());
+    }
+
+    [Fact]
+    public void J7_WinningSymbolsTumbleAwayAndTheRefilledReelsPayAtTheMultiplier()
+    {
+        BaseGame game = Enter("tumble01");
+        Assert.True(game.isTumbleGame());
+        List<JSONNode> outcomes = Outcomes();
+        // Three queens on line5 [2,1,0,1,2] tumble away; the refill shows three rubies on line4 [0,1,2,1,0] (300
+        // credits, x2), which tumble away once more with nothing after.
+        NextStops(0, 5, 11, 0, 0);
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        var multipliers = new List<int>();
+        for (int i = 0; i < 40; i++)
+        {
+            Harness.Wait(0.5f);
+            multipliers.Add(game.getTumblerGameMultiplier());
+        }
+        Assert.Contains(2, multipliers);
+        Assert.Contains(3, multipliers);
+
+        JSONNode first = outcomes.Single()["engine"]["wins"].Children.Last();
+        JSONNode second = first["wins"].Children.Last();
+        Assert.Equal(2, first["multiplier"].AsInt);
+        Assert.Equal("line4", (string)first["wins"][0]["line"]);
+        for (int r = 0; r < 5; r++)
+        {
+            int[] strip = game.reelStrips[r];
+            Assert.Equal(second["mutated_stops"][r].Children.Select(n => strip[n.AsInt]), Shown(game, r));
+        }
+        Assert.Equal(640, outcomes.Single()["payout"].AsInt64);
+        Assert.Contains("PayoutText: 640", Screen());
+        Assert.Equal(25000 - 100 + 640, Credits());
+        Assert.False(game.isTumbling);
+    }
 }
