@@ -365,4 +365,38 @@ public class MachineTests
         Assert.Equal(25000 - 100 + 640, Credits());
         Assert.False(game.isTumbling);
     }
+
+    [Fact]
+    public void TheBetStartsAtTheLastWagerWhenTheMachineIsEnteredAgain()
+    {
+        BaseGame game = Enter("classic01");
+        Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
+        Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(6);
+        Assert.Equal("", Commands.Execute("call BackButton LobbySpecialItem.GotoLobby"));
+        Harness.Wait(5);
+
+        Tile("classic01");
+        Assert.Equal("", Commands.Execute("call Tile_classic01 LobbyItem.DownloadOrPlay"));
+        Harness.Wait(5);
+        Assert.Contains("Bet/Amount: 500", Screen());
+        Assert.Equal(2, Singleton<ApplicationManager>.Instance.GameDataLoaderComponent.CurrentBetLevelIndex);
+    }
+
+    [Fact]
+    public void ASpinInARoomWithoutWagersSendsThePlayerBackToTheLobby()
+    {
+        BaseGame game = Enter("classic01");
+        Singleton<LobbyData>.Instance.GetMachineData(Singleton<ApplicationManager>.Instance.CurrentRoom).AllowedWagers.Clear();
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(2);
+        Assert.Contains("ONE_BUTTON/Title: Oops! We had a hiccup on our end. Let's go back to the Lobby!", Screen());
+        Assert.Contains("mobile_log", Requests());
+
+        Assert.Equal("", Commands.Execute("call PersistentLoader/DialogCanvas/ONE_BUTTON PlainDialog.Accept"));
+        Harness.Wait(5);
+        Assert.Contains("leave_room", Requests());
+        Assert.Equal(Machines.Lobby, Singleton<ApplicationManager>.Instance.CurrentRoom);
+    }
 }
