@@ -386,9 +386,10 @@ public class Slot : MonoBehaviour
             SendSpinEndEvent(lastWager, lastPayout);
         }
 
-        // The spin's payout counts up in the payout text once the reels show the result.
+        // The spin's payout counts up in the payout text once the reels show the result (a bonus
+        // game shows its own total).
         BaseGame baseGame = this as BaseGame;
-        if (baseGame != null && !freeSpinning)
+        if (baseGame != null && !freeSpinning && hasBonusGame() == null)
         {
             baseGame.SetUIWagerPayout(false);
         }
