@@ -64,6 +64,7 @@ public static partial class Scenes
         SettingsParts(loader);
         BonusLoadingParts(nav, loader);
         LoadingForLobby(canvas, loader);
+        MachineLoadingParts(canvas, nav);
     }
 
     /// <summary>A navigation step's object: a canvas group with the step's data component(s).</summary>
