@@ -48,6 +48,7 @@ public static partial class Scenes
         navMan.NavStepGameObjects = Enum.GetValues(typeof(NavigationManager.NAV_STEPS)).Cast<NavigationManager.NAV_STEPS>()
             .Where(s => s != NavigationManager.NAV_STEPS.STEP_INVALID)
             .Select(s => new NavStepGameObject { Step = s, GO = NavStepObject(nav, s) }).ToArray();
+        SocialNavSteps(nav);
 
         GameObject loader = Make(null, "PersistentLoader");
         loader.AddComponent<DontDestroyOnLoadComponent>().ID = 0;

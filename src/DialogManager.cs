@@ -109,12 +109,15 @@ public class DialogManager : Singleton<DialogManager>
         Logger.Info("DialogManager: showing " + d);
 
         // Built inactive, so that every component is on it (as on a prefab) before any of them
-        // wakes up.
-        GameObject go = new GameObject(d.ToString());
+        // wakes up. A dialog with a prefab under Resources "Dialogs/<DIALOG>" is copied from it.
+        GameObject prefab = Resources.Load<GameObject>("Dialogs/" + d);
+        bool fromPrefab = prefab != null && prefab.GetComponent(dd.DialogClass) != null;
+        GameObject go = fromPrefab ? Instantiate(prefab) : new GameObject(d.ToString());
+        go.name = d.ToString();
         go.SetActive(false);
         go.transform.SetParent(DialogCanvas, false);
-        GenericDialog dialog = go.AddComponent(dd.DialogClass) as GenericDialog;
-        foreach (Type component in dd.Components)
+        GenericDialog dialog = (fromPrefab ? go.GetComponent(dd.DialogClass) : go.AddComponent(dd.DialogClass)) as GenericDialog;
+        foreach (Type component in fromPrefab ? new Type[0] : dd.Components)
         {
             go.AddComponent(component);
         }

@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 namespace GameServerStandIn;
 
 /// <summary>One player as the server keeps it.</summary>
-public sealed class User
+public sealed partial class User
 {
     public long Id;
     public string Token;
@@ -43,7 +43,7 @@ public sealed class MachineMath
     public Dictionary<(int, int), long> Pays = new Dictionary<(int, int), long>();
 }
 
-public sealed class GameState
+public sealed partial class GameState
 {
     private readonly Random rng;
     private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
@@ -72,6 +72,7 @@ public sealed class GameState
             string file = Path.Combine(dataDir, "machines", key.ToLowerInvariant(), ((string)m["math_asset"]).ToLowerInvariant());
             Machines[key] = LoadMath(key, JsonNode.Parse(File.ReadAllText(file)));
         }
+        LoadSocial(dataDir);
     }
 
     public static long Now()
@@ -226,8 +227,8 @@ public sealed class GameState
         {
             ["wallet"] = Wallet(u),
             ["experience"] = Experience(u),
-            ["friend_requests"] = new JsonObject { ["last_seen"] = 0, ["recent_requests"] = new JsonArray() },
-            ["notifications"] = new JsonObject { ["last_seen"] = 0, ["notifications"] = new JsonArray() },
+            ["friend_requests"] = FriendRequestsBlock(u),
+            ["notifications"] = NotificationsBlock(u),
             ["gifting"] = new JsonObject
             {
                 ["hearts"] = new JsonObject { ["count"] = 5, ["used_count"] = 0, ["exchange_states"] = new JsonArray() }
@@ -247,11 +248,13 @@ public sealed class GameState
     /// <summary>data.game_user_changes: the partial update of what changed (wallet, experience), read at its top level.</summary>
     public JsonObject UserChanges(User u)
     {
-        return new JsonObject
+        var changes = new JsonObject
         {
             ["wallet"] = Wallet(u),
             ["experience"] = Experience(u),
         };
+        SocialChanges(u, changes);
+        return changes;
     }
 
     /// <summary>init_session: everything ApplicationManager._initSession and its handlers read from data.session.</summary>
@@ -266,7 +269,7 @@ public sealed class GameState
             ["join_month"] = u.JoinMonth,
             ["join_year"] = u.JoinYear,
             ["referral_code"] = u.ReferralCode,
-            ["referral_code_used"] = false,
+            ["referral_code_used"] = u.ReferralCodeUsed,
             ["user_type"] = u.UserType,
             ["first_name"] = u.FirstName,
             // Read with Convert.ToInt64((String)node): numeric strings.
@@ -312,36 +315,18 @@ public sealed class GameState
     {
         User s = UserById(subjectId);
         long id = s != null ? s.Id : subjectId;
-        string first = s != null ? s.FirstName : "";
-        string last = s != null ? s.LastName : "";
-        string display = (first + " " + last).Trim();
-        if (display.Length == 0)
-        {
-            display = "Player " + id;
-        }
+        var profile = new JsonObject { ["user_id"] = id };
+        ProfileFields(s ?? new User { Id = id }, profile);
+        profile["joined_month"] = s != null ? s.JoinMonth : 0;
+        profile["joined_year"] = s != null ? s.JoinYear : 0;
+        profile["level"] = s != null ? Level(s.Xp) : 1;
         return new JsonObject
         {
             ["user_id"] = id,
-            ["relationship"] = s == viewer ? "self" : "none",
+            ["relationship"] = Relationship(viewer, s),
             ["can_send_gift"] = false,
-            ["user_profile"] = new JsonObject
-            {
-                ["user_id"] = id,
-                ["first_name"] = first,
-                ["last_name"] = last,
-                ["display_name"] = display,
-                ["photo"] = "",
-                ["gender"] = "",
-                ["birth_day"] = "",
-                ["birth_month"] = "",
-                ["birth_year"] = "",
-                ["country"] = "",
-                ["description"] = "",
-                ["joined_month"] = s != null ? s.JoinMonth : 0,
-                ["joined_year"] = s != null ? s.JoinYear : 0,
-                ["level"] = s != null ? Level(s.Xp) : 1,
-            },
-            ["friends"] = new JsonArray(),
+            ["user_profile"] = profile,
+            ["friends"] = s != null ? FriendList(viewer, FriendsOf(s)) : new JsonArray(),
         };
     }
 

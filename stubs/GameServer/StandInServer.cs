@@ -43,6 +43,7 @@ public sealed class StandInServer : IDisposable
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
         }
+        state.BaseUrl = BaseUrl;
         listener = new HttpListener();
         listener.Prefixes.Add(BaseUrl);
         listener.Start();
@@ -130,6 +131,11 @@ public sealed class StandInServer : IDisposable
                 string file = parts.Length == 2 ? Path.Combine(DataDir, "machines", Path.GetFileName(parts[0]), Path.GetFileName(parts[1])) : "";
                 ServeFile(ctx, method, path, file);
             }
+            else if (lower.StartsWith("/photos/") && state.Photo(Path.GetFileName(path)) != null)
+            {
+                Reply(ctx, 200, state.Photo(Path.GetFileName(path)), "image/jpeg");
+                Log(method, path, 200, "");
+            }
             else if (lower == "/control/requests")
             {
                 var list = new JsonArray();
@@ -153,6 +159,17 @@ public sealed class StandInServer : IDisposable
                 Reply(ctx, 404, "{\"error\":{\"message\":\"not found\"}}");
                 Log(method, path, 404, "");
             }
+            return;
+        }
+
+        if (method == "PUT" && lower.StartsWith("/photos/"))
+        {
+            // A profile photo, to a URL that get_user_profile_photo_upload_url handed out.
+            var bytes = new MemoryStream();
+            ctx.Request.InputStream.CopyTo(bytes);
+            bool stored = state.StorePhoto(Path.GetFileName(path), bytes.ToArray());
+            Reply(ctx, stored ? 200 : 404, "");
+            Log(method, path, stored ? 200 : 404, bytes.Length + " bytes");
             return;
         }
 
