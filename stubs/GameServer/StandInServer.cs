@@ -1,5 +1,5 @@
 // Stand-in for the game server's HTTP front: routes the client's requests (app config, game files, auth, game
-// actions) and a small test hook, one request at a time, printing one line per request.
+// actions, profile photos) and a small test hook, one request at a time, printing one line per request.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;

@@ -9,14 +9,19 @@ using Xunit;
 
 public static class Harness
 {
-    static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-playerprefs.json");
+    // One file per test process: test runs of other checkouts may be going on at the same time.
+    static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-playerprefs-" + Environment.ProcessId + ".json");
 
     /// <summary>Starts the program from "Loading", against the given config URL, with an empty PlayerPrefs file.</summary>
-    public static void Start(string configUrl)
+    public static void Start(string configUrl, string storedPrefs = null)
     {
         DontDestroyOnLoadComponent.DestroyAllDDOL();
         EngineLoop.Reset();
         System.IO.File.Delete(Prefs);
+        if (storedPrefs != null)
+        {
+            System.IO.File.WriteAllText(Prefs, storedPrefs);
+        }
         Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Prefs);
         Environment.SetEnvironmentVariable("GAME_CONFIG_URL", configUrl);
         Scenes.Register();
@@ -34,6 +39,22 @@ public static class Harness
         Server = new GameServerStandIn.StandInServer(0, 1, minVersion);
         Server.Start();
         Start(Server.BaseUrl + "1/3/appConfig.json");
+        return Server;
+    }
+
+    /// <summary>
+    /// Starts the program signed in to an account of the server's data (PlayerPrefs hold its full token), against a
+    /// new server stand-in, or the running one (keepServer) so that its state carries over from the last start.
+    /// </summary>
+    public static GameServerStandIn.StandInServer StartSignedIn(string fullToken, bool keepServer = false)
+    {
+        if (!keepServer || Server == null)
+        {
+            Server?.Stop();
+            Server = new GameServerStandIn.StandInServer(0, 1);
+            Server.Start();
+        }
+        Start(Server.BaseUrl + "1/3/appConfig.json", "{\"FULL_TOKEN\": \"" + fullToken + "\"}");
         return Server;
     }
 
