@@ -56,7 +56,7 @@ public class SocialTests
     {
         Harness.StartSignedIn(Player);
         Harness.Wait(5);
-        Call("Profile LobbySpecialItem.LoadProfile");
+        Call("SocialButtons/Profile LobbySpecialItem.LoadProfile");
         Harness.Wait(1);
         string screen = Commands.Screen();
         Assert.Contains("STEP_SHOW_FULL_PROFILE/NameField: Sam Rivers", screen);
@@ -93,7 +93,7 @@ public class SocialTests
     {
         Harness.StartWithServer();
         Harness.Wait(5);
-        Call("Profile LobbySpecialItem.LoadProfile");
+        Call("SocialButtons/Profile LobbySpecialItem.LoadProfile");
         string screen = Commands.Screen();
         Assert.Contains("STEP_SHOW_BASIC_PROFILE/CoinRewardField: 100,000", screen);
         Assert.DoesNotContain("STEP_SHOW_FULL_PROFILE", screen);
@@ -184,7 +184,7 @@ public class SocialTests
         Harness.StartSignedIn(Player);
         Harness.Wait(5);
         Assert.True(User.FriendRequestPending);
-        Call("Notifications LobbySpecialItem.ShowNotifications");
+        Call("SocialButtons/Notifications LobbySpecialItem.ShowNotifications");
         Harness.Wait(2);
         string screen = Commands.Screen();
         Assert.Contains("NotifFeedContentRoot/SentYouAHeart(Clone)/Name: Ava Moss<font=\"Lato-Notif SDF\"><size=50>  sent you a heart!", screen);
@@ -224,7 +224,7 @@ public class SocialTests
         Harness.Wait(5);
         Assert.True(User.FriendRequestPending);
         Assert.Equal(5, User.NotifCount);
-        Call("Notifications LobbySpecialItem.ShowNotifications");
+        Call("SocialButtons/Notifications LobbySpecialItem.ShowNotifications");
         Harness.Wait(2);
 
         Harness.StartSignedIn(Player, keepServer: true);
@@ -238,7 +238,7 @@ public class SocialTests
     {
         Harness.StartSignedIn(Player);
         Harness.Wait(5);
-        Call("Notifications LobbySpecialItem.ShowNotifications");
+        Call("SocialButtons/Notifications LobbySpecialItem.ShowNotifications");
         Harness.Wait(2);
         Call("Navigation NavigationManager.DoSecondaryAction");
         Assert.Equal((0, false), (User.NotifCount, User.FriendRequestPending));
@@ -309,7 +309,7 @@ public class SocialTests
         Call("Community(Clone) SocialNavigator.GotoInvite");
         Assert.Contains("Community(Clone)/Invite/InviteFriendsGO/ReferralCode: SAMR2025", Commands.Screen());
 
-        Call("Profile LobbySpecialItem.ShowSettings");
+        Call("SocialButtons/Profile LobbySpecialItem.ShowSettings");
         Call("DialogCanvas/SETTINGS SettingsDialog.EnterReferralCode");
         Call("REDEEM_REFERRAL_CODE/CodeEntry/CodeField TMP_InputField.set_text AVAM7777");
         Call("DialogCanvas/REDEEM_REFERRAL_CODE ReferralCode.Check");
