@@ -107,6 +107,7 @@ public static partial class Scenes
         lobby.BottomNavigator = navigator;
         BonusLobbyParts(lobby);
         LobbyQuests(lobby);
+        SocialLobby(creator);
     }
 
     /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>

@@ -230,21 +230,6 @@ public static partial class Scenes
         return go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
     }
 
-    /// <summary>A FriendData row's name and picture as its prefab holds them.</summary>
-    static void FriendParts(FriendData fd)
-    {
-        Text(fd.Name);
-        fd.ProfilePic.AddComponent<RawImage>();
-        foreach (GameObject b in new[] { fd.AddFriend, fd.AlreadyFriend, fd.PendingFriend })
-        {
-            b.AddComponent<Button>();
-            b.SetActive(false);
-        }
-        TextLabel(fd.AddFriend, "Text", "FRIEND");
-        TextLabel(fd.AlreadyFriend, "Label", "FRIENDS");
-        TextLabel(fd.PendingFriend, "Label", "PENDING");
-    }
-
     /// <summary>A leaderboard row: rank, name, score (and date), and the background the views holder looks for.</summary>
     static GameObject LeaderboardRow(string name, string label)
     {

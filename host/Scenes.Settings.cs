@@ -27,7 +27,7 @@ public static partial class Scenes
     }
 
     /// <summary>A text on the object (added if it has none), showing text.</summary>
-    static TMP_Text Label(GameObject go, string text)
+    static TMP_Text Label(GameObject go, string text = "")
     {
         TMP_Text label = go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
         label.text = text;

@@ -17,7 +17,6 @@ public sealed partial class Actions
         table["get_recent_winners"] = (u, d) => RecentWins(u, d, null);
         table["get_recent_tournament_spins"] = (u, d) => RecentWins(u, d, (string)d?["tournament_key"] ?? "");
         // The friend and heart actions of the recent-winner dialog, where no other area answers them.
-        table.TryAdd("add_friend", AddFriend);
         state.EnsureQuestsWorld();
     }
 
@@ -214,19 +213,4 @@ public sealed partial class Actions
         return ActionReply.Ok().Event(tournamentKey == null ? "RECENT_WINNERS" : "RECENT_TOURNAMENT_SPINS", page);
     }
 
-    /// <summary>add_friend: a request to the other player, or friends when they had asked first.</summary>
-    private ActionReply AddFriend(User user, JsonNode data)
-    {
-        User other = state.UserById(GameState.ReadLong(data?["subject_user_id"]));
-        if (other == null || other == user)
-        {
-            return ActionReply.Failure();
-        }
-        user.FriendRequestsSent.Add(other.Id);
-        return ActionReply.Ok().Event("RELATIONSHIP_STATUS", new JsonObject
-        {
-            ["subject_user_id"] = other.Id,
-            ["relationship"] = GameState.Relationship(user, other),
-        });
-    }
 }

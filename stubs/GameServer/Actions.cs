@@ -64,6 +64,7 @@ public sealed partial class Actions
         RegisterSettings(table);
         RegisterBonus(table);
         RegisterQuests(table);
+        RegisterSocial(table);
     }
 
     /// <summary>

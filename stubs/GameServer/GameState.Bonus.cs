@@ -33,7 +33,6 @@ public sealed partial class User
     /// <summary>Hearts this player sent: (receiver id, casino time).</summary>
     public readonly List<(long To, long At)> HeartsSent = new List<(long, long)>();
     /// <summary>The player's friends (ids); the social area keeps the same list.</summary>
-    public readonly HashSet<long> Friends = new HashSet<long>();
     /// <summary>Boost type (e.g. twohour_bonus_multiplier) -> casino time it ends.</summary>
     public readonly Dictionary<string, long> Boosts = new Dictionary<string, long>();
     public int W2EViewsConsumed;

@@ -525,21 +525,6 @@ public sealed partial class GameState
         return name.Length > 0 ? name : "Player " + id;
     }
 
-    /// <summary>none, pending_self (the viewer asked), pending_other (the other asked), friends, or self.</summary>
-    public static string Relationship(User viewer, User s)
-    {
-        if (s == null)
-        {
-            return "none";
-        }
-        if (s == viewer)
-        {
-            return "self";
-        }
-        bool asked = viewer.FriendRequestsSent.Contains(s.Id), wasAsked = s.FriendRequestsSent.Contains(viewer.Id);
-        return asked && wasAsked ? "friends" : asked ? "pending_self" : wasAsked ? "pending_other" : "none";
-    }
-
     /// <summary>A heart can go to another player once a day, while the sender has gifting credits left.</summary>
     public static bool CanSendGift(User viewer, User s)
     {

@@ -76,6 +76,7 @@ public sealed partial class GameState
             }
         }
         LoadBonus(dataDir);
+        LoadSocial(dataDir);
     }
 
     public static long Now()
@@ -229,8 +230,8 @@ public sealed partial class GameState
         {
             ["wallet"] = Wallet(u),
             ["experience"] = Experience(u),
-            ["friend_requests"] = new JsonObject { ["last_seen"] = 0, ["recent_requests"] = new JsonArray() },
-            ["notifications"] = new JsonObject { ["last_seen"] = 0, ["notifications"] = new JsonArray() },
+            ["friend_requests"] = FriendRequestsBlock(u),
+            ["notifications"] = NotificationsBlock(u),
             ["gifting"] = GiftingNode(u),
             ["tournaments"] = TournamentsNode(u),
             ["timed_interval_bonuses"] = TimedBonusesNode(u),
@@ -249,6 +250,7 @@ public sealed partial class GameState
             ["experience"] = Experience(u),
         };
         BonusChanges(u, changes);
+        SocialChanges(u, changes);
         return changes;
     }
 
@@ -264,7 +266,7 @@ public sealed partial class GameState
             ["join_month"] = u.JoinMonth,
             ["join_year"] = u.JoinYear,
             ["referral_code"] = u.ReferralCode,
-            ["referral_code_used"] = false,
+            ["referral_code_used"] = u.ReferralCodeUsed,
             ["user_type"] = u.UserType,
             ["first_name"] = u.FirstName,
             // Read with Convert.ToInt64((String)node): numeric strings.
@@ -290,36 +292,22 @@ public sealed partial class GameState
     {
         User s = UserById(subjectId);
         long id = s != null ? s.Id : subjectId;
-        string first = s != null ? s.FirstName : "";
-        string last = s != null ? s.LastName : "";
-        string display = (first + " " + last).Trim();
-        if (display.Length == 0)
-        {
-            display = "Player " + id;
-        }
+        var profile = new JsonObject { ["user_id"] = id };
+        ProfileFields(s ?? new User { Id = id }, profile);
+        profile["joined_month"] = s != null ? s.JoinMonth : 0;
+        profile["joined_year"] = s != null ? s.JoinYear : 0;
+        profile["level"] = s != null ? Level(s.Xp) : 1;
         return new JsonObject
         {
             ["user_id"] = id,
+            // Also at the top level, for the readers of a flat player (ProfilePreviewDialog's FriendInfo).
+            ["display_name"] = profile["display_name"].DeepClone(),
+            ["photo"] = profile["photo"].DeepClone(),
+            ["level"] = profile["level"].DeepClone(),
             ["relationship"] = Relationship(viewer, s),
             ["can_send_gift"] = CanSendGift(viewer, s),
-            ["user_profile"] = new JsonObject
-            {
-                ["user_id"] = id,
-                ["first_name"] = first,
-                ["last_name"] = last,
-                ["display_name"] = display,
-                ["photo"] = "",
-                ["gender"] = "",
-                ["birth_day"] = "",
-                ["birth_month"] = "",
-                ["birth_year"] = "",
-                ["country"] = "",
-                ["description"] = "",
-                ["joined_month"] = s != null ? s.JoinMonth : 0,
-                ["joined_year"] = s != null ? s.JoinYear : 0,
-                ["level"] = s != null ? Level(s.Xp) : 1,
-            },
-            ["friends"] = new JsonArray(),
+            ["user_profile"] = profile,
+            ["friends"] = s != null ? FriendList(viewer, FriendsOf(s)) : new JsonArray(),
         };
     }
 
