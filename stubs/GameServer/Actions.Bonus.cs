@@ -87,7 +87,7 @@ public sealed partial class Actions
         });
     }
 
-    /// <summary>send_user_to_user_gift {gift_type, to_uid}: one action per friend; each takes a gifting credit.</summary>
+    /// <summary>send_user_to_user_gift {gift_type, to_uid}: one action per player sent a heart; each takes a gifting credit.</summary>
     private ActionReply SendUserToUserGift(User user, JsonNode data)
     {
         bool sent = state.SendHeart(user, GameState.ReadLong(data?["to_uid"]));

@@ -1,5 +1,6 @@
-// Stand-in for the game server's quest, cash tournament, leaderboard and recent-winner actions (and the friend and
-// heart actions the recent-winner dialog sends), answered from GameState.Quests in the shapes the client reads.
+// Stand-in for the game server's quest, cash tournament, leaderboard and recent-winner actions, answered from
+// GameState.Quests in the shapes the client reads (the recent-winner dialog's add_friend and send_user_to_user_gift
+// are the social and bonus areas' actions).
 using System.Text.Json.Nodes;
 
 namespace GameServerStandIn;
@@ -16,7 +17,6 @@ public sealed partial class Actions
         table["set_tournament_congrats_seen"] = SetTournamentCongratsSeen;
         table["get_recent_winners"] = (u, d) => RecentWins(u, d, null);
         table["get_recent_tournament_spins"] = (u, d) => RecentWins(u, d, (string)d?["tournament_key"] ?? "");
-        // The friend and heart actions of the recent-winner dialog, where no other area answers them.
         state.EnsureQuestsWorld();
     }
 

@@ -440,13 +440,21 @@ public sealed partial class GameState
         return u.Friends.OrderBy(id => id).Select(UserById).Where(f => f != null).ToList();
     }
 
-    /// <summary>send_user_to_user_gift: one heart to a friend not yet sent one today, for one gifting credit.</summary>
+    /// <summary>
+    /// A heart can go to another player not yet sent one today, for one gifting credit: a friend (the hearts-to-friends
+    /// step) or any other player (the recent-winner dialog, which asks the profile's can_send_gift first).
+    /// </summary>
+    public bool CanSendGift(User viewer, User s)
+    {
+        long today = DayStart();
+        return s != null && s != viewer && !viewer.HeartsSent.Any(h => h.To == s.Id && h.At >= today) && GiftingCount(viewer) > 0;
+    }
+
+    /// <summary>send_user_to_user_gift: one heart, as CanSendGift allows.</summary>
     public bool SendHeart(User u, long toId)
     {
         User to = UserById(toId);
-        List<long> alreadySent;
-        HeartFriends(u, out alreadySent);
-        if (to == null || !u.Friends.Contains(toId) || alreadySent.Contains(toId) || GiftingCount(u) <= 0)
+        if (!CanSendGift(u, to))
         {
             return false;
         }

@@ -69,8 +69,6 @@ public sealed partial class User
     public long QuestTickets;
     public QuestState Quest;
     public Dictionary<string, TournamentEntry> TournamentEntries = new Dictionary<string, TournamentEntry>();
-    public HashSet<long> FriendRequestsSent = new HashSet<long>();
-    public HashSet<long> GiftsSentTo = new HashSet<long>();
     public bool Bot;
 
     // What the actions of one request changed, sent at the envelope's top level by Actions.AnswerQuests.
@@ -523,12 +521,6 @@ public sealed partial class GameState
     {
         string name = s != null ? (s.FirstName + " " + s.LastName).Trim() : "";
         return name.Length > 0 ? name : "Player " + id;
-    }
-
-    /// <summary>A heart can go to another player once a day, while the sender has gifting credits left.</summary>
-    public static bool CanSendGift(User viewer, User s)
-    {
-        return s != null && s != viewer && !viewer.GiftsSentTo.Contains(s.Id) && viewer.GiftsSentTo.Count < 5;
     }
 
     /// <summary>

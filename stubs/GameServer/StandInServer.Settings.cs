@@ -1,13 +1,11 @@
 // Stand-in for the game server's upload front: the HTTP PUTs of a bug report's files to the upload URLs that
-// mobile_log handed out (kept in the state), and the state itself for tests.
+// mobile_log handed out (kept in the state).
 using System.Net;
 
 namespace GameServerStandIn;
 
 public sealed partial class StandInServer
 {
-    /// <summary>Tests: what the server keeps (client logs, uploads, push tokens, ...).</summary>
-
     /// <summary>A PUT is kept when its path was handed out as an upload URL; any other path is 404.</summary>
     private void Put(HttpListenerContext ctx, string path)
     {

@@ -260,7 +260,8 @@ public class BonusTests
 
         Call("Lobby LobbyCreator.ShowHeartFriends");
         Harness.Wait(2);
-        FriendData[] rows = Object.FindObjectsOfType<FriendData>().Where(f => f.isActiveAndEnabled).ToArray();
+        // The step's list rows (the lobby's recent winners are FriendData too).
+        FriendData[] rows = Object.FindObjectsOfType<FriendData>().Where(f => f.isActiveAndEnabled && f.GetComponentInParent<FriendListSRIA>() != null).ToArray();
         Assert.Equal(new[] { "Ava", "Ben" }, rows.Select(r => r.Info.DisplayName).OrderBy(n => n));
         FriendData avaRow = rows.Single(r => r.Info.UserId == ava.Id);
         avaRow.GrayHeartButton.onClick.Invoke();
@@ -272,7 +273,7 @@ public class BonusTests
         Assert.Equal(4, ApplicationManager.Instance.User.GiftingData[Constants.CURRENCY.HEARTS].Count);
         Assert.Contains("STEP_SHOW_HEART_FRIENDS/HeartInbox: 4", Commands.Screen());
         Assert.Equal(6, ava.Hearts);
-        avaRow = Object.FindObjectsOfType<FriendData>().Single(r => r.isActiveAndEnabled && r.Info.UserId == ava.Id);
+        avaRow = Object.FindObjectsOfType<FriendData>().Single(r => r.isActiveAndEnabled && r.GetComponentInParent<FriendListSRIA>() != null && r.Info.UserId == ava.Id);
         Assert.True(avaRow.RedHeartButton.gameObject.activeSelf);
         Assert.False(avaRow.RedHeartButton.interactable);
     }
@@ -348,6 +349,8 @@ public class BonusTests
         StartSession();
         Assert.Equal(new[] { "adcolony", "vungle" }, ApplicationManager.Instance.User.W2E.AdProviders.Keys.OrderBy(k => k));
         Assert.Equal("app-standin-adcolony", Singleton<AdColonyConfig>.Instance.AppKey);
-        Assert.Equal(new[] { "vz-standin-w2e" }, Singleton<AdColonyConfig>.Instance.Zones);
+        // Besides the tournaments' ad placement keys (TournamentData adds them), only the adcolony provider's zone.
+        IEnumerable<string> placements = Harness.Server.State.Tournaments.Keys.Select(k => ApplicationManager.Instance.User.Tournament.GetTournamentInfo(k).AdPlacementKey);
+        Assert.Equal(new[] { "vz-standin-w2e" }, Singleton<AdColonyConfig>.Instance.Zones.Except(placements));
     }
 }

@@ -12,6 +12,8 @@ public static class Harness
 {
     // One file per test process: test runs of other checkouts on the same machine must not share it.
     static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-playerprefs-" + Environment.ProcessId + ".json");
+    // Likewise the persistent data folder (report-a-bug screenshots).
+    static readonly string DataDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-data-" + Environment.ProcessId);
 
     /// <summary>Starts the program from "Loading", against the given config URL, with an empty PlayerPrefs file.</summary>
     public static void Start(string configUrl, string storedPrefs = null)
@@ -30,6 +32,7 @@ public static class Harness
         DontDestroyOnLoadComponent.DestroyAllDDOL();
         EngineLoop.Reset();
         Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Prefs);
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         Environment.SetEnvironmentVariable("GAME_CONFIG_URL", configUrl);
         Scenes.Register();
         SceneManager.LoadScene("Loading");

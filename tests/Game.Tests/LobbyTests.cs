@@ -72,7 +72,8 @@ public class LobbyTests
         Assert.False(LobbyCreator.Instance.Refreshing);
         Assert.True(oldRow == null);
         Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.YESNO));
-        Assert.Equal(2, Singleton<LobbyData>.Instance.GetAllLayouts().Count);
+        // The marquee, the two machine rows and the recent winners.
+        Assert.Equal(4, Singleton<LobbyData>.Instance.GetAllLayouts().Count);
         string screen = Commands.Screen();
         Assert.DoesNotContain("Updating...", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);

@@ -175,9 +175,12 @@ public class RecentWinnerTests
         dialog = Commands.Screen();
         Assert.Contains("RECENT_WINNER/ButtonGroup/SendHeartButton/Label: SENT", dialog);
         // Still pending once the player's own profile has been refreshed after the request.
-        Assert.Contains("RECENT_WINNER/PendingFriend/Label: PENDING", dialog);
+        Assert.Contains("RECENT_WINNER/PendingFriend/Text: PENDING", dialog);
         Assert.DoesNotContain("RECENT_WINNER/AddFriend", dialog);
-        Assert.Contains(win.UserId, QuestsHarness.ServerUser().GiftsSentTo);
-        Assert.Contains(win.UserId, QuestsHarness.ServerUser().FriendRequestsSent);
+        // The winner (not a friend) got the heart and waits with the player's friend request.
+        GameServerStandIn.User me = QuestsHarness.ServerUser(), winner = Harness.Server.State.UserById(win.UserId);
+        Assert.Contains(me.HeartsSent, h => h.To == win.UserId);
+        Assert.Contains(winner.HeartsReceived, h => h.From == me.Id);
+        Assert.Contains(winner.Requests, r => r.From == me.Id);
     }
 }

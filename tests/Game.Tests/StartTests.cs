@@ -7,6 +7,9 @@ public class StartTests
 {
     const string Tiles = "Main Canvas/LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem(Clone)";
 
+    /// <summary>The machines of the lobby's rows (data/lobby.json's featured row and data/lobby.machine.json's row).</summary>
+    static readonly string[] Machines = { "bonus01", "classic01", "gold02", "sevens02", "tumble01" };
+
     static string[] LobbyMachines()
     {
         return Object.FindObjectsOfType<MachineListSRIA>().SelectMany(s => s.GetComponentsInChildren<LobbyItem>())
@@ -26,14 +29,14 @@ public class StartTests
         Assert.NotEqual(0, user.UserId);
         Assert.Equal(25000, user.Wallet[Constants.CURRENCY.CREDITS]);
         Assert.Equal(1, user.CurrentXPLevel.Level);
-        Assert.Equal(new[] { "classic01", "gold02" }, LobbyMachines());
+        Assert.Equal(Machines, LobbyMachines());
 
         string screen = Commands.Screen();
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", screen);
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Level: 1", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
         Assert.Contains(Tiles + "/Root/LockedIcon/LockImage/Text: Unlocks at level 5", screen);
-        Assert.Equal(2, screen.Split('\n').Count(l => l.StartsWith(Tiles + "/Root/Image: [image")));
+        Assert.Equal(Machines.Length, screen.Split('\n').Count(l => l.StartsWith(Tiles + "/Root/Image: [image")));
         Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540]", screen);
         // SESSION_INITIALIZED has hidden the loader; a guest without a first name is asked for one.
         Assert.DoesNotContain("Loader/Text: Loading...", screen);
@@ -58,7 +61,7 @@ public class StartTests
         Assert.Equal(userId, user.UserId);
         Assert.Equal(1, Harness.Requests().Count(r => r == "issue_token"));
         Assert.Equal(2, Harness.Requests().Count(r => r == "init_session"));
-        Assert.Equal(new[] { "classic01", "gold02" }, LobbyMachines());
+        Assert.Equal(Machines, LobbyMachines());
     }
 
     [Fact]
@@ -94,6 +97,6 @@ public class StartTests
         Assert.Equal(1, Harness.Requests().Count(r => r == "issue_token"));
         Assert.Equal(token, Singleton<ApplicationManager>.Instance.User.Token);
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", Commands.Screen());
-        Assert.Equal(new[] { "classic01", "gold02" }, LobbyMachines());
+        Assert.Equal(Machines, LobbyMachines());
     }
 }
