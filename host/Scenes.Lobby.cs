@@ -30,6 +30,7 @@ public static partial class Scenes
             .Select(t => new LobbyButton { Type = t, Button = Make(bottom, t.ToString(), typeof(Button), typeof(Image)), Bubble = Make(bottom, t + "Bubble") })
             .ToArray();
         creator.GetComponent<LobbyCreator>().BottomNavigator = navigator;
+        AccountLobbyParts(navigator);
     }
 
     /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>

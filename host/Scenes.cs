@@ -51,6 +51,7 @@ public static partial class Scenes
 
         GameObject loader = Make(null, "PersistentLoader");
         loader.AddComponent<DontDestroyOnLoadComponent>().ID = 0;
+        AccountSteps(nav);
         foreach (Type t in new[] {
             typeof(Logger), typeof(ApplicationManager), typeof(EventLoop), typeof(APIHandler), typeof(GameDataLoader),
             typeof(Localization), typeof(DialogManager), typeof(LobbyData), typeof(HeartData), typeof(IAPManager),

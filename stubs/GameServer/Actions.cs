@@ -59,6 +59,7 @@ public sealed partial class Actions
             ["leave_room"] = LeaveRoom,
             ["spin"] = Spin,
         };
+        RegisterAccount(table);
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 namespace GameServerStandIn;
 
 /// <summary>One player as the server keeps it.</summary>
-public sealed class User
+public sealed partial class User
 {
     public long Id;
     public string Token;
@@ -43,7 +43,7 @@ public sealed class MachineMath
     public Dictionary<(int, int), long> Pays = new Dictionary<(int, int), long>();
 }
 
-public sealed class GameState
+public sealed partial class GameState
 {
     private readonly Random rng;
     private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
@@ -72,6 +72,7 @@ public sealed class GameState
             string file = Path.Combine(dataDir, "machines", key.ToLowerInvariant(), ((string)m["math_asset"]).ToLowerInvariant());
             Machines[key] = LoadMath(key, JsonNode.Parse(File.ReadAllText(file)));
         }
+        LoadAccounts(dataDir);
     }
 
     public static long Now()
@@ -175,6 +176,7 @@ public sealed class GameState
     public JsonObject IssueToken()
     {
         User u = NewUser(Guid.NewGuid().ToString("N"));
+        u.FtueStep = FtueIndex(Tutorial);
         return new JsonObject
         {
             ["data"] = new JsonObject { ["token"] = u.Token, ["userId"] = u.Id, ["emailAddress"] = u.Email }
@@ -218,7 +220,7 @@ public sealed class GameState
 
     /// <summary>
     /// The user-state blocks that both INIT_SESSION and GAME_USER_CHANGES apply: wallet, experience, friend requests,
-    /// notifications, gifting, tournaments, timed bonuses, boosts, w2e, ad placements. No ftue block: the tutorial is done.
+    /// notifications, gifting, tournaments, timed bonuses, boosts, w2e, ad placements. The ftue block is added by AddFtue.
     /// </summary>
     public JsonObject UserState(User u)
     {
@@ -247,11 +249,13 @@ public sealed class GameState
     /// <summary>data.game_user_changes: the partial update of what changed (wallet, experience), read at its top level.</summary>
     public JsonObject UserChanges(User u)
     {
-        return new JsonObject
+        var changes = new JsonObject
         {
             ["wallet"] = Wallet(u),
             ["experience"] = Experience(u),
         };
+        AddFtue(u, changes);
+        return changes;
     }
 
     /// <summary>init_session: everything ApplicationManager._initSession and its handlers read from data.session.</summary>
@@ -289,6 +293,7 @@ public sealed class GameState
         {
             session[block.Key] = block.Value.DeepClone();
         }
+        AddFtue(u, session);
         return new JsonObject { ["data"] = new JsonObject { ["current_time"] = Now(), ["session"] = session } };
     }
 

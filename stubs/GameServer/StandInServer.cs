@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 
 namespace GameServerStandIn;
 
-public sealed class StandInServer : IDisposable
+public sealed partial class StandInServer : IDisposable
 {
     public int Port { get; private set; }
     public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
@@ -112,6 +112,10 @@ public sealed class StandInServer : IDisposable
         string method = ctx.Request.HttpMethod;
         string path = ctx.Request.Url.AbsolutePath;
         string lower = path.ToLowerInvariant();
+        if (HandleAccount(ctx, method, path, lower))
+        {
+            return;
+        }
 
         if (method == "GET")
         {
@@ -279,8 +283,8 @@ public sealed class StandInServer : IDisposable
             ["market_url"] = b + "market/",
             ["mobile_log_filter"] = new JsonObject { ["active"] = false, ["ignored_sha"] = new JsonArray() },
             // A JSON string holding an object; the client tests its keys for presence only (age_gate,
-            // enable_lobby_animation, fb_use_invitable_friends_api), so none is set.
-            ["client_vars"] = "{}",
+            // enable_lobby_animation, fb_use_invitable_friends_api). Set with ClientVars.
+            ["client_vars"] = ClientVars,
             ["device_blacklist"] = new JsonArray(),
             ["graphics_blacklist"] = new JsonArray(),
             ["max_active_batch_interval_seconds"] = 180,
