@@ -101,11 +101,8 @@ public static partial class Scenes
     /// <summary>"Lobby": the bottom navigator's tutorial overlays (the explanation, and the outlines over a game and a bonus).</summary>
     static void AccountLobbyParts(BottomNavigator navigator)
     {
-        GameObject bottom = navigator.gameObject;
-        navigator.FTUEExplain = Make(bottom, "FTUEExplain", typeof(Canvas));
+        navigator.FTUEExplain.AddComponent<Canvas>();
         AccountLabel(navigator.FTUEExplain, "Text", "Let me show you around!");
-        navigator.FTUEExplainGame = Make(bottom, "FTUEExplainGame");
-        navigator.FTUEExplainBonus = Make(bottom, "FTUEExplainBonus");
         foreach (GameObject overlay in new[] { navigator.FTUEExplainGame, navigator.FTUEExplainBonus })
         {
             Make(overlay, "Outline", typeof(SoftMaskScript));
