@@ -65,6 +65,7 @@ public sealed partial class Actions
         RegisterBonus(table);
         RegisterQuests(table);
         RegisterSocial(table);
+        RegisterAccount(table);
     }
 
     /// <summary>

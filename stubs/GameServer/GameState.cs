@@ -77,6 +77,7 @@ public sealed partial class GameState
         }
         LoadBonus(dataDir);
         LoadSocial(dataDir);
+        LoadAccounts(dataDir);
     }
 
     public static long Now()
@@ -179,6 +180,7 @@ public sealed partial class GameState
     public JsonObject IssueToken()
     {
         User u = NewUser(Guid.NewGuid().ToString("N"));
+        u.FtueStep = FtueIndex(Tutorial);
         return new JsonObject
         {
             ["data"] = new JsonObject { ["token"] = u.Token, ["userId"] = u.Id, ["emailAddress"] = u.Email }
@@ -222,7 +224,7 @@ public sealed partial class GameState
 
     /// <summary>
     /// The user-state blocks that both INIT_SESSION and GAME_USER_CHANGES apply: wallet, experience, friend requests,
-    /// notifications, gifting, tournaments, timed bonuses, boosts, w2e, ad placements. No ftue block: the tutorial is done.
+    /// notifications, gifting, tournaments, timed bonuses, boosts, w2e, ad placements. The ftue block is added by AddFtue.
     /// </summary>
     public JsonObject UserState(User u)
     {
@@ -251,6 +253,7 @@ public sealed partial class GameState
         };
         BonusChanges(u, changes);
         SocialChanges(u, changes);
+        AddFtue(u, changes);
         return changes;
     }
 
@@ -284,6 +287,7 @@ public sealed partial class GameState
         {
             session[block.Key] = block.Value.DeepClone();
         }
+        AddFtue(u, session);
         return new JsonObject { ["data"] = new JsonObject { ["current_time"] = Now(), ["session"] = session } };
     }
 

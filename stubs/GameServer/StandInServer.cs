@@ -115,6 +115,10 @@ public sealed partial class StandInServer : IDisposable
         string method = ctx.Request.HttpMethod;
         string path = ctx.Request.Url.AbsolutePath;
         string lower = path.ToLowerInvariant();
+        if (HandleAccount(ctx, method, path, lower))
+        {
+            return;
+        }
 
         if (method == "GET")
         {
@@ -319,8 +323,8 @@ public sealed partial class StandInServer : IDisposable
             ["market_url"] = b + "market/",
             ["mobile_log_filter"] = new JsonObject { ["active"] = false, ["ignored_sha"] = new JsonArray() },
             // A JSON string holding an object; the client tests its keys for presence only (age_gate,
-            // enable_lobby_animation, fb_use_invitable_friends_api), so none is set.
-            ["client_vars"] = "{}",
+            // enable_lobby_animation, fb_use_invitable_friends_api). Set with ClientVars.
+            ["client_vars"] = ClientVars,
             ["device_blacklist"] = new JsonArray(),
             ["graphics_blacklist"] = new JsonArray(),
             ["max_active_batch_interval_seconds"] = 180,
