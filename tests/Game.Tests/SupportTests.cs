@@ -14,7 +14,7 @@ public class SupportTests
     public void PushRegistersItsTokenAndATapBeforeTheLobbyOpensItsLinkOnceTheLobbyIsUp()
     {
         StandInServer server = Harness.StartWithServer();
-        string link = Constants.ConfettiUniversalLink + "opendialog/one_button?title=Double%20coins%20today";
+        string link = "https://links.casino.example/d/opendialog/one_button?title=Double%20coins%20today";
         Manager.Instance.Click(new ReceivedNotification("Casino", "Double coins", 7,
             new Dictionary<string, string> { { "deep_link", link } }, null, 0));
         Assert.DoesNotContain("Double coins today", Commands.Screen());
