@@ -88,6 +88,7 @@ public static partial class Scenes
         lobby.BonusTopBar = Label(Make(topBar, "BonusTopBar"), "Title", "Bonus");
         lobby.TournamentTopBar = Label(Make(topBar, "TournamentTopBar"), "Title", "Tournament");
         lobby.QuestsTopBar = Label(Make(topBar, "QuestsTopBar"), "Title", "Quests");
+        SettingsButton(topBar);
 
         GameObject bottom = Make(canvas, "BottomNav", typeof(CanvasGroup), typeof(BottomNavigator));
         bottom.tag = "Lobby.BottomNav";

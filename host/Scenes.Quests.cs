@@ -101,6 +101,8 @@ public static partial class Scenes
         cash.RankUpAnimation.AddComponent<TweenAnimation>().PlayOnEnable = false;
         TextLabel(cash.RankUpAnimation, "Label", "RANK UP!");
         cash.RankUpAnimation.SetActive(false);
+        // The tournament machine's own payline text (CashMachine hands it to the slot in place of the machine canvas's).
+        Text(cash.paylineText);
         GameObject spin = Make(canvas, "TournamentSpinButton", typeof(Button));
         spin.AddComponent<SpinButton>().IsTournamentSpin = true;
         canvas.SetActive(true);

@@ -11,19 +11,18 @@ public static partial class Scenes
     static void SettingsParts(GameObject loader)
     {
         loader.AddComponent<UnityDeeplinks>();
-        // The navigation object carries the lobby item that NavigationManager.StartMachineWithNavModel reuses (deep link openmachine).
-        GameObject nav = GameObject.Find("LoadingCanvas/Root/Navigation");
-        nav.AddComponent<RawImage>();
-        LobbyItem item = nav.AddComponent<LobbyItem>();
-        item.progressMeter.AddComponent<Image>();
-        item.progressMeter.AddComponent<PulseColors>();
-        // No tile text here: the navigation object is not a lobby tile.
-        UnityEngine.Object.DestroyImmediate(item.Downloading.gameObject);
-        item.Downloading = null;
+        // The lobby item that NavigationManager.StartMachineWithNavModel reuses (deep link openmachine) is the machine
+        // area's (MachineLoadingParts): the navigation object holds one.
         DialogManager dialogs = loader.GetComponent<DialogManager>();
         dialogs.GetDialogData(DialogData.DIALOG.SETTINGS).Build = SettingsDialogParts;
         dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = go => Label(go.GetComponent<ReportABugDialog>().DescText, "");
         dialogs.GetDialogData(DialogData.DIALOG.CLAIM_INCENTIVE).Build = ClaimIncentiveParts;
+    }
+
+    /// <summary>The settings button of a top bar (the lobby's and the machine's): LobbySpecialItem.ShowSettings opens the dialog.</summary>
+    static void SettingsButton(GameObject bar)
+    {
+        Make(bar, "SettingsButton", typeof(Image), typeof(Button), typeof(LobbySpecialItem));
     }
 
     /// <summary>A text on the object (added if it has none), showing text.</summary>

@@ -247,22 +247,18 @@ public class BonusTests
     [Fact]
     public void SendingAHeartToAFriendDropsTheGiftingCreditsAndMarksTheFriendSent()
     {
-        StartSession();
-        GameState server = ServerState;
-        User me = Me, ava = server.UserFor("ava-token"), ben = server.UserFor("ben-token");
-        ava.FirstName = "Ava";
-        ben.FirstName = "Ben";
-        foreach (User f in new[] { ava, ben })
-        {
-            me.Friends.Add(f.Id);
-            f.Friends.Add(me.Id);
-        }
+        // Signed in to the account whose friends are Ava and Ben.
+        StandInStore.Reset();
+        Harness.StartSignedIn("player-full-token");
+        Harness.Wait(10);
+        User ava = ServerState.UserFor("ava-full-token");
+        long avaHearts = ava.Hearts;
 
         Call("Lobby LobbyCreator.ShowHeartFriends");
         Harness.Wait(2);
         // The step's list rows (the lobby's recent winners are FriendData too).
         FriendData[] rows = Object.FindObjectsOfType<FriendData>().Where(f => f.isActiveAndEnabled && f.GetComponentInParent<FriendListSRIA>() != null).ToArray();
-        Assert.Equal(new[] { "Ava", "Ben" }, rows.Select(r => r.Info.DisplayName).OrderBy(n => n));
+        Assert.Equal(new[] { "Ava Moss", "Ben Kole" }, rows.Select(r => r.Info.DisplayName).OrderBy(n => n));
         FriendData avaRow = rows.Single(r => r.Info.UserId == ava.Id);
         avaRow.GrayHeartButton.onClick.Invoke();
         EngineLoop.Step();
@@ -272,7 +268,7 @@ public class BonusTests
         Harness.Wait(3);
         Assert.Equal(4, ApplicationManager.Instance.User.GiftingData[Constants.CURRENCY.HEARTS].Count);
         Assert.Contains("STEP_SHOW_HEART_FRIENDS/HeartInbox: 4", Commands.Screen());
-        Assert.Equal(6, ava.Hearts);
+        Assert.Equal(avaHearts + 1, ava.Hearts);
         avaRow = Object.FindObjectsOfType<FriendData>().Single(r => r.isActiveAndEnabled && r.GetComponentInParent<FriendListSRIA>() != null && r.Info.UserId == ava.Id);
         Assert.True(avaRow.RedHeartButton.gameObject.activeSelf);
         Assert.False(avaRow.RedHeartButton.interactable);

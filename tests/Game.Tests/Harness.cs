@@ -87,6 +87,15 @@ public static class Harness
         return Server;
     }
 
+    /// <summary>The next spin stops there (POST /control/spin).</summary>
+    public static void NextStops(params int[] stops)
+    {
+        using (var http = new System.Net.Http.HttpClient())
+        {
+            http.PostAsync(Server.BaseUrl + "control/spin", new System.Net.Http.StringContent("{\"stops\":[" + string.Join(",", stops) + "]}")).Result.EnsureSuccessStatusCode();
+        }
+    }
+
     /// <summary>Runs frames, as the host's `wait` does.</summary>
     public static void Wait(float seconds)
     {

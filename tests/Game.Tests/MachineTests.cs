@@ -177,6 +177,7 @@ public class MachineTests
         Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
         Harness.Wait(1);
         Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.KEEP_PLAYING));
+        Assert.Contains("KEEP_PLAYING/StarterPackRoot/Title: STARTER PACK", Screen());
         Assert.DoesNotContain("spin", Requests());
         Assert.Equal(SlotState.ready, game.state);
         Assert.Equal(50, Credits());
@@ -256,6 +257,29 @@ public class MachineTests
 
         Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
         Assert.Contains("Bet/Amount: 2,500", Screen());
+    }
+
+    [Fact]
+    public void J10_PlayOnTheUnlockedMachineGoesBackToTheLobbyAndOpensItFromItsTile()
+    {
+        Enter("classic01");
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
+        }
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(12);
+        Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4.CollectCoin"));
+        Harness.Wait(2);
+        Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4.CollectBet"));
+        Harness.Wait(2);
+
+        Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4.PlayGame"));
+        Harness.Wait(20);
+        Assert.Equal("sevens02", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
+        Assert.Equal(new[] { "enter_room", "leave_room", "enter_room" }, Requests().Where(r => r == "enter_room" || r == "leave_room"));
+        Assert.NotNull(GameObject.Find("SlotsBaseGame"));
+        Assert.Null(GameObject.Find("Main Canvas"));
     }
 
     [Fact]

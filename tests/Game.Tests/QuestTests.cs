@@ -104,8 +104,9 @@ public class QuestTests
         {
             QuestsHarness.Spin();
         }
-        // The bar in the machine accepted the reward when the quest completed.
+        // The bar in the machine accepted the reward when the quest completed, and shows it once the spin has ended.
         Assert.Equal(5L, QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01]);
+        Assert.Contains("PersistentLoader/DialogCanvas/QUEST_COMPLETE/CandyReceivedText: You've received 5 tickets", Commands.Screen());
         Assert.True(QuestsHarness.ServerUser().Quest.Start > GameServerStandIn.GameState.CasinoNow());
     }
 

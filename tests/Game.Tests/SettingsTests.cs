@@ -47,8 +47,10 @@ public class SettingsTests
     public void SettingsSwitchesTheSoundOffAndOpensThePrivacyPageInTheBrowser()
     {
         StandInServer server = StartInLobby();
-        Call("PersistentLoader", "DialogManager.Show", "SETTINGS");
+        Call("TopBar/SettingsButton", "LobbySpecialItem.ShowSettings");
         Assert.Contains(Dialogs + "SETTINGS/Sound/On: Sound: ON", Commands.Screen());
+        // In the lobby there is no paytable to show.
+        Assert.DoesNotContain("SETTINGS/Paytable", Commands.Screen());
 
         Call(Dialogs + "SETTINGS/Sound", "SettingsSlider.Toggle");
 
@@ -59,6 +61,22 @@ public class SettingsTests
 
         string printed = Printed(() => Call(Dialogs + "SETTINGS", "SettingsDialog.OpenPP"));
         Assert.Contains("InAppBrowser " + server.BaseUrl + "privacy/", printed);
+    }
+
+    [Fact]
+    public void InAMachineTheSettingsPaytableButtonClosesTheSettingsAndOpensThePaytable()
+    {
+        StartInLobby();
+        Call("LoadingCanvas/Root/Navigation", "NavigationManager.StartMachineWithNavModel", "classic01");
+        Harness.Wait(10);
+        Call("TopBarMachine/SettingsButton", "LobbySpecialItem.ShowSettings");
+        Call(Dialogs + "SETTINGS/Paytable", "Button.Press");
+        Harness.Wait(1);
+
+        Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.SETTINGS));
+        string screen = Commands.Screen();
+        Assert.Contains("Machine Canvas/Root/PayTableDialog(Clone)/Title: PAYTABLE", screen);
+        Assert.Contains("PayTableDialog(Clone)/Pays_SV: Seven: 3, 4, 5 OF A KIND", screen);
     }
 
     [Fact]

@@ -48,6 +48,39 @@ public class SupportTests
     }
 
     [Fact]
+    public void AMachineLinkOpensTheMachineFromTheLobbyAndFromAnotherMachine()
+    {
+        StandInServer server = SettingsTests.StartInLobby();
+        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "openmachine/classic01");
+        Harness.Wait(10);
+        Assert.Equal("classic01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
+        Assert.Contains("Machine Canvas/Root/TopBarMachine/Stats/Credits: 25,000", Commands.Screen());
+
+        // From a machine, the lobby comes first.
+        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.ConfettiUniversalLink + "openmachine/bonus01");
+        Harness.Wait(15);
+        Assert.Equal("bonus01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
+        Assert.Equal(new[] { "enter_room", "leave_room", "enter_room" },
+            Harness.Requests().Where(r => r == "enter_room" || r == "leave_room"));
+        Assert.NotNull(GameObject.Find("SlotsBaseGame"));
+    }
+
+    [Fact]
+    public void AProfileLinkShowsThePlayerByIdOrByReferralCode()
+    {
+        Harness.StartSignedIn("player-full-token");
+        Harness.Wait(10);
+        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "viewprofile/102");
+        Harness.Wait(2);
+        Assert.Contains("STEP_SHOW_FRIEND_PROFILE/NameField: Ava Moss", Commands.Screen());
+
+        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "viewprofile/BENK4242");
+        Harness.Wait(2);
+        Assert.Contains("get_user_for_referral_code", Harness.Requests());
+        Assert.Contains("STEP_SHOW_FRIEND_PROFILE/NameField: Ben Kole", Commands.Screen());
+    }
+
+    [Fact]
     public void TrackEventsWaitForTheMinuteFlush()
     {
         StandInServer server = SettingsTests.StartInLobby();

@@ -30,6 +30,12 @@ public class TournamentTests
         Harness.Wait(2);
         Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.CASH_MACHINE_UPGRADE));
         Assert.Equal(Machines.Lobby, QuestsHarness.App.CurrentRoom);
+
+        // Accepting leads to the account creation step.
+        QuestsHarness.Call("PersistentLoader/DialogCanvas/CASH_MACHINE_UPGRADE", "CashMachineUpgradeDialog.Accept");
+        Harness.Wait(1);
+        Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.CASH_MACHINE_UPGRADE));
+        Assert.Contains("LoadingCanvas/Root/Navigation/STEP_ACCT_CREATE_FULL_INFO/DefaultHeader: Create your account", Commands.Screen());
     }
 
     [Fact]
@@ -53,6 +59,11 @@ public class TournamentTests
 
             for (int i = 0; i < 10; i++)
             {
+                if (i == 9)
+                {
+                    // The last spin wins (three aces on line 8), so the machine goes on to show its wins.
+                    Harness.NextStops(15, 3, 15, 6, 16);
+                }
                 QuestsHarness.Spin();
             }
             TournamentInfo info = QuestsHarness.App.User.Tournament.GetTournamentInfo(Active);
@@ -65,10 +76,8 @@ public class TournamentTests
             // The live leaderboard of the machine has scrolled to the player's row.
             Assert.Contains("Cash Machine Canvas/Leaderboard/Viewport/Content/LeaderboardRow(Clone)/Score: " + Localization.GetFormattedNumber(score), Commands.Screen());
 
-            // The last spin's wins are shown (the machine's win display moves the slot on to playing them): out of spins,
-            // the summary of the points scored opens.
-            GameObject.Find("SlotsBaseGame").GetComponent<BaseGame>().setState(SlotState.playingwins);
-            Harness.Wait(1);
+            // Out of spins: once the last spin's wins show, the summary of the points scored opens.
+            Assert.Contains("Cash Machine Canvas/paylineText: 1/1: 3 X Ace PAYS 80 ON LINE 8", Commands.Screen());
             Assert.Contains("CASH_MACHINE_SUMMARY/SummaryPoints: " + Localization.GetFormattedNumber(score) + " POINTS", Commands.Screen());
         }
         finally
