@@ -107,9 +107,9 @@ public class SocialTests
         Harness.Wait(5);
         Search("e");
         string screen = Commands.Screen();
-        // Every other player whose name holds an "e" (social.json's and the recent winners'), by name; not the player
-        // (Sam Rivers) nor Ava Moss.
-        Assert.Equal(new[] { "Alice W", "Ben Kole", "Cleo Park", "Dev Osei", "Elena F", "Eli Stone", "Greta F", "Ines K", "Sven M" },
+        // Every other player whose name holds an "e" (social.json's, accounts.json's and the recent winners'), by name;
+        // not the player (Sam Rivers) nor Ava Moss.
+        Assert.Equal(new[] { "Alice W", "Ben Kole", "Cleo Park", "Dev Osei", "Elena F", "Eli Stone", "Greta F", "Ines K", "Robin Hale", "Sven M" },
             screen.Split('\n').Where(l => l.Contains("ResultContent/FriendBar(Clone)/Name: ")).Select(l => l.Substring(l.IndexOf(": ") + 2)));
 
         Search("eli");

@@ -7,8 +7,8 @@ public class StartTests
 {
     const string Tiles = "Main Canvas/LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem(Clone)";
 
-    /// <summary>The machines of the lobby's rows (data/lobby.json's featured row and data/lobby.machine.json's row).</summary>
-    static readonly string[] Machines = { "bonus01", "classic01", "gold02", "sevens02", "tumble01" };
+    /// <summary>The machines of the lobby's rows (data/lobby.json's featured row, with the tutorial's machine, and data/lobby.machine.json's row).</summary>
+    static readonly string[] Machines = { "bonus01", "classic01", "countdown01", "gold02", "sevens02", "tumble01" };
 
     static string[] LobbyMachines()
     {
