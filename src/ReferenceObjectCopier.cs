@@ -91,9 +91,9 @@ public class ReferenceObjectCopier : MonoBehaviour
             baseGame = Common.SafeComponent(gameBase, typeof(BaseGame)) as BaseGame;
         }
         
-        // Controls are enabled only when idle or playing wins outside free spins. Any other state,
-        // or free spinning, disables the sprite whatever the type.
-        if (freeSpinning == false && (state == SlotState.idle || state == SlotState.playingwins) )
+        // Controls are enabled only when idle, ready or playing wins outside free spins. Any other
+        // state, or free spinning, disables the sprite whatever the type.
+        if (freeSpinning == false && (state == SlotState.idle || state == SlotState.ready || state == SlotState.playingwins) )
         {
             switch (type)
             {

@@ -13,7 +13,9 @@ using DG.Tweening;
 /// spinToStops and addSlotWin; each reel reports reelLanded; once every reel has stopped the spin
 /// is ended (SPIN_ENDED) and the state goes to bigwinprompt, from where SlotWins celebrates and
 /// plays the wins. When SlotWins has shown every win once it calls completedWinDisplayCycle, and
-/// the next tumble, the free spins, or the next auto spin starts from there.
+/// the next tumble, the free spins, or the next auto spin starts from there; with nothing to
+/// follow, the slot is ready again, as after a bonus game (BaseGame.SetPlayingWinsState). A spin
+/// without wins goes on the same way after a short pause.
 /// </summary>
 public class Slot : MonoBehaviour
 {
@@ -102,6 +104,7 @@ public class Slot : MonoBehaviour
     private bool waitingForReels = false;
     private bool spinEndSent = false;
     private bool displayCycleHandled = false;
+    private bool spinOver = false;
     private int tumbleMultiplier = 1;
     private SlotWinData playedBonusWin;
     private List<SpinOutcome> freespinOutcomes;
@@ -184,6 +187,13 @@ public class Slot : MonoBehaviour
         if (freespinPending && !freeSpinning && state == SlotState.playingwins)
         {
             startFreespins();
+        }
+
+        // The spin is over and its wins have been shown: the machine is ready for the next spin. A popup that held the
+        // machine (the level-up display) hands it back in playingwins, so this is checked every frame until the next spin.
+        if (spinOver && state == SlotState.playingwins)
+        {
+            setState(SlotState.ready);
         }
     }
 
@@ -340,6 +350,7 @@ public class Slot : MonoBehaviour
         waitingForReels = false;
         spinEndSent = false;
         displayCycleHandled = false;
+        spinOver = false;
         if (continueCoroutine != null)
         {
             StopCoroutine(continueCoroutine);
@@ -403,8 +414,8 @@ public class Slot : MonoBehaviour
         {
             setState(SlotState.bigwinprompt);
 
-            // Without wins SlotWins never finishes a display cycle, so auto spins go on from here.
-            if (currentWins.Count == 0 && autoSpin)
+            // Without wins SlotWins never finishes a display cycle, so the spin goes on from here.
+            if (currentWins.Count == 0)
             {
                 continueAfter(noWinContinueDelay);
             }
@@ -596,6 +607,10 @@ public class Slot : MonoBehaviour
             {
                 baseGame.onSpinButton();
             }
+        }
+        else
+        {
+            spinOver = true;
         }
     }
 

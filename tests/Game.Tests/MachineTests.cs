@@ -130,7 +130,7 @@ public class MachineTests
         Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
         Harness.Wait(0.1f);
         Assert.Equal(SlotState.spinning, game.state);
-        Harness.Wait(6);
+        Harness.Wait(4.5f);
 
         // line8 [1,0,0,0,1]: WD, A, A, BR: three aces pay 80 credits at the 100 bet.
         for (int r = 0; r < 5; r++)
@@ -143,6 +143,11 @@ public class MachineTests
         Assert.Contains("PayoutText: 80", screen);
         Assert.Contains("Stats/Credits: 24,980", screen);
         Assert.Equal(25000 - 100 + 80, Credits());
+        // Once its win has been shown the spin is over: the machine is ready for the next one, and can be left.
+        Assert.Equal(SlotState.playingwins, game.state);
+        Harness.Wait(2);
+        Assert.Equal(SlotState.ready, game.state);
+        Assert.True(GameObject.Find("BackButton").GetComponent<Button>().interactable);
     }
 
     [Fact]
@@ -163,7 +168,7 @@ public class MachineTests
         Assert.False(game.autoSpin);
         int after = Requests().Count(r => r == "spin");
         Assert.True(after <= spins + 1);
-        Assert.Equal(SlotState.playingwins, game.state);
+        Assert.Equal(SlotState.ready, game.state);
     }
 
     [Fact]
