@@ -98,9 +98,13 @@ public static partial class Scenes
         AccountLabel(s, "NoThanks", "No thanks");
     }
 
-    /// <summary>"Lobby": the bottom navigator's tutorial overlays (the explanation, and the outlines over a game and a bonus).</summary>
-    static void AccountLobbyParts(BottomNavigator navigator)
+    /// <summary>
+    /// "Lobby": the bottom navigator's tutorial overlays (the explanation, and the outlines over a game and a bonus). The
+    /// bonus outline is on the two-hour gift, the comp package whose collect leads to the save-account upsell.
+    /// </summary>
+    static void AccountLobbyParts(BottomNavigator navigator, LobbyCreator lobby)
     {
+        navigator.FTUEBonusChildIndex = lobby.BonusScrollRect.GetComponent<BonusLobby>().BonusHourlyComp.transform.GetSiblingIndex();
         navigator.FTUEExplain.AddComponent<Canvas>();
         AccountLabel(navigator.FTUEExplain, "Text", "Let me show you around!");
         foreach (GameObject overlay in new[] { navigator.FTUEExplainGame, navigator.FTUEExplainBonus })

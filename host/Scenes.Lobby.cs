@@ -108,7 +108,7 @@ public static partial class Scenes
         BonusLobbyParts(lobby);
         LobbyQuests(lobby);
         SocialLobby(creator);
-        AccountLobbyParts(navigator);
+        AccountLobbyParts(navigator, lobby);
     }
 
     /// <summary>A vertical scroll view as the lobby's prefabs have it: viewport, content with a layout group.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the game server's account and tutorial actions: profile names, account search, migration statuses,
-// and the tutorial's ftue_step (a tutorial spin in place of spin, the tutorial's dialogs, the comp wheel).
+// and the tutorial's ftue_step (a tutorial spin in place of spin, the tutorial's dialogs, the comp package).
 using System.Text.Json.Nodes;
 
 namespace GameServerStandIn;
@@ -29,8 +29,12 @@ public sealed partial class Actions
 
     /// <summary>
     /// ftue_step: on a tutorial machine step (scene machine or machine_timeout) in a machine, a spin of the last wager with
-    /// its SPIN_OUTCOME, then the step's FTUE_DIALOG; on the comp step, the comp wheel's WHEEL_SPIN_OUTCOME and its
-    /// credits. Each call moves the user on one step; game_user_changes carries the new ftue block.
+    /// its SPIN_OUTCOME (a level_up step's spin also takes the xp to the next level: LEVEL_UP), then the step's
+    /// FTUE_DIALOG; on the comp step, the comp package: the two-hour gift's TIMED_INTERVAL_BONUS_ACCEPT with its
+    /// multiplier wheel's WHEEL_SPIN_OUTCOME (the client sends the step keyed from the gift's tile). Each call moves the
+    /// user on one step, and game_user_changes carries the new step: the client reads it when the outcome arrives, so a
+    /// machine_timeout step holds the outcome of the spin that leads into it (3 s, while the expanding-reels intro
+    /// that spin brings counts down its own 3 s).
     /// </summary>
     private ActionReply FtueStep(User user, JsonNode data)
     {
@@ -43,28 +47,30 @@ public sealed partial class Actions
         string scene = (string)step["scene"];
         if ((scene == "machine" || scene == "machine_timeout") && user.Room.Length > 0)
         {
+            long nextLevelXp = GameState.LevelXp(GameState.Level(user.Xp) + 1);
             reply = Spin(user, new JsonObject { ["machine"] = user.Room, ["wager"] = user.LastWager });
             if (reply.Result != "success")
             {
                 return reply;
+            }
+            if (step["level_up"] is JsonValue levelUp && levelUp.TryGetValue(out bool up) && up && user.Xp < nextLevelXp)
+            {
+                long xp = user.Xp;
+                user.Xp = nextLevelXp;
+                reply.Event("LEVEL_UP", state.LevelUp(user, xp));
             }
             if (step["dialog"] != null)
             {
                 reply.Event("FTUE_DIALOG", new JsonObject { ["dialog_key"] = (string)step["dialog"] });
             }
         }
-        JsonNode wheel = step["comp_wheel"];
-        if (wheel != null)
+        JsonNode comp = step["comp"];
+        if (comp != null)
         {
-            JsonNode slice = wheel["slices"][(int)GameState.ReadLong(wheel["selected_slice"])];
-            foreach (JsonNode reward in slice["rewards"].AsArray())
-            {
-                if ((string)reward["currency_name"] == "credits")
-                {
-                    user.Credits += GameState.ReadLong(reward["amount"]);
-                }
-            }
-            reply.Event("WHEEL_SPIN_OUTCOME", wheel.DeepClone().AsObject());
+            JsonObject wheel;
+            JsonArray rewards = state.FtueComp(user, comp, out wheel);
+            reply.Event("WHEEL_SPIN_OUTCOME", wheel);
+            reply.Event("TIMED_INTERVAL_BONUS_ACCEPT", new JsonObject { ["bonus_name"] = "two_hour_bonus", ["accepted_rewards"] = rewards });
         }
         state.AdvanceFtue(user);
         return reply;

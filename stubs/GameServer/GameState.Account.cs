@@ -176,6 +176,31 @@ public sealed partial class GameState
         u.FtueStep = u.FtueStep + 1 < ftueSteps.Count ? u.FtueStep + 1 : -1;
     }
 
+    /// <summary>
+    /// The tutorial's comp package (a step's "comp"): the two-hour gift's coins through its multiplier wheel, landing on
+    /// the step's slice; the player gets the coins times that slice's multiplier. wheel is the wheel's outcome; the
+    /// rewards hold the coins and the spin_wheel reward that names it.
+    /// </summary>
+    public JsonArray FtueComp(User u, JsonNode comp, out JsonObject wheel)
+    {
+        long credits = ReadLong(comp["base_credits"]);
+        JsonArray multipliers = comp["multipliers"].AsArray();
+        int selected = (int)ReadLong(comp["selected_slice"]);
+        var slices = new JsonArray();
+        foreach (JsonNode m in multipliers)
+        {
+            slices.Add(new JsonObject { ["client_data"] = new JsonObject { ["multiplier"] = ReadLong(m) } });
+        }
+        string key = NewBonusKey("wheel");
+        wheel = new JsonObject { ["key"] = key, ["type"] = "reward_multiplier", ["base_multiplier"] = credits, ["slices"] = slices, ["selected_slice"] = selected };
+        u.Credits += credits * ReadLong(multipliers[selected]);
+        return new JsonArray
+        {
+            new JsonObject { ["type"] = "currency", ["currency_name"] = "credits", ["amount"] = credits },
+            new JsonObject { ["type"] = "spin_wheel", ["wheel_key"] = key },
+        };
+    }
+
     /// <summary>The ftue block (session and game_user_changes) of a user in the tutorial: ftue_key and step {step, scene}.</summary>
     private void AddFtue(User u, JsonObject target)
     {

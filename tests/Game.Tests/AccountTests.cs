@@ -1,7 +1,7 @@
 using System;
 using GameServerStandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Step = NavigationManager.NAV_STEPS;
 
@@ -20,17 +20,6 @@ public class AccountTests
         Harness.Server = new StandInServer(0, 1, 46) { ClientVars = clientVars, Tutorial = tutorial };
         Harness.Server.Start();
         Harness.Start(Harness.Server.BaseUrl + "1/3/appConfig.json");
-        Harness.Wait(10);
-    }
-
-    /// <summary>Starts the program again as a player reopens the app: the PlayerPrefs file (the stored tokens) and the server are kept.</summary>
-    static void Reopen()
-    {
-        DontDestroyOnLoadComponent.DestroyAllDDOL();
-        EngineLoop.Reset();
-        Scenes.Register();
-        SceneManager.LoadScene("Loading");
-        EngineLoop.Step();
         Harness.Wait(10);
     }
 
@@ -63,7 +52,8 @@ public class AccountTests
         Press("DoMainAction");
         Assert.False(NavMan.IsNavVisible);
 
-        Reopen();
+        Harness.Restart(Harness.Server.BaseUrl + "1/3/appConfig.json");
+        Harness.Wait(10);
         Assert.Equal("Alice", User.FirstName);
         Assert.False(NavMan.IsNavVisible);
     }
@@ -174,7 +164,8 @@ public class AccountTests
         Assert.Contains("STEP_FINAL/Email: alice@example.com", Commands.Screen());
         Assert.NotEqual("", FullToken);
 
-        Reopen();
+        Harness.Restart(Harness.Server.BaseUrl + "1/3/appConfig.json");
+        Harness.Wait(10);
         Assert.True(User.isFullUser());
         Assert.Equal("Alice", User.FirstName);
     }
@@ -212,6 +203,79 @@ public class AccountTests
     }
 
     [Fact]
+    public void TheTutorialGuidesANewGuestFromTheLobbyThroughItsMachineAndTheCompToTheUpsell()
+    {
+        StartWith(tutorial: "step_0");
+        Type("STEP_START/NameInputField", "Alice");
+        Press("DoMainAction");
+        Press("DoTertiaryAction");
+        Press("DoMainAction", 1);
+        Press("DoMainAction");
+        Assert.Contains("Main Canvas/BottomNav/FTUEExplainGame/Bubble/Text: Tap here to play!", Commands.Screen());
+        const string Tile = "LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem(Clone) LobbyItem.DownloadOrPlay";
+        Assert.Equal("", Commands.Execute("call " + Tile));
+        Harness.Wait(2);
+        Assert.Equal("", Commands.Execute("call " + Tile));
+        Harness.Wait(8);
+        Assert.Equal("countdown01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
+        BaseGame game = GameObject.Find("SlotsBaseGame").GetComponent<BaseGame>();
+        Assert.Contains("SpinButton/SubText: Auto spin is not available here", Commands.Screen());
+        Action<float> spin = wait =>
+        {
+            Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+            Harness.Wait(wait);
+        };
+
+        // The first spin brings the expanding-reels intro, whose 3 s countdown holds its outcome (the next step is
+        // machine_timeout); the next spin lands at once.
+        spin(2);
+        Assert.Contains("STEP_FTUE_EXPANDING_REELS/Text: Watch the reels expand!", Commands.Screen());
+        Harness.Wait(2);
+        Assert.Equal(SlotState.spinning, game.state);
+        Harness.Wait(6);
+        spin(4);
+        Assert.NotEqual(SlotState.spinning, game.state);
+        // The way out of the machine stays masked while the tutorial plays.
+        Assert.False(GameObject.Find("BackButton").GetComponent<Button>().interactable);
+        Harness.Wait(6);
+
+        // The third spin levels up: once the level-up popup is collected and the spin is over, the tutorial explains it.
+        spin(6);
+        Assert.Equal(2, User.CurrentXPLevel.Level);
+        foreach (string collect in new[] { "CollectCoin", "CollectBet", "CollectGame" })
+        {
+            Assert.Equal("", Commands.Execute("call LevelUpDisplay LevelUpDisplay4." + collect));
+            Harness.Wait(2);
+        }
+        Harness.Wait(2);
+        Assert.Contains("STEP_FTUE_LEVEL_UP/PortraitMessage: Great job Alice! You unlocked a higher bet level!", Commands.Screen());
+        Press("DoMainAction", 2);
+
+        // The last spin offers the comp package, collected in the Bonus tab: the two-hour gift through its wheel.
+        spin(10);
+        Assert.Contains("STEP_FTUE_DAILY_COMP/PortraitMessage: Alice, I have a special Comp Package for you!", Commands.Screen());
+        Press("DoMainAction", 8);
+        Assert.Equal(Step.STEP_FTUE_COLLECT_COMP, NavMan.CurrentStep);
+        Assert.Contains("Main Canvas/BottomNav/FTUEExplainBonus/Bubble/Text: Tap here to collect!", Commands.Screen());
+        Assert.Equal("BonusHourlyComp", GameObject.Find("FTUEExplainBonus/Outline").GetComponent<UnityEngine.UI.Extensions.SoftMaskScript>().MaskArea.name);
+        long credits = User.Wallet[Constants.CURRENCY.CREDITS];
+        Assert.Equal("", Commands.Execute("call BonusScroll BonusLobby.OpenHourlyComp"));
+        Harness.Wait(3);
+        Assert.Equal("", Commands.Execute("call TwoHourMultiplierMiniGame(Clone) DailyCompDisplay.ShowRewards"));
+        Harness.Wait(10);
+        Assert.Contains("TwoHourMultiplierMiniGame(Clone)/WheelMultiplierAmount: 4X", Commands.Screen());
+        Assert.Equal(credits + 4 * 2500, User.Wallet[Constants.CURRENCY.CREDITS]);
+        Assert.Equal("", Commands.Execute("call TwoHourMultiplierMiniGame(Clone) DailyCompDisplay.Disable"));
+        Harness.Wait(3);
+
+        Assert.Equal(Step.STEP_FTUE_SAVE_ACCOUNT, NavMan.CurrentStep);
+        Press("DoMainAction");
+        Assert.Equal(Step.STEP_ACCT_CREATE_FULL_INFO, NavMan.CurrentStep);
+        Assert.False(User.IsFTUEAvailable);
+        Assert.DoesNotContain("spin", Harness.Requests());
+    }
+
+    [Fact]
     public void TheSaveAccountUpsellEndsTheTutorialAndOpensAccountCreation()
     {
         StartWith(tutorial: "step_12");
@@ -225,7 +289,8 @@ public class AccountTests
         Assert.True(NavMan.IsNavVisible);
         Assert.False(User.IsFTUEAvailable);
 
-        Reopen();
+        Harness.Restart(Harness.Server.BaseUrl + "1/3/appConfig.json");
+        Harness.Wait(10);
         Assert.False(User.IsFTUEAvailable);
     }
 }
