@@ -162,8 +162,9 @@ public class DailyCompDisplay : MonoBehaviour
         GameEffects.changeAlpha(CoinTrail.GetComponent<Image>(), 0.0f);
         CoinTrail.GetComponent<Image>().DOFade(1f, 0.3f);
 
-        UIStatsTrackerEvent te = new UIStatsTrackerEvent("two_hour_bonus");
-        // Sent one second later so the stats bar updates while the coin trail is on screen.
+        UIStatsTrackerEvent te = new UIStatsTrackerEvent("two_hour_bonus", false);
+        // Resumes the stats bar that the claim paused, one second later so it updates while the
+        // coin trail is on screen.
         Run.After(1.0f, () => {
             ApplicationManager.Instance.EvtQueue.Enqueue(te);
         });

@@ -125,6 +125,11 @@ public class BonusTests
         Assert.Equal(0f, Mathf.DeltaAngle(wheel.Wheel.localEulerAngles.z, slice * 360f / wheel.SliceCount), 1);
         Assert.Equal(multiplier + "X", gift.WheelMultiplierAmount.text);
         Assert.Equal("<sprite=01> " + Localization.GetFormattedNumber(baseCredits * multiplier), gift.CoinRewardText.text);
+
+        // Collecting resumes the coin display that the claim paused.
+        gift.Disable(true);
+        Harness.Wait(3);
+        Assert.Contains("GoldHUD/Credits: " + Localization.GetFormattedNumber(before + baseCredits * multiplier), Commands.Screen());
     }
 
     // J15 and J12: a paid starter pack pays its coins and starts the drip, whose accept pays the day's coins and counts down.
