@@ -99,28 +99,7 @@ public sealed partial class GameState
     private static MachineMath LoadMath(string key, JsonNode root)
     {
         JsonNode game = root["games"]["game"].AsArray().First(g => (bool?)g["basic_info"]["base_game"] == true);
-        var m = new MachineMath
-        {
-            Key = key,
-            GameName = (string)game["basic_info"]["name"],
-            Bet = (int)ReadLong(game["basic_info"]["bet"]),
-            Reels = (int)ReadLong(game["grid_size"][0]),
-            Rows = (int)ReadLong(game["grid_size"][1]),
-            Symbols = game["symbols"].AsArray().Select(s => (string)s).ToArray(),
-            Strips = game["reel_strips"].AsArray().Select(s => s.AsArray().Select(x => (int)ReadLong(x)).ToArray()).ToArray(),
-        };
-        foreach (JsonNode w in game["basic_info"]["wilds"].AsArray())
-        {
-            m.Wilds.Add(Array.IndexOf(m.Symbols, (string)w));
-        }
-        foreach (KeyValuePair<string, JsonNode> line in game["paylines"].AsObject())
-        {
-            m.Paylines.Add(new KeyValuePair<string, int[]>(line.Key, line.Value.AsArray().Select(r => (int)ReadLong(r)).ToArray()));
-        }
-        foreach (JsonNode p in game["paytable"].AsArray())
-        {
-            m.Pays[((int)ReadLong(p["symbol"]), (int)ReadLong(p["kind"]))] = ReadLong(p["credits"]);
-        }
+        MachineMath m = LoadGame(key, game);
         LoadFeatures(m, root, game);
         return m;
     }
