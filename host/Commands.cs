@@ -133,7 +133,7 @@ public static class Commands
         {
             if (image.isActiveAndEnabled && image.texture != null)
             {
-                lines.Add(PathOf(image.transform) + ": [image " + image.texture.width + "x" + image.texture.height + "]");
+                lines.Add(PathOf(image.transform) + ": [image " + image.texture.width + "x" + image.texture.height + (string.IsNullOrEmpty(image.texture.name) ? "" : " " + image.texture.name) + "]");
             }
         }
         lines.Sort(StringComparer.Ordinal);

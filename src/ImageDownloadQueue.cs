@@ -27,6 +27,7 @@ public class ImageDownloadQueue : Singleton<ImageDownloadQueue>
         public Texture2D CreateTextureFromReceivedData()
         {
             Texture2D texture = new Texture2D(2, 2);
+            texture.name = URL;
             if (data != null)
             {
                 texture.LoadImage(data);

@@ -78,6 +78,6 @@ public class LobbyTests
         Assert.DoesNotContain("Updating...", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
         Assert.Contains("LockedIcon/LockImage/Text: Unlocks at level 5", screen);
-        Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540]", screen);
+        Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540 ", screen);
     }
 }

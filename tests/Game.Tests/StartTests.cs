@@ -36,8 +36,8 @@ public class StartTests
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Level: 1", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
         Assert.Contains(Tiles + "/Root/LockedIcon/LockImage/Text: Unlocks at level 5", screen);
-        Assert.Equal(Machines.Length, screen.Split('\n').Count(l => l.StartsWith(Tiles + "/Root/Image: [image")));
-        Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540]", screen);
+        Assert.All(Machines, m => Assert.Contains(screen.Split('\n'), l => l.StartsWith(Tiles + "/Root/Image: [image") && l.EndsWith("/machines/" + m + "/tile.png]")));
+        Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540 ", screen);
         // SESSION_INITIALIZED has hidden the loader; a guest without a first name is asked for one.
         Assert.DoesNotContain("Loader/Text: Loading...", screen);
         Assert.True(Commands.Find("LoadingCanvas/Root/Navigation/STEP_START") != null);
