@@ -171,6 +171,7 @@ public static partial class Scenes
         GameObject locked = Make(root, "LockedIcon");
         Label(Make(locked, "LockImage", typeof(Image)), "Text", "");
         var lobbyItem = item.AddComponent<LobbyItem>();
+        item.AddComponent<TileName>();
         Label(lobbyItem.unlockedGB, "Text", "");
         // The download ring sits in the progress overlay, hidden until a download runs.
         lobbyItem.progressMeter.transform.SetParent(lobbyItem.progress.transform, false);
@@ -214,5 +215,21 @@ public class LobbyPullHandler : MonoBehaviour
     public void Release()
     {
         StartCoroutine(Singleton<LobbyCreator>.Instance.RefreshLobby());
+    }
+}
+
+/// <summary>
+/// Names a machine tile after the machine it shows ("MachineItem_classic01"), so that a typed `call` can tap one tile
+/// of a row: the host's eyes on which tile is which, as a player reads the art.
+/// </summary>
+public class TileName : MonoBehaviour
+{
+    void LateUpdate()
+    {
+        Machine machine = GetComponent<LobbyItem>().Machine;
+        if (machine != null && name != "MachineItem_" + machine.Name)
+        {
+            name = "MachineItem_" + machine.Name;
+        }
     }
 }

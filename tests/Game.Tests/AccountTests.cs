@@ -212,7 +212,7 @@ public class AccountTests
         Press("DoMainAction", 1);
         Press("DoMainAction");
         Assert.Contains("Main Canvas/BottomNav/FTUEExplainGame/Bubble/Text: Tap here to play!", Commands.Screen());
-        const string Tile = "LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem(Clone) LobbyItem.DownloadOrPlay";
+        const string Tile = "LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem_countdown01 LobbyItem.DownloadOrPlay";
         Assert.Equal("", Commands.Execute("call " + Tile));
         Harness.Wait(2);
         Assert.Equal("", Commands.Execute("call " + Tile));

@@ -10,20 +10,10 @@ public class MachineTests
 {
     static readonly HttpClient Http = new HttpClient();
 
-    /// <summary>A lobby tile for the machine as the lobby's machine rows hold it: LobbyItem on the tile, its button
-    /// and art under "Image".</summary>
+    /// <summary>The lobby's tile of that machine.</summary>
     static LobbyItem Tile(string machine)
     {
-        GameObject tile = Scenes.Make(GameObject.Find("Main Canvas"), "Tile_" + machine);
-        tile.SetActive(false);
-        Scenes.Make(tile, "Image", typeof(RawImage), typeof(Button));
-        var item = tile.AddComponent<LobbyItem>();
-        item.progressMeter = Scenes.Make(item.progress, "Meter", typeof(Image), typeof(PulseColors));
-        item.Machine = new Machine(machine);
-        item.Model = Singleton<LobbyData>.Instance.GetLobbyItem(item.Machine, LobbyLayoutItem.ITEM_TYPE.MACHINE_ITEM);
-        item.MachineInit();
-        tile.SetActive(true);
-        return item;
+        return GameObject.Find("MachineItem_" + machine).GetComponent<LobbyItem>();
     }
 
     /// <summary>Starts the program and enters the machine from its lobby tile (a tap downloads it, a tap opens it).</summary>
@@ -31,10 +21,9 @@ public class MachineTests
     {
         Harness.StartWithServer();
         Harness.Wait(5);
-        Tile(machine);
-        Assert.Equal("", Commands.Execute("call Tile_" + machine + " LobbyItem.DownloadOrPlay"));
+        Assert.Equal("", Commands.Execute("call MachineItem_" + machine + " LobbyItem.DownloadOrPlay"));
         Harness.Wait(1);
-        Assert.Equal("", Commands.Execute("call Tile_" + machine + " LobbyItem.DownloadOrPlay"));
+        Assert.Equal("", Commands.Execute("call MachineItem_" + machine + " LobbyItem.DownloadOrPlay"));
         Harness.Wait(5);
         return GameObject.Find("SlotsBaseGame").GetComponent<BaseGame>();
     }
@@ -84,14 +73,14 @@ public class MachineTests
         Harness.Wait(5);
         LobbyItem tile = Tile("classic01");
 
-        Assert.Equal("", Commands.Execute("call Tile_classic01 LobbyItem.DownloadOrPlay"));
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DownloadOrPlay"));
         Harness.Wait(1);
         MachineData data = Singleton<LobbyData>.Instance.GetMachineData(tile.Machine);
         Assert.Equal(MachineData.CACHE_STATUS.CACHED, data.MachineStatus);
-        Assert.Contains("Tile_classic01/Downloading: Ready to Play!", Screen());
+        Assert.Contains("MachineItem_classic01/Downloading: Ready to Play!", Screen());
         Assert.DoesNotContain("enter_room", Requests());
 
-        Assert.Equal("", Commands.Execute("call Tile_classic01 LobbyItem.DownloadOrPlay"));
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DownloadOrPlay"));
         Harness.Wait(0.7f);
         Assert.Contains("LoadingCanvas/GameTransition/Title: Classic Sevens", Screen());
         Harness.Wait(5);
@@ -111,9 +100,9 @@ public class MachineTests
         Assert.Null(GameObject.Find("SlotsBaseGame"));
 
         tile = Tile("classic01");
-        Assert.Equal("", Commands.Execute("call Tile_classic01 LobbyItem.ShowDelete"));
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.ShowDelete"));
         Assert.True(tile.Close.activeSelf);
-        Assert.Equal("", Commands.Execute("call Tile_classic01 LobbyItem.DeleteGame"));
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DeleteGame"));
         Assert.Contains("YESNO/Title: Are you sure you want to delete Classic Sevens ?", Screen());
         Assert.Equal("", Commands.Execute("call PersistentLoader/DialogCanvas/YESNO PlainDialog.Accept"));
         Harness.Wait(1);
@@ -406,8 +395,7 @@ public class MachineTests
         Assert.Equal("", Commands.Execute("call BackButton LobbySpecialItem.GotoLobby"));
         Harness.Wait(5);
 
-        Tile("classic01");
-        Assert.Equal("", Commands.Execute("call Tile_classic01 LobbyItem.DownloadOrPlay"));
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DownloadOrPlay"));
         Harness.Wait(5);
         Assert.Contains("Bet/Amount: 500", Screen());
         Assert.Equal(2, Singleton<ApplicationManager>.Instance.GameDataLoaderComponent.CurrentBetLevelIndex);

@@ -5,7 +5,7 @@ using Xunit;
 /// <summary>Issue 8: the start (J1) and keeping the session alive (J2), from an empty PlayerPrefs file.</summary>
 public class StartTests
 {
-    const string Tiles = "Main Canvas/LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem(Clone)";
+    const string Tiles = "Main Canvas/LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem_";
 
     /// <summary>The machines of the lobby's rows (data/lobby.json's featured row, with the tutorial's machine, and data/lobby.machine.json's row).</summary>
     static readonly string[] Machines = { "bonus01", "classic01", "countdown01", "gold02", "sevens02", "tumble01" };
@@ -35,8 +35,8 @@ public class StartTests
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", screen);
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Level: 1", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
-        Assert.Contains(Tiles + "/Root/LockedIcon/LockImage/Text: Unlocks at level 5", screen);
-        Assert.All(Machines, m => Assert.Contains(screen.Split('\n'), l => l.StartsWith(Tiles + "/Root/Image: [image") && l.EndsWith("/machines/" + m + "/tile.png]")));
+        Assert.Contains(Tiles + "gold02/Root/LockedIcon/LockImage/Text: Unlocks at level 5", screen);
+        Assert.All(Machines, m => Assert.Contains(screen.Split('\n'), l => l.StartsWith(Tiles + m + "/Root/Image: [image") && l.EndsWith("/machines/" + m + "/tile.png]")));
         Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540 ", screen);
         // SESSION_INITIALIZED has hidden the loader; a guest without a first name is asked for one.
         Assert.DoesNotContain("Loader/Text: Loading...", screen);
