@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using frame8.Common;
 using UnityEngine.UI;
 using frame8.Logic.Misc.Other.Extensions;
 using System.Collections;

@@ -4,7 +4,6 @@ using UnityEngine.Events;
 using TMPro;
 using frame8.ScrollRectItemsAdapter.Util;
 using frame8.Logic.Misc.Visual.UI.ScrollRectItemsAdapter;
-using frame8.ScrollRectItemsAdapter.Common;
 using frame8.Logic.Misc.Visual.UI;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using frame8.ScrollRectItemsAdapter.Util;
-using frame8.Logic.Misc.Visual.UI.MyScrollRectExample;
 using frame8.Logic.Misc.Visual.UI;
 using TMPro;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using frame8.Logic.Misc.Visual.UI;
-using frame8.Logic.Misc.Visual.UI.MyScrollRectExample;
 using frame8.ScrollRectItemsAdapter.Util;
 using TMPro;
 using UnityEngine;
