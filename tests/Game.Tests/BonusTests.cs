@@ -10,6 +10,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Harness;
 
 public class BonusTests
 {
@@ -34,24 +35,9 @@ public class BonusTests
         get { return ServerState.UserById(ApplicationManager.Instance.User.UserId); }
     }
 
-    /// <summary>The action types the server has answered so far.</summary>
-    static List<string> Requests()
-    {
-        var log = (List<string>)typeof(StandInServer).GetField("requestLog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Harness.Server);
-        lock (log)
-        {
-            return log.ToList();
-        }
-    }
-
     static long Wallet(Constants.CURRENCY c)
     {
         return ApplicationManager.Instance.User.Wallet[c];
-    }
-
-    static void Call(string command)
-    {
-        Assert.Equal("", Commands.Execute("call " + command));
     }
 
     /// <summary>The data of the next event of that type.</summary>

@@ -96,6 +96,17 @@ public static class Harness
         }
     }
 
+    /// <summary>A typed `call` (what a button's listener does), which must print nothing.</summary>
+    public static void Call(string command)
+    {
+        Assert.Equal("", Commands.Execute("call " + command));
+    }
+
+    public static void Call(string path, string member, params string[] args)
+    {
+        Call(path + " " + member + (args.Length > 0 ? " " + string.Join(" ", args) : ""));
+    }
+
     /// <summary>Runs frames, as the host's `wait` does.</summary>
     public static void Wait(float seconds)
     {

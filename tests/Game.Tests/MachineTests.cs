@@ -5,6 +5,7 @@ using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Harness;
 
 public class MachineTests
 {
@@ -26,19 +27,6 @@ public class MachineTests
         Assert.Equal("", Commands.Execute("call MachineItem_" + machine + " LobbyItem.DownloadOrPlay"));
         Harness.Wait(5);
         return GameObject.Find("SlotsBaseGame").GetComponent<BaseGame>();
-    }
-
-    /// <summary>The server's test hook: the next spin stops there.</summary>
-    static void NextStops(params int[] stops)
-    {
-        var body = new StringContent("{\"stops\":[" + string.Join(",", stops) + "]}");
-        Http.PostAsync(Harness.Server.BaseUrl + "control/spin", body).Result.EnsureSuccessStatusCode();
-    }
-
-    static List<string> Requests()
-    {
-        string json = Http.GetStringAsync(Harness.Server.BaseUrl + "control/requests").Result;
-        return JSON.Parse(json)["requests"].Children.Select(n => (string)n).ToList();
     }
 
     /// <summary>The data of every SPIN_OUTCOME the client receives from now on.</summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 /// <summary>Starts and drives the program for the quest, tournament and recent-winner tests.</summary>
 public static class QuestsHarness
@@ -38,13 +39,6 @@ public static class QuestsHarness
         Assert.True(App.User.isFullUser());
     }
 
-    public static string Call(string path, string member, params string[] args)
-    {
-        string output = Commands.Execute("call " + path + " " + member + (args.Length > 0 ? " " + string.Join(" ", args) : ""));
-        Assert.True(output == "", output);
-        return output;
-    }
-
     /// <summary>A spin of the machine in the room, and the frames until it has ended.</summary>
     public static void Spin()
     {
@@ -64,13 +58,13 @@ public class QuestTests
     public void TheQuestsTabShowsTheDailyQuestWhoseDialogListsTheTasksAndPlayOpensTheTaskMachine()
     {
         QuestsHarness.StartLobby();
-        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToQuests");
+        Harness.Call("BottomNav", "BottomNavigator.GoToQuests");
         Harness.Wait(1);
         string tab = Commands.Screen();
         Assert.Contains("QuestCard(Clone)/ActiveSection/ActiveTitle: *DAILY QUEST", tab);
         Assert.Contains("QuestCard(Clone)/ActiveSection/Reward: X5", tab);
 
-        QuestsHarness.Call("QuestCard(Clone)/Button", "Button.Press");
+        Harness.Call("QuestCard(Clone)/Button", "Button.Press");
         Harness.Wait(1);
         string dialog = Commands.Screen();
         Assert.Contains("QUEST_TASK/Title: *DAILY QUEST", dialog);
@@ -82,7 +76,7 @@ public class QuestTests
         // Opening it marks the quest seen: the card is rebuilt without the new-quest mark.
         Assert.Contains("QuestCard(Clone)/ActiveSection/ActiveTitle: DAILY QUEST", dialog);
 
-        QuestsHarness.Call("QuestTaskRow(Clone)/PlayButton", "Button.Press");
+        Harness.Call("QuestTaskRow(Clone)/PlayButton", "Button.Press");
         Harness.Wait(10);
         Assert.Equal("classic01", QuestsHarness.App.CurrentRoom.Name);
         Assert.NotNull(GameObject.Find("SlotsBaseGame"));
@@ -121,30 +115,30 @@ public class QuestTests
         Harness.Wait(1);
         Assert.True(QuestsHarness.DailyQuest().IsComplete());
 
-        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToQuests");
+        Harness.Call("BottomNav", "BottomNavigator.GoToQuests");
         Harness.Wait(1);
-        QuestsHarness.Call("QuestCard(Clone)/Button", "Button.Press");
+        Harness.Call("QuestCard(Clone)/Button", "Button.Press");
         Harness.Wait(1);
         Assert.Contains("QUEST_TASK/Collect/Label: COLLECT", Commands.Screen());
-        QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Accept");
+        Harness.Call("QUEST_TASK", "QuestTasksDialog.Accept");
         Harness.Wait(2);
         Assert.Contains("QUEST_COMPLETE/CandyReceivedText: You've received 5 tickets", Commands.Screen());
         Assert.Equal(5L, QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01]);
 
         // Within ten of the jar's 50: 40 tickets is no warning, 41 is.
         QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01] = 40;
-        QuestsHarness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
+        Harness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
         Harness.Wait(1);
         // The next day's quest, whose end is more than a day away: all its hours are counted.
         string countdown = Commands.Screen().Split('\n').Single(l => l.Contains("QUEST_TASK/Countdown/CountdownTimer: "));
         Assert.InRange(int.Parse(countdown.Substring(countdown.IndexOf(": ") + 2).Split(':')[0]), 24, 48);
-        QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Close");
+        Harness.Call("QUEST_TASK", "QuestTasksDialog.Close");
         Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS));
 
         Singleton<DialogManager>.Instance.Show(DialogData.DIALOG.QUEST_COMPLETE, new Dictionary<string, object> { { "count", 5L } });
         QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01] = 41;
-        QuestsHarness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
-        QuestsHarness.Call("QUEST_TASK", "QuestTasksDialog.Close");
+        Harness.Call("QUEST_COMPLETE", "QuestCompleteDialog.LetsPlay");
+        Harness.Call("QUEST_TASK", "QuestTasksDialog.Close");
         Assert.Contains("QUEST_TOO_MANY_TICKETS/Title: Your candy jar is almost full!", Commands.Screen());
     }
 }
@@ -162,7 +156,7 @@ public class RecentWinnerTests
         Assert.Equal(wins.Take(10).Select(w => w.Payout), list.Parameters.Data.Cast<RecentWinnerInfo>().Select(w => w.Payout));
         Assert.Equal(wins[9].Id, list.Parameters.NextTimestampOffset);
 
-        QuestsHarness.Call("RecentWinnerItem(Clone)", "RecentWinnerData.ShowRecentWinnerDialog");
+        Harness.Call("RecentWinnerItem(Clone)", "RecentWinnerData.ShowRecentWinnerDialog");
         Harness.Wait(1);
         GameServerStandIn.WinRecord win = wins[0];
         string dialog = Commands.Screen();
@@ -170,8 +164,8 @@ public class RecentWinnerTests
         Assert.Contains("RECENT_WINNER/BetAmount: " + System.Math.Round((double)win.Payout / win.Wager) + "x bet", dialog);
         Assert.Contains("RECENT_WINNER/WinAmount: " + Localization.GetFormattedNumber(win.Payout), dialog);
 
-        QuestsHarness.Call("RECENT_WINNER/ButtonGroup/SendHeartButton", "Button.Press");
-        QuestsHarness.Call("RECENT_WINNER/AddFriend", "Button.Press");
+        Harness.Call("RECENT_WINNER/ButtonGroup/SendHeartButton", "Button.Press");
+        Harness.Call("RECENT_WINNER/AddFriend", "Button.Press");
         Harness.Wait(2);
         dialog = Commands.Screen();
         Assert.Contains("RECENT_WINNER/ButtonGroup/SendHeartButton/Label: SENT", dialog);

@@ -6,6 +6,7 @@ using System.Text;
 using GameServerStandIn;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 public class SettingsTests
 {
@@ -17,13 +18,6 @@ public class SettingsTests
         StandInServer server = Harness.StartWithServer(minVersion);
         Harness.Wait(10);
         return server;
-    }
-
-    internal static string Call(string path, string member, params string[] args)
-    {
-        string output = Commands.Execute("call " + path + " " + member + (args.Length > 0 ? " " + string.Join(" ", args) : ""));
-        Assert.Equal("", output);
-        return output;
     }
 
     /// <summary>What the action prints on standard output (the stand-ins of the browser and the OS print there).</summary>

@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// The social jobs (own profile, friends, notifications and friend requests, invites, referral codes), driven as the
@@ -16,24 +17,9 @@ public class SocialTests
     const string Player = "player-full-token";
     const long Cleo = 104, Eli = 106;
 
-    static void Call(string command)
-    {
-        Assert.Equal("", Commands.Execute("call " + command));
-    }
-
     static UserData User
     {
         get { return Singleton<ApplicationManager>.Instance.User; }
-    }
-
-    /// <summary>The action types the server stand-in has answered, in order.</summary>
-    static List<string> Requests()
-    {
-        using (var http = new HttpClient())
-        {
-            string json = http.GetStringAsync(Harness.Server.BaseUrl + "control/requests").Result;
-            return JsonNode.Parse(json)["requests"].AsArray().Select(r => (string)r).ToList();
-        }
     }
 
     static bool HasFriend(long userId)

@@ -35,7 +35,7 @@ public class SupportTests
 
         Assert.Equal(30000, Singleton<ApplicationManager>.Instance.User.Wallet[Constants.CURRENCY.CREDITS]);
         Assert.Contains(Dialogs + "CLAIM_INCENTIVE/SuccessRoot/CoinAmount: <sprite=01>5,000", Commands.Screen());
-        SettingsTests.Call(Dialogs + "CLAIM_INCENTIVE", "ClaimIncentiveDialog.Accept");
+        Harness.Call(Dialogs + "CLAIM_INCENTIVE", "ClaimIncentiveDialog.Accept");
         Harness.Wait(2);
 
         Singleton<UnityDeeplinks>.Instance.onDeeplink(Constants.URL_SCHEMA + "claimincentive/welcome");
@@ -51,13 +51,13 @@ public class SupportTests
     public void AMachineLinkOpensTheMachineFromTheLobbyAndFromAnotherMachine()
     {
         StandInServer server = SettingsTests.StartInLobby();
-        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "openmachine/classic01");
+        Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "openmachine/classic01");
         Harness.Wait(10);
         Assert.Equal("classic01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
         Assert.Contains("Machine Canvas/Root/TopBarMachine/Stats/Credits: 25,000", Commands.Screen());
 
         // From a machine, the lobby comes first.
-        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.ConfettiUniversalLink + "openmachine/bonus01");
+        Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.ConfettiUniversalLink + "openmachine/bonus01");
         Harness.Wait(15);
         Assert.Equal("bonus01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
         Assert.Equal(new[] { "enter_room", "leave_room", "enter_room" },
@@ -70,11 +70,11 @@ public class SupportTests
     {
         Harness.StartSignedIn("player-full-token");
         Harness.Wait(10);
-        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "viewprofile/102");
+        Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "viewprofile/102");
         Harness.Wait(2);
         Assert.Contains("STEP_SHOW_FRIEND_PROFILE/NameField: Ava Moss", Commands.Screen());
 
-        SettingsTests.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "viewprofile/BENK4242");
+        Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "viewprofile/BENK4242");
         Harness.Wait(2);
         Assert.Contains("get_user_for_referral_code", Harness.Requests());
         Assert.Contains("STEP_SHOW_FRIEND_PROFILE/NameField: Ben Kole", Commands.Screen());
@@ -130,7 +130,7 @@ public class SupportTests
         RaiseFailingEvent();
         Assert.Contains("encountered an internal error, Click Yes to Reload.", Commands.Screen());
 
-        SettingsTests.Call(Dialogs + "YESNO", "PlainDialog.Accept");
+        Harness.Call(Dialogs + "YESNO", "PlainDialog.Accept");
         Harness.Wait(10);
 
         Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.REPORT_A_BUG));
@@ -158,7 +158,7 @@ public class SupportTests
 
         Assert.Equal(0, Singleton<ApplicationManager>.Instance.User.UserId);
         Assert.Contains(Dialogs + "ONE_BUTTON/Title: Amazing new features and fun await you in our newest version, please update now!", Commands.Screen());
-        string printed = SettingsTests.Printed(() => SettingsTests.Call(Dialogs + "ONE_BUTTON", "PlainDialog.Accept"));
+        string printed = SettingsTests.Printed(() => Harness.Call(Dialogs + "ONE_BUTTON", "PlainDialog.Accept"));
         Assert.Contains("OpenURL " + server.BaseUrl + "market/", printed);
         Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.ONE_BUTTON));
     }

@@ -22,17 +22,17 @@ public class TournamentTests
     public void ABasicPlayerPressingPlayOnTheTournamentCardIsOfferedTheUpgrade()
     {
         QuestsHarness.StartLobby();
-        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
         Harness.Wait(2);
         Assert.Contains("TournamentCard(Clone)/BasicUserRoot/Label: CREATE AN ACCOUNT TO PLAY CASH TOURNAMENTS", Commands.Screen());
 
-        QuestsHarness.Call("TournamentCard(Clone)", "TournamentLobbyStats.PlayNow");
+        Harness.Call("TournamentCard(Clone)", "TournamentLobbyStats.PlayNow");
         Harness.Wait(2);
         Assert.NotNull(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.CASH_MACHINE_UPGRADE));
         Assert.Equal(Machines.Lobby, QuestsHarness.App.CurrentRoom);
 
         // Accepting leads to the account creation step.
-        QuestsHarness.Call("PersistentLoader/DialogCanvas/CASH_MACHINE_UPGRADE", "CashMachineUpgradeDialog.Accept");
+        Harness.Call("PersistentLoader/DialogCanvas/CASH_MACHINE_UPGRADE", "CashMachineUpgradeDialog.Accept");
         Harness.Wait(1);
         Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.CASH_MACHINE_UPGRADE));
         Assert.Contains("LoadingCanvas/Root/Navigation/STEP_ACCT_CREATE_FULL_INFO/DefaultHeader: Create your account", Commands.Screen());
@@ -48,11 +48,11 @@ public class TournamentTests
         CashMachine.OnRankUp += onRankUp;
         try
         {
-            QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+            Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
             Harness.Wait(2);
             Assert.Contains("TournamentCard(Clone)/FullUserRoot/Spins: 10", Commands.Screen());
 
-            QuestsHarness.Call("TournamentCard(Clone)", "TournamentLobbyStats.PlayNow");
+            Harness.Call("TournamentCard(Clone)", "TournamentLobbyStats.PlayNow");
             Harness.Wait(15);
             Assert.Equal("cash01", QuestsHarness.App.CurrentRoom.Name);
             Assert.Equal(Active, QuestsHarness.App.Globals.TournamentKey);
@@ -94,19 +94,19 @@ public class TournamentTests
         Harness.Server.State.EndTournament(Active);
         QuestsHarness.NewSession();
 
-        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
         Harness.Wait(2);
         string tab = Commands.Screen();
         Assert.Contains("TournamentScroll/TournamentCongrats(Clone)/Title: CONGRATULATIONS! YOU WON A CASH TOURNAMENT", tab);
         Assert.Contains("TournamentHistoryCard(Clone)/Content/TournamentWinnerRow(Clone)/Score: 1,000,000", tab);
         Assert.Single(Lines(tab, "TournamentLoserRow(Clone)/Label"));
 
-        QuestsHarness.Call("TournamentCongrats(Clone)", "TournamentCongratsWinner.Close");
+        Harness.Call("TournamentCongrats(Clone)", "TournamentCongratsWinner.Close");
         Harness.Wait(2);
         Assert.DoesNotContain("TournamentCongrats(Clone)", Commands.Screen());
         Assert.False(QuestsHarness.App.User.Tournament.GetTournamentInfo(Active).ShowCongratulations);
 
-        QuestsHarness.Call("TournamentHistoryCard(Clone)", "TournamentLobbyHistory.ShowAllHistory");
+        Harness.Call("TournamentHistoryCard(Clone)", "TournamentLobbyHistory.ShowAllHistory");
         Harness.Wait(1);
         string history = Commands.Screen();
         Assert.Contains("TOURNAMENT_HISTORY/Content/TournamentWinnerRow(Clone)/Rank: 1", history);
@@ -119,24 +119,24 @@ public class TournamentTests
         QuestsHarness.StartLobby();
         long me = QuestsHarness.App.User.UserId;
         ActiveTournament().Scores[me] = Harness.Server.State.Standings(ActiveTournament())[14].Value + 1;
-        QuestsHarness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
         Harness.Wait(2);
 
-        QuestsHarness.Call("TournamentCard(Clone)", "TournamentLobbyStats.ShowLeaderboardDialog");
+        Harness.Call("TournamentCard(Clone)", "TournamentLobbyStats.ShowLeaderboardDialog");
         Harness.Wait(2);
         string[] rows = Lines(Commands.Screen(), "CASH_MACHINE_LEADERBOARD/Winners/Viewport/Content/LeaderboardRow(Clone)/Rank: ");
         Assert.Contains(rows, r => r.EndsWith("Rank: 15"));
         Assert.DoesNotContain(rows, r => r.EndsWith("Rank: 1"));
         Assert.Contains("CASH_MACHINE_LEADERBOARD/BannerParent/InProgressBanner/Label: IN PROGRESS", Commands.Screen());
 
-        QuestsHarness.Call("CASH_MACHINE_LEADERBOARD/Winners", "LeaderboardSRIA.SwitchTab", "self");
+        Harness.Call("CASH_MACHINE_LEADERBOARD/Winners", "LeaderboardSRIA.SwitchTab", "self");
         Harness.Wait(1);
         // The places around the player's, on the player's row.
         int[] ranks = Lines(Commands.Screen(), "LeaderboardRow(Clone)/Rank: ").Select(r => int.Parse(r.Substring(r.IndexOf("Rank: ") + 6))).ToArray();
         Assert.Contains(15, ranks);
         Assert.All(ranks, r => Assert.InRange(r, 11, 19));
 
-        QuestsHarness.Call("CASH_MACHINE_LEADERBOARD/Winners", "LeaderboardSRIA.SwitchTab", "friends");
+        Harness.Call("CASH_MACHINE_LEADERBOARD/Winners", "LeaderboardSRIA.SwitchTab", "friends");
         Harness.Wait(1);
         Assert.Equal(new[] { "Name: Player " + me }, Lines(Commands.Screen(), "LeaderboardRow(Clone)/Name: ").Select(r => r.Substring(r.IndexOf("Name: "))));
     }
