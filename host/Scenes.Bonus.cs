@@ -222,6 +222,7 @@ public static partial class Scenes
         {
             GameObject go = Make(null, "HeartGame");
             var item = go.AddComponent<LobbyItem>();
+            go.AddComponent<TileName>();
             Make(go, "Image", typeof(RawImage));
             Text(Make(go, "Button", typeof(Button)), "Text", "");
             Text(Make(go, "ComingSoon"), "Text", "COMING SOON");

@@ -219,17 +219,25 @@ public class LobbyPullHandler : MonoBehaviour
 }
 
 /// <summary>
-/// Names a machine tile after the machine it shows ("MachineItem_classic01"), so that a typed `call` can tap one tile
-/// of a row: the host's eyes on which tile is which, as a player reads the art.
+/// Names a machine tile after the machine or heart exchange it shows ("MachineItem_classic01"), so that a typed
+/// `call` can tap one tile of a row: the host's eyes on which tile is which, as a player reads the art.
 /// </summary>
 public class TileName : MonoBehaviour
 {
+    string prefabName;
+
+    void Awake()
+    {
+        prefabName = name.Replace("(Clone)", "");
+    }
+
     void LateUpdate()
     {
-        Machine machine = GetComponent<LobbyItem>().Machine;
-        if (machine != null && name != "MachineItem_" + machine.Name)
+        LobbyItem item = GetComponent<LobbyItem>();
+        string shown = item.Exchange != null ? item.Exchange.ExchangeKey : item.Machine != null ? item.Machine.Name : null;
+        if (shown != null && name != prefabName + "_" + shown)
         {
-            name = "MachineItem_" + machine.Name;
+            name = prefabName + "_" + shown;
         }
     }
 }

@@ -177,7 +177,7 @@ public class BonusTests
         Call("HEART_MACHINE_1_DIALOG HeartMachineDialog.OnClickAccept");
         Harness.Wait(1);
         Assert.Null(Open(DialogData.DIALOG.HEART_MACHINE_1_DIALOG));
-        Assert.Matches(@"HeartGame\(Clone\)/Locked/Text: 59:\d\d", Commands.Screen());
+        Assert.Matches(@"HeartGame_low/Locked/Text: 59:\d\d", Commands.Screen());
     }
 
     static long WonHearts(JSONNode exchange)
