@@ -57,7 +57,7 @@ public class SupportTests
         Assert.Contains("Machine Canvas/Root/TopBarMachine/Stats/Credits: 25,000", Commands.Screen());
 
         // From a machine, the lobby comes first.
-        Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.ConfettiUniversalLink + "openmachine/bonus01");
+        Harness.Call("UTNotificationsManager", "Manager.TapLink", "https://links.casino.example/d/openmachine/bonus01");
         Harness.Wait(15);
         Assert.Equal("bonus01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
         Assert.Equal(new[] { "enter_room", "leave_room", "enter_room" },
