@@ -68,7 +68,8 @@ namespace DG.Tweening
             else PlayTo(t);
         }
 
-        // Forward: callbacks passed are fired, tweens reached are moved (with their callbacks).
+        // Forward: callbacks passed are fired, tweens reached are moved (with their callbacks); at the sequence's end
+        // every tween is at its own end, whatever the float rounding of start + duration.
         void PlayForward(float to, bool callbacks)
         {
             float from = timeline;
@@ -85,7 +86,7 @@ namespace DG.Tweening
                 if (to < i.start) continue;
                 Tween n = i.tween;
                 if (n.isComplete && n.startupDone) continue;
-                n.Goto(to - i.start, callbacks);
+                n.Goto(to >= duration ? n.FullDuration : to - i.start, callbacks);
             }
             if (Changed(ver)) return;
             timeline = to;

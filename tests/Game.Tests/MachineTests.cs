@@ -373,6 +373,20 @@ public class MachineTests
     }
 
     [Fact]
+    public void EveryWinningSymbolOfAFourOfAKindTumblesAway()
+    {
+        BaseGame game = Enter("tumble01");
+        List<JSONNode> outcomes = Outcomes();
+        // Four aces on line5 tumble away, then four queens: the 4th reel's symbol goes too, each time.
+        NextStops(4, 15, 5, 0, 9);
+        Call("SpinButton SpinButton.SpinClick");
+        Harness.Wait(20);
+        JSONNode last = outcomes.Single()["engine"]["wins"].Children.Last()["wins"].Children.Last();
+        for (int r = 0; r < 5; r++)
+            Assert.Equal(last["mutated_stops"][r].Children.Select(n => game.reelStrips[r][n.AsInt]), Shown(game, r));
+    }
+
+    [Fact]
     public void TheBetStartsAtTheLastWagerWhenTheMachineIsEnteredAgain()
     {
         BaseGame game = Enter("classic01");
