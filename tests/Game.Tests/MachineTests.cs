@@ -62,7 +62,9 @@ public class MachineTests
         LobbyItem tile = Tile("classic01");
 
         Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DownloadOrPlay"));
-        Harness.Wait(1);
+        Harness.Wait(0.3f);
+        Assert.Contains("MachineItem_classic01/Downloading: Downloaded: 53%", Screen());
+        Harness.Wait(0.7f);
         MachineData data = Singleton<LobbyData>.Instance.GetMachineData(tile.Machine);
         Assert.Equal(MachineData.CACHE_STATUS.CACHED, data.MachineStatus);
         Assert.Contains("MachineItem_classic01/Downloading: Ready to Play!", Screen());

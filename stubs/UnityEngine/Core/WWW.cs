@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.WWW and WWWForm: a real HTTP GET (or POST with a form) through System.Net.Http on a
 // background task; the frame loop waits for the reply (EngineLoop.BeginRequest/EndRequest) and the result is set on
-// the loop's thread. file:// URLs are read at once. LoadFromCacheOrDownload downloads nothing: it logs the URL and
-// gives a finished WWW whose assetBundle is a stand-in AssetBundle.
+// the loop's thread. file:// URLs are read at once. LoadFromCacheOrDownload fetches nothing: it logs the URL and
+// gives a WWW whose assetBundle is a stand-in AssetBundle, finished at once when cached, else its progress rises
+// each frame over half a second of game time (as a download's bytes would arrive), then it is cached.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,11 +21,13 @@ namespace UnityEngine
         byte[] m_Bytes = new byte[0];
         string m_Error;
         AssetBundle m_Bundle;
+        float m_Progress;
+        Hash128 m_Hash;
         Texture2D m_Texture;
 
         public string url { get; private set; }
         public bool isDone { get { return m_IsDone; } }
-        public float progress { get { return m_IsDone ? 1f : 0f; } }
+        public float progress { get { return m_IsDone ? 1f : m_Progress; } }
         public float uploadProgress { get { return m_IsDone ? 1f : 0f; } }
         public string error { get { return m_Error; } }
         public byte[] bytes { get { return m_Bytes; } }
@@ -135,7 +138,25 @@ namespace UnityEngine
             return i >= 0 ? s.Substring(i + 1) : s;
         }
 
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { Caching.MarkCached(url, hash); return FromCache(url); }
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash)
+        {
+            WWW w = FromCache(url);
+            if (Caching.IsVersionCached(url, hash)) return w;
+            w.m_IsDone = false;
+            w.m_Hash = hash;
+            EngineLoop.Tick += w.Arrive;
+            return w;
+        }
+
+        void Arrive()
+        {
+            m_Progress += Time.unscaledDeltaTime / 0.5f;
+            if (m_Progress < 1f) return;
+            EngineLoop.Tick -= Arrive;
+            Caching.MarkCached(url, m_Hash);
+            m_IsDone = true;
+        }
+
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return LoadFromCacheOrDownload(url, hash); }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return FromCache(url); }
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return FromCache(url); }
