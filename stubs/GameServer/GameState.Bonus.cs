@@ -330,12 +330,14 @@ public sealed partial class GameState
         {
             long lockedUntil;
             u.ExchangeLocks.TryGetValue(e.Key, out lockedUntil);
+            // The heart machine's tile, served as the machine tiles' are (machine_asset_url + key + "/tile.png").
+            string tile = BaseUrl + "machines/" + e.Machine + "/tile.png";
             exchanges.Add(new JsonObject
             {
                 ["exchange_key"] = e.Key,
                 ["locked_until"] = lockedUntil,
                 ["unlocked"] = e.Unlocked,
-                ["lobby_photo"] = new JsonObject { ["low"] = "", ["med"] = "", ["high"] = "" },
+                ["lobby_photo"] = new JsonObject { ["low"] = tile, ["med"] = tile, ["high"] = tile },
                 ["currency_input"] = new JsonObject { ["hearts"] = e.Hearts },
             });
         }
