@@ -69,7 +69,7 @@ public sealed partial class GameState
             string key = (string)m["key"];
             // The client asks for MACHINE_DATA_URL + key + "/" + math_asset, all lower-cased.
             string file = Path.Combine(dataDir, "machines", key.ToLowerInvariant(), ((string)m["math_asset"]).ToLowerInvariant());
-            // A machine served without a math file (a locked one) shows in the lobby but cannot be entered.
+            // A machine served without a math file shows in the lobby but cannot be entered.
             if (File.Exists(file))
             {
                 Machines[key] = LoadMath(key, JsonNode.Parse(File.ReadAllText(file)));
