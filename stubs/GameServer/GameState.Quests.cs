@@ -69,6 +69,8 @@ public sealed partial class User
     public long QuestTickets;
     public QuestState Quest;
     public Dictionary<string, TournamentEntry> TournamentEntries = new Dictionary<string, TournamentEntry>();
+    /// <summary>An account's scores in the tournaments (data/social.json's tournament_scores: key -> score).</summary>
+    public JsonObject TournamentScores;
     public bool Bot;
 
     // What the actions of one request changed, sent at the envelope's top level by Actions.AnswerQuests.
@@ -160,6 +162,13 @@ public sealed partial class GameState
         }
         Tournaments[active.Key] = active;
         Tournaments[finished.Key] = finished;
+        foreach (User u in usersById.Values.Where(u => u.TournamentScores != null))
+        {
+            foreach (KeyValuePair<string, JsonNode> score in u.TournamentScores)
+            {
+                Tournaments[score.Key].Scores[u.Id] = ReadLong(score.Value);
+            }
+        }
 
         long now = CasinoNow();
         for (int i = 0; i < 24; i++)

@@ -94,6 +94,7 @@ public sealed partial class GameState
                 JoinYear = (int)ReadLong(n["join_year"]),
                 Xp = ReadLong(n["xp"]),
                 AcceptsFriendRequests = (bool?)n["accepts_friend_requests"] == true,
+                TournamentScores = n["tournament_scores"] as JsonObject,
             };
             byKey[(string)n["key"]] = u;
             usersByToken[u.Token] = u;
