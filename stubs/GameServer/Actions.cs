@@ -69,25 +69,25 @@ public sealed partial class Actions
     }
 
     /// <summary>
-    /// Answers a user_actions/admin_actions envelope. An empty or missing action list is the heartbeat and gets
-    /// only current_time. types: what to record for the request log; summary: the action types for the log line.
+    /// Answers a user_actions/admin_actions envelope; an empty or missing action list is the heartbeat. The reply
+    /// carries game_user_changes when an action changed the user, or when the user changed elsewhere since the
+    /// connection's last reply (GameState.Told). types: what to record for the request log; summary: the action types
+    /// for the log line.
     /// </summary>
     public JsonObject Answer(string token, JsonArray list, out List<string> types, out string summary)
     {
         types = new List<string>();
         var data = new JsonObject { ["current_time"] = GameState.Now() };
-        if (list == null || list.Count == 0)
+        User user = state.UserFor(token);
+        bool userChanged = user.Told != state.Told(user) || user.SocialChanged;
+        list ??= new JsonArray();
+        if (list.Count == 0)
         {
             types.Add("(heartbeat)");
-            summary = "(heartbeat)";
-            return new JsonObject { ["data"] = data };
         }
-
-        User user = state.UserFor(token);
         var responses = new JsonArray();
         var actionData = new JsonArray();
-        var names = new List<string>();
-        bool userChanged = false;
+        var names = new List<string>(types);
         var changes = new List<KeyValuePair<string, JsonNode>>();
 
         foreach (JsonNode action in list)
@@ -143,8 +143,12 @@ public sealed partial class Actions
             }
             data["game_user_changes"] = userChanges;
         }
-        data["user_action_responses"] = responses;
+        if (responses.Count > 0)
+        {
+            data["user_action_responses"] = responses;
+        }
         AnswerQuests(user, data);
+        user.Told = state.Told(user);
         summary = string.Join(", ", names);
         return new JsonObject { ["data"] = data };
     }

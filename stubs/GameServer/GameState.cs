@@ -10,6 +10,8 @@ public sealed partial class User
     public long Id;
     public string Token;
     public string ConnectionKey = "";
+    /// <summary>GameState.Told: the state that the latest session's connection was last sent or made itself.</summary>
+    public string Told = "";
     public string ReferralCode;
     public int JoinMonth;
     public int JoinYear;
@@ -236,6 +238,18 @@ public sealed partial class GameState
         return changes;
     }
 
+    /// <summary>
+    /// The wallet, experience and bonus blocks of game_user_changes, as text. User.Told keeps them as the user's
+    /// connection (the latest session's) last got them or changed them by its own actions; when they differ, or friend
+    /// requests and notifications wait (SocialChanged), the user changed elsewhere (another player, a test hook).
+    /// </summary>
+    public string Told(User u)
+    {
+        var blocks = new JsonObject { ["wallet"] = Wallet(u), ["experience"] = Experience(u) };
+        BonusChanges(u, blocks);
+        return blocks.ToJsonString();
+    }
+
     /// <summary>init_session: everything ApplicationManager._initSession and its handlers read from data.session.</summary>
     public JsonObject InitSession(string token)
     {
@@ -267,6 +281,8 @@ public sealed partial class GameState
             session[block.Key] = block.Value.DeepClone();
         }
         AddFtue(u, session);
+        u.Told = Told(u);
+        u.SocialChanged = false;
         return new JsonObject { ["data"] = new JsonObject { ["current_time"] = Now(), ["session"] = session } };
     }
 

@@ -253,6 +253,15 @@ public sealed partial class StandInServer : IDisposable
                 return;
             }
 
+            // A connection key other than the one of the user's latest session (another device has started one since):
+            // the error that InternalErrorHandler reads, which offers to play on here (a reload, so a new session).
+            if ((string)root?["connection"]?["connection_key"] != state.UserFor(token).ConnectionKey)
+            {
+                Reply(ctx, 200, new JsonObject { ["data"] = new JsonObject { ["current_time"] = GameState.Now() }, ["error"] = new JsonObject { ["message"] = "Connection keys do not match" } }.ToJsonString());
+                Log(method, path, 200, type + " (connection keys do not match)");
+                return;
+            }
+
             string summary;
             JsonObject answer = actions.Answer(token, root?["data"] as JsonArray, out List<string> types, out summary);
             foreach (string t in types)

@@ -62,6 +62,15 @@ public static class Harness
         }
     }
 
+    /// <summary>A request as another client sends it (a POST to the server's path, e.g. "game/"); its reply.</summary>
+    public static System.Text.Json.Nodes.JsonNode Post(string path, string json)
+    {
+        using (var http = new System.Net.Http.HttpClient())
+        {
+            return System.Text.Json.Nodes.JsonNode.Parse(http.PostAsync(Server.BaseUrl + path, new System.Net.Http.StringContent(json)).Result.Content.ReadAsStringAsync().Result);
+        }
+    }
+
     /// <summary>The server's stand-in drops the next count connections to /game/ (POST /control/fail).</summary>
     public static void FailNext(int count)
     {

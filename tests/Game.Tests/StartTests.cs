@@ -99,4 +99,49 @@ public class StartTests
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", Commands.Screen());
         Assert.Equal(Machines, LobbyMachines());
     }
+
+    /// <summary>A second client's session with that token (init_session, as the client sends it): its connection key.</summary>
+    static string SecondSession(string token)
+    {
+        return (string)Harness.Post("game/", "{\"type\":\"init_session\",\"connection\":{\"token\":\"" + token + "\"}}")["data"]["session"]["connection_key"];
+    }
+
+    /// <summary>One action of that client's session, in an envelope of that type (user_actions or admin_actions).</summary>
+    static void SecondAction(string token, string key, string envelope, string action)
+    {
+        Harness.Post("game/", "{\"type\":\"" + envelope + "\",\"data\":[" + action + "],\"connection\":{\"token\":\"" + token + "\",\"connection_key\":\"" + key + "\"}}");
+    }
+
+    [Fact]
+    public void ASessionOnASecondDeviceAsksTheFirstWhetherToPlayOnThereAndItsReloadShowsTheOtherDevicesCoins()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        string token = Singleton<ApplicationManager>.Instance.User.Token;
+        SecondAction(token, SecondSession(token), "admin_actions", "{\"type\":\"add_currency\",\"data\":{\"amount\":\"1000\",\"currency_name\":\"credits\"}}");
+
+        // The first device's heartbeat carries the key of its own session, no longer the latest one.
+        Harness.Wait(30);
+        Assert.Contains("ONE_BUTTON/Title: Are you playing on multiple devices? Click OK to continue playing here!", Commands.Screen());
+        Harness.Call("PersistentLoader/DialogCanvas/ONE_BUTTON", "PlainDialog.Accept");
+        Harness.Wait(5);
+
+        Assert.Equal(3, Harness.Requests().Count(r => r == "init_session"));
+        Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 26,000", Commands.Screen());
+    }
+
+    [Fact]
+    public void AHeartFromAnotherPlayerReachesTheWalletWithTheNextHeartbeat()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        UserData user = Singleton<ApplicationManager>.Instance.User;
+        string other = (string)Harness.Post("auth/", "{\"type\":\"issue_token\"}")["data"]["token"];
+        SecondAction(other, SecondSession(other), "user_actions", "{\"type\":\"send_user_to_user_gift\",\"data\":{\"to_uid\":" + user.UserId + "}}");
+        Assert.Equal(5, user.Wallet[Constants.CURRENCY.HEARTS]);
+
+        Harness.Wait(30);
+        Assert.Equal("(heartbeat)", Harness.Requests().Last());
+        Assert.Equal(6, user.Wallet[Constants.CURRENCY.HEARTS]);
+    }
 }
