@@ -156,11 +156,8 @@ public sealed partial class Actions
     private ActionReply GetUserProfile(User user, JsonNode data)
     {
         long subject = GameState.ReadLong(data?["subject_user_id"]);
-        if (subject == 0)
-        {
-            subject = user.Id;
-        }
-        return ActionReply.Ok().Event("USER_PROFILE", state.Profile(user, subject));
+        User s = subject == 0 ? user : state.UserById(subject);
+        return s == null ? ActionReply.Failure() : ActionReply.Ok().Event("USER_PROFILE", state.Profile(user, s));
     }
 
     /// <summary>LOBBY_LAYOUT goes out as user_action_data: LobbyCreator and LobbyData read item["data"]["lobby_key"/"layout"/"machine"].</summary>

@@ -287,18 +287,16 @@ public sealed partial class GameState
     }
 
     /// <summary>The USER_PROFILE payload (fields at the top level, as ApplicationManager._userProfile reads them).</summary>
-    public JsonObject Profile(User viewer, long subjectId)
+    public JsonObject Profile(User viewer, User s)
     {
-        User s = UserById(subjectId);
-        long id = s != null ? s.Id : subjectId;
-        var profile = new JsonObject { ["user_id"] = id };
-        ProfileFields(s ?? new User { Id = id }, profile);
-        profile["joined_month"] = s != null ? s.JoinMonth : 0;
-        profile["joined_year"] = s != null ? s.JoinYear : 0;
-        profile["level"] = s != null ? Level(s.Xp) : 1;
+        var profile = new JsonObject { ["user_id"] = s.Id };
+        ProfileFields(s, profile);
+        profile["joined_month"] = s.JoinMonth;
+        profile["joined_year"] = s.JoinYear;
+        profile["level"] = Level(s.Xp);
         return new JsonObject
         {
-            ["user_id"] = id,
+            ["user_id"] = s.Id,
             // Also at the top level, for the readers of a flat player (ProfilePreviewDialog's FriendInfo).
             ["display_name"] = profile["display_name"].DeepClone(),
             ["photo"] = profile["photo"].DeepClone(),
@@ -306,7 +304,7 @@ public sealed partial class GameState
             ["relationship"] = Relationship(viewer, s),
             ["can_send_gift"] = CanSendGift(viewer, s),
             ["user_profile"] = profile,
-            ["friends"] = s != null ? FriendList(viewer, FriendsOf(s)) : new JsonArray(),
+            ["friends"] = FriendList(viewer, FriendsOf(s)),
         };
     }
 
