@@ -179,7 +179,7 @@ public sealed partial class GameState
         };
     }
 
-    /// <summary>Tests and the ad network's report: a watched ad's reward, waiting for the client to accept it.</summary>
+    /// <summary>Tests, /control/w2e_grant and the ad network's report: a watched ad's reward, waiting for the client to accept it.</summary>
     public W2EGrant AddW2EGrant(User u, long credits)
     {
         var g = new W2EGrant { Key = NewBonusKey("w2e"), Credits = credits, CreatedMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };

@@ -222,6 +222,17 @@ public sealed partial class StandInServer : IDisposable
             return;
         }
 
+        // Test hook: a pending watch-to-earn grant for a player, as the ad network's report of a watched ad gives one;
+        // the player's next reply carries it (game_user_changes' w2e).
+        if (lower == "/control/w2e_grant")
+        {
+            User u = state.UserById(GameState.ReadLong(root?["user_id"]));
+            W2EGrant g = u != null ? state.AddW2EGrant(u, GameState.ReadLong(root?["credits"])) : null;
+            Reply(ctx, g != null ? 200 : 404, new JsonObject { ["key"] = g?.Key }.ToJsonString());
+            Log(method, path, g != null ? 200 : 404, g != null ? "user " + u.Id + ": " + g.Credits + " credits" : "no such user");
+            return;
+        }
+
         if (lower.StartsWith("/auth"))
         {
             JsonObject reply = state.IssueToken();
