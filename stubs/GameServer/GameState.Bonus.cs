@@ -179,7 +179,7 @@ public sealed partial class GameState
         };
     }
 
-    /// <summary>Tests and the ad network's report: a watched ad's reward, waiting for the client to accept it.</summary>
+    /// <summary>Tests, /control/w2e_grant and the ad network's report: a watched ad's reward, waiting for the client to accept it.</summary>
     public W2EGrant AddW2EGrant(User u, long credits)
     {
         var g = new W2EGrant { Key = NewBonusKey("w2e"), Credits = credits, CreatedMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
@@ -330,12 +330,14 @@ public sealed partial class GameState
         {
             long lockedUntil;
             u.ExchangeLocks.TryGetValue(e.Key, out lockedUntil);
+            // The heart machine's tile, served as the machine tiles' are (machine_asset_url + key + "/tile.png").
+            string tile = BaseUrl + "machines/" + e.Machine + "/tile.png";
             exchanges.Add(new JsonObject
             {
                 ["exchange_key"] = e.Key,
                 ["locked_until"] = lockedUntil,
                 ["unlocked"] = e.Unlocked,
-                ["lobby_photo"] = new JsonObject { ["low"] = "", ["med"] = "", ["high"] = "" },
+                ["lobby_photo"] = new JsonObject { ["low"] = tile, ["med"] = tile, ["high"] = tile },
                 ["currency_input"] = new JsonObject { ["hearts"] = e.Hearts },
             });
         }

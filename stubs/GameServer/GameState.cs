@@ -10,6 +10,8 @@ public sealed partial class User
     public long Id;
     public string Token;
     public string ConnectionKey = "";
+    /// <summary>GameState.Told: the state that the latest session's connection was last sent or made itself.</summary>
+    public string Told = "";
     public string ReferralCode;
     public int JoinMonth;
     public int JoinYear;
@@ -69,7 +71,7 @@ public sealed partial class GameState
             string key = (string)m["key"];
             // The client asks for MACHINE_DATA_URL + key + "/" + math_asset, all lower-cased.
             string file = Path.Combine(dataDir, "machines", key.ToLowerInvariant(), ((string)m["math_asset"]).ToLowerInvariant());
-            // A machine served without a math file (a locked one) shows in the lobby but cannot be entered.
+            // A machine served without a math file shows in the lobby but cannot be entered.
             if (File.Exists(file))
             {
                 Machines[key] = LoadMath(key, JsonNode.Parse(File.ReadAllText(file)));
@@ -236,6 +238,18 @@ public sealed partial class GameState
         return changes;
     }
 
+    /// <summary>
+    /// The wallet, experience and bonus blocks of game_user_changes, as text. User.Told keeps them as the user's
+    /// connection (the latest session's) last got them or changed them by its own actions; when they differ, or friend
+    /// requests and notifications wait (SocialChanged), the user changed elsewhere (another player, a test hook).
+    /// </summary>
+    public string Told(User u)
+    {
+        var blocks = new JsonObject { ["wallet"] = Wallet(u), ["experience"] = Experience(u) };
+        BonusChanges(u, blocks);
+        return blocks.ToJsonString();
+    }
+
     /// <summary>init_session: everything ApplicationManager._initSession and its handlers read from data.session.</summary>
     public JsonObject InitSession(string token)
     {
@@ -267,22 +281,22 @@ public sealed partial class GameState
             session[block.Key] = block.Value.DeepClone();
         }
         AddFtue(u, session);
+        u.Told = Told(u);
+        u.SocialChanged = false;
         return new JsonObject { ["data"] = new JsonObject { ["current_time"] = Now(), ["session"] = session } };
     }
 
     /// <summary>The USER_PROFILE payload (fields at the top level, as ApplicationManager._userProfile reads them).</summary>
-    public JsonObject Profile(User viewer, long subjectId)
+    public JsonObject Profile(User viewer, User s)
     {
-        User s = UserById(subjectId);
-        long id = s != null ? s.Id : subjectId;
-        var profile = new JsonObject { ["user_id"] = id };
-        ProfileFields(s ?? new User { Id = id }, profile);
-        profile["joined_month"] = s != null ? s.JoinMonth : 0;
-        profile["joined_year"] = s != null ? s.JoinYear : 0;
-        profile["level"] = s != null ? Level(s.Xp) : 1;
+        var profile = new JsonObject { ["user_id"] = s.Id };
+        ProfileFields(s, profile);
+        profile["joined_month"] = s.JoinMonth;
+        profile["joined_year"] = s.JoinYear;
+        profile["level"] = Level(s.Xp);
         return new JsonObject
         {
-            ["user_id"] = id,
+            ["user_id"] = s.Id,
             // Also at the top level, for the readers of a flat player (ProfilePreviewDialog's FriendInfo).
             ["display_name"] = profile["display_name"].DeepClone(),
             ["photo"] = profile["photo"].DeepClone(),
@@ -290,7 +304,7 @@ public sealed partial class GameState
             ["relationship"] = Relationship(viewer, s),
             ["can_send_gift"] = CanSendGift(viewer, s),
             ["user_profile"] = profile,
-            ["friends"] = s != null ? FriendList(viewer, FriendsOf(s)) : new JsonArray(),
+            ["friends"] = FriendList(viewer, FriendsOf(s)),
         };
     }
 

@@ -222,6 +222,17 @@ public sealed partial class StandInServer : IDisposable
             return;
         }
 
+        // Test hook: a pending watch-to-earn grant for a player, as the ad network's report of a watched ad gives one;
+        // the player's next reply carries it (game_user_changes' w2e).
+        if (lower == "/control/w2e_grant")
+        {
+            User u = state.UserById(GameState.ReadLong(root?["user_id"]));
+            W2EGrant g = u != null ? state.AddW2EGrant(u, GameState.ReadLong(root?["credits"])) : null;
+            Reply(ctx, g != null ? 200 : 404, new JsonObject { ["key"] = g?.Key }.ToJsonString());
+            Log(method, path, g != null ? 200 : 404, g != null ? "user " + u.Id + ": " + g.Credits + " credits" : "no such user");
+            return;
+        }
+
         if (lower.StartsWith("/auth"))
         {
             JsonObject reply = state.IssueToken();
@@ -250,6 +261,15 @@ public sealed partial class StandInServer : IDisposable
                 Record("init_session");
                 Reply(ctx, 200, state.InitSession(token).ToJsonString());
                 Log(method, path, 200, type);
+                return;
+            }
+
+            // A connection key other than the one of the user's latest session (another device has started one since):
+            // the error that InternalErrorHandler reads, which offers to play on here (a reload, so a new session).
+            if ((string)root?["connection"]?["connection_key"] != state.UserFor(token).ConnectionKey)
+            {
+                Reply(ctx, 200, new JsonObject { ["data"] = new JsonObject { ["current_time"] = GameState.Now() }, ["error"] = new JsonObject { ["message"] = "Connection keys do not match" } }.ToJsonString());
+                Log(method, path, 200, type + " (connection keys do not match)");
                 return;
             }
 
