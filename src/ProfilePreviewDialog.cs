@@ -63,7 +63,7 @@ public class ProfilePreviewDialog : GenericDialog
 			JSONNode item = (JSONNode)((EventQueueArgs)ea).Item.data;
 			bool canSendGift = item["can_send_gift"].AsBool;
 
-			fd.Info = new FriendInfo(item);
+			fd.Info = new FriendInfo(item, false);
 			SetRelationship(fd);
 			int giftCredits = Singleton<ApplicationManager>.Instance.User.GetGiftingCredits(Constants.CURRENCY.HEARTS);
 			
@@ -97,7 +97,9 @@ public class ProfilePreviewDialog : GenericDialog
 
 			Loading.SetActive(false);
 			ButtonGroup.SetActive(true);
-			SetProfile(fd, data, new LeaderboardFriendInfo(fd.Info));
+			var info = new LeaderboardFriendInfo(fd.Info);
+			if (data.ContainsKey("winner")) { info.Rank = ((LeaderboardFriendInfo) data["winner"]).Rank; info.Score = ((LeaderboardFriendInfo) data["winner"]).Score; }
+			SetProfile(fd, data, info);
 			SetProfileOtherInfo(fd.Info);
 		});
 

@@ -144,6 +144,7 @@ public sealed partial class GameState
                 JoinMonth = 1 + r.Next(12),
                 JoinYear = 2019,
                 ReferralCode = "BOT" + (9001 + i),
+                Gender = "fmfmfmfmfmfmfmfmffmf"[i] == 'f' ? "female" : "male", Country = "de", Description = "Cash tournaments every week.",
             };
             usersByToken[b.Token] = b;
             usersById[b.Id] = b;

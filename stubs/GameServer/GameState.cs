@@ -283,10 +283,6 @@ public sealed partial class GameState
         return new JsonObject
         {
             ["user_id"] = id,
-            // Also at the top level, for the readers of a flat player (ProfilePreviewDialog's FriendInfo).
-            ["display_name"] = profile["display_name"].DeepClone(),
-            ["photo"] = profile["photo"].DeepClone(),
-            ["level"] = profile["level"].DeepClone(),
             ["relationship"] = Relationship(viewer, s),
             ["can_send_gift"] = CanSendGift(viewer, s),
             ["user_profile"] = profile,

@@ -153,11 +153,12 @@ public class SocialTests
     {
         Harness.StartWithServer();
         Harness.Wait(5);
-        var winner = new LeaderboardFriendInfo(JSON.Parse("{\"user_id\": 105, \"display_name\": \"Dev\", \"photo\": \"\"}"), "global");
+        var winner = new LeaderboardFriendInfo(JSON.Parse("{\"user_id\": 105, \"display_name\": \"Dev\", \"photo\": \"\", \"rank\": 3, \"score\": 500}"), "global");
         Singleton<DialogManager>.Instance.Show(DialogData.DIALOG.PROFILE_PREVIEW, new Dictionary<string, object> { { "winner", winner } });
         Harness.Wait(1);
-        // The server's profile replaces what the opener knew.
-        Assert.Contains("PROFILE_PREVIEW/Name: Dev Osei", Commands.Screen());
+        // The server's profile replaces what the opener knew, but for the row's rank and score.
+        Assert.All(new[] { "Name: Dev Osei", "Country: GH", "Gender: Male", "Description: Level grinder.", "Rank: 3", "Score: 500" },
+            s => Assert.Contains("PROFILE_PREVIEW/" + s, Commands.Screen()));
         Call("PROFILE_PREVIEW/AddFriend Button.Press");
         string screen = Commands.Screen();
         Assert.Contains("COMPLETE_PROFILE/Title: You're registered with a guest account.", screen);
