@@ -108,8 +108,7 @@ public class QuestLayoutView : MonoBehaviour
 		// Update layout with any changes
 		Layout = ApplicationManager.Instance.User.Quests.Layouts[Layout.Key];
 
-		// Uses local DateTime.Now, while the active timer uses Constants.GetWhiskyTime().
-		var diff = Layout.StartDate - DateTime.Now;
+		var diff = Layout.StartDate - Constants.GetWhiskyTime();
 
 		// clamp to 0 if negative
 		var days = (diff.Days > 0) ? diff.Days : 0;
@@ -176,7 +175,7 @@ public class QuestLayoutView : MonoBehaviour
 
 					// A start date in the past shows the active section; otherwise the coming-soon
 					// section.
-					if (Layout.StartDate <= DateTime.Now) {
+					if (Layout.StartDate <= Constants.GetWhiskyTime()) {
 						SetActiveTimer();
 						ActiveTitle.text = Layout.Title;
 
