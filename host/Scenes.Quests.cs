@@ -212,7 +212,7 @@ public static partial class Scenes
             var row = Resources.Load<GameObject>("host/QuestTaskRow");
             d.QuestPrefabs = Enum.GetValues(typeof(QuestTask.TASK_TYPE)).Cast<QuestTask.TASK_TYPE>()
                 .Select(t => new QuestPrefab { Quest = t, Prefab = row }).ToArray();
-        });
+        }, typeof(LobbySpecialItem));
         DialogPrefab<QuestCompleteDialog>(DialogData.DIALOG.QUEST_COMPLETE, (go, d) =>
         {
             d.tweenAnimation = go.AddComponent<TweenAnimation>();

@@ -38,7 +38,7 @@ public class DialogManager : Singleton<DialogManager>
         { DialogData.DIALOG.WATCH_TO_EARN_INTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_INTRO, typeof(PlainDialog)) },
         { DialogData.DIALOG.WATCH_TO_EARN_OUTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_OUTRO, typeof(PlainDialog)) },
         { DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, typeof(PlainDialog)) },
-        { DialogData.DIALOG.QUEST_TASK, new DialogData(DialogData.DIALOG.QUEST_TASK, typeof(QuestTasksDialog)) },
+        { DialogData.DIALOG.QUEST_TASK, new DialogData(DialogData.DIALOG.QUEST_TASK, typeof(QuestTasksDialog), typeof(LobbySpecialItem)) },
         { DialogData.DIALOG.QUESTS_HELP, new DialogData(DialogData.DIALOG.QUESTS_HELP, typeof(PlainDialog)) },
         { DialogData.DIALOG.QUEST_COMPLETE, new DialogData(DialogData.DIALOG.QUEST_COMPLETE, typeof(QuestCompleteDialog), typeof(LobbySpecialItem)) },
         { DialogData.DIALOG.QUEST_TOO_MANY_TICKETS, new DialogData(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS, typeof(QuestTooManyTicketsDialog), typeof(LobbySpecialItem)) },

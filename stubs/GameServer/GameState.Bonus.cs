@@ -450,7 +450,7 @@ public sealed partial class GameState
         return s != null && s != viewer && !viewer.HeartsSent.Any(h => h.To == s.Id && h.At >= today) && GiftingCount(viewer) > 0;
     }
 
-    /// <summary>send_user_to_user_gift: one heart, as CanSendGift allows.</summary>
+    /// <summary>send_user_to_user_gift: one heart, as CanSendGift allows; it counts toward the quest's hearts task (the quest completes with the next spin, where QuestSpin checks).</summary>
     public bool SendHeart(User u, long toId)
     {
         User to = UserById(toId);
@@ -464,6 +464,12 @@ public sealed partial class GameState
         u.HeartsSent.Add((toId, now));
         to.Hearts++;
         to.HeartsReceived.Add((u.Id, now));
+        QuestState q = QuestFor(u);
+        foreach (QuestTaskState t in q.Tasks.Where(t => t.Type == "qt_earn_user_gifts_gift_sending_enabled" && t.Progress < t.Required && now >= q.Start))
+        {
+            t.Progress++;
+            u.QuestsChanged = true;
+        }
         return true;
     }
 

@@ -203,7 +203,7 @@ public sealed partial class GameState
         return u.Quest;
     }
 
-    /// <summary>A daily quest: spins on the classic machine, coins bet anywhere, and spins at a bet of 100 or more.</summary>
+    /// <summary>A daily quest: spins on the classic machine, coins bet anywhere at a bet of 100 or more, and a heart sent.</summary>
     public static QuestState NewQuest(long dayStart)
     {
         var q = new QuestState
@@ -214,8 +214,8 @@ public sealed partial class GameState
             RewardTickets = 5,
         };
         q.Tasks.Add(new QuestTaskState { Key = "spin_classic01", Type = "machine_spin_count", MachineKey = "classic01", Required = 5 });
-        q.Tasks.Add(new QuestTaskState { Key = "bet_coins", Type = "machine_wager_amount", Required = 500 });
-        q.Tasks.Add(new QuestTaskState { Key = "bet_spins", Type = "machine_spin_count", MinWager = 100, Required = 3 });
+        q.Tasks.Add(new QuestTaskState { Key = "bet_coins", Type = "machine_wager_amount", MinWager = 100, Required = 500 });
+        q.Tasks.Add(new QuestTaskState { Key = "send_hearts", Type = "qt_earn_user_gifts_gift_sending_enabled", Required = 1 });
         return q;
     }
 

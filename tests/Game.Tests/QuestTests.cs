@@ -55,7 +55,7 @@ public static class QuestsHarness
 public class QuestTests
 {
     [Fact]
-    public void TheQuestsTabShowsTheDailyQuestWhoseDialogListsTheTasksAndPlayOpensTheTaskMachine()
+    public void TheQuestsTabShowsTheDailyQuestWhoseDialogListsTheTasksAndPlayOpensTheTaskMachineOrTheHeartsTab()
     {
         QuestsHarness.StartLobby();
         Harness.Call("BottomNav", "BottomNavigator.GoToQuests");
@@ -70,7 +70,7 @@ public class QuestTests
         Assert.Contains("QUEST_TASK/Title: *DAILY QUEST", dialog);
         Assert.Contains("QuestTaskRow(Clone)/Description: Spin 5 times", dialog);
         Assert.Contains("QuestTaskRow(Clone)/ProgressGroup/Progress: 0 / 5", dialog);
-        Assert.Contains("QuestTaskRow(Clone)/Description: Bet 500 coins", dialog);
+        Assert.Contains("QuestTaskRow(Clone)/DescriptionForMinWager: Bet 500 coins", dialog);
         Assert.Contains("QuestTaskRow(Clone)/ProgressGroup/Progress: 0%", dialog);
         Assert.Contains("QuestTaskRow(Clone)/AmountForMinWager: Min Bet: 100", dialog);
         // Opening it marks the quest seen: the card is rebuilt without the new-quest mark.
@@ -80,10 +80,17 @@ public class QuestTests
         Harness.Wait(10);
         Assert.Equal("classic01", QuestsHarness.App.CurrentRoom.Name);
         Assert.NotNull(GameObject.Find("SlotsBaseGame"));
+
+        // In the machine the machine's task has no Play; the heart task's Play goes to the lobby's Hearts tab.
+        QuestsHarness.Spin();
+        Harness.Call("QuestBar/Notification/ShowQuestButton", "Button.Press");
+        Harness.Call("QuestTaskRow(Clone)/PlayButton", "Button.Press");
+        Harness.Wait(10);
+        Assert.Contains("Main Canvas/TopBar/HeartsTopBar/Title: Hearts", Commands.Screen());
     }
 
     [Fact]
-    public void SpinsAdvanceTheQuestTasksAndTheCompletedQuestPaysItsTickets()
+    public void SpinsAndASentHeartAdvanceTheQuestTasksAndTheCompletedQuestPaysItsTickets()
     {
         QuestsHarness.StartLobby();
         Singleton<NavigationManager>.Instance.StartMachineWithNavModel(CommonExtensions.CommonExtensions.GetMachine(Constants.AllMachines, "classic01"));
@@ -91,9 +98,10 @@ public class QuestTests
 
         QuestsHarness.Spin();
         QuestLayout quest = QuestsHarness.DailyQuest();
-        Assert.Equal(new long[] { 1, 100, 1 }, quest.Tasks.Select(t => t.Progress).ToArray());
+        Assert.Equal(new long[] { 1, 100, 0 }, quest.Tasks.Select(t => t.Progress).ToArray());
         Assert.False(quest.IsComplete());
 
+        QuestsHarness.App.API.SENDUSERTOUSERGIFT(new List<long> { 9001 }, Constants.CURRENCY.HEARTS);
         for (int i = 0; i < 4; i++)
         {
             QuestsHarness.Spin();
@@ -134,6 +142,9 @@ public class QuestTests
         Assert.InRange(int.Parse(countdown.Substring(countdown.IndexOf(": ") + 2).Split(':')[0]), 24, 48);
         Harness.Call("QUEST_TASK", "QuestTasksDialog.Close");
         Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS));
+        // Its card counts down in casino time to its start, the casino's next midnight.
+        string soon = Commands.Screen().Split('\n').Single(l => l.Contains("QuestCard(Clone)/ComingSoonSection/ComingSoonTimer: STARTING IN 00d:"));
+        Assert.Equal((QuestsHarness.ServerUser().Quest.Start - GameServerStandIn.GameState.CasinoNow()) / 3600, int.Parse(soon.Substring(soon.IndexOf("00d:") + 4, 2)));
 
         Singleton<DialogManager>.Instance.Show(DialogData.DIALOG.QUEST_COMPLETE, new Dictionary<string, object> { { "count", 5L } });
         QuestsHarness.App.User.Wallet[Constants.CURRENCY.QUEST_TICKET_01] = 41;
