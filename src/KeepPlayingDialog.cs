@@ -368,6 +368,7 @@ public class KeepPlayingDialog : GenericDialog
 			}
 		};
 		Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.GIFT_EXCHANGE, exchangeDelegate);
+		Close();
 	}
 
 	private void OnDestroy()

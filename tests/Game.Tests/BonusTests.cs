@@ -230,6 +230,7 @@ public class BonusTests
         Harness.Wait(5);
         Assert.Contains("use_gift_exchange", Requests());
         Assert.NotNull(Open(DialogData.DIALOG.HEART_MACHINE_1_DIALOG));
+        Assert.Null(Open(DialogData.DIALOG.KEEP_PLAYING));
         Assert.Equal(Me.Hearts, Wallet(Constants.CURRENCY.HEARTS));
         Assert.True(Me.Hearts < 5);
     }
