@@ -179,6 +179,7 @@ public class FriendListSRIA : SRIA<FriendInfoParams, FriendInfoViewsHolder>
             _Params.totalCapacity = -1;
         }
         FetchRequested = false;
+        _Fetching = false;
         StopAllCoroutines();
     }
 
@@ -265,8 +266,8 @@ public class FriendListSRIA : SRIA<FriendInfoParams, FriendInfoViewsHolder>
 			        }
 		        }
 	        }
-			// When the batch is empty, onDone is skipped and _Fetching stays true, but the
-			// capacity limit already blocks any further fetch.
+			// When the batch is empty, onDone is skipped and _Fetching stays true until the list is
+			// disabled, but the capacity limit already blocks any further fetch.
 			if(neededCount > 0)
             {
 				FriendInfo[] nextBatch = new FriendInfo[neededCount];

@@ -266,6 +266,20 @@ public class BonusTests
         Assert.False(avaRow.RedHeartButton.interactable);
     }
 
+    // J14: the step of a player without friends asks the server again each time it opens, and stops loading.
+    [Fact]
+    public void TheHeartFriendsStepOfAPlayerWithoutFriendsAsksAgainWhenReopened()
+    {
+        StartSession();
+        Call("Lobby LobbyCreator.ShowHeartFriends");
+        Harness.Wait(2);
+        Call("LoadingCanvas/Root/Navigation NavigationManager.DoSecondaryAction");
+        Call("Lobby LobbyCreator.ShowHeartFriends");
+        Harness.Wait(2);
+        Assert.Equal(2, Requests().Count(r => r == "get_gifting_friends"));
+        Assert.DoesNotContain("STEP_SHOW_HEART_FRIENDS/ScrollRect/Loader/Text: Loading...", Commands.Screen());
+    }
+
     // J15: the buy page lists the session's catalogue; the store answers unpaid, which ends in the failure dialog.
     [Fact]
     public void TheBuyPageListsTheCatalogueAndAnUnpaidPurchaseEndsInTheFailureDialog()
