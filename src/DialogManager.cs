@@ -68,7 +68,7 @@ public class DialogManager : Singleton<DialogManager>
         { DialogData.DIALOG.INVITABLE_FRIENDS, new DialogData(DialogData.DIALOG.INVITABLE_FRIENDS, typeof(InvitableFriendsDialog)) },
         { DialogData.DIALOG.GIFT, new DialogData(DialogData.DIALOG.GIFT, typeof(PlainDialog)) },
         { DialogData.DIALOG.DAILY_PROMO, new DialogData(DialogData.DIALOG.DAILY_PROMO, typeof(PlainDialog)) },
-        { DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, new DialogData(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, typeof(PlainDialog)) },
+        { DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, new DialogData(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, typeof(BuyMultiplierUpsellDialog), typeof(BuyPageTwoHourMultiplierData)) },
         { DialogData.DIALOG.CLAIM_INCENTIVE, new DialogData(DialogData.DIALOG.CLAIM_INCENTIVE, typeof(ClaimIncentiveDialog)) },
     };
 

@@ -118,6 +118,26 @@ public class BonusTests
         Assert.Contains("GoldHUD/Credits: " + Localization.GetFormattedNumber(before + baseCredits * multiplier), Commands.Screen());
     }
 
+    // J12 and J15: the two-hour gift's collect opens the upsell of the two-hour multiplier, which a paid purchase starts.
+    [Fact]
+    public void TheUpsellAfterTheTwoHourGiftBuysTheMultiplier()
+    {
+        StartSession();
+        Call("BottomNav BottomNavigator.GoToBonus");
+        Harness.Wait(1);
+        Call("BonusScroll BonusLobby.OpenHourlyComp");
+        Harness.Wait(3);
+        Call("TwoHourMiniGame(Clone) DailyCompDisplay.Disable");
+        Harness.Wait(5);
+        Assert.Contains("BUY_MULTIPLIER_UPSELL/Price: $0.01", Commands.Screen());
+
+        StandInStore.ApproveNextPurchases(1);
+        Call("BUY_MULTIPLIER_UPSELL/BuyButton Button.Press");
+        Harness.Wait(2);
+        Assert.True(Me.Boosts["twohour_bonus_multiplier"] > GameState.CasinoNow());
+        Assert.Null(Open(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL));
+    }
+
     // J15 and J12: a paid starter pack pays its coins and starts the drip, whose accept pays the day's coins and counts down.
     [Fact]
     public void ABoughtStarterPackStartsTheDripThatPaysDailyCoins()
