@@ -31,7 +31,7 @@ public static partial class Scenes
         EngineLoop.RegisterResource("host/TwoHourMultiplierRow", BonusArea.TwoHourMultiplierRow);
     }
 
-    /// <summary>"Loading": the insides of the heart machine, keep-playing, buy page and multiplier upsell dialogs, and the heart-friends step's list (called from BuildLoading).</summary>
+    /// <summary>"Loading": the insides of the heart machine, keep-playing, buy page, no-video and multiplier upsell dialogs, and the heart-friends step's list (called from BuildLoading).</summary>
     static void BonusLoadingParts(GameObject nav, GameObject loader)
     {
         DialogManager dialogs = loader.GetComponent<DialogManager>();
@@ -41,6 +41,7 @@ public static partial class Scenes
         }
         dialogs.GetDialogData(DialogData.DIALOG.KEEP_PLAYING).Build = BonusArea.KeepPlayingParts;
         dialogs.GetDialogData(DialogData.DIALOG.BUY_PAGE).Build = BonusArea.BuyPageParts;
+        dialogs.GetDialogData(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS).Build = go => go.GetComponent<PlainDialog>().Title.text = "NO VIDEO RIGHT NOW";
         dialogs.GetDialogData(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL).Build = go => BonusArea.Text(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY");
         BonusArea.HeartFriendsStep(nav.transform.Find(NavigationManager.NAV_STEPS.STEP_SHOW_HEART_FRIENDS.ToString()).gameObject);
     }

@@ -35,7 +35,7 @@ public class DialogManager : Singleton<DialogManager>
         { DialogData.DIALOG.DROPDOWN, new DialogData(DialogData.DIALOG.DROPDOWN, typeof(PlainDialog)) },
         { DialogData.DIALOG.BUY_PAGE, new DialogData(DialogData.DIALOG.BUY_PAGE, typeof(BuyPageDialog), typeof(BuyPageOffers)) },
         { DialogData.DIALOG.PLEASE_WAIT, new DialogData(DialogData.DIALOG.PLEASE_WAIT, typeof(PleaseWaitDialog)) },
-        { DialogData.DIALOG.WATCH_TO_EARN_INTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_INTRO, typeof(PlainDialog)) },
+        { DialogData.DIALOG.WATCH_TO_EARN_INTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_INTRO, typeof(WatchToEarnIntroDialog)) },
         { DialogData.DIALOG.WATCH_TO_EARN_OUTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_OUTRO, typeof(PlainDialog)) },
         { DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, typeof(PlainDialog)) },
         { DialogData.DIALOG.QUEST_TASK, new DialogData(DialogData.DIALOG.QUEST_TASK, typeof(QuestTasksDialog), typeof(LobbySpecialItem)) },

@@ -352,7 +352,8 @@ public class BonusTests
         Assert.False(Shown(bonus.W2EActiveButton));
         Call("BonusScroll BonusLobby.OpenWatchAD");
         Assert.Contains("WATCH_TO_EARN_INTRO/AcceptText: WATCH AD", Commands.Screen());
-        Call("PersistentLoader/DialogCanvas/WATCH_TO_EARN_INTRO PlainDialog.Accept");
+        Call("PersistentLoader/DialogCanvas/WATCH_TO_EARN_INTRO WatchToEarnIntroDialog.Accept");
+        Assert.NotNull(Open(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS));
 
         long before = Wallet(Constants.CURRENCY.CREDITS);
         W2EGrant grant = ServerState.AddW2EGrant(Me, 500);
