@@ -35,10 +35,10 @@ public class DialogManager : Singleton<DialogManager>
         { DialogData.DIALOG.DROPDOWN, new DialogData(DialogData.DIALOG.DROPDOWN, typeof(PlainDialog)) },
         { DialogData.DIALOG.BUY_PAGE, new DialogData(DialogData.DIALOG.BUY_PAGE, typeof(BuyPageDialog), typeof(BuyPageOffers)) },
         { DialogData.DIALOG.PLEASE_WAIT, new DialogData(DialogData.DIALOG.PLEASE_WAIT, typeof(PleaseWaitDialog)) },
-        { DialogData.DIALOG.WATCH_TO_EARN_INTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_INTRO, typeof(PlainDialog)) },
+        { DialogData.DIALOG.WATCH_TO_EARN_INTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_INTRO, typeof(WatchToEarnIntroDialog)) },
         { DialogData.DIALOG.WATCH_TO_EARN_OUTRO, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_OUTRO, typeof(PlainDialog)) },
         { DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, new DialogData(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, typeof(PlainDialog)) },
-        { DialogData.DIALOG.QUEST_TASK, new DialogData(DialogData.DIALOG.QUEST_TASK, typeof(QuestTasksDialog)) },
+        { DialogData.DIALOG.QUEST_TASK, new DialogData(DialogData.DIALOG.QUEST_TASK, typeof(QuestTasksDialog), typeof(LobbySpecialItem)) },
         { DialogData.DIALOG.QUESTS_HELP, new DialogData(DialogData.DIALOG.QUESTS_HELP, typeof(PlainDialog)) },
         { DialogData.DIALOG.QUEST_COMPLETE, new DialogData(DialogData.DIALOG.QUEST_COMPLETE, typeof(QuestCompleteDialog), typeof(LobbySpecialItem)) },
         { DialogData.DIALOG.QUEST_TOO_MANY_TICKETS, new DialogData(DialogData.DIALOG.QUEST_TOO_MANY_TICKETS, typeof(QuestTooManyTicketsDialog), typeof(LobbySpecialItem)) },
@@ -68,7 +68,7 @@ public class DialogManager : Singleton<DialogManager>
         { DialogData.DIALOG.INVITABLE_FRIENDS, new DialogData(DialogData.DIALOG.INVITABLE_FRIENDS, typeof(InvitableFriendsDialog)) },
         { DialogData.DIALOG.GIFT, new DialogData(DialogData.DIALOG.GIFT, typeof(PlainDialog)) },
         { DialogData.DIALOG.DAILY_PROMO, new DialogData(DialogData.DIALOG.DAILY_PROMO, typeof(PlainDialog)) },
-        { DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, new DialogData(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, typeof(PlainDialog)) },
+        { DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, new DialogData(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, typeof(BuyMultiplierUpsellDialog), typeof(BuyPageTwoHourMultiplierData)) },
         { DialogData.DIALOG.CLAIM_INCENTIVE, new DialogData(DialogData.DIALOG.CLAIM_INCENTIVE, typeof(ClaimIncentiveDialog)) },
     };
 

@@ -146,6 +146,7 @@ public sealed partial class GameState
                 JoinMonth = 1 + r.Next(12),
                 JoinYear = 2019,
                 ReferralCode = "BOT" + (9001 + i),
+                Gender = "fmfmfmfmfmfmfmfmffmf"[i] == 'f' ? "female" : "male", Country = "de", Description = "Cash tournaments every week.",
             };
             usersByToken[b.Token] = b;
             usersById[b.Id] = b;
@@ -211,7 +212,7 @@ public sealed partial class GameState
         return u.Quest;
     }
 
-    /// <summary>A daily quest: spins on the classic machine, coins bet anywhere, and spins at a bet of 100 or more.</summary>
+    /// <summary>A daily quest: spins on the classic machine, coins bet anywhere at a bet of 100 or more, and a heart sent.</summary>
     public static QuestState NewQuest(long dayStart)
     {
         var q = new QuestState
@@ -222,8 +223,8 @@ public sealed partial class GameState
             RewardTickets = 5,
         };
         q.Tasks.Add(new QuestTaskState { Key = "spin_classic01", Type = "machine_spin_count", MachineKey = "classic01", Required = 5 });
-        q.Tasks.Add(new QuestTaskState { Key = "bet_coins", Type = "machine_wager_amount", Required = 500 });
-        q.Tasks.Add(new QuestTaskState { Key = "bet_spins", Type = "machine_spin_count", MinWager = 100, Required = 3 });
+        q.Tasks.Add(new QuestTaskState { Key = "bet_coins", Type = "machine_wager_amount", MinWager = 100, Required = 500 });
+        q.Tasks.Add(new QuestTaskState { Key = "send_hearts", Type = "qt_earn_user_gifts_gift_sending_enabled", Required = 1 });
         return q;
     }
 

@@ -118,6 +118,26 @@ public class BonusTests
         Assert.Contains("GoldHUD/Credits: " + Localization.GetFormattedNumber(before + baseCredits * multiplier), Commands.Screen());
     }
 
+    // J12 and J15: the two-hour gift's collect opens the upsell of the two-hour multiplier, which a paid purchase starts.
+    [Fact]
+    public void TheUpsellAfterTheTwoHourGiftBuysTheMultiplier()
+    {
+        StartSession();
+        Call("BottomNav BottomNavigator.GoToBonus");
+        Harness.Wait(1);
+        Call("BonusScroll BonusLobby.OpenHourlyComp");
+        Harness.Wait(3);
+        Call("TwoHourMiniGame(Clone) DailyCompDisplay.Disable");
+        Harness.Wait(5);
+        Assert.Contains("BUY_MULTIPLIER_UPSELL/Price: $0.01", Commands.Screen());
+
+        StandInStore.ApproveNextPurchases(1);
+        Call("BUY_MULTIPLIER_UPSELL/BuyButton Button.Press");
+        Harness.Wait(2);
+        Assert.True(Me.Boosts["twohour_bonus_multiplier"] > GameState.CasinoNow());
+        Assert.Null(Open(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL));
+    }
+
     // J15 and J12: a paid starter pack pays its coins and starts the drip, whose accept pays the day's coins and counts down.
     [Fact]
     public void ABoughtStarterPackStartsTheDripThatPaysDailyCoins()
@@ -230,6 +250,7 @@ public class BonusTests
         Harness.Wait(5);
         Assert.Contains("use_gift_exchange", Requests());
         Assert.NotNull(Open(DialogData.DIALOG.HEART_MACHINE_1_DIALOG));
+        Assert.Null(Open(DialogData.DIALOG.KEEP_PLAYING));
         Assert.Equal(Me.Hearts, Wallet(Constants.CURRENCY.HEARTS));
         Assert.True(Me.Hearts < 5);
     }
@@ -263,6 +284,20 @@ public class BonusTests
         avaRow = Object.FindObjectsOfType<FriendData>().Single(r => r.isActiveAndEnabled && r.GetComponentInParent<FriendListSRIA>() != null && r.Info.UserId == ava.Id);
         Assert.True(avaRow.RedHeartButton.gameObject.activeSelf);
         Assert.False(avaRow.RedHeartButton.interactable);
+    }
+
+    // J14: the step of a player without friends asks the server again each time it opens, and stops loading.
+    [Fact]
+    public void TheHeartFriendsStepOfAPlayerWithoutFriendsAsksAgainWhenReopened()
+    {
+        StartSession();
+        Call("Lobby LobbyCreator.ShowHeartFriends");
+        Harness.Wait(2);
+        Call("LoadingCanvas/Root/Navigation NavigationManager.DoSecondaryAction");
+        Call("Lobby LobbyCreator.ShowHeartFriends");
+        Harness.Wait(2);
+        Assert.Equal(2, Requests().Count(r => r == "get_gifting_friends"));
+        Assert.DoesNotContain("STEP_SHOW_HEART_FRIENDS/ScrollRect/Loader/Text: Loading...", Commands.Screen());
     }
 
     // J15: the buy page lists the session's catalogue; the store answers unpaid, which ends in the failure dialog.
@@ -317,7 +352,8 @@ public class BonusTests
         Assert.False(Shown(bonus.W2EActiveButton));
         Call("BonusScroll BonusLobby.OpenWatchAD");
         Assert.Contains("WATCH_TO_EARN_INTRO/AcceptText: WATCH AD", Commands.Screen());
-        Call("PersistentLoader/DialogCanvas/WATCH_TO_EARN_INTRO PlainDialog.Accept");
+        Call("PersistentLoader/DialogCanvas/WATCH_TO_EARN_INTRO WatchToEarnIntroDialog.Accept");
+        Assert.NotNull(Open(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS));
 
         long before = Wallet(Constants.CURRENCY.CREDITS);
         W2EGrant grant = ServerState.AddW2EGrant(Me, 500);
