@@ -1,6 +1,8 @@
 // The typed commands, each standing in for what a player does or sees:
 //   wait <seconds>                                  run frames for that much game time
 //   call <object path> <Component>.<Method> [args]  what a button's wired listener does
+//   type <input field path> [text]                  the player types the rest of the line into the field and leaves it
+//   background / foreground                         the player leaves the app and comes back (OnApplicationPause)
 //   screen                                          the active objects with their texts and downloaded pictures (the renderer's stand-in)
 //   quit
 using System;
@@ -11,6 +13,7 @@ using System.Reflection;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public static class Commands
 {
@@ -31,6 +34,14 @@ public static class Commands
                     return "";
                 case "call":
                     return Call(words[1], words[2], words.Skip(3).ToArray());
+                case "type":
+                    int end = line.IndexOf(words[1], line.IndexOf(words[0]) + words[0].Length) + words[1].Length;
+                    return Type(words[1], end < line.Length ? line.Substring(end + 1) : "");
+                case "background":
+                case "foreground":
+                    EngineLoop.Broadcast("OnApplicationPause", words[0] == "background");
+                    EngineLoop.Step();
+                    return "";
                 case "screen":
                     return Screen();
                 case "quit":
@@ -76,6 +87,28 @@ public static class Commands
         {
             behaviour.StartCoroutine(routine);
         }
+        EngineLoop.Step();
+        return "";
+    }
+
+    /// <summary>A player taps the input field, types text (instead of what it held) and leaves it.</summary>
+    static string Type(string path, string text)
+    {
+        GameObject go = Find(path);
+        if (go == null)
+        {
+            return "no object " + path;
+        }
+        EventSystem.current.SetSelectedGameObject(go);
+        if (go.GetComponent<TMP_InputField>() is TMP_InputField field)
+        {
+            field.text = text;
+        }
+        else
+        {
+            go.GetComponent<UnityEngine.UI.InputField>().text = text;
+        }
+        EventSystem.current.SetSelectedGameObject(null);
         EngineLoop.Step();
         return "";
     }

@@ -15,7 +15,7 @@ public static partial class Scenes
         // area's (MachineLoadingParts): the navigation object holds one.
         DialogManager dialogs = loader.GetComponent<DialogManager>();
         dialogs.GetDialogData(DialogData.DIALOG.SETTINGS).Build = SettingsDialogParts;
-        dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = go => Label(go.GetComponent<ReportABugDialog>().DescText, "");
+        dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = ReportABugParts;
         dialogs.GetDialogData(DialogData.DIALOG.CLAIM_INCENTIVE).Build = ClaimIncentiveParts;
     }
 
@@ -55,6 +55,15 @@ public static partial class Scenes
         slider.Handles = handles;
         Label(slider.On, name + ": ON");
         Label(slider.Off, name + ": OFF");
+    }
+
+    /// <summary>The description's input field, whose text shows in DescText (what the dialog reads).</summary>
+    static void ReportABugParts(GameObject go)
+    {
+        GameObject desc = go.GetComponent<ReportABugDialog>().DescText;
+        GameObject field = Make(go, "DescriptionInputField");
+        field.AddComponent<TMP_InputField>().textComponent = Label(desc);
+        desc.transform.SetParent(field.transform, false);
     }
 
     /// <summary>The success and failure groups (animated, holding their texts) and the coin trail's image.</summary>

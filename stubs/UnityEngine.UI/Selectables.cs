@@ -292,6 +292,13 @@ namespace UnityEngine.UI
             DeactivateInputField();
         }
 
+        // Selected (tapped): editing starts, as a click does.
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            ActivateInputField();
+        }
+
         public override void OnDeselect(BaseEventData eventData)
         {
             DeactivateInputField();

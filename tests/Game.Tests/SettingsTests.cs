@@ -103,7 +103,7 @@ public class SettingsTests
         StandInServer server = StartInLobby();
         Call("PersistentLoader", "DialogManager.Show", "SETTINGS");
         Call(Dialogs + "SETTINGS", "SettingsDialog.OpenRAB");
-        Commands.Find(Dialogs + "REPORT_A_BUG/DescText").GetComponent<TMPro.TMP_Text>().text = "Reels stop late";
+        Assert.Equal("", Commands.Execute("type " + Dialogs + "REPORT_A_BUG/DescriptionInputField Reels stop late"));
         Call(Dialogs + "REPORT_A_BUG", "ReportABugDialog.Accept");
         Harness.Wait(3);
 

@@ -99,4 +99,27 @@ public class StartTests
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", Commands.Screen());
         Assert.Equal(Machines, LobbyMachines());
     }
+
+    [Fact]
+    public void BackFromTheBackgroundAfterTheIdleIntervalTheGameStartsAgain()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        // The client measures the background on the wall clock: one second here in place of 120.
+        Constants.MAX_INACTIVE_INTERVAL_SECONDS = 1;
+        try
+        {
+            Assert.Equal("", Commands.Execute("background"));
+            System.Threading.Thread.Sleep(1100);
+            Assert.Equal("", Commands.Execute("foreground"));
+        }
+        finally
+        {
+            Constants.MAX_INACTIVE_INTERVAL_SECONDS = 120;
+        }
+        Harness.Wait(5);
+
+        Assert.Equal(2, Harness.Requests().Count(r => r == "init_session"));
+        Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", Commands.Screen());
+    }
 }
