@@ -22,6 +22,22 @@ public static partial class Scenes
         FriendRequestsStep(StepData(nav, NavigationManager.NAV_STEPS.STEP_SHOW_FRIEND_REQUESTS, "NavStepShowAllFriendsData"));
         NotificationsStep((NavStepShowNotificationsData)StepData(nav, NavigationManager.NAV_STEPS.STEP_SHOW_NOTIFICATIONS, "NavStepShowNotificationsData"));
         Make(nav.transform.parent.parent.gameObject, "Gallery", typeof(DeviceGallery));
+        PictureViewer(nav.transform.parent.gameObject);
+    }
+
+    /// <summary>The full-screen profile picture viewer: the picture zooms with its frame (its grandparent) in the fading root.</summary>
+    static void PictureViewer(GameObject root)
+    {
+        var viewer = Make(root, "ProfilePictureViewer").AddComponent<ProfilePictureViewer>();
+        viewer.ViewerRoot.AddComponent<CanvasGroup>();
+        Under(viewer.ViewerRoot, viewer.Parent);
+        Under(viewer.EditorRoot, viewer.Parent);
+        Under(viewer.Outline, viewer.ViewerRoot);
+        Add<Button>(viewer.Outline);
+        Under(viewer.ProfilePicture, Make(viewer.Outline, "Frame"));
+        Add<RawImage>(viewer.ProfilePicture);
+        Under(viewer.Name, viewer.ViewerRoot);
+        Label(viewer.Name);
     }
 
     /// <summary>Lobby scene: the social tab's community panel, and the profile and notifications buttons.</summary>

@@ -113,6 +113,21 @@ public class SocialTests
     }
 
     [Fact]
+    public void TappingAPlayersPhotoShowsItFullScreen()
+    {
+        Harness.StartSignedIn(Player);
+        Harness.Wait(5);
+        Search("eli");
+        Call("ResultContent/FriendBar(Clone)/Name Button.Press");
+        Harness.Wait(1);
+        Call("STEP_SHOW_FRIEND_PROFILE/ProfilePic Button.Press");
+        Harness.Wait(1);
+        string screen = Commands.Screen();
+        Assert.Contains("ProfilePictureViewer/Parent/ViewerRoot/Name: Eli Stone", screen);
+        Assert.Contains("ProfilePictureViewer/Parent/ViewerRoot/Outline/Frame/ProfilePicture: [image 100x100 DefaultProfileImage]", screen);
+    }
+
+    [Fact]
     public void RemovingAFriendAsksFirstAndTakesThePlayerOffTheirFriends()
     {
         Harness.StartSignedIn(Player);
