@@ -87,8 +87,8 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// "Cash Machine Canvas": the tournament machine's own parts: the live leaderboard, the tournament spin button
-    /// and the rank-up animation (CashMachine finds the canvas by name and the slot by SlotsBaseGame).
+    /// "Cash Machine Canvas": the tournament machine's own parts: the live leaderboard, the tournament spin button,
+    /// the score and spins-left counters and the rank-up animation (CashMachine finds the canvas by name and the slot by SlotsBaseGame).
     /// </summary>
     static void CashMachineCanvas()
     {
@@ -105,6 +105,9 @@ public static partial class Scenes
         Text(cash.paylineText);
         GameObject spin = Make(canvas, "TournamentSpinButton", typeof(Button));
         spin.AddComponent<SpinButton>().IsTournamentSpin = true;
+        // The score gained in this machine and the spins left.
+        var stats = Make(canvas, "TournamentStats").AddComponent<TournamentStatsTracker>();
+        stats.trackScore = stats.trackSpinsLeft = true;
         canvas.SetActive(true);
     }
 

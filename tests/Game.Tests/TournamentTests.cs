@@ -75,6 +75,9 @@ public class TournamentTests
             Assert.True(rankUps > 0);
             // The live leaderboard of the machine has scrolled to the player's row.
             Assert.Contains("Cash Machine Canvas/Leaderboard/Viewport/Content/LeaderboardRow(Clone)/Score: " + Localization.GetFormattedNumber(score), Commands.Screen());
+            // The machine's counters: the points scored here and no spins left.
+            Assert.Contains("Cash Machine Canvas/TournamentStats/ScoreText: " + Localization.GetFormattedNumber(score), Commands.Screen());
+            Assert.Contains("Cash Machine Canvas/TournamentStats/SpinsLeft: 0", Commands.Screen());
 
             // Out of spins: once the last spin's wins show, the summary of the points scored opens.
             Assert.Contains("Cash Machine Canvas/paylineText: 1/1: 3 X Ace PAYS 80 ON LINE 8", Commands.Screen());
