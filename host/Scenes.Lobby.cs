@@ -61,7 +61,11 @@ public static partial class Scenes
             other.gameObject.SetActive(false);
         }
         lobby.UpdatingLobbyPrefab = Resources.Load<GameObject>("host/UpdatingLobby");
-        lobby.LobbyScrollRect.gameObject.AddComponent<LobbyPullHandler>();
+        // Pull to refresh: the lobby's, the hearts' and the tournaments' lists (LobbyCreator.PTRDrag).
+        foreach (ScrollRect pulled in new[] { lobby.LobbyScrollRect, lobby.HeartScrollRect, lobby.TournamentScrollRect })
+        {
+            pulled.gameObject.AddComponent<LobbyPullHandler>();
+        }
 
         creator.GetComponent<MarqueeLayoutCreator>().ScrollRect = lobby.LobbyScrollRect;
         creator.GetComponent<MarqueeLayoutCreator>().MarqueeRowPrefab = Resources.Load<GameObject>("host/MarqueeRow");
@@ -206,9 +210,10 @@ public static partial class Scenes
 }
 
 /// <summary>
-/// Stands in for the lobby scroll view's drag handler, which src/ calls for but does not hold: a pull from the top
+/// Stands in for the lobby scroll views' drag handler, which src/ calls for but does not hold: a pull from the top
 /// of the list, once let go, runs LobbyCreator.RefreshLobby as this handler's own coroutine (RefreshLobby stops every
-/// coroutine of LobbyCreator's, so it cannot run there). Typed: `call LobbyScroll LobbyPullHandler.Release`.
+/// coroutine of LobbyCreator's, so it cannot run there). Typed: `call LobbyScroll LobbyPullHandler.Release` (in
+/// their tabs `HeartScroll`, `TournamentScroll`).
 /// </summary>
 public class LobbyPullHandler : MonoBehaviour
 {

@@ -80,4 +80,26 @@ public class LobbyTests
         Assert.Contains("LockedIcon/LockImage/Text: Unlocks at level 5", screen);
         Assert.Contains("MarqueeItem(Clone)/Image: [image 1080x540 ", screen);
     }
+
+    [Fact]
+    public void PullToRefreshInTheHeartsAndTournamentTabsFetchesTheirLists()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        Harness.Call("BottomNav", "BottomNavigator.GoToHearts");
+        Harness.Wait(2);
+        int gifts = Harness.Requests().Count(r => r == "get_gift_lobby");
+        Harness.Call("HeartScroll", "LobbyPullHandler.Release");
+        Harness.Wait(3);
+        Assert.Equal(gifts + 1, Harness.Requests().Count(r => r == "get_gift_lobby"));
+
+        Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Wait(2);
+        int layouts = Harness.Requests().Count(r => r == "get_lobby_layout");
+        Harness.Call("TournamentScroll", "LobbyPullHandler.Release");
+        Harness.Wait(3);
+        Assert.Equal(layouts + 1, Harness.Requests().Count(r => r == "get_lobby_layout"));
+        Assert.False(LobbyCreator.Instance.Refreshing);
+        Assert.Contains("TournamentScroll/Viewport/Content/TournamentCard(Clone)/BasicUserRoot/Label", Commands.Screen());
+    }
 }
