@@ -302,6 +302,8 @@ public class MachineTests
     public void J7_ThreeScattersPlayFreeSpinsOnReelsThatGrow()
     {
         BaseGame game = Enter("bonus01");
+        SpriteRenderer cage = GameObject.Find("Cage/CageBackground").GetComponent<SpriteRenderer>();
+        float cageHeight = cage.size.y;
         List<JSONNode> outcomes = Outcomes();
         NextStops(12, 12, 12, 0, 0);
         Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
@@ -324,6 +326,8 @@ public class MachineTests
             }
         }
         Assert.Contains(4, heights);
+        // The cage grew with the grid (ExpandingReels).
+        Assert.True(cage.size.y > cageHeight);
         Assert.Equal(3, game.reelHeight);
         string screen = Screen();
         long payout = outcomes.Single()["payout"].AsInt64;
