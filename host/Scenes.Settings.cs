@@ -17,6 +17,8 @@ public static partial class Scenes
         dialogs.GetDialogData(DialogData.DIALOG.SETTINGS).Build = SettingsDialogParts;
         dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = ReportABugParts;
         dialogs.GetDialogData(DialogData.DIALOG.CLAIM_INCENTIVE).Build = ClaimIncentiveParts;
+        dialogs.GetDialogData(DialogData.DIALOG.SURVEY_NEUTRAL).Build = go => go.GetComponent<SurveyNeutral>().Toggles = SurveyReasons(go);
+        dialogs.GetDialogData(DialogData.DIALOG.SURVEY_UNHAPPY).Build = go => go.GetComponent<SurveyUnhappy>().Toggles = SurveyReasons(go);
     }
 
     /// <summary>The settings button of a top bar (the lobby's and the machine's): LobbySpecialItem.ShowSettings opens the dialog.</summary>
@@ -64,6 +66,19 @@ public static partial class Scenes
         GameObject field = Make(go, "DescriptionInputField");
         field.AddComponent<TMP_InputField>().textComponent = Label(desc);
         desc.transform.SetParent(field.transform, false);
+    }
+
+    /// <summary>The survey forms' reasons: toggles ("Reason1"...), each with its "Label" (the text sent when ticked).</summary>
+    static Toggle[] SurveyReasons(GameObject go)
+    {
+        string[] reasons = { "Not enough wins", "Too few free coins", "Machines load slowly" };
+        var toggles = new Toggle[reasons.Length];
+        for (int i = 0; i < reasons.Length; i++)
+        {
+            toggles[i] = Make(go, "Reason" + (i + 1), typeof(Toggle)).GetComponent<Toggle>();
+            Label(Make(toggles[i].gameObject, "Label"), reasons[i]);
+        }
+        return toggles;
     }
 
     /// <summary>The success and failure groups (animated, holding their texts) and the coin trail's image.</summary>

@@ -148,13 +148,15 @@ public class SettingsTests
 
         Call("PersistentLoader", "DialogManager.Show", "SURVEY_INTRO");
         Call(Dialogs + "SURVEY_INTRO", "SurveyIntro.SurveyUnhappy");
-        Commands.Find(Dialogs + "SURVEY_UNHAPPY/Message").GetComponent<UnityEngine.UI.InputField>().text = "Too few wins";
+        Call(Dialogs + "SURVEY_UNHAPPY/Reason3", "Toggle.OnPointerClick", "pointer");
+        Assert.Equal("", Commands.Execute("type " + Dialogs + "SURVEY_UNHAPPY/Message Too few wins"));
         Call(Dialogs + "SURVEY_UNHAPPY", "SurveyUnhappy.Accept");
         Harness.Wait(2);
 
         var summary = server.State.MobileLogs.Last().Summary;
         Assert.Equal("unhappy", (string)summary["survey_type"]);
         Assert.Equal("Too few wins", (string)summary["message"]);
+        Assert.Equal("Machines load slowly", (string)summary["option1"]);
         Assert.Contains("Thanks! Your feedback is important to us!", Commands.Screen());
     }
 }
