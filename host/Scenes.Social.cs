@@ -396,6 +396,7 @@ public static partial class Scenes
         GameObject go = DialogRoot(DialogData.DIALOG.REDEEM_REFERRAL_CODE, "ENTER A REFERRAL CODE", typeof(RedeemReferralCodeDialog), typeof(ReferralCode));
         var rc = go.GetComponent<ReferralCode>();
         Under(rc.CodeField.gameObject, rc.CodeEntry);
+        Under(rc.ErrorLabel.gameObject, rc.CodeEntry);
         rc.CodeField.textComponent = Label(Make(rc.CodeField.gameObject, "Text"));
         LabelledButton(Make(rc.CodeEntry, "Check"), "CHECK");
         Label(rc.CodeLoader, "Checking...");

@@ -313,10 +313,15 @@ public class SocialTests
 
         Call("SocialButtons/Profile LobbySpecialItem.ShowSettings");
         Call("DialogCanvas/SETTINGS SettingsDialog.EnterReferralCode");
+        // A mistyped code first: its error goes with the entry once a valid code's owner shows.
+        Call("REDEEM_REFERRAL_CODE/CodeEntry/CodeField TMP_InputField.set_text AVAM777");
+        Call("DialogCanvas/REDEEM_REFERRAL_CODE ReferralCode.Check");
+        Harness.Wait(1);
         Call("REDEEM_REFERRAL_CODE/CodeEntry/CodeField TMP_InputField.set_text AVAM7777");
         Call("DialogCanvas/REDEEM_REFERRAL_CODE ReferralCode.Check");
         Harness.Wait(1);
         Assert.Contains("REDEEM_REFERRAL_CODE/CodeResults/ReferralFriend/Name: Ava Moss", Commands.Screen());
+        Assert.DoesNotContain("Invalid Code!", Commands.Screen());
         Call("DialogCanvas/REDEEM_REFERRAL_CODE RedeemReferralCodeDialog.Close");
         Harness.Wait(1);
         Assert.Contains("ONE_BUTTON/Title: Referral Code applied! Check notifications for more details.", Commands.Screen());
@@ -334,7 +339,7 @@ public class SocialTests
         Call("DialogCanvas/REDEEM_REFERRAL_CODE ReferralCode.Check");
         Harness.Wait(1);
         string screen = Commands.Screen();
-        Assert.Contains("REDEEM_REFERRAL_CODE/ErrorLabel: Invalid Code!", screen);
+        Assert.Contains("REDEEM_REFERRAL_CODE/CodeEntry/ErrorLabel: Invalid Code!", screen);
         Assert.DoesNotContain("ReferralFriend", screen);
         Call("DialogCanvas/REDEEM_REFERRAL_CODE RedeemReferralCodeDialog.Close");
         Harness.Wait(1);
