@@ -125,8 +125,9 @@ public static partial class Scenes
             Text(b.BonusHourlyComp, "Title", "2 HOUR BONUS");
             b.NoMultiplierGO.transform.SetParent(b.BonusHourlyComp.transform, false);
             b.MultiplierBoostGO.transform.SetParent(b.BonusHourlyComp.transform, false);
-            Tile(b.HourlyCompActiveButton, b.NoMultiplierGO.transform, "COLLECT");
-            Tile(b.HourlyCompInactiveButton, b.NoMultiplierGO.transform, "");
+            // The plain buttons stand beside the two sets: OpenHourlyComp shows its "Loading ..." on them whichever set shows.
+            Tile(b.HourlyCompActiveButton, b.BonusHourlyComp.transform, "COLLECT");
+            Tile(b.HourlyCompInactiveButton, b.BonusHourlyComp.transform, "");
             Under(b.tmptHourlyTimer, b.HourlyCompInactiveButton);
             UnityEngine.Object.Destroy(b.HourlyCompInactiveButton.transform.Find("Text").gameObject);
             Tile(b.MultiplierHourlyCompActiveButton, b.MultiplierBoostGO.transform, "COLLECT");

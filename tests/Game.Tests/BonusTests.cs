@@ -85,16 +85,21 @@ public class BonusTests
         Assert.Matches(@"WheelInactiveButton/tmptWheelTimer: ready in\n 23:59:\d\d", Commands.Screen());
     }
 
-    // J12: with a running two-hour multiplier, the gift's coins go through the multiplier wheel: base times the slice's multiplier.
+    // J12: with a bought two-hour multiplier, the gift's coins go through the multiplier wheel: base times the slice's multiplier.
     [Fact]
     public void TheTwoHourGiftWithAMultiplierPaysItsCoinsTimesTheWheelsMultiplier()
     {
         StartSession();
-        Me.Boosts["twohour_bonus_multiplier"] = GameState.CasinoNow() + 3600;
+        StandInStore.ApproveNextPurchases(1);
+        Call("PersistentLoader DialogManager.Show BUY_PAGE");
+        Call("TwoHourMultiplierRow(Clone)/BuyButton Button.Press");
+        Harness.Wait(2);
+        Call("PersistentLoader/DialogCanvas/BUY_PAGE BuyPageDialog.Close");
         long before = Wallet(Constants.CURRENCY.CREDITS);
         var outcome = Capture(Constants.EVENT_TYPE.WHEEL_SPIN_OUTCOME);
         Call("BottomNav BottomNavigator.GoToBonus");
         Harness.Wait(1);
+        Assert.True(Shown(Object.FindObjectOfType<BonusLobby>().MultiplierHourlyCompActiveButton));
         Call("BonusScroll BonusLobby.OpenHourlyComp");
         Harness.Wait(3);
 
