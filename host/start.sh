@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # The start: builds, starts the game server's stand-in on 127.0.0.1 and the client's host against it.
-# Typed commands (wait, call, screen, quit) go to the host on standard input; the server's log goes to stderr.
+# Typed commands (wait, call, type, background, foreground, screen, quit) go to the host on standard input; the server's log goes to stderr.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 port="${GAME_SERVER_PORT:-8765}"
