@@ -97,8 +97,12 @@ public class ProfilePreviewDialog : GenericDialog
 
 			Loading.SetActive(false);
 			ButtonGroup.SetActive(true);
-			var info = new LeaderboardFriendInfo(fd.Info);
-			if (data.ContainsKey("winner")) { info.Rank = ((LeaderboardFriendInfo) data["winner"]).Rank; info.Score = ((LeaderboardFriendInfo) data["winner"]).Score; }
+			// A leaderboard row's preview keeps the row's rank and score.
+			LeaderboardFriendInfo info = new LeaderboardFriendInfo(fd.Info);
+			if (data.ContainsKey("winner")) {
+				info.Rank = ((LeaderboardFriendInfo) data["winner"]).Rank;
+				info.Score = ((LeaderboardFriendInfo) data["winner"]).Score;
+			}
 			SetProfile(fd, data, info);
 			SetProfileOtherInfo(fd.Info);
 		});

@@ -103,7 +103,7 @@ public class SettingsTests
         StandInServer server = StartInLobby();
         Call("PersistentLoader", "DialogManager.Show", "SETTINGS");
         Call(Dialogs + "SETTINGS", "SettingsDialog.OpenRAB");
-        Commands.Find(Dialogs + "REPORT_A_BUG/DescText").GetComponent<TMPro.TMP_Text>().text = "Reels stop late";
+        Assert.Equal("", Commands.Execute("type " + Dialogs + "REPORT_A_BUG/DescriptionInputField Reels stop late"));
         Call(Dialogs + "REPORT_A_BUG", "ReportABugDialog.Accept");
         Harness.Wait(3);
 
@@ -148,13 +148,15 @@ public class SettingsTests
 
         Call("PersistentLoader", "DialogManager.Show", "SURVEY_INTRO");
         Call(Dialogs + "SURVEY_INTRO", "SurveyIntro.SurveyUnhappy");
-        Commands.Find(Dialogs + "SURVEY_UNHAPPY/Message").GetComponent<UnityEngine.UI.InputField>().text = "Too few wins";
+        Call(Dialogs + "SURVEY_UNHAPPY/Reason3", "Toggle.OnPointerClick", "pointer");
+        Assert.Equal("", Commands.Execute("type " + Dialogs + "SURVEY_UNHAPPY/Message Too few wins"));
         Call(Dialogs + "SURVEY_UNHAPPY", "SurveyUnhappy.Accept");
         Harness.Wait(2);
 
         var summary = server.State.MobileLogs.Last().Summary;
         Assert.Equal("unhappy", (string)summary["survey_type"]);
         Assert.Equal("Too few wins", (string)summary["message"]);
+        Assert.Equal("Machines load slowly", (string)summary["option1"]);
         Assert.Contains("Thanks! Your feedback is important to us!", Commands.Screen());
     }
 }
