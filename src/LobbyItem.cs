@@ -229,7 +229,7 @@ public class LobbyItem : MonoBehaviour
         Singleton<SessionInitializer>.Instance.Loader.SetActive(false);
 
         if (Machine != Machines.Invalid) {
-            Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.Name, "machine_load", "ended", "", "", "show_game", "", "", "", "");
+            Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.ToString (), "machine_load", "ended", "", "", "show_game", "", "", "", "");
         }
     }
 
@@ -392,7 +392,7 @@ public class LobbyItem : MonoBehaviour
         // The first wager set key is used, or "default" if it is null; an empty WagerSetKeys list
         // would throw here.
         Singleton<ApplicationManager>.Instance.API.ENTERROOM(Machine, (machineData.WagerSetKeys [0] != null ? machineData.WagerSetKeys [0] : "default"));
-        Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.Name, "machine_load", "started", "", "", "room_status", "", "", "", "");
+        Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.ToString (), "machine_load", "started", "", "", "room_status", "", "", "", "");
     }
 
     public void DeleteGame()
@@ -441,7 +441,7 @@ public class LobbyItem : MonoBehaviour
             }
             return;
         }
-        Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.Name, "machine_download", "started", "", "", "", "", "", "", "");
+        Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.ToString (), "machine_download", "started", "", "", "", "", "", "", "");
         disableClick();
         if (download) {
             this.download.SetActive(false);
@@ -470,7 +470,7 @@ public class LobbyItem : MonoBehaviour
                         }
                     });
                 }
-                Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.Name, "machine_download", "ended", "", "", (DateTime.Now - start).TotalSeconds.ToString (), "", "", "", "");
+                Singleton<ApplicationManager>.Instance.API.TRACKEVENT ("events", "machine", Machine.ToString (), "machine_download", "ended", "", "", (DateTime.Now - start).TotalSeconds.ToString (), "", "", "", "");
                 enableClick();
                 if (PostDownload != null) {
                     PostDownload();

@@ -220,6 +220,10 @@ public class Machine {
 
   public string Name { get; private set; }
 
+  public override string ToString() {
+    return Name;
+  }
+
   override public bool Equals(object obj) {
     Machine objMachine = obj as Machine;
     if (objMachine == null) {
