@@ -102,8 +102,8 @@ public sealed partial class GameState
     /// <summary>
     /// Made once, on the first request that needs them: the tournament machine (the classic machine's math under its
     /// own key), the bots that share the tournaments and the recent wins, an active and a finished tournament, the
-    /// bots' earlier wins, and the recent-winners row of the main lobby. Drawn from their own Random, so the spin
-    /// draws stay as they were.
+    /// bots' earlier wins, and the main lobby's rows of them (the cash machine, the recent winners, the recent
+    /// tournament spins). Drawn from their own Random, so the spin draws stay as they were.
     /// </summary>
     public void EnsureQuestsWorld()
     {
@@ -185,11 +185,28 @@ public sealed partial class GameState
             AddWin(b.Id, TournamentMachine, classic.Bet, 100 * (1 + r.Next(30)), null, now - (12 - i) * 3600, active.Key);
         }
 
+        // The cash machine row: the active tournament's machine, with the finished tournament's winners.
+        LobbyLayoutNode.Add(new JsonObject
+        {
+            ["type"] = "cash_machine",
+            ["tournament_key"] = active.Key,
+            ["machine"] = new JsonObject { ["images"] = new JsonObject { ["low"] = "tile.png", ["med"] = "tile.png", ["high"] = "tile.png" } },
+            ["winners"] = new JsonArray(Standings(finished).Take(finished.Winners)
+                .Select((s, i) => (JsonNode)LeaderboardRow(null, s.Key, s.Value, i + 1)).ToArray()),
+            ["items"] = new JsonArray(),
+        });
         LobbyLayoutNode.Add(new JsonObject
         {
             ["type"] = "recent_winners",
             ["title_key"] = "lobby_recent_winners",
             ["win_type"] = "merged_mega_win",
+            ["items"] = new JsonArray(),
+        });
+        LobbyLayoutNode.Add(new JsonObject
+        {
+            ["type"] = "recent_tournament_spins",
+            ["title_key"] = "lobby_recent_tournament_spins",
+            ["tournament_key"] = active.Key,
             ["items"] = new JsonArray(),
         });
     }
