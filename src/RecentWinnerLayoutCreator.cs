@@ -56,6 +56,7 @@ public class RecentWinnerLayoutCreator : LayoutCreator
             }
 
             scrollRectTransform.GetComponent<RecentWinnerSRIA2>().WinType = winType;
+            scrollRectTransform.GetComponent<RecentWinnerSRIA2>().TournamentKey = layout.TournamentKey;
             // The item prefab is always the RecentWinner one, whatever win type was parsed.
             scrollRectTransform.GetComponent<RecentWinnerSRIA2>().Parameters.itemPrefab = RecentWinner.GetComponent<RectTransform>(); //  As it uses an optional viewprt, we use the itemPrefab field instead
         }
