@@ -51,6 +51,7 @@ public static partial class Scenes
         rwlc.ScrollRect = lobby.LobbyScrollRect;
         rwlc.RecentWinnerRowPrefab = Resources.Load<GameObject>("host/RecentWinnerRow");
         rwlc.RecentWinner = Resources.Load<GameObject>("host/RecentWinnerItem");
+        lobby.GetComponent<CashMachineLayoutCreator>().CashMachinePrefab = Resources.Load<GameObject>("host/CashMachineRow");
     }
 
     /// <summary>Machine hook: the quest bar that slides in after spins; in a tournament machine, the tournament canvas.</summary>
@@ -312,6 +313,25 @@ public static partial class Scenes
             stats.FullUserRoot.SetActive(false);
             return go;
         });
+        // The lobby's cash machine row (CashLobby): the tournament machine's art and play, the player's rank, score and
+        // time left (TournamentStats), and the last tournament's winners (WinnerStats).
+        Prefab("host/CashMachineRow", () =>
+        {
+            GameObject go = Make(null, "CashMachineRow", typeof(RectTransform), typeof(CashLobby), typeof(LobbyItem), typeof(RawImage));
+            var cash = go.GetComponent<CashLobby>();
+            LobbyItemParts(go.GetComponent<LobbyItem>());
+            Under(Make(Make(Make(go, "Parent"), "CashMachineMarquee"), "ScrollView", typeof(ScrollConflictManager)), cash.MachineImage, cash.Loading.transform);
+            TextLabel(Child<Button>(go, "PlayButton").gameObject, "Label", "PLAY");
+            GameObject self = Make(go, "TournamentStats", typeof(LeaderboardData));
+            FriendParts(self.GetComponent<LeaderboardData>());
+            var stats = self.AddComponent<TournamentStats>();
+            Under(stats.DaysRemaining, stats.DaysText, stats.DaysSuffix);
+            Under(stats.HoursRemaining, stats.HoursText);
+            var winners = Make(go, "Winners", typeof(WinnerStats)).GetComponent<WinnerStats>();
+            winners.WinnerList = Enumerable.Range(0, 3).Select(i => LeaderboardRow("Winner" + i, null)).ToArray();
+            Under(winners.gameObject, winners.WinnerList.Select(w => w.transform).ToArray());
+            return go;
+        });
         Prefab("host/TournamentHistoryCard", () =>
         {
             GameObject go = Make(null, "TournamentHistoryCard", typeof(RectTransform), typeof(ScrollConflictManager), typeof(TournamentLobbyHistory));
@@ -374,7 +394,7 @@ public static partial class Scenes
         // The recent-winners row of the lobby: a title and a horizontal list paged from the server by offset.
         Prefab("host/RecentWinnerRow", () =>
         {
-            GameObject go = Make(null, "RecentWinnerRow", typeof(RectTransform));
+            GameObject go = Make(null, "RecentWinnerRow", typeof(RectTransform), typeof(WinnerRowName));
             GameObject parent = Make(go, "Parent");
             Make(parent, "Text", typeof(TextMeshProUGUI));
             ScrollRect scroll = ScrollView(parent, "ScrollView");
@@ -404,5 +424,21 @@ public static partial class Scenes
             TextLabel(d.ViewAllProfile, "Label", "VIEW PROFILE");
             TextLabel(d.Loading, "Label", "LOADING...");
         }, typeof(FriendData));
+    }
+}
+
+/// <summary>
+/// Names a recent-winners row that lists a tournament's spins after the tournament ("RecentWinnerRow_cash_weekly_02"),
+/// so that a typed `call` can page that row: the host's eyes on which row is which, as a player reads its title.
+/// </summary>
+public class WinnerRowName : MonoBehaviour
+{
+    void Start()
+    {
+        string key = GetComponentInChildren<RecentWinnerSRIA2>().TournamentKey;
+        if (key != string.Empty)
+        {
+            name = "RecentWinnerRow_" + key;
+        }
     }
 }
