@@ -72,8 +72,8 @@ public class LobbyTests
         Assert.False(LobbyCreator.Instance.Refreshing);
         Assert.True(oldRow == null);
         Assert.Null(Singleton<DialogManager>.Instance.GetOpenDialog(DialogData.DIALOG.YESNO));
-        // The marquee, the two machine rows and the recent winners.
-        Assert.Equal(4, Singleton<LobbyData>.Instance.GetAllLayouts().Count);
+        // The marquee, the two machine rows, the cash machine, the recent winners and the recent tournament spins.
+        Assert.Equal(6, Singleton<LobbyData>.Instance.GetAllLayouts().Count);
         string screen = Commands.Screen();
         Assert.DoesNotContain("Updating...", screen);
         Assert.Contains("GameRow(Clone)/Parent/Text: Featured Games", screen);
@@ -101,5 +101,23 @@ public class LobbyTests
         Assert.Equal(layouts + 1, Harness.Requests().Count(r => r == "get_lobby_layout"));
         Assert.False(LobbyCreator.Instance.Refreshing);
         Assert.Contains("TournamentScroll/Viewport/Content/TournamentCard(Clone)/BasicUserRoot/Label", Commands.Screen());
+    }
+
+    [Fact]
+    public void TheLobbyShowsTheCashMachineTheTournamentSpinsAndAnEarlyAccessBannerAndTheCashMachinePlaysTheTournament()
+    {
+        QuestsHarness.StartLobby();
+        QuestsHarness.BecomeFullUser();
+        string screen = Commands.Screen();
+        Assert.Contains("MachineItem_tumble01/unlockedGB/Text: EARLY ACCESS", screen);
+        Assert.Contains("RecentWinnerRow_cash_weekly_02/Parent/Text: Recent Tournament Spins", screen);
+        Assert.Contains("get_recent_tournament_spins", Harness.Requests());
+        Assert.Contains("CashMachineRow(Clone)/TournamentStats/DaysRemaining/DaysSuffix: Days Remaining", screen);
+        Assert.Contains("CashMachineRow(Clone)/Winners/Winner0/Rank: 1", screen);
+
+        Harness.Call("CashMachineRow(Clone)", "CashLobby.Play");
+        Harness.Wait(15);
+        Assert.Equal("cash01", QuestsHarness.App.CurrentRoom.Name);
+        Assert.Equal("cash_weekly_02", QuestsHarness.App.Globals.TournamentKey);
     }
 }
