@@ -54,37 +54,11 @@ public class CashLobby : MonoBehaviour
     }
 
     /// <summary>
-    /// Play button. Basic users get the upgrade dialog; full users with spins left start the
-    /// tournament machine through the LobbyItem beside this component.
+    /// Play button: the tournament machine's play (TournamentLobbyStats.Play) through the LobbyItem beside this
+    /// component, with the row's own layout item as its model.
     /// </summary>
     public void Play()
     {
-        if (ApplicationManager.Instance.User.isBasicUser())
-        {
-            DialogManager.Instance.Show(DialogData.DIALOG.CASH_MACHINE_UPGRADE);
-            return;
-        }
-
-        TournamentInfo info = ApplicationManager.Instance.User.Tournament != null ? ApplicationManager.Instance.User.Tournament.GetTournamentInfo(TournamentKey) : null;
-        if (info != null && info.HasTokens() && Layout != null)
-        {
-            SessionInitializer.Instance.ShowLoader();
-            // Service requests read the global key, so it is set before the machine starts.
-            ApplicationManager.Instance.Globals.TournamentKey = TournamentKey;
-            LobbyItem item = GetComponent<LobbyItem>();
-            item.Model = Layout.LayoutItem;
-            item.Machine = item.Model.Machine = info.Machine;
-            item.Init();
-            item.MachineInit();
-            NavigationManager.Instance.StartMachineWithCustomModel(info.Machine, item);
-        }
-        else if (info != null && !info.HasTokens())
-        {
-            Logger.Warn("CashMachine not ready for play");
-        }
-        else
-        {
-            Logger.Warn("CashLobby.Play problem with ApplicationManager.Instance.User.Tournament");
-        }
+        TournamentLobbyStats.Play(TournamentKey, GetComponent<LobbyItem>(), () => Layout.LayoutItem);
     }
 }

@@ -187,6 +187,16 @@ public class TournamentLobbyStats : MonoBehaviour
 
     public void PlayNow()
     {
+        // Needs TournamentMachineInfo with a "machine" entry and a LobbyItem on this object.
+        Play(TournamentKey, GetComponent<LobbyItem>(), () => new LobbyLayoutItem(TournamentMachineInfo["machine"], LobbyLayoutItem.ITEM_TYPE.TOURNAMENT_MACHINE_ITEM));
+    }
+
+    /// <summary>
+    /// Starts a tournament's machine through item, with the model that makeModel gives (the lobby's cash machine
+    /// row plays through here too).
+    /// </summary>
+    public static void Play(string tournamentKey, LobbyItem item, Func<LobbyLayoutItem> makeModel)
+    {
         // Basic users get the upgrade dialog instead of starting the machine.
         if (ApplicationManager.Instance.User.isBasicUser())
         {
@@ -194,17 +204,15 @@ public class TournamentLobbyStats : MonoBehaviour
         }
         else
         {
-            TournamentInfo info = ApplicationManager.Instance.User.Tournament != null ? ApplicationManager.Instance.User.Tournament.GetTournamentInfo(TournamentKey) : null;
+            TournamentInfo info = ApplicationManager.Instance.User.Tournament != null ? ApplicationManager.Instance.User.Tournament.GetTournamentInfo(tournamentKey) : null;
             if (info != null && info.HasTokens())
             {
                 SessionInitializer.Instance.ShowLoader();
                 // The global key must be set before the machine starts, since service requests
                 // read it.
-                ApplicationManager.Instance.Globals.TournamentKey = TournamentKey;//set global machine key var, used for services requests
-                LobbyItem item = GetComponent<LobbyItem>();
-                // Needs TournamentMachineInfo with a "machine" entry and a LobbyItem on this
-                // object; the model's machine is then replaced by the tournament's own.
-                item.Model = new LobbyLayoutItem(TournamentMachineInfo["machine"], LobbyLayoutItem.ITEM_TYPE.TOURNAMENT_MACHINE_ITEM);
+                ApplicationManager.Instance.Globals.TournamentKey = tournamentKey;//set global machine key var, used for services requests
+                // The model's machine is replaced by the tournament's own.
+                item.Model = makeModel();
                 item.Machine = item.Model.Machine = info.Machine;
                 item.Init();
                 item.MachineInit();
