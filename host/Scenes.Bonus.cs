@@ -31,18 +31,17 @@ public static partial class Scenes
         EngineLoop.RegisterResource("host/TwoHourMultiplierRow", BonusArea.TwoHourMultiplierRow);
     }
 
-    /// <summary>"Loading": the insides of the heart machine, keep-playing, buy page, no-video and multiplier upsell dialogs, and the heart-friends step's list (called from BuildLoading).</summary>
+    /// <summary>"Loading": the prefabs of the heart machine, keep-playing, buy page, no-video and multiplier upsell dialogs, and the heart-friends step's list (called from BuildLoading).</summary>
     static void BonusLoadingParts(GameObject nav, GameObject loader)
     {
-        DialogManager dialogs = loader.GetComponent<DialogManager>();
         foreach (DialogData.DIALOG d in new[] { DialogData.DIALOG.HEART_MACHINE_1_DIALOG, DialogData.DIALOG.HEART_MACHINE_2_DIALOG, DialogData.DIALOG.HEART_MACHINE_3_DIALOG })
         {
-            dialogs.GetDialogData(d).Build = BonusArea.HeartMachineDialogParts;
+            DialogPrefab<HeartMachineDialog>(d, BonusArea.HeartMachineDialogParts);
         }
-        dialogs.GetDialogData(DialogData.DIALOG.KEEP_PLAYING).Build = BonusArea.KeepPlayingParts;
-        dialogs.GetDialogData(DialogData.DIALOG.BUY_PAGE).Build = BonusArea.BuyPageParts;
-        dialogs.GetDialogData(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS).Build = go => go.GetComponent<PlainDialog>().Title.text = "NO VIDEO RIGHT NOW";
-        dialogs.GetDialogData(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL).Build = go => BonusArea.Text(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY");
+        DialogPrefab<KeepPlayingDialog>(DialogData.DIALOG.KEEP_PLAYING, BonusArea.KeepPlayingParts);
+        DialogPrefab<BuyPageDialog>(DialogData.DIALOG.BUY_PAGE, BonusArea.BuyPageParts, typeof(BuyPageOffers));
+        DialogPrefab<PlainDialog>(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, (go, d) => d.Title.text = "NO VIDEO RIGHT NOW");
+        DialogPrefab<BuyMultiplierUpsellDialog>(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, (go, d) => BonusArea.Text(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY"), typeof(BuyPageTwoHourMultiplierData));
         BonusArea.HeartFriendsStep(nav.transform.Find(NavigationManager.NAV_STEPS.STEP_SHOW_HEART_FRIENDS.ToString()).gameObject);
     }
 
@@ -322,9 +321,8 @@ public static partial class Scenes
         /// A heart machine dialog: the ring of lights, the spin button with its text (the lock's countdown once spun),
         /// the won coins, hearts and experience, the collect button, and the mini slot machine it instantiates.
         /// </summary>
-        public static void HeartMachineDialogParts(GameObject go)
+        public static void HeartMachineDialogParts(GameObject go, HeartMachineDialog dialog)
         {
-            var dialog = go.GetComponent<HeartMachineDialog>();
             for (int i = 0; i < 20; i++)
             {
                 Make(dialog.lightsContainer, "Light" + i, typeof(Image));
@@ -360,9 +358,8 @@ public static partial class Scenes
         }
 
         /// <summary>The keep-playing dialog's texts: the coin offer with its price button, the starter pack and the three ways on.</summary>
-        public static void KeepPlayingParts(GameObject go)
+        public static void KeepPlayingParts(GameObject go, KeepPlayingDialog d)
         {
-            var d = go.GetComponent<KeepPlayingDialog>();
             Text(d.KeepPlayingRoot, "Title", "OUT OF COINS?");
             d.CoinOffer.transform.SetParent(d.KeepPlayingRoot.transform, false);
             d.CoinAmount.AddComponent<TextMeshProUGUI>();
@@ -381,10 +378,11 @@ public static partial class Scenes
             Text(d.Processing, "Text", "PROCESSING...");
         }
 
-        /// <summary>The buy page's offers: watch-to-earn (available or not), no more ads, and the two-hour multiplier rows' prefab.</summary>
-        public static void BuyPageParts(GameObject go)
+        /// <summary>The buy page's offers: the starter pack, watch-to-earn (available or not), no more ads, and the two-hour multiplier rows' prefab.</summary>
+        public static void BuyPageParts(GameObject go, BuyPageDialog page)
         {
             var offers = go.GetComponent<BuyPageOffers>();
+            offers.BuyProductComponent = Child<LobbySpecialItem>(go, "StarterPack");
             Text(offers.W2EAvailable, "Text", "WATCH A VIDEO FOR FREE COINS");
             Tile(offers.W2EPlayAd.gameObject, offers.W2EAvailable.transform, "WATCH");
             Text(offers.W2EUnavailable, "Text", "NO VIDEO RIGHT NOW");

@@ -13,12 +13,11 @@ public static partial class Scenes
         loader.AddComponent<UnityDeeplinks>();
         // The lobby item that NavigationManager.StartMachineWithNavModel reuses (deep link openmachine) is the machine
         // area's (MachineLoadingParts): the navigation object holds one.
-        DialogManager dialogs = loader.GetComponent<DialogManager>();
-        dialogs.GetDialogData(DialogData.DIALOG.SETTINGS).Build = SettingsDialogParts;
-        dialogs.GetDialogData(DialogData.DIALOG.REPORT_A_BUG).Build = ReportABugParts;
-        dialogs.GetDialogData(DialogData.DIALOG.CLAIM_INCENTIVE).Build = ClaimIncentiveParts;
-        dialogs.GetDialogData(DialogData.DIALOG.SURVEY_NEUTRAL).Build = go => go.GetComponent<SurveyNeutral>().Toggles = SurveyReasons(go);
-        dialogs.GetDialogData(DialogData.DIALOG.SURVEY_UNHAPPY).Build = go => go.GetComponent<SurveyUnhappy>().Toggles = SurveyReasons(go);
+        DialogPrefab<SettingsDialog>(DialogData.DIALOG.SETTINGS, SettingsDialogParts);
+        DialogPrefab<ReportABugDialog>(DialogData.DIALOG.REPORT_A_BUG, ReportABugParts);
+        DialogPrefab<ClaimIncentiveDialog>(DialogData.DIALOG.CLAIM_INCENTIVE, ClaimIncentiveParts);
+        DialogPrefab<SurveyNeutral>(DialogData.DIALOG.SURVEY_NEUTRAL, (go, d) => d.Toggles = SurveyReasons(go));
+        DialogPrefab<SurveyUnhappy>(DialogData.DIALOG.SURVEY_UNHAPPY, (go, d) => d.Toggles = SurveyReasons(go));
     }
 
     /// <summary>The settings button of a top bar (the lobby's and the machine's): LobbySpecialItem.ShowSettings opens the dialog.</summary>
@@ -36,9 +35,8 @@ public static partial class Scenes
     }
 
     /// <summary>The clock's texts, the Facebook button's two labels, the paytable and referral buttons, and the sound and music switches.</summary>
-    static void SettingsDialogParts(GameObject go)
+    static void SettingsDialogParts(GameObject go, SettingsDialog settings)
     {
-        var settings = go.GetComponent<SettingsDialog>();
         Label(settings.TimerText, "");
         Label(settings.MerdianText, "");
         settings.FBLoginText.text = "Connect";
@@ -60,9 +58,9 @@ public static partial class Scenes
     }
 
     /// <summary>The description's input field, whose text shows in DescText (what the dialog reads).</summary>
-    static void ReportABugParts(GameObject go)
+    static void ReportABugParts(GameObject go, ReportABugDialog dialog)
     {
-        GameObject desc = go.GetComponent<ReportABugDialog>().DescText;
+        GameObject desc = dialog.DescText;
         GameObject field = Make(go, "DescriptionInputField");
         field.AddComponent<TMP_InputField>().textComponent = Label(desc);
         desc.transform.SetParent(field.transform, false);
@@ -82,9 +80,8 @@ public static partial class Scenes
     }
 
     /// <summary>The success and failure groups (animated, holding their texts) and the coin trail's image.</summary>
-    static void ClaimIncentiveParts(GameObject go)
+    static void ClaimIncentiveParts(GameObject go, ClaimIncentiveDialog claim)
     {
-        var claim = go.GetComponent<ClaimIncentiveDialog>();
         claim.SuccessRoot.AddComponent<TweenAnimation>();
         claim.FailureRoot.AddComponent<TweenAnimation>();
         claim.CoinAmount.transform.SetParent(claim.SuccessRoot.transform, false);

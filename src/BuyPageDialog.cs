@@ -12,30 +12,6 @@ public class BuyPageDialog : GenericDialog
 {
     public RectTransform Catalogue;
 
-    /// <summary>
-    /// Wires the offers as the page's prefab does: the starter pack buy component, and the catalogue
-    /// as the content of their scroll view (the two-hour multiplier rows go there too).
-    /// </summary>
-    private void Awake()
-    {
-        BuyPageOffers offers = GetComponent<BuyPageOffers>();
-        if (offers == null)
-        {
-            return;
-        }
-
-        if (offers.BuyProductComponent == null)
-        {
-            GameObject starterPack = new GameObject("StarterPack");
-            starterPack.transform.SetParent(transform, false);
-            offers.BuyProductComponent = starterPack.AddComponent<LobbySpecialItem>();
-        }
-        if (offers.Scrollview != null && offers.Scrollview.content == null)
-        {
-            offers.Scrollview.content = Catalogue;
-        }
-    }
-
     public override void UpdateDialog(Dictionary<string, string> data = null)
     {
         var iap = Singleton<ApplicationManager>.Instance.IAP;

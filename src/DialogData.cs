@@ -60,11 +60,6 @@ public class DialogData
     /// </summary>
     public Type[] Components;
     public bool IsImplemented;
-    /// <summary>
-    /// Builds what the dialog's prefab holds beyond its components (children, labels), set by the host;
-    /// runs on the inactive dialog object after its components are added.
-    /// </summary>
-    public Action<UnityEngine.GameObject> Build;
 
     public DialogData(DIALOG type, Type dialogClass, params Type[] components)
     {

@@ -121,10 +121,6 @@ public class DialogManager : Singleton<DialogManager>
         {
             go.AddComponent(component);
         }
-        if (dd.Build != null)
-        {
-            dd.Build(go);
-        }
         dialog.DialogType = d;
         openDialogs.Add(dialog);
         go.SetActive(true);
