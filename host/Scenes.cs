@@ -39,7 +39,7 @@ public static partial class Scenes
         Make(null, "EventSystem", typeof(EventSystem)).AddComponent<DontDestroyOnLoadComponent>().ID = 2;
     }
 
-    /// <summary>"Loading": the persistent managers and the navigation canvas (jobs.md section A).</summary>
+    /// <summary>"Loading": the persistent managers and the navigation canvas.</summary>
     static void BuildLoading()
     {
         Basics();

@@ -1,6 +1,6 @@
-// The bonus area's jobs through the program as the host joins it: keep playing (J11), the Bonus tab's timed bonuses
-// (J12), the Hearts tab's heart machines (J13), sending hearts to friends (J14), the store (J15) and watch-to-earn
-// (J16), each against the game server's stand-in; and the rules they rest on.
+// The bonus area's jobs through the program as the host joins it: keep playing, the Bonus tab's timed bonuses, the
+// Hearts tab's heart machines, sending hearts to friends, the store and watch-to-earn, each against the game server's
+// stand-in; and the rules they rest on.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -58,7 +58,7 @@ public class BonusTests
         return go.activeInHierarchy;
     }
 
-    // J12: the daily wheel lands on the slice the server picked and pays its coins; the tile then counts down.
+    // The daily wheel lands on the slice the server picked and pays its coins; the tile then counts down.
     [Fact]
     public void TheDailyWheelLandsOnTheServersSliceAndPaysItsCoins()
     {
@@ -85,7 +85,7 @@ public class BonusTests
         Assert.Matches(@"WheelInactiveButton/tmptWheelTimer: ready in\n 23:59:\d\d", Commands.Screen());
     }
 
-    // J12: with a bought two-hour multiplier, the gift's coins go through the multiplier wheel: base times the slice's multiplier.
+    // With a bought two-hour multiplier, the gift's coins go through the multiplier wheel: base times the slice's multiplier.
     [Fact]
     public void TheTwoHourGiftWithAMultiplierPaysItsCoinsTimesTheWheelsMultiplier()
     {
@@ -123,7 +123,7 @@ public class BonusTests
         Assert.Contains("GoldHUD/Credits: " + Localization.GetFormattedNumber(before + baseCredits * multiplier), Commands.Screen());
     }
 
-    // J12 and J15: the two-hour gift's collect opens the upsell of the two-hour multiplier, which a paid purchase starts.
+    // The two-hour gift's collect opens the upsell of the two-hour multiplier, which a paid purchase starts.
     [Fact]
     public void TheUpsellAfterTheTwoHourGiftBuysTheMultiplier()
     {
@@ -143,7 +143,7 @@ public class BonusTests
         Assert.Null(Open(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL));
     }
 
-    // J15 and J12: a paid starter pack pays its coins and starts the drip, whose accept pays the day's coins and counts down.
+    // A paid starter pack pays its coins and starts the drip, whose accept pays the day's coins and counts down.
     [Fact]
     public void ABoughtStarterPackStartsTheDripThatPaysDailyCoins()
     {
@@ -167,7 +167,7 @@ public class BonusTests
         Assert.Matches(@"StarterPackInactiveButton/tmptSPTimer: ready in\n 23:59:\d\d", screen);
     }
 
-    // J13: the mini machine spins to the server's stops and pays the sum of its symbols' conversions; the exchange then locks.
+    // A heart machine's mini machine spins to the server's stops and pays the sum of its symbols' conversions; the exchange then locks.
     [Fact]
     public void AHeartMachineSpinsToTheServersStopsAndPaysItsSymbols()
     {
@@ -210,7 +210,7 @@ public class BonusTests
         return exchange["rewards"]["hearts"].AsInt64;
     }
 
-    // J13: an exchange that costs more hearts than the player holds asks about hearts instead of spinning.
+    // An exchange that costs more hearts than the player holds asks about hearts instead of spinning.
     [Fact]
     public void TooFewHeartsShowTheNotEnoughHeartsDialogAndSendNothing()
     {
@@ -229,7 +229,7 @@ public class BonusTests
         Assert.Equal(5, Wallet(Constants.CURRENCY.HEARTS));
     }
 
-    // J11: out of coins, the dialog offers the coin pack and a heart machine (no ad is ready); converting hearts plays the machine.
+    // Out of coins, keep playing offers the coin pack and a heart machine (no ad is ready); converting hearts plays the machine.
     [Fact]
     public void KeepPlayingOffersTheCoinPackAndConvertsHeartsOnAHeartMachine()
     {
@@ -260,7 +260,7 @@ public class BonusTests
         Assert.True(Me.Hearts < 5);
     }
 
-    // J14: hearts sent to a chosen friend each take a gifting credit; the friend then shows as sent.
+    // Hearts sent to a chosen friend each take a gifting credit; the friend then shows as sent.
     [Fact]
     public void SendingAHeartToAFriendDropsTheGiftingCreditsAndMarksTheFriendSent()
     {
@@ -291,7 +291,7 @@ public class BonusTests
         Assert.False(avaRow.RedHeartButton.interactable);
     }
 
-    // J14: the step of a player without friends asks the server again each time it opens, and stops loading.
+    // The heart-friends step of a player without friends asks the server again each time it opens, and stops loading.
     [Fact]
     public void TheHeartFriendsStepOfAPlayerWithoutFriendsAsksAgainWhenReopened()
     {
@@ -305,7 +305,7 @@ public class BonusTests
         Assert.DoesNotContain("STEP_SHOW_HEART_FRIENDS/ScrollRect/Loader/Text: Loading...", Commands.Screen());
     }
 
-    // J15: the buy page lists the session's catalogue; the store answers unpaid, which ends in the failure dialog.
+    // The buy page lists the session's catalogue; the store answers unpaid, which ends in the failure dialog.
     [Fact]
     public void TheBuyPageListsTheCatalogueAndAnUnpaidPurchaseEndsInTheFailureDialog()
     {
@@ -327,7 +327,7 @@ public class BonusTests
         Assert.Equal(before, Wallet(Constants.CURRENCY.CREDITS));
     }
 
-    // J15: a purchase the test approves goes to the server as process_payment, which pays the pack and closes the purchase.
+    // A purchase the test approves goes to the server as process_payment, which pays the pack and closes the purchase.
     [Fact]
     public void AnApprovedPurchaseGoesToTheServerWhichPaysThePack()
     {
@@ -344,7 +344,7 @@ public class BonusTests
         Assert.Null(Open(DialogData.DIALOG.ONE_BUTTON));
     }
 
-    // J16: watch-to-earn is on, but no ad is ever ready: the tab offers none; a pending grant is accepted and shown.
+    // Watch-to-earn is on, but no ad is ever ready: the tab offers none; a pending grant is accepted and shown.
     [Fact]
     public void WithNoAdReadyTheTabOffersNoneAndAPendingGrantIsAccepted()
     {
@@ -370,7 +370,7 @@ public class BonusTests
         Assert.Equal(before + 500, Wallet(Constants.CURRENCY.CREDITS));
     }
 
-    // J16 rule: only the adcolony provider's key and zone go to AdColony, whatever other providers follow it.
+    // Watch-to-earn's ads: only the adcolony provider's key and zone go to AdColony, whatever other providers follow it.
     [Fact]
     public void OnlyTheAdColonyProviderConfiguresAdColony()
     {

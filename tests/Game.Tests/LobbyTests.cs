@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 9, J3: browse the lobby; the tab buttons and pull to refresh.</summary>
+/// <summary>Browsing the lobby: the tab buttons and pull to refresh.</summary>
 public class LobbyTests
 {
     static bool ButtonsEnabled()

@@ -54,7 +54,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J4_ATileDownloadsOpensLeavesAndDeletesItsMachine()
+    public void ATileDownloadsOpensLeavesAndDeletesItsMachine()
     {
         Caching.ClearCache();
         Harness.StartWithServer();
@@ -100,7 +100,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J5_ASpinTakesTheWagerStopsOnTheServersStopsAndPaysItsWin()
+    public void ASpinTakesTheWagerStopsOnTheServersStopsAndPaysItsWin()
     {
         BaseGame game = Enter("classic01");
         int[] stops = { 15, 3, 15, 6, 16 };
@@ -130,7 +130,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J5_HoldingSpinAutospinsUntilATap()
+    public void HoldingSpinAutospinsUntilATap()
     {
         BaseGame game = Enter("classic01");
         Assert.Equal("", Commands.Execute("call SpinButton SpinButton.OnPointerDown pointer"));
@@ -151,7 +151,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J5_ASpinWithTooLittleCreditsOpensKeepPlaying()
+    public void ASpinWithTooLittleCreditsOpensKeepPlaying()
     {
         BaseGame game = Enter("classic01");
         Singleton<ApplicationManager>.Instance.API.REMOVECURRENCY(24950, Constants.CURRENCY.CREDITS);
@@ -168,7 +168,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J6_TheBetStepsWithinTheAllowedWagersUpToTheMaxWager()
+    public void TheBetStepsWithinTheAllowedWagersUpToTheMaxWager()
     {
         BaseGame game = Enter("classic01");
         Assert.Contains("Bet/Amount: 100", Screen());
@@ -191,7 +191,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J9_ThePayTableOpensOverTheMachineAndCloses()
+    public void ThePayTableOpensOverTheMachineAndCloses()
     {
         BaseGame game = Enter("classic01");
         Assert.Equal("", Commands.Execute("call SlotsBaseGame BaseGame.LayoutPayTableDialog"));
@@ -204,7 +204,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J10_ASpinOverALevelRaisesTheLevelPaysCoinsRaisesTheMaxBetAndUnlocksAMachine()
+    public void ASpinOverALevelRaisesTheLevelPaysCoinsRaisesTheMaxBetAndUnlocksAMachine()
     {
         BaseGame game = Enter("classic01");
         Machine sevens = new Machine("sevens02");
@@ -244,7 +244,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J10_PlayOnTheUnlockedMachineGoesBackToTheLobbyAndOpensItFromItsTile()
+    public void PlayOnTheUnlockedMachineGoesBackToTheLobbyAndOpensItFromItsTile()
     {
         Enter("classic01");
         for (int i = 0; i < 3; i++)
@@ -267,7 +267,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J8_ThreeBonusSymbolsOpenAPickemThatPaysItsPicks()
+    public void ThreeBonusSymbolsOpenAPickemThatPaysItsPicks()
     {
         BaseGame game = Enter("bonus01");
         List<JSONNode> outcomes = Outcomes();
@@ -301,7 +301,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J7_ThreeScattersPlayFreeSpinsOnReelsThatGrow()
+    public void ThreeScattersPlayFreeSpinsOnReelsThatGrow()
     {
         BaseGame game = Enter("bonus01");
         SpriteRenderer cage = GameObject.Find("Cage/CageBackground").GetComponent<SpriteRenderer>();
@@ -345,7 +345,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void J7_WinningSymbolsTumbleAwayAndTheRefilledReelsPayAtTheMultiplier()
+    public void WinningSymbolsTumbleAwayAndTheRefilledReelsPayAtTheMultiplier()
     {
         BaseGame game = Enter("tumble01");
         Assert.True(game.isTumbleGame());

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 8: the start (J1) and keeping the session alive (J2), from an empty PlayerPrefs file.</summary>
+/// <summary>The start and keeping the session alive, from an empty PlayerPrefs file.</summary>
 public class StartTests
 {
     const string Tiles = "Main Canvas/LobbyScroll/Viewport/Content/GameRow(Clone)/Parent/Games/Viewport/Content/MachineItem_";
