@@ -16,32 +16,33 @@ public static partial class Scenes
     {
         GameObject s = AccountStep(nav, Step.STEP_START);
         AccountInput(s, "NavStepStartData", "NameInputField");
-        AccountLabel(s, "Title", "Welcome! What's your name?");
-        AccountLabel(s, "BeenHereBefore", "Been here before?");
+        TextLabel(s, "Title", "Welcome! What's your name?");
+        TextLabel(s, "BeenHereBefore", "Been here before?");
 
         s = AccountStep(nav, Step.STEP_START_AGE_GATE);
         AccountInput(s, "NavStepStartAgeGateData", "NameInputField");
-        AccountLabel(s, "Title", "Welcome! What's your name?");
-        AccountLabel(s, "BeenHereBefore", "Been here before?");
-        AccountLabel(AccountField(s, "NavStepStartAgeGateData", "Explanation"), "Text", "Enter your name and your year of birth.");
-        AccountLabel(AccountField(s, "NavStepStartAgeGateData", "RetryMessage"), "Text", "You must be 18 or older to play.").transform.parent.gameObject.SetActive(false);
-        AccountLabel(AccountField(s, "NavStepStartAgeGateData", "LockedOut"), "Text", "Sorry, you can't play.").transform.parent.gameObject.SetActive(false);
+        TextLabel(s, "Title", "Welcome! What's your name?");
+        TextLabel(s, "BeenHereBefore", "Been here before?");
+        TextLabel(AccountField(s, "NavStepStartAgeGateData", "Explanation"), "Text", "Enter your name and your year of birth.");
+        TextLabel(AccountField(s, "NavStepStartAgeGateData", "RetryMessage"), "Text", "You must be 18 or older to play.").SetActive(false);
+        TextLabel(AccountField(s, "NavStepStartAgeGateData", "LockedOut"), "Text", "Sorry, you can't play.").SetActive(false);
 
         s = AccountStep(nav, Step.STEP_EMAIL_SEARCH);
         AccountText(s, "NavStepEmailSearchData", "SpeechText").text = "Enter the e-mail of your account.";
         AccountInput(s, "NavStepEmailSearchData", "NameInputField");
-        AccountLabel(AccountField(s, "NavStepEmailSearchData", "MakeNewAccount"), "Text", "Make a new account");
+        TextLabel(AccountField(s, "NavStepEmailSearchData", "MakeNewAccount"), "Text", "Make a new account");
 
         s = AccountStep(nav, Step.STEP_EMAIL_VERIFY);
         AccountText(s, "NavStepEmailVerifyData", "LeftPinText");
         AccountInput(s, "NavStepEmailVerifyData", "RightPinInputField");
-        AccountSet(s, "NavStepEmailVerifyData", "SpeechText", new[] { AccountLabel(s, "SpeechText", "Enter the code we sent to your e-mail.").gameObject, AccountLabel(s, "EmailText", "").gameObject });
+        TextLabel(TextLabel(s, "SpeechText", "Enter the code we sent to your e-mail."), "EmailText", "");
+        AccountSet(s, "NavStepEmailVerifyData", "SpeechText", new[] { s.transform.Find("SpeechText").gameObject, s.transform.Find("EmailText").gameObject });
         AccountText(s, "NavStepEmailVerifyData", "NameText");
         AccountText(s, "NavStepEmailVerifyData", "LevelText");
         AccountField(s, "NavStepEmailVerifyData", "ProfilePicImage").AddComponent<RawImage>();
 
         s = AccountStep(nav, Step.STEP_EMAIL_REENTER);
-        AccountLabel(AccountField(s, "NavStepEmailReenterData", "WaitStage"), "Text", "Please wait...");
+        TextLabel(AccountField(s, "NavStepEmailReenterData", "WaitStage"), "Text", "Please wait...");
         GameObject verify = AccountField(s, "NavStepEmailReenterData", "VerifyStage");
         AccountText(s, "NavStepEmailReenterData", "SpeechText").text = "Enter your e-mail twice.";
         AccountInput(s, "NavStepEmailReenterData", "NameInputField");
@@ -56,9 +57,9 @@ public static partial class Scenes
         AccountText(s, "NavStepPleaseWaitData", "SpeechText").text = "Please wait...";
 
         s = AccountStep(nav, Step.STEP_ACCT_CREATE_CHOICE);
-        AccountLabel(s, "Facebook", "Connect with Facebook");
-        AccountLabel(s, "FullInfo", "Create an account");
-        AccountLabel(s, "Skip", "Skip");
+        TextLabel(s, "Facebook", "Connect with Facebook");
+        TextLabel(s, "FullInfo", "Create an account");
+        TextLabel(s, "Skip", "Skip");
 
         s = AccountStep(nav, Step.STEP_ACCT_CREATE_FULL_INFO);
         foreach (string f in new[] { "FirstNameInputField", "LastNameInputField", "DescriptionInputField", "EmailField" })
@@ -74,14 +75,14 @@ public static partial class Scenes
 
         s = AccountStep(nav, Step.STEP_FTUE_LOBBY_EXPLAIN);
         AccountText(s, "NavStepGenericData", "MessageText");
-        AccountLabel(AccountField(s, "NavStepGenericData", "DefaultLayoutRoot"), "Text", "Welcome to the lobby!");
-        AccountLabel(AccountField(s, "NavStepGenericData", "AlternateLayoutRoot"), "Text", "Collect free coins in the Bonus tab.");
-        AccountLabel(AccountField(s, "NavStepGenericData", "AlternateLayoutRoot2"), "Text", "Tap the game to play!");
+        TextLabel(AccountField(s, "NavStepGenericData", "DefaultLayoutRoot"), "Text", "Welcome to the lobby!");
+        TextLabel(AccountField(s, "NavStepGenericData", "AlternateLayoutRoot"), "Text", "Collect free coins in the Bonus tab.");
+        TextLabel(AccountField(s, "NavStepGenericData", "AlternateLayoutRoot2"), "Text", "Tap the game to play!");
         Make(s, "Outline", typeof(Image), typeof(Button));
 
         s = AccountStep(nav, Step.STEP_FTUE_COLLECT_COMP);
         Make(s, "Outline", typeof(Image));
-        AccountLabel(s, "Text", "Collect your comp!");
+        TextLabel(s, "Text", "Collect your comp!");
 
         foreach (Step step in new[] { Step.STEP_FTUE_LEVEL_UP, Step.STEP_FTUE_DAILY_COMP })
         {
@@ -91,11 +92,11 @@ public static partial class Scenes
             AccountField(s, data, "LandscapeMessage").AddComponent<TextMeshProUGUI>().enabled = false;
         }
 
-        AccountLabel(AccountStep(nav, Step.STEP_FTUE_EXPANDING_REELS), "Text", "Watch the reels expand!");
+        TextLabel(AccountStep(nav, Step.STEP_FTUE_EXPANDING_REELS), "Text", "Watch the reels expand!");
         s = AccountStep(nav, Step.STEP_FTUE_SAVE_ACCOUNT);
-        AccountLabel(s, "Text", "Save your progress with an account!");
-        AccountLabel(s, "Create", "Create account");
-        AccountLabel(s, "NoThanks", "No thanks");
+        TextLabel(s, "Text", "Save your progress with an account!");
+        TextLabel(s, "Create", "Create account");
+        TextLabel(s, "NoThanks", "No thanks");
     }
 
     /// <summary>
@@ -106,11 +107,11 @@ public static partial class Scenes
     {
         navigator.FTUEBonusChildIndex = lobby.BonusScrollRect.GetComponent<BonusLobby>().BonusHourlyComp.transform.GetSiblingIndex();
         navigator.FTUEExplain.AddComponent<Canvas>();
-        AccountLabel(navigator.FTUEExplain, "Text", "Let me show you around!");
+        TextLabel(navigator.FTUEExplain, "Text", "Let me show you around!");
         foreach (GameObject overlay in new[] { navigator.FTUEExplainGame, navigator.FTUEExplainBonus })
         {
             Make(overlay, "Outline", typeof(SoftMaskScript));
-            AccountLabel(Make(overlay, "Bubble"), "Text", overlay == navigator.FTUEExplainGame ? "Tap here to play!" : "Tap here to collect!");
+            TextLabel(Make(overlay, "Bubble"), "Text", overlay == navigator.FTUEExplainGame ? "Tap here to play!" : "Tap here to collect!");
             overlay.SetActive(false);
         }
         navigator.FTUEExplain.SetActive(false);
@@ -152,12 +153,5 @@ public static partial class Scenes
     {
         GameObject go = AccountField(step, component, field);
         return go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
-    }
-
-    static TMP_Text AccountLabel(GameObject parent, string name, string text)
-    {
-        TMP_Text label = Make(parent, name).AddComponent<TextMeshProUGUI>();
-        label.text = text;
-        return label;
     }
 }

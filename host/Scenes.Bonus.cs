@@ -24,7 +24,7 @@ public static partial class Scenes
         EngineLoop.RegisterResource("host/HeartGame", BonusArea.HeartGame);
         EngineLoop.RegisterResource("host/HeartMarqueeRow", () => Make(null, "HeartMarqueeRow"));
         EngineLoop.RegisterResource("host/HeartMailbox", BonusArea.HeartMailbox);
-        EngineLoop.RegisterResource("host/HeartMailboxEmpty", () => BonusArea.Text(Make(null, "HeartMailboxEmpty"), "Text", "NO HEARTS YET"));
+        EngineLoop.RegisterResource("host/HeartMailboxEmpty", () => TextLabel(Make(null, "HeartMailboxEmpty"), "Text", "NO HEARTS YET"));
         EngineLoop.RegisterResource("host/HeartLobbyFriend", BonusArea.HeartLobbyFriend);
         EngineLoop.RegisterResource("host/CommunityHearts", BonusArea.CommunityHearts);
         EngineLoop.RegisterResource("host/HeartFriendRow", BonusArea.HeartFriendRow);
@@ -41,7 +41,7 @@ public static partial class Scenes
         DialogPrefab<KeepPlayingDialog>(DialogData.DIALOG.KEEP_PLAYING, BonusArea.KeepPlayingParts);
         DialogPrefab<BuyPageDialog>(DialogData.DIALOG.BUY_PAGE, BonusArea.BuyPageParts, typeof(BuyPageOffers));
         DialogPrefab<PlainDialog>(DialogData.DIALOG.WATCH_TO_EARN_NO_ADS, (go, d) => d.Title.text = "NO VIDEO RIGHT NOW");
-        DialogPrefab<BuyMultiplierUpsellDialog>(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, (go, d) => BonusArea.Text(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY"), typeof(BuyPageTwoHourMultiplierData));
+        DialogPrefab<BuyMultiplierUpsellDialog>(DialogData.DIALOG.BUY_MULTIPLIER_UPSELL, (go, d) => TextLabel(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY"), typeof(BuyPageTwoHourMultiplierData));
         BonusArea.HeartFriendsStep(nav.transform.Find(NavigationManager.NAV_STEPS.STEP_SHOW_HEART_FRIENDS.ToString()).gameObject);
     }
 
@@ -74,12 +74,6 @@ public static partial class Scenes
     /// <summary>The bonus area's builders, apart from the Scenes helpers of other areas.</summary>
     static class BonusArea
     {
-        /// <summary>A text child of parent named name; returns parent.</summary>
-        public static GameObject Text(GameObject parent, string name, string text)
-        {
-            Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = text;
-            return parent;
-        }
 
         /// <summary>go, moved under parent, with a button and a text child "Text".</summary>
         static GameObject Tile(GameObject go, Transform parent, string text)
@@ -89,12 +83,7 @@ public static partial class Scenes
             {
                 go.AddComponent<Button>();
             }
-            return Text(go, "Text", text);
-        }
-
-        static void Under(Component c, GameObject parent)
-        {
-            c.transform.SetParent(parent.transform, false);
+            return TextLabel(go, "Text", text);
         }
 
         static Sprite BlankSprite()
@@ -115,38 +104,38 @@ public static partial class Scenes
 
             b.BonusDailyWheel.transform.SetParent(content, false);
             b.BonusDailyWheel.AddComponent<Canvas>();
-            Text(b.BonusDailyWheel, "Title", "DAILY WHEEL");
+            TextLabel(b.BonusDailyWheel, "Title", "DAILY WHEEL");
             Tile(b.WheelActiveButton, b.BonusDailyWheel.transform, "SPIN");
             Tile(b.WheelInactiveButton, b.BonusDailyWheel.transform, "");
-            Under(b.tmptWheelTimer, b.WheelInactiveButton);
+            Under(b.WheelInactiveButton, b.tmptWheelTimer);
             UnityEngine.Object.Destroy(b.WheelInactiveButton.transform.Find("Text").gameObject);
 
             b.BonusHourlyComp.transform.SetParent(content, false);
             Make(b.BonusHourlyComp, "Frame", typeof(Image));
-            Text(b.BonusHourlyComp, "Title", "2 HOUR BONUS");
+            TextLabel(b.BonusHourlyComp, "Title", "2 HOUR BONUS");
             b.NoMultiplierGO.transform.SetParent(b.BonusHourlyComp.transform, false);
             b.MultiplierBoostGO.transform.SetParent(b.BonusHourlyComp.transform, false);
             // The plain buttons stand beside the two sets: OpenHourlyComp shows its "Loading ..." on them whichever set shows.
             Tile(b.HourlyCompActiveButton, b.BonusHourlyComp.transform, "COLLECT");
             Tile(b.HourlyCompInactiveButton, b.BonusHourlyComp.transform, "");
-            Under(b.tmptHourlyTimer, b.HourlyCompInactiveButton);
+            Under(b.HourlyCompInactiveButton, b.tmptHourlyTimer);
             UnityEngine.Object.Destroy(b.HourlyCompInactiveButton.transform.Find("Text").gameObject);
             Tile(b.MultiplierHourlyCompActiveButton, b.MultiplierBoostGO.transform, "COLLECT");
             Tile(b.MultiplierHourlyCompInactiveButton, b.MultiplierBoostGO.transform, "");
-            Under(b.tmptHourlyMultiplierTimer, b.MultiplierHourlyCompInactiveButton);
+            Under(b.MultiplierHourlyCompInactiveButton, b.tmptHourlyMultiplierTimer);
             UnityEngine.Object.Destroy(b.MultiplierHourlyCompInactiveButton.transform.Find("Text").gameObject);
-            Under(b.tmptMultiplierTimeLeft, b.MultiplierBoostGO);
+            Under(b.MultiplierBoostGO, b.tmptMultiplierTimeLeft);
 
             b.BonusStarterPack.transform.SetParent(content, false);
-            Text(b.BonusStarterPack, "Title", "STARTER PACK BONUS");
-            Under(b.tmptSPDaysRem, b.BonusStarterPack);
+            TextLabel(b.BonusStarterPack, "Title", "STARTER PACK BONUS");
+            Under(b.BonusStarterPack, b.tmptSPDaysRem);
             Tile(b.StarterPackActiveButton, b.BonusStarterPack.transform, "COLLECT");
             Tile(b.StarterPackInactiveButton, b.BonusStarterPack.transform, "");
-            Under(b.tmptSPTimer, b.StarterPackInactiveButton);
+            Under(b.StarterPackInactiveButton, b.tmptSPTimer);
             UnityEngine.Object.Destroy(b.StarterPackInactiveButton.transform.Find("Text").gameObject);
 
             b.BonusW2E.transform.SetParent(content, false);
-            Text(b.BonusW2E, "Title", "WATCH & EARN");
+            TextLabel(b.BonusW2E, "Title", "WATCH & EARN");
             Tile(b.W2EActiveButton, b.BonusW2E.transform, "WATCH VIDEO");
             Tile(b.W2EInactiveButton, b.BonusW2E.transform, "NO VIDEO RIGHT NOW");
 
@@ -175,7 +164,7 @@ public static partial class Scenes
         {
             GameObject go = Make(null, "WheelMiniGame", typeof(CanvasGroup), typeof(WheelManager));
             var wheel = go.GetComponent<WheelManager>();
-            Text(wheel.SpinWheelButton.gameObject, "Text", "SPIN");
+            TextLabel(wheel.SpinWheelButton.gameObject, "Text", "SPIN");
             return go;
         }
 
@@ -188,13 +177,13 @@ public static partial class Scenes
             GameObject go = Make(null, name, typeof(CanvasGroup), typeof(TweenAnimation), typeof(DailyCompDisplay));
             var display = go.GetComponent<DailyCompDisplay>();
             display.tweenAnimation = go.GetComponent<TweenAnimation>();
-            Text(display.GiftButton.gameObject, "Text", "OPEN");
+            TextLabel(display.GiftButton.gameObject, "Text", "OPEN");
             display.CoinTrail.AddComponent<Image>();
             Tile(display.CollectButton, go.transform, "COLLECT");
             if (withWheel)
             {
                 var wheel = go.AddComponent<WheelManager>();
-                Under(wheel.CoinAmount, wheel.Wheel.gameObject);
+                Under(wheel.Wheel.gameObject, wheel.CoinAmount);
             }
             return go;
         }
@@ -207,7 +196,7 @@ public static partial class Scenes
         public static GameObject HeartRow()
         {
             GameObject row = Make(null, "HeartRow");
-            GameObject parent = Text(Make(row, "Parent"), "Text", "");
+            GameObject parent = TextLabel(Make(row, "Parent"), "Text", "");
             GameObject games = Make(parent, "Games", typeof(ScrollRect), typeof(ScrollConflictManager));
             var scroll = games.GetComponent<ScrollRect>();
             scroll.viewport = Make(games, "Viewport").GetComponent<RectTransform>();
@@ -226,8 +215,8 @@ public static partial class Scenes
             var item = go.AddComponent<LobbyItem>();
             go.AddComponent<TileName>();
             Make(go, "Image", typeof(RawImage));
-            Text(Make(go, "Button", typeof(Button)), "Text", "");
-            Text(Make(go, "ComingSoon"), "Text", "COMING SOON");
+            TextLabel(Make(go, "Button", typeof(Button)), "Text", "");
+            TextLabel(Make(go, "ComingSoon"), "Text", "COMING SOON");
             item.buttonTimer.name = "Text";
             item.buttonTimer.transform.SetParent(Make(go, "Locked").transform, false);
             return go;
@@ -249,7 +238,7 @@ public static partial class Scenes
         {
             GameObject go = Make(null, "HeartLobbyFriend", typeof(CanvasGroup));
             Make(Make(Make(go, "FriendImage"), "PlayerProfile"), "Frame", typeof(Button));
-            Text(go, "Time", "");
+            TextLabel(go, "Time", "");
             FriendRowParts(go.AddComponent<NotifFeedData>());
             go.GetComponent<NotifFeedData>().GrayHeartButton.gameObject.SetActive(false);
             go.GetComponent<NotifFeedData>().RedHeartButton.gameObject.SetActive(false);
@@ -260,8 +249,8 @@ public static partial class Scenes
         public static GameObject CommunityHearts()
         {
             GameObject go = Make(null, "CommunityHearts");
-            Text(go, "Title", "SEND HEARTS TO YOUR FRIENDS");
-            Text(Make(go, "SendHearts", typeof(Button)), "Text", "SEND HEARTS");
+            TextLabel(go, "Title", "SEND HEARTS TO YOUR FRIENDS");
+            TextLabel(Make(go, "SendHearts", typeof(Button)), "Text", "SEND HEARTS");
             return go;
         }
 
@@ -270,8 +259,8 @@ public static partial class Scenes
         {
             f.Name.AddComponent<TextMeshProUGUI>();
             f.ProfilePic.AddComponent<RawImage>();
-            Text(f.GrayHeartButton.gameObject, "Text", "\u2661");
-            Text(f.RedHeartButton.gameObject, "Text", "\u2665");
+            TextLabel(f.GrayHeartButton.gameObject, "Text", "\u2661");
+            TextLabel(f.RedHeartButton.gameObject, "Text", "\u2665");
             f.AddFriend.SetActive(false);
             f.AlreadyFriend.SetActive(false);
             f.PendingFriend.SetActive(false);
@@ -310,7 +299,7 @@ public static partial class Scenes
             friends.DataSource = FriendListSRIA.API.HEART_FRIENDS;
             UnityEngine.Object.Destroy(friends.Parameters.itemPrefab.gameObject);
             friends.Parameters.itemPrefab = Resources.Load<GameObject>("host/HeartFriendRow").GetComponent<RectTransform>();
-            Text(friends.Parameters.Loader, "Text", "Loading...");
+            TextLabel(friends.Parameters.Loader, "Text", "Loading...");
         }
 
         #endregion
@@ -328,7 +317,7 @@ public static partial class Scenes
                 Make(dialog.lightsContainer, "Light" + i, typeof(Image));
             }
             Make(dialog.spinButton.gameObject, "Text", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = "SPIN";
-            Text(dialog.acceptButton.gameObject, "Text", "COLLECT");
+            TextLabel(dialog.acceptButton.gameObject, "Text", "COLLECT");
             UnityEngine.Object.Destroy(dialog.heartMachineSlotsBaseGamePrefab);
             dialog.heartMachineSlotsBaseGamePrefab = Resources.Load<GameObject>("host/HeartMachineBaseGame");
         }
@@ -360,7 +349,7 @@ public static partial class Scenes
         /// <summary>The keep-playing dialog's texts: the coin offer with its price button, the starter pack and the three ways on.</summary>
         public static void KeepPlayingParts(GameObject go, KeepPlayingDialog d)
         {
-            Text(d.KeepPlayingRoot, "Title", "OUT OF COINS?");
+            TextLabel(d.KeepPlayingRoot, "Title", "OUT OF COINS?");
             d.CoinOffer.transform.SetParent(d.KeepPlayingRoot.transform, false);
             d.CoinAmount.AddComponent<TextMeshProUGUI>();
             d.CoinAmount.transform.SetParent(d.CoinOffer.transform, false);
@@ -370,12 +359,12 @@ public static partial class Scenes
                 part.transform.SetParent(d.KeepPlayingRoot.transform, false);
             }
             Tile(d.W2EButton, d.W2EAds.transform, "WATCH VIDEO");
-            Text(d.W2EHeartInfo, "Text", "PLAY A HEART MACHINE");
-            Text(d.W2EShowShop, "Text", "SEE MORE OFFERS");
-            Text(d.TwoHourBonus, "Text", "YOUR 2 HOUR BONUS IS READY");
-            Text(d.WheelBonus, "Text", "SPIN THE DAILY WHEEL");
-            Text(d.StarterPackRoot, "Title", "STARTER PACK");
-            Text(d.Processing, "Text", "PROCESSING...");
+            TextLabel(d.W2EHeartInfo, "Text", "PLAY A HEART MACHINE");
+            TextLabel(d.W2EShowShop, "Text", "SEE MORE OFFERS");
+            TextLabel(d.TwoHourBonus, "Text", "YOUR 2 HOUR BONUS IS READY");
+            TextLabel(d.WheelBonus, "Text", "SPIN THE DAILY WHEEL");
+            TextLabel(d.StarterPackRoot, "Title", "STARTER PACK");
+            TextLabel(d.Processing, "Text", "PROCESSING...");
         }
 
         /// <summary>The buy page's offers: the starter pack, watch-to-earn (available or not), no more ads, and the two-hour multiplier rows' prefab.</summary>
@@ -383,12 +372,11 @@ public static partial class Scenes
         {
             var offers = go.GetComponent<BuyPageOffers>();
             offers.BuyProductComponent = Child<LobbySpecialItem>(go, "StarterPack");
-            Text(offers.W2EAvailable, "Text", "WATCH A VIDEO FOR FREE COINS");
+            TextLabel(offers.W2EAvailable, "Text", "WATCH A VIDEO FOR FREE COINS");
             Tile(offers.W2EPlayAd.gameObject, offers.W2EAvailable.transform, "WATCH");
-            Text(offers.W2EUnavailable, "Text", "NO VIDEO RIGHT NOW");
-            Text(offers.NoMoreAdsRoot, "Text", "NO MORE ADS");
-            Under(offers.NoMoreAdsAmount, offers.NoMoreAdsRoot);
-            Under(offers.NoMoreDesc, offers.NoMoreAdsRoot);
+            TextLabel(offers.W2EUnavailable, "Text", "NO VIDEO RIGHT NOW");
+            TextLabel(offers.NoMoreAdsRoot, "Text", "NO MORE ADS");
+            Under(offers.NoMoreAdsRoot, offers.NoMoreAdsAmount, offers.NoMoreDesc);
             UnityEngine.Object.Destroy(offers.TwoHourMultiplierPrefab);
             offers.TwoHourMultiplierPrefab = Resources.Load<GameObject>("host/TwoHourMultiplierRow");
         }
@@ -397,7 +385,7 @@ public static partial class Scenes
         public static GameObject TwoHourMultiplierRow()
         {
             GameObject go = Make(null, "TwoHourMultiplierRow", typeof(BuyPageTwoHourMultiplierData));
-            Text(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY");
+            TextLabel(go.GetComponent<BuyPageTwoHourMultiplierData>().BuyButton.gameObject, "Text", "BUY");
             return go;
         }
 

@@ -21,7 +21,7 @@ public static partial class Scenes
         EngineLoop.RegisterResource("host/MarqueeItem", MarqueeItemPrefab);
         EngineLoop.RegisterResource("host/MarqueeRow", MarqueeRowPrefab);
         EngineLoop.RegisterResource("host/Crumb", () => Make(null, "Crumb", typeof(Image)));
-        EngineLoop.RegisterResource("host/UpdatingLobby", () => Label(Make(null, "UpdatingLobby"), "Text", "Updating..."));
+        EngineLoop.RegisterResource("host/UpdatingLobby", () => TextLabel(Make(null, "UpdatingLobby"), "Text", "Updating..."));
         EngineLoop.RegisterResource("host/Community", () =>
         {
             GameObject go = Make(null, "Community");
@@ -35,7 +35,7 @@ public static partial class Scenes
     static void LoadingForLobby(GameObject loadingCanvas, GameObject persistentLoader)
     {
         GameObject loader = Make(loadingCanvas.transform.Find("Root").gameObject, "Loader", typeof(CanvasGroup));
-        Label(loader, "Text", "Loading...");
+        TextLabel(loader, "Text", "Loading...");
         persistentLoader.GetComponent<SessionInitializer>().Loader = loader;
     }
 
@@ -83,15 +83,15 @@ public static partial class Scenes
         // The top bar: the coin balance (StatsTracker) and one bar per tab, each shown by LobbyCreator.Show*Bar.
         GameObject topBar = Make(canvas, "TopBar", typeof(CanvasGroup), typeof(MenuBarAnimator));
         GameObject gold = Make(topBar, "GoldHUD", typeof(StatsTracker));
-        gold.GetComponent<StatsTracker>().creditsText = Label(gold, "Credits", "").transform.Find("Credits").GetComponent<TMP_Text>();
-        gold.GetComponent<StatsTracker>().levelText = Label(gold, "Level", "").transform.Find("Level").GetComponent<TMP_Text>();
+        gold.GetComponent<StatsTracker>().creditsText = TextLabel(gold, "Credits", "").transform.Find("Credits").GetComponent<TMP_Text>();
+        gold.GetComponent<StatsTracker>().levelText = TextLabel(gold, "Level", "").transform.Find("Level").GetComponent<TMP_Text>();
         lobby.GoldHUD = gold;
-        lobby.LobbyTopBar = Label(Make(topBar, "LobbyTopBar"), "Title", "Lobby");
-        lobby.HeartsTopBar = Label(Make(topBar, "HeartsTopBar"), "Title", "Hearts");
-        lobby.SocialTopBar = Label(Make(topBar, "SocialTopBar"), "Title", "Social");
-        lobby.BonusTopBar = Label(Make(topBar, "BonusTopBar"), "Title", "Bonus");
-        lobby.TournamentTopBar = Label(Make(topBar, "TournamentTopBar"), "Title", "Tournament");
-        lobby.QuestsTopBar = Label(Make(topBar, "QuestsTopBar"), "Title", "Quests");
+        lobby.LobbyTopBar = TextLabel(Make(topBar, "LobbyTopBar"), "Title", "Lobby");
+        lobby.HeartsTopBar = TextLabel(Make(topBar, "HeartsTopBar"), "Title", "Hearts");
+        lobby.SocialTopBar = TextLabel(Make(topBar, "SocialTopBar"), "Title", "Social");
+        lobby.BonusTopBar = TextLabel(Make(topBar, "BonusTopBar"), "Title", "Bonus");
+        lobby.TournamentTopBar = TextLabel(Make(topBar, "TournamentTopBar"), "Title", "Tournament");
+        lobby.QuestsTopBar = TextLabel(Make(topBar, "QuestsTopBar"), "Title", "Quests");
         SettingsButton(topBar);
 
         GameObject bottom = Make(canvas, "BottomNav", typeof(CanvasGroup), typeof(BottomNavigator));
@@ -105,7 +105,7 @@ public static partial class Scenes
             .Select(t => new LobbyButton
             {
                 Type = t,
-                Button = Label(Make(bottom, t.ToString(), typeof(Button), typeof(Image)), "Label", t.ToString()),
+                Button = TextLabel(Make(bottom, t.ToString(), typeof(Button), typeof(Image)), "Label", t.ToString()),
                 Bubble = Make(bottom, t + "Bubble"),
             })
             .ToArray();
@@ -138,13 +138,6 @@ public static partial class Scenes
         return scroll;
     }
 
-    /// <summary>Adds a text child to parent; returns parent.</summary>
-    static GameObject Label(GameObject parent, string name, string text)
-    {
-        Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = text;
-        return parent;
-    }
-
     /// <summary>
     /// MachineLayoutCreator's row: "Parent/Text" (the row's title) and "Parent/Games", the machine list (MachineListSRIA)
     /// whose items are MachineItem.
@@ -152,7 +145,7 @@ public static partial class Scenes
     static GameObject GameRowPrefab()
     {
         GameObject row = Make(null, "GameRow");
-        GameObject parent = Label(Make(row, "Parent"), "Text", "");
+        GameObject parent = TextLabel(Make(row, "Parent"), "Text", "");
         ScrollRect games = RowScrollView(parent, "Games", typeof(ScrollConflictManager), typeof(MachineListSRIA));
         // A screen-wide row shows three tiles at a time (MachineItem is 360 wide).
         games.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 480);
@@ -173,10 +166,10 @@ public static partial class Scenes
         GameObject root = Make(item, "Root");
         Make(root, "Image", typeof(RawImage), typeof(Button));
         GameObject locked = Make(root, "LockedIcon");
-        Label(Make(locked, "LockImage", typeof(Image)), "Text", "");
+        TextLabel(Make(locked, "LockImage", typeof(Image)), "Text", "");
         var lobbyItem = item.AddComponent<LobbyItem>();
         item.AddComponent<TileName>();
-        Label(lobbyItem.unlockedGB, "Text", "");
+        TextLabel(lobbyItem.unlockedGB, "Text", "");
         // The download ring sits in the progress overlay, hidden until a download runs.
         lobbyItem.progressMeter.transform.SetParent(lobbyItem.progress.transform, false);
         lobbyItem.progressMeter.AddComponent<Image>();

@@ -65,7 +65,7 @@ public static partial class Scenes
     static GameObject BundlePayTable(GameDataLoader loader, GameData game)
     {
         GameObject go = BundlePrefab("PayTableDialog", typeof(PayTableDialog));
-        BundleText(go, "Title", "PAYTABLE");
+        TextLabel(go, "Title", "PAYTABLE");
         if (game != null)
         {
             CommonSymbols names = loader.commonSymbols;
@@ -74,10 +74,10 @@ public static partial class Scenes
                 string symbol = game.Symbols[pays.Key];
                 string name = names != null ? names.getCommonName(symbol) : symbol;
                 string what = string.Join(", ", pays.Select(p => p.kind + (p.prize_feature_name != null ? " " + p.prize_feature_name.Replace('_', ' ').ToUpper() : "")));
-                BundleText(go, "Pays_" + symbol, name + ": " + what + " OF A KIND");
+                TextLabel(go, "Pays_" + symbol, name + ": " + what + " OF A KIND");
             }
         }
-        BundleText(BundlePrefab("CloseButton", typeof(Image), typeof(Button)), "Text", "CLOSE").transform.parent.SetParent(go.transform, false);
+        TextLabel(BundlePrefab("CloseButton", typeof(Image), typeof(Button)), "Text", "CLOSE").transform.SetParent(go.transform, false);
         return go;
     }
 
@@ -113,7 +113,7 @@ public static partial class Scenes
         {
             GameObject pick = BundlePrefab("Pick" + i, typeof(Image), typeof(Button));
             pick.transform.SetParent(board.transform, false);
-            BundleText(pick, "Prize", "");
+            TextLabel(pick, "Prize", "");
             p.picks.Add(pick);
         }
         GameObject outro = p.outroPanel;
@@ -181,14 +181,6 @@ public static partial class Scenes
         part.name = name;
         part.transform.SetParent(parent.transform, false);
         part.GetComponent<TMP_Text>().text = text;
-    }
-
-    static TMP_Text BundleText(GameObject parent, string name, string text)
-    {
-        GameObject go = BundlePrefab(name, typeof(TextMeshProUGUI));
-        go.transform.SetParent(parent.transform, false);
-        go.GetComponent<TMP_Text>().text = text;
-        return go.GetComponent<TMP_Text>();
     }
 
     /// <summary>A prefab: a GameObject with the given components (made in asset mode, so nothing runs).</summary>

@@ -103,7 +103,7 @@ public static partial class Scenes
         TextLabel(cash.RankUpAnimation, "Label", "RANK UP!");
         cash.RankUpAnimation.SetActive(false);
         // The tournament machine's own payline text (CashMachine hands it to the slot in place of the machine canvas's).
-        Text(cash.paylineText);
+        Label(cash.paylineText);
         GameObject spin = Make(canvas, "TournamentSpinButton", typeof(Button));
         spin.AddComponent<SpinButton>().IsTournamentSpin = true;
         // The score gained in this machine and the spins left.
@@ -117,14 +117,6 @@ public static partial class Scenes
     {
         item.progressMeter.AddComponent<Image>();
         item.progressMeter.AddComponent<PulseColors>().enabled = false;
-    }
-
-    /// <summary>A text child showing a fixed label, as a prefab's static text does.</summary>
-    static TMP_Text TextLabel(GameObject parent, string name, string text)
-    {
-        var t = Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        t.text = text;
-        return t;
     }
 
     static T Child<T>(GameObject parent, string name) where T : Component
@@ -152,15 +144,6 @@ public static partial class Scenes
             build(go, dialog);
             return go;
         });
-    }
-
-    /// <summary>Moves each part (a placeholder the serializer made for a field) under the parent.</summary>
-    static void Under(GameObject parent, params Component[] parts)
-    {
-        foreach (Component c in parts)
-        {
-            c.transform.SetParent(parent.transform, false);
-        }
     }
 
     static void RegisterQuestPrefabs()
@@ -228,12 +211,6 @@ public static partial class Scenes
         }, typeof(LobbySpecialItem));
         RegisterTournamentPrefabs();
         RegisterRecentWinnerPrefabs();
-    }
-
-    /// <summary>A GameObject placeholder (a field of type GameObject) that shows a text, as the prefab's text object does.</summary>
-    static TMP_Text Text(GameObject go)
-    {
-        return go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
     }
 
     /// <summary>A leaderboard row: rank, name, score (and date), and the background the views holder looks for.</summary>
@@ -385,9 +362,9 @@ public static partial class Scenes
             go.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
             var rw = go.GetComponent<RecentWinnerData>();
             FriendParts(rw);
-            Text(rw.WinCreditsText);
-            Text(rw.WinPointsText);
-            Text(rw.LevelText);
+            Label(rw.WinCreditsText);
+            Label(rw.WinPointsText);
+            Label(rw.LevelText);
             Under(Make(go, "Level"), rw.LevelText.transform);
             return go;
         });
@@ -412,9 +389,9 @@ public static partial class Scenes
         {
             FriendParts(go.GetComponent<FriendData>());
             d.Poster.AddComponent<RawImage>();
-            Text(d.BetAmount);
-            Text(d.WinAmount);
-            Text(d.Time);
+            Label(d.BetAmount);
+            Label(d.WinAmount);
+            Label(d.Time);
             Under(d.ButtonGroup, d.ChatButton.transform, d.SendHeartButton.transform, d.ViewAllProfile.transform);
             d.ChatButton.AddComponent<Button>();
             TextLabel(d.ChatButton, "Label", "CHAT");

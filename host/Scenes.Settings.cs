@@ -26,14 +26,6 @@ public static partial class Scenes
         Make(bar, "SettingsButton", typeof(Image), typeof(Button), typeof(LobbySpecialItem));
     }
 
-    /// <summary>A text on the object (added if it has none), showing text.</summary>
-    static TMP_Text Label(GameObject go, string text = "")
-    {
-        TMP_Text label = go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
-        label.text = text;
-        return label;
-    }
-
     /// <summary>The clock's texts, the Facebook button's two labels, the paytable and referral buttons, and the sound and music switches.</summary>
     static void SettingsDialogParts(GameObject go, SettingsDialog settings)
     {

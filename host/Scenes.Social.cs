@@ -30,13 +30,12 @@ public static partial class Scenes
     {
         var viewer = Make(root, "ProfilePictureViewer").AddComponent<ProfilePictureViewer>();
         viewer.ViewerRoot.AddComponent<CanvasGroup>();
-        Under(viewer.ViewerRoot, viewer.Parent);
-        Under(viewer.EditorRoot, viewer.Parent);
-        Under(viewer.Outline, viewer.ViewerRoot);
+        Under(viewer.Parent, viewer.ViewerRoot.transform, viewer.EditorRoot.transform);
+        Under(viewer.ViewerRoot, viewer.Outline.transform);
         Add<Button>(viewer.Outline);
-        Under(viewer.ProfilePicture, Make(viewer.Outline, "Frame"));
+        Under(Make(viewer.Outline, "Frame"), viewer.ProfilePicture.transform);
         Add<RawImage>(viewer.ProfilePicture);
-        Under(viewer.Name, viewer.ViewerRoot);
+        Under(viewer.ViewerRoot, viewer.Name.transform);
         Label(viewer.Name);
     }
 
@@ -112,11 +111,6 @@ public static partial class Scenes
         }
     }
 
-    static void Under(GameObject child, GameObject parent)
-    {
-        child.transform.SetParent(parent.transform, false);
-    }
-
     #region Navigation steps
 
     static void BasicProfileStep(Component ds)
@@ -140,14 +134,14 @@ public static partial class Scenes
         foreach (string field in new[] { "DescriptionField", "GenderField", "BirthdayField", "CountryField" })
         {
             Label(F(ds, field));
-            Under(F(ds, field), info);
+            Under(info, F(ds, field).transform);
         }
-        Under(F(ds, "FriendsContainer"), info);
+        Under(info, F(ds, "FriendsContainer").transform);
         Add<VerticalLayoutGroup>(F(ds, "FriendsContainer"));
         GameObject link = F(ds, "FriendDetailLink");
         LabelledButton(link, "VIEW ALL FRIENDS");
         Add<Button>(Make(link, "Image"));
-        Under(link, info);
+        Under(info, link.transform);
         SetPrefab(ds, "FriendPrefab", "host/FriendBar");
     }
 
@@ -163,9 +157,9 @@ public static partial class Scenes
         Label(Make(heart, "Text"), "SEND HEART");
         foreach (GameObject part in new[] { F(ds, "AddFriend"), F(ds, "AlreadyFriend"), F(ds, "PendingFriend"), heart })
         {
-            Under(part, F(ds, "ProfileObject"));
+            Under(F(ds, "ProfileObject"), part.transform);
         }
-        Under(F(ds, "Info"), F(ds, "AboutMeObject"));
+        Under(F(ds, "AboutMeObject"), F(ds, "Info").transform);
     }
 
     static void EditProfileStep(Component ds)
@@ -222,10 +216,10 @@ public static partial class Scenes
         ds.LoadingPrefab = Prefab(ds.LoadingPrefab, "host/Loading");
 
         Label(Make(ds.FriendRequestContainer, "Title"), "FRIEND REQUESTS");
-        Under(ds.FriendRequestContentRoot, ds.FriendRequestContainer);
+        Under(ds.FriendRequestContainer, ds.FriendRequestContentRoot.transform);
         Add<GridLayoutGroup>(ds.FriendRequestContentRoot);
         LabelledButton(ds.ViewAllFriendsLink, "VIEW ALL");
-        Under(ds.ViewAllFriendsLink, ds.FriendRequestContainer);
+        Under(ds.FriendRequestContainer, ds.ViewAllFriendsLink.transform);
         Label(Make(ds.NoFriendRequestContainer, "Text"), "No new friend requests");
 
         // The feed's grid sits in the viewport of its scroll view.
@@ -234,7 +228,7 @@ public static partial class Scenes
         var scroll = feed.GetComponent<ScrollRect>();
         scroll.viewport = viewport.GetComponent<RectTransform>();
         scroll.content = ds.NotifFeedContentRoot.GetComponent<RectTransform>();
-        Under(ds.NotifFeedContentRoot, viewport);
+        Under(viewport, ds.NotifFeedContentRoot.transform);
         Add<GridLayoutGroup>(ds.NotifFeedContentRoot);
     }
 
@@ -267,9 +261,9 @@ public static partial class Scenes
             return go;
         });
         EngineLoop.RegisterResource("host/Community", Community);
-        EngineLoop.RegisterResource("Dialogs/" + DialogData.DIALOG.REDEEM_REFERRAL_CODE, RedeemReferralCodeDialog);
-        EngineLoop.RegisterResource("Dialogs/" + DialogData.DIALOG.PROFILE_PREVIEW, ProfilePreviewDialog);
-        EngineLoop.RegisterResource("Dialogs/" + DialogData.DIALOG.COMPLETE_PROFILE, CompleteProfileDialog);
+        DialogPrefab<RedeemReferralCodeDialog>(DialogData.DIALOG.REDEEM_REFERRAL_CODE, RedeemReferralCodeParts, typeof(ReferralCode));
+        DialogPrefab<ProfilePreviewDialog>(DialogData.DIALOG.PROFILE_PREVIEW, ProfilePreviewParts, typeof(LeaderboardData));
+        DialogPrefab<CompleteProfileDialog>(DialogData.DIALOG.COMPLETE_PROFILE, CompleteProfileParts);
     }
 
     /// <summary>
@@ -343,7 +337,7 @@ public static partial class Scenes
         GameObject invite = Make(go, "Invite", typeof(ScrollConflictManager));
         var inviteLobby = invite.AddComponent<InviteLobby>();
         Label(Make(inviteLobby.InviteFriendsGO, "Title"), "YOUR REFERRAL CODE");
-        Under(inviteLobby.ReferralCode.gameObject, inviteLobby.InviteFriendsGO);
+        Under(inviteLobby.InviteFriendsGO, inviteLobby.ReferralCode.transform);
         LabelledButton(Make(inviteLobby.InviteFriendsGO, "Invite"), "INVITE FRIENDS");
         LabelledButton(Make(inviteLobby.InviteFriendsGO, "Share"), "SHARE");
         Label(Make(inviteLobby.CompleteProfileGO, "Title"), "Complete your profile to invite friends");
@@ -374,29 +368,12 @@ public static partial class Scenes
         return new[] { normal, selected };
     }
 
-    /// <summary>The dialog prefabs start inactive: DialogManager parents the copy, then shows it.</summary>
-    static GameObject DialogRoot(DialogData.DIALOG d, string title, params Type[] components)
-    {
-        GameObject go = new GameObject(d.ToString());
-        go.SetActive(false);
-        foreach (Type t in components)
-        {
-            go.AddComponent(t);
-        }
-        if (title != null)
-        {
-            Label(Make(go, "Title"), title);
-        }
-        return go;
-    }
-
     /// <summary>REDEEM_REFERRAL_CODE: code entry, the code owner's card (ReferralFriend) in the results, loader and error.</summary>
-    static GameObject RedeemReferralCodeDialog()
+    static void RedeemReferralCodeParts(GameObject go, RedeemReferralCodeDialog dialog)
     {
-        GameObject go = DialogRoot(DialogData.DIALOG.REDEEM_REFERRAL_CODE, "ENTER A REFERRAL CODE", typeof(RedeemReferralCodeDialog), typeof(ReferralCode));
+        Label(Make(go, "Title"), "ENTER A REFERRAL CODE");
         var rc = go.GetComponent<ReferralCode>();
-        Under(rc.CodeField.gameObject, rc.CodeEntry);
-        Under(rc.ErrorLabel.gameObject, rc.CodeEntry);
+        Under(rc.CodeEntry, rc.CodeField.transform, rc.ErrorLabel.transform);
         rc.CodeField.textComponent = Label(Make(rc.CodeField.gameObject, "Text"));
         LabelledButton(Make(rc.CodeEntry, "Check"), "CHECK");
         Label(rc.CodeLoader, "Checking...");
@@ -404,33 +381,23 @@ public static partial class Scenes
         rc.ReferralFriend = friend.AddComponent<FriendData>();
         FriendParts(rc.ReferralFriend);
         Label(Make(rc.CodeResults, "Apply"), "Close to apply this code");
-        return go;
     }
 
     /// <summary>PROFILE_PREVIEW: the previewed player's card (the dialog's own FriendData) and its buttons.</summary>
-    static GameObject ProfilePreviewDialog()
+    static void ProfilePreviewParts(GameObject go, ProfilePreviewDialog dialog)
     {
-        GameObject go = DialogRoot(DialogData.DIALOG.PROFILE_PREVIEW, null, typeof(ProfilePreviewDialog), typeof(LeaderboardData));
-        var dialog = go.GetComponent<ProfilePreviewDialog>();
         FriendParts(go.GetComponent<LeaderboardData>());
         LabelledButton(dialog.ChatButton, "CHAT");
         LabelledButton(dialog.SendHeartButton, "SEND HEART");
         LabelledButton(dialog.ViewAllProfile, "VIEW PROFILE");
         Label(dialog.Loading, "Loading...");
-        foreach (GameObject b in new[] { dialog.ChatButton, dialog.SendHeartButton, dialog.ViewAllProfile })
-        {
-            Under(b, dialog.ButtonGroup);
-        }
-        return go;
+        Under(dialog.ButtonGroup, dialog.ChatButton.transform, dialog.SendHeartButton.transform, dialog.ViewAllProfile.transform);
     }
 
-    static GameObject CompleteProfileDialog()
+    static void CompleteProfileParts(GameObject go, CompleteProfileDialog dialog)
     {
-        GameObject go = DialogRoot(DialogData.DIALOG.COMPLETE_PROFILE,
-            "You're registered with a guest account. To interact with your fellow players, please complete your profile.",
-            typeof(CompleteProfileDialog));
+        Label(Make(go, "Title"), "You're registered with a guest account. To interact with your fellow players, please complete your profile.");
         LabelledButton(Make(go, "Accept"), "COMPLETE PROFILE");
-        return go;
     }
 
     #endregion

@@ -3,6 +3,7 @@
 // serialized engine-typed fields with blank placeholders, and the builders set the project-typed ones a job needs.
 using System;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -31,6 +32,30 @@ public static partial class Scenes
             go.AddComponent(t);
         }
         return go;
+    }
+
+    /// <summary>A text child of parent named name, showing a fixed label as a prefab's static text does; returns parent.</summary>
+    static GameObject TextLabel(GameObject parent, string name, string text)
+    {
+        Make(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().text = text;
+        return parent;
+    }
+
+    /// <summary>A text on the object (added if it has none), showing text.</summary>
+    static TMP_Text Label(GameObject go, string text = "")
+    {
+        TMP_Text label = go.GetComponent<TMP_Text>() ?? go.AddComponent<TextMeshProUGUI>();
+        label.text = text;
+        return label;
+    }
+
+    /// <summary>Moves each part (a placeholder the serializer made for a field) under the parent.</summary>
+    static void Under(GameObject parent, params Component[] parts)
+    {
+        foreach (Component c in parts)
+        {
+            c.transform.SetParent(parent.transform, false);
+        }
     }
 
     static void Basics()
