@@ -45,28 +45,11 @@ namespace DG.Tweening
             return TweenManager.Add(new ValueTweener<float>(getter, setter, endValue, duration, ValueMaths.Float));
         }
 
-        public static Tweener To(DOGetter<double> getter, DOSetter<double> setter, double endValue, float duration)
-        {
-            return TweenManager.Add(new ValueTweener<double>(getter, setter, endValue, duration, ValueMaths.Double));
-        }
-
         /// <summary>Kills the tweens whose id or target is targetOrId. Returns how many.</summary>
         public static int Kill(object targetOrId, bool complete = false)
         {
             int n = 0;
             foreach (Tween t in TweenManager.Matching(targetOrId))
-            {
-                if (complete) t.DoComplete(false);
-                if (t.active) t.DoKill();
-                n++;
-            }
-            return n;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            int n = 0;
-            foreach (Tween t in TweenManager.Snapshot())
             {
                 if (complete) t.DoComplete(false);
                 if (t.active) t.DoKill();
@@ -103,18 +86,6 @@ namespace DG.Tweening
             {
                 if (!t.active || t.isPlaying || t.isComplete) continue;
                 t.DoPlay();
-                n++;
-            }
-            return n;
-        }
-
-        public static int PauseAll()
-        {
-            int n = 0;
-            foreach (Tween t in TweenManager.Snapshot())
-            {
-                if (!t.active || !t.isPlaying) continue;
-                t.DoPause();
                 n++;
             }
             return n;

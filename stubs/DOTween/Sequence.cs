@@ -15,7 +15,6 @@ namespace DG.Tweening
         }
 
         readonly List<Item> items = new List<Item>();
-        float lastTweenInsertTime;
         float timeline = -1f;            // last applied point of the current loop (-1: not entered yet)
 
         internal Sequence()
@@ -32,7 +31,6 @@ namespace DG.Tweening
             if (t.loops < 0) t.loops = 1;   // a nested tween can't loop forever
             Item item = new Item { start = at + t.delay, tween = t };
             items.Add(item);
-            lastTweenInsertTime = at;
             if (item.End > duration) duration = item.End;
             return this;
         }
@@ -49,16 +47,6 @@ namespace DG.Tweening
             duration += interval;
             return this;
         }
-
-        internal Sequence DoPrependInterval(float interval)
-        {
-            foreach (Item i in items) i.start += interval;
-            lastTweenInsertTime += interval;
-            duration += interval;
-            return this;
-        }
-
-        internal float LastTweenInsertTime { get { return lastTweenInsertTime; } }
 
         internal override void ApplySegment(int loopIndex, float toPos, bool forward, bool callbacks)
         {

@@ -38,11 +38,6 @@ namespace DG.Tweening
             return Make(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, ValueMaths.Vector3, snapping);
         }
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return Make(target, () => target.localPosition.x, v => { Vector3 p = target.localPosition; p.x = v; target.localPosition = p; }, endValue, duration, ValueMaths.Float, snapping);
-        }
-
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
             return Make(target, () => target.localPosition.y, v => { Vector3 p = target.localPosition; p.y = v; target.localPosition = p; }, endValue, duration, ValueMaths.Float, snapping);
@@ -140,11 +135,6 @@ namespace DG.Tweening
             return Make(target, () => target.anchoredPosition.x, v => { Vector2 p = target.anchoredPosition; p.x = v; target.anchoredPosition = p; }, endValue, duration, ValueMaths.Float, snapping);
         }
 
-        public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
-        {
-            return Make(target, () => target.anchoredPosition.y, v => { Vector2 p = target.anchoredPosition; p.y = v; target.anchoredPosition = p; }, endValue, duration, ValueMaths.Float, snapping);
-        }
-
         public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
         {
             return Make(target, () => target.sizeDelta, v => target.sizeDelta = v, endValue, duration, ValueMaths.Vector2, snapping);
@@ -174,16 +164,6 @@ namespace DG.Tweening
         }
 
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
-        {
-            return Make(target, () => target.color.a, v => { Color c = target.color; c.a = v; target.color = c; }, endValue, duration, ValueMaths.Float);
-        }
-
-        public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration)
-        {
-            return Make(target, () => target.color, v => target.color = v, endValue, duration, ValueMaths.Color);
-        }
-
-        public static Tweener DOFade(this Material target, float endValue, float duration)
         {
             return Make(target, () => target.color.a, v => { Color c = target.color; c.a = v; target.color = c; }, endValue, duration, ValueMaths.Float);
         }

@@ -26,7 +26,7 @@ namespace DG.Tweening
         internal bool autoKill = DOTween.defaultAutoKill;
         internal bool isIndependentUpdate;
 
-        internal TweenCallback onStart, onPlay, onUpdate, onStepComplete, onComplete, onKill;
+        internal TweenCallback onStart, onPlay, onStepComplete, onComplete;
 
         internal bool active = true;
         internal bool isPlaying;
@@ -160,11 +160,6 @@ namespace DG.Tweening
                     break;
                 }
             }
-            if (callbacks)
-            {
-                Fire(onUpdate);
-                if (Changed(ver)) return;
-            }
             if (justCompleted && callbacks) Fire(onComplete);
         }
 
@@ -247,17 +242,6 @@ namespace DG.Tweening
             isPlaying = false;
         }
 
-        internal void DoRewind(bool includeDelay)
-        {
-            version++;
-            RewindAll();
-            if (includeDelay)
-            {
-                elapsedDelay = 0f;
-                delayComplete = delay <= 0f;
-            }
-        }
-
         // Back to the start values and the start state (callbacks will fire again).
         internal void RewindAll()
         {
@@ -266,14 +250,6 @@ namespace DG.Tweening
             position = 0f;
             isComplete = false;
             playedOnce = false;
-        }
-
-        internal void DoRestart(bool includeDelay)
-        {
-            if (!active || IsNested) return;
-            DoRewind(includeDelay);
-            isPlaying = true;
-            pendingOnPlay = true;
         }
 
         internal void DoComplete(bool withCallbacks)
@@ -298,7 +274,6 @@ namespace DG.Tweening
             isPlaying = false;
             version++;
             TweenManager.Remove(this);
-            Fire(onKill);
         }
     }
 

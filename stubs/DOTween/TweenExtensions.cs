@@ -12,18 +12,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null && t.active) t.target = target;
-            return t;
-        }
-
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            if (t != null && t.active) t.autoKill = autoKillOnCompletion;
-            return t;
-        }
-
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
             if (t == null || !t.active || t.startupDone) return t;
@@ -48,14 +36,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.easeType = ease;
-            t.easeOvershootOrAmplitude = overshoot;
-            return t;
-        }
-
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (t == null || !t.active || t.startupDone || t.IsNested) return t;
@@ -72,12 +52,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            if (t != null && t.active) t.isIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onStart = action;
@@ -90,12 +64,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onUpdate = action;
-            return t;
-        }
-
         public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onStepComplete = action;
@@ -105,12 +73,6 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onComplete = action;
-            return t;
-        }
-
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onKill = action;
             return t;
         }
 
@@ -128,12 +90,6 @@ namespace DG.Tweening
             return s.DoInsert(s.duration, t);
         }
 
-        public static Sequence Join(this Sequence s, Tween t)
-        {
-            if (s == null || !s.active || s.startupDone) return s;
-            return s.DoInsert(s.LastTweenInsertTime, t);
-        }
-
         public static Sequence Insert(this Sequence s, float atPosition, Tween t)
         {
             if (s == null || !s.active || s.startupDone) return s;
@@ -144,12 +100,6 @@ namespace DG.Tweening
         {
             if (s == null || !s.active || s.startupDone) return s;
             return s.DoAppendInterval(interval);
-        }
-
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            if (s == null || !s.active || s.startupDone) return s;
-            return s.DoPrependInterval(interval);
         }
 
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
@@ -179,16 +129,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static void Restart(this Tween t, bool includeDelay = true)
-        {
-            if (t != null) t.DoRestart(includeDelay);
-        }
-
-        public static void Complete(this Tween t)
-        {
-            if (t != null) t.DoComplete(false);
-        }
-
         public static void Complete(this Tween t, bool withCallbacks)
         {
             if (t != null) t.DoComplete(withCallbacks);
@@ -204,17 +144,6 @@ namespace DG.Tweening
         public static bool IsActive(this Tween t)
         {
             return t != null && t.active;
-        }
-
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.active && t.isPlaying;
-        }
-
-        public static float Duration(this Tween t, bool includeLoops = true)
-        {
-            if (t == null || !t.active) return -1f;
-            return includeLoops ? t.FullDuration : t.duration;
         }
 
         /// <summary>In a coroutine: waits until the tween is complete or killed.</summary>

@@ -18,7 +18,6 @@ namespace DG.Tweening
     internal static class ValueMaths
     {
         public static readonly ValueMath<float> Float = new FloatMath();
-        public static readonly ValueMath<double> Double = new DoubleMath();
         public static readonly ValueMath<Vector2> Vector2 = new Vector2Math();
         public static readonly ValueMath<Vector3> Vector3 = new Vector3Math();
         public static readonly ValueMath<Color> Color = new ColorMath();
@@ -29,14 +28,6 @@ namespace DG.Tweening
             public override float Sub(float a, float b) { return a - b; }
             public override float Lerp(float s, float c, float e) { return s + c * e; }
             public override float Snap(float v) { return (float)Math.Round(v); }
-        }
-
-        sealed class DoubleMath : ValueMath<double>
-        {
-            public override double Add(double a, double b) { return a + b; }
-            public override double Sub(double a, double b) { return a - b; }
-            public override double Lerp(double s, double c, float e) { return s + c * e; }
-            public override double Snap(double v) { return Math.Round(v); }
         }
 
         sealed class Vector2Math : ValueMath<UnityEngine.Vector2>
