@@ -7,20 +7,14 @@ namespace AdColony
 {
     public class AppOptions
     {
-        public string UserId;
-        public bool TestModeEnabled;
     }
 
     public class AdOptions
     {
-        public bool ShowPrePopup;
-        public bool ShowPostPopup;
     }
 
     public class Zone
     {
-        public string Identifier;
-        public bool Enabled;
     }
 
     public class InterstitialAd
@@ -38,7 +32,6 @@ namespace AdColony
         public static event Action<string> OnRequestInterstitialFailedWithZone;
         public static event Action<InterstitialAd> OnOpened;
         public static event Action<InterstitialAd> OnClosed;
-        public static event Action<InterstitialAd> OnExpiring;
 
         public static void Configure(string appId, AppOptions appOptions, params string[] zoneIds)
         {
@@ -46,7 +39,7 @@ namespace AdColony
             if (zoneIds != null)
             {
                 foreach (string id in zoneIds)
-                    zones.Add(new Zone { Identifier = id, Enabled = true });
+                    zones.Add(new Zone());
             }
             EngineLoop.Post(() =>
             {

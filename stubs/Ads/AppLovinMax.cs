@@ -6,7 +6,6 @@ public class MaxSdkBase
 {
     public class SdkConfiguration
     {
-        public bool IsSuccessfullyInitialized;
     }
 }
 
@@ -21,7 +20,7 @@ public class MaxSdkAndroid : MaxSdkBase
 
     public static void InitializeSdk()
     {
-        EngineLoop.Post(() => MaxSdkCallbacks.RaiseSdkInitialized(new SdkConfiguration { IsSuccessfullyInitialized = true }));
+        EngineLoop.Post(() => MaxSdkCallbacks.RaiseSdkInitialized(new SdkConfiguration()));
     }
 
     public static void LoadRewardedAd(string adUnitIdentifier)

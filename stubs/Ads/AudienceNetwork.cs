@@ -18,11 +18,7 @@ namespace AudienceNetwork
 
     public class InterstitialAd
     {
-        public string PlacementId { get; private set; }
-
         public FBInterstitialAdBridgeCallback InterstitialAdDidLoad;
-        public FBInterstitialAdBridgeCallback InterstitialAdWillLogImpression;
-        public FBInterstitialAdBridgeCallback InterstitialAdDidClick;
         public FBInterstitialAdBridgeCallback InterstitialAdDidClose;
         public FBInterstitialAdBridgeErrorCallback InterstitialAdDidFailWithError;
 
@@ -35,7 +31,6 @@ namespace AudienceNetwork
 
         public InterstitialAd(string placementId)
         {
-            PlacementId = placementId;
         }
 
         public void Register(GameObject gameObject)
@@ -51,11 +46,6 @@ namespace AudienceNetwork
             });
         }
 
-        public bool IsValid()
-        {
-            return false;
-        }
-
         public bool Show()
         {
             return false;
@@ -68,20 +58,13 @@ namespace AudienceNetwork
 
     public class RewardedVideoAd
     {
-        public string PlacementId { get; private set; }
-
         public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidLoad;
-        public FBRewardedVideoAdBridgeCallback RewardedVideoAdWillLogImpression;
-        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidClick;
         public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidClose;
-        public FBRewardedVideoAdBridgeCallback RewardedVideoAdComplete;
-        public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidSucceed;
         public FBRewardedVideoAdBridgeCallback RewardedVideoAdDidFail;
         public FBRewardedVideoAdBridgeErrorCallback RewardedVideoAdDidFailWithError;
 
         public RewardedVideoAd(string placementId)
         {
-            PlacementId = placementId;
         }
 
         public void Register(GameObject gameObject)
@@ -95,11 +78,6 @@ namespace AudienceNetwork
                 if (RewardedVideoAdDidFailWithError != null)
                     RewardedVideoAdDidFailWithError("No fill");
             });
-        }
-
-        public bool IsValid()
-        {
-            return false;
         }
 
         public bool Show()

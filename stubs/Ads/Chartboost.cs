@@ -100,16 +100,6 @@ namespace ChartboostSDK
             });
         }
 
-        public static bool hasInterstitial(CBLocation location)
-        {
-            return false;
-        }
-
-        public static bool hasRewardedVideo(CBLocation location)
-        {
-            return false;
-        }
-
         // Nothing is ever cached, so a show request fails like an uncached one.
         public static void showInterstitial(CBLocation location)
         {

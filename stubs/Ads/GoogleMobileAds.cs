@@ -15,10 +15,6 @@ namespace GoogleMobileAds.Api
 
     public static class MobileAds
     {
-        public static void Initialize(string appId)
-        {
-        }
-
         public static void Initialize(Action<InitializationStatus> initCompleteAction)
         {
             if (initCompleteAction != null)
@@ -49,11 +45,8 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
-        public string AdUnitId { get; private set; }
-
         public InterstitialAd(string adUnitId)
         {
-            AdUnitId = adUnitId;
         }
 
         public void LoadAd(AdRequest request)
@@ -64,11 +57,6 @@ namespace GoogleMobileAds.Api
                 if (handler != null)
                     handler(this, new AdFailedToLoadEventArgs { Message = "No fill" });
             });
-        }
-
-        public bool IsLoaded()
-        {
-            return false;
         }
 
         public void Show()

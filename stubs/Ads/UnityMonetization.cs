@@ -11,22 +11,14 @@ namespace UnityEngine.Monetization
     }
 
     public delegate void ShowAdFinishCallback(ShowResult finishState);
-    public delegate void ShowAdStartCallback();
 
     public class ShowAdCallbacks
     {
         public ShowAdFinishCallback finishCallback;
-        public ShowAdStartCallback startCallback;
     }
 
     public class PlacementContent
     {
-        public string placementId { get; protected set; }
-
-        public bool ready
-        {
-            get { return false; }
-        }
     }
 
     public class ShowAdPlacementContent : PlacementContent

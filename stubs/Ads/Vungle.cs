@@ -4,9 +4,6 @@ using UnityEngine;
 
 public class AdFinishedEventArgs : EventArgs
 {
-    public bool IsCompletedView { get; set; }
-    public double TimeWatched { get; set; }
-    public bool WasCallToActionClicked { get; set; }
 }
 
 public class Vungle
