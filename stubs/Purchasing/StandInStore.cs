@@ -7,7 +7,6 @@ namespace UnityEngine.Purchasing
     {
         static int approvals;
         static int transactions;
-        static readonly Dictionary<string, ProductMetadata> metadata = new Dictionary<string, ProductMetadata>();
 
         /// <summary>Product ids of every purchase started, in order.</summary>
         public static readonly List<string> PurchaseAttempts = new List<string>();
@@ -18,26 +17,16 @@ namespace UnityEngine.Purchasing
             approvals += count;
         }
 
-        /// <summary>Tests only: the store metadata a product gets at the next initialization.</summary>
-        public static void SetMetadata(string productId, string localizedPriceString, string localizedTitle = "", string localizedDescription = "", string isoCurrencyCode = "USD", decimal localizedPrice = 0m)
-        {
-            metadata[productId] = new ProductMetadata(localizedPriceString, localizedTitle, localizedDescription, isoCurrencyCode, localizedPrice);
-        }
-
         public static void Reset()
         {
             approvals = 0;
             transactions = 0;
-            metadata.Clear();
             PurchaseAttempts.Clear();
         }
 
         static ProductMetadata MetadataFor(string id)
         {
-            ProductMetadata m;
-            if (metadata.TryGetValue(id, out m))
-                return new ProductMetadata(m.localizedPriceString, m.localizedTitle, m.localizedDescription, m.isoCurrencyCode, m.localizedPrice);
-            return new ProductMetadata("$0.01", id, string.Empty, "USD", 0.01m);
+            return new ProductMetadata("$0.01", string.Empty);
         }
 
         internal class Controller : IStoreController, IExtensionProvider
