@@ -5,13 +5,8 @@ namespace BestHTTP.Caching
 {
     public sealed class HTTPCacheMaintananceParams
     {
-        public TimeSpan DeleteOlder { get; private set; }
-        public ulong MaxCacheSize { get; private set; }
-
         public HTTPCacheMaintananceParams(TimeSpan deleteOlder, ulong maxCacheSize)
         {
-            DeleteOlder = deleteOlder;
-            MaxCacheSize = maxCacheSize;
         }
     }
 

@@ -47,7 +47,6 @@ namespace BestHTTP
         public static GeneralStatistics GetGeneralStatistics(StatisticsQueryFlags queryFlags)
         {
             GeneralStatistics stats = new GeneralStatistics();
-            stats.QueryFlags = queryFlags;
             if ((queryFlags & StatisticsQueryFlags.Connections) != 0)
             {
                 int active = Volatile.Read(ref inFlight);

@@ -41,7 +41,7 @@ namespace BestHTTP
     /// <summary>
     /// One HTTP request. Send() starts it; the callback, Response and the final State are set on the
     /// loop's thread. It is an IEnumerator (MoveNext is true until it ends), so coroutines can wait on it.
-    /// On failure the callback gets a null response and State is Error, Aborted or (Connection)TimedOut.
+    /// On failure the callback gets a null response and State is Error or (Connection)TimedOut.
     /// </summary>
     public class HTTPRequest : IEnumerator, IDisposable
     {
@@ -50,17 +50,13 @@ namespace BestHTTP
         public byte[] RawData { get; set; }
         public bool IsKeepAlive { get; set; }
         public TimeSpan Timeout { get; set; }
-        public TimeSpan ConnectTimeout { get; set; }
         public HTTPRequestStates State { get; private set; }
         public HTTPResponse Response { get; private set; }
-        public Exception Exception { get; private set; }
         public OnRequestFinishedDelegate Callback { get; set; }
         public OnDownloadProgressDelegate OnProgress;
         public OnUploadProgressDelegate OnUploadProgress;
 
         private readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
-        private CancellationTokenSource abortSource;
-        private bool aborted;
 
         public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null) { }
 
@@ -75,7 +71,6 @@ namespace BestHTTP
             Callback = callback;
             IsKeepAlive = HTTPManager.KeepAliveDefaultValue;
             Timeout = HTTPManager.RequestTimeout;
-            ConnectTimeout = HTTPManager.ConnectTimeout;
             State = HTTPRequestStates.Initial;
         }
 
@@ -93,21 +88,12 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Queued;
-            abortSource = new CancellationTokenSource();
             HttpRequestMessage message = BuildMessage();
-            CancellationToken token = abortSource.Token;
             TimeSpan timeout = Timeout;
             EngineLoop.BeginRequest();
             HTTPManager.RequestStarted();
-            Task.Run(() => Run(message, token, timeout));
+            Task.Run(() => Run(message, timeout));
             return this;
-        }
-
-        public void Abort()
-        {
-            if (abortSource == null || State >= HTTPRequestStates.Finished) return;
-            aborted = true;
-            try { abortSource.Cancel(); } catch (ObjectDisposedException) { }
         }
 
         public void Dispose()
@@ -140,28 +126,27 @@ namespace BestHTTP
             return message;
         }
 
-        private async Task Run(HttpRequestMessage message, CancellationToken abortToken, TimeSpan timeout)
+        private async Task Run(HttpRequestMessage message, TimeSpan timeout)
         {
             HTTPRequestStates state;
             HTTPResponse response = null;
             Exception error = null;
             using (CancellationTokenSource timeoutSource = new CancellationTokenSource())
-            using (CancellationTokenSource linked = CancellationTokenSource.CreateLinkedTokenSource(abortToken, timeoutSource.Token))
             {
                 if (timeout > TimeSpan.Zero) timeoutSource.CancelAfter(timeout);
                 try
                 {
-                    using (HttpResponseMessage resp = await HTTPManager.Client.SendAsync(message, linked.Token).ConfigureAwait(false))
+                    using (HttpResponseMessage resp = await HTTPManager.Client.SendAsync(message, timeoutSource.Token).ConfigureAwait(false))
                     {
-                        byte[] data = await resp.Content.ReadAsByteArrayAsync(linked.Token).ConfigureAwait(false);
-                        response = new HTTPResponse((int)resp.StatusCode, resp.ReasonPhrase, data);
+                        byte[] data = await resp.Content.ReadAsByteArrayAsync(timeoutSource.Token).ConfigureAwait(false);
+                        response = new HTTPResponse((int)resp.StatusCode, data);
                         state = HTTPRequestStates.Finished;
                     }
                 }
                 catch (OperationCanceledException e)
                 {
                     error = e;
-                    state = abortToken.IsCancellationRequested ? HTTPRequestStates.Aborted : HTTPRequestStates.TimedOut;
+                    state = HTTPRequestStates.TimedOut;
                 }
                 catch (HttpRequestException e) when (e.InnerException is TimeoutException)
                 {
@@ -178,7 +163,6 @@ namespace BestHTTP
                     message.Dispose();
                 }
             }
-            if (aborted) state = HTTPRequestStates.Aborted;
 
             EngineLoop.Post(() => Finish(state, response, error));
             HTTPManager.RequestEnded();
@@ -188,7 +172,6 @@ namespace BestHTTP
         private void Finish(HTTPRequestStates state, HTTPResponse response, Exception error)
         {
             Response = response;
-            Exception = error;
             if (state != HTTPRequestStates.Finished)
             {
                 Debug.LogWarning("HTTPRequest " + MethodType + " " + Uri + " ended " + state + (error != null ? ": " + error.Message : ""));

@@ -7,7 +7,6 @@ namespace BestHTTP
     public class HTTPResponse
     {
         public int StatusCode { get; private set; }
-        public string Message { get; private set; }
         public byte[] Data { get; private set; }
         public bool IsFromCache { get { return false; } }
 
@@ -42,10 +41,9 @@ namespace BestHTTP
             }
         }
 
-        public HTTPResponse(int statusCode, string message, byte[] data)
+        public HTTPResponse(int statusCode, byte[] data)
         {
             StatusCode = statusCode;
-            Message = message;
             Data = data ?? new byte[0];
         }
     }

@@ -14,7 +14,6 @@ namespace BestHTTP.Statistics
 
     public struct GeneralStatistics
     {
-        public StatisticsQueryFlags QueryFlags;
         public int Connections;
         public int ActiveConnections;
         public int FreeConnections;

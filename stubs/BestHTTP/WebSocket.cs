@@ -11,7 +11,6 @@ namespace BestHTTP.WebSocket
 {
     public delegate void OnWebSocketOpenDelegate(WebSocket webSocket);
     public delegate void OnWebSocketMessageDelegate(WebSocket webSocket, string message);
-    public delegate void OnWebSocketBinaryDelegate(WebSocket webSocket, byte[] data);
     public delegate void OnWebSocketClosedDelegate(WebSocket webSocket, UInt16 code, string message);
     public delegate void OnWebSocketErrorDelegate(WebSocket webSocket, Exception ex);
 
@@ -23,7 +22,6 @@ namespace BestHTTP.WebSocket
 
         public OnWebSocketOpenDelegate OnOpen;
         public OnWebSocketMessageDelegate OnMessage;
-        public OnWebSocketBinaryDelegate OnBinary;
         public OnWebSocketClosedDelegate OnClosed;
         public OnWebSocketErrorDelegate OnError;
 
@@ -103,10 +101,6 @@ namespace BestHTTP.WebSocket
                         string text = Encoding.UTF8.GetString(data);
                         EngineLoop.Post(() => { if (OnMessage != null) OnMessage(this, text); });
                     }
-                    else
-                    {
-                        EngineLoop.Post(() => { if (OnBinary != null) OnBinary(this, data); });
-                    }
                 }
             }
             catch (Exception e)
@@ -135,11 +129,6 @@ namespace BestHTTP.WebSocket
                     sendLock.Release();
                 }
             });
-        }
-
-        public void Close()
-        {
-            Close(1000, "Bye!");
         }
 
         public void Close(UInt16 code, string message)
