@@ -44,11 +44,6 @@ namespace frame8.ScrollRectItemsAdapter.Util.GridView
         protected int _CellsCount;
         int _CellsPerGroup;
 
-        public int CellsCount
-        {
-            get { return _CellsCount; }
-        }
-
         protected abstract void UpdateCellViewsHolder(TCellVH viewsHolder);
 
         /// <summary>Counts here are cell counts; the rows are rebuilt from the new cell count.</summary>
