@@ -1,4 +1,4 @@
-// Stand-in for UTNotifications (namespace UTNotifications): plain stand-in, no push service; it hands out a made-up registration id, and tests deliver notifications with Receive and tap them with Click.
+// Stand-in for UTNotifications (namespace UTNotifications): plain stand-in, no push service; it hands out a made-up registration id, and tests tap notifications with Click.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,21 +6,15 @@ namespace UTNotifications
 {
     public class ReceivedNotification
     {
-        public readonly string title;
         public readonly string text;
         public readonly int id;
         public readonly IDictionary<string, string> userData;
-        public readonly string notificationProfile;
-        public readonly int badgeNumber;
 
         public ReceivedNotification(string title, string text, int id, IDictionary<string, string> userData, string notificationProfile, int badgeNumber)
         {
-            this.title = title;
             this.text = text;
             this.id = id;
             this.userData = userData;
-            this.notificationProfile = notificationProfile;
-            this.badgeNumber = badgeNumber;
         }
     }
 
@@ -53,14 +47,11 @@ namespace UTNotifications
             }
         }
 
-        public bool Initialized { get; private set; }
-
         /// <summary>Ids of the notifications cancelled so far.</summary>
         public readonly List<int> CancelledIds = new List<int>();
 
         public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
         {
-            Initialized = true;
             // A push provider answers registration later; the stand-in's made-up id comes on the next frame.
             EngineLoop.Post(() => SendRegistrationId(StandInProvider, StandInRegistrationId));
             return true;
@@ -76,13 +67,6 @@ namespace UTNotifications
         {
             if (OnSendRegistrationId != null)
                 OnSendRegistrationId(providerName, registrationId);
-        }
-
-        /// <summary>Tests: deliver received notifications.</summary>
-        public void Receive(params ReceivedNotification[] notifications)
-        {
-            if (OnNotificationsReceived != null)
-                OnNotificationsReceived(new List<ReceivedNotification>(notifications));
         }
 
         /// <summary>Tests: the player taps a notification (which opens the app).</summary>
