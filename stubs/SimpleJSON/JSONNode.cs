@@ -83,24 +83,6 @@ namespace Pathfinding.Serialization.JsonFx
             }
         }
 
-        public virtual float AsFloat
-        {
-            get
-            {
-                float v;
-                return float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0f;
-            }
-        }
-
-        public virtual double AsDouble
-        {
-            get
-            {
-                double v;
-                return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0d;
-            }
-        }
-
         public virtual bool AsBool
         {
             get
