@@ -19,14 +19,9 @@ namespace DeadMosquito.AndroidGoodies
     {
         readonly byte[] data;
 
-        public string originalPath { get; private set; }
-        public string displayName { get; private set; }
-
-        internal ImagePickResult(byte[] data, string name)
+        internal ImagePickResult(byte[] data)
         {
             this.data = data;
-            originalPath = name;
-            displayName = name;
         }
 
         public Texture2D LoadTexture2D()
@@ -46,15 +41,12 @@ namespace DeadMosquito.AndroidGoodies
     // Shared by the gallery and the camera: an image a test queued, else a cancel.
     internal static class StandInImages
     {
-        static int picked;
-
         public static void Answer(Queue<byte[]> queue, string source, Action<ImagePickResult> onSuccess, Action<string> onError)
         {
             if (queue.Count > 0)
             {
                 byte[] data = queue.Dequeue();
-                picked++;
-                ImagePickResult result = new ImagePickResult(data, "standin-" + source + "-" + picked);
+                ImagePickResult result = new ImagePickResult(data);
                 if (onSuccess != null)
                     EngineLoop.Post(() => onSuccess(result));
             }
@@ -133,12 +125,10 @@ namespace DeadMosquito.AndroidGoodies
 
     public class PermissionRequestResult
     {
-        public string Permission { get; private set; }
         public AGPermissions.PermissionStatus Status { get; private set; }
 
-        internal PermissionRequestResult(string permission, AGPermissions.PermissionStatus status)
+        internal PermissionRequestResult(AGPermissions.PermissionStatus status)
         {
-            Permission = permission;
             Status = status;
         }
     }
@@ -161,7 +151,7 @@ namespace DeadMosquito.AndroidGoodies
         {
             PermissionRequestResult[] results = new PermissionRequestResult[permissions.Length];
             for (int i = 0; i < permissions.Length; i++)
-                results[i] = new PermissionRequestResult(permissions[i], PermissionStatus.Allowed);
+                results[i] = new PermissionRequestResult(PermissionStatus.Allowed);
             if (onRequestPermissionsResults != null)
                 EngineLoop.Post(() => onRequestPermissionsResults(results));
         }
