@@ -29,16 +29,12 @@ namespace UnityEngine.UI
         public float elasticity { get; set; } = 0.1f;
         public bool inertia { get; set; } = true;
         public float decelerationRate { get; set; } = 0.135f;
-        public float scrollSensitivity { get; set; } = 1f;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
         protected RectTransform viewRect
         {
             get { return m_Viewport != null ? m_Viewport : (transform as RectTransform ?? GetComponent<RectTransform>()); }
         }
-
-        public void StopMovement() { m_Velocity = Vector2.zero; }
 
         // Content and view boxes in the view's local space; content smaller than the view is grown around its pivot.
         protected void UpdateBounds()

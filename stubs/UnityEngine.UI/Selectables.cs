@@ -49,7 +49,6 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Transition transition { get; set; } = Transition.ColorTint;
         public Graphic targetGraphic { get; set; }
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public Animator animator { get { return GetComponent<Animator>(); } }
 
         public bool interactable
@@ -129,12 +128,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
@@ -184,20 +177,15 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
-
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
         bool m_IsOn;
 
-        public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
         public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
         void Set(bool value, bool sendCallback)
         {
@@ -225,14 +213,11 @@ namespace UnityEngine.UI
     public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable]
-        public class EndEditEvent : UnityEvent<string> { }
 
         string m_Text = "";
         bool m_Focused;
@@ -241,17 +226,11 @@ namespace UnityEngine.UI
         public Graphic placeholder { get; set; }
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
-        public bool readOnly { get; set; }
-        public bool isFocused { get { return m_Focused; } }
-        public int caretPosition { get; set; }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public bool multiLine { get { return lineType != LineType.SingleLine; } }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {
