@@ -39,7 +39,6 @@ namespace UnityEngine.UI
 
         public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
@@ -50,7 +49,7 @@ namespace UnityEngine.UI
 
         protected virtual void Update() { Handle(); }
 
-        // Sets the canvas's scale factor from the screen size, and sizes a root screen-space canvas to the screen, as the engine does.
+        // Sizes a root screen-space canvas to the screen at the scale the screen size gives, as the engine does.
         protected virtual void Handle()
         {
             var canvas = GetComponent<Canvas>();
@@ -74,8 +73,6 @@ namespace UnityEngine.UI
             {
                 scale = fallbackScreenDPI / defaultSpriteDPI;
             }
-            canvas.scaleFactor = scale;
-            canvas.referencePixelsPerUnit = referencePixelsPerUnit;
             var rt = transform as RectTransform ?? GetComponent<RectTransform>();
             if (rt != null && scale > 0f)
             {

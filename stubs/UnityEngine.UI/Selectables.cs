@@ -182,7 +182,6 @@ namespace UnityEngine.UI
 
         bool m_IsOn;
 
-        public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
@@ -191,7 +190,6 @@ namespace UnityEngine.UI
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
-            if (graphic != null) graphic.canvasRenderer.SetAlpha(m_IsOn ? 1f : 0f);
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
         }
 

@@ -11,8 +11,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Root;
-        internal string m_MethodName;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
         internal int m_Wait;             // EngineLoop.Wait* kind
@@ -31,8 +29,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     // Unity's design: the coroutine runs it as a nested IEnumerator that waits while keepWaiting is true.
     public abstract class CustomYieldInstruction : IEnumerator
@@ -80,31 +76,15 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool m_IsDone;
-        Action<AsyncOperation> m_Completed;
 
         public AsyncOperation() { }
 
         public bool isDone { get { return m_IsDone; } }
-        public float progress { get { return m_IsDone ? 1f : (allowSceneActivation ? 0f : 0.9f); } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        // A handler added after completion is called at once, as in Unity.
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_IsDone) value?.Invoke(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
 
         internal void Complete()
         {
-            if (m_IsDone) return;
             m_IsDone = true;
-            var c = m_Completed;
-            m_Completed = null;
-            if (c == null) return;
-            try { c(this); }
-            catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -112,6 +92,5 @@ namespace UnityEngine
     {
         internal Object m_Asset;
         public Object asset { get { return m_Asset; } }
-        public Object[] allAssets { get { return m_Asset != null ? new[] { m_Asset } : new Object[0]; } }
     }
 }

@@ -6,20 +6,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
-    }
-
-    public enum SystemLanguage
-    {
-        Afrikaans = 0, Arabic = 1, Chinese = 6, Dutch = 9, English = 10, French = 14, German = 15, Italian = 21,
-        Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, Unknown = 42
-    }
-
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
@@ -28,7 +14,6 @@ namespace UnityEngine
 
     public sealed class SleepTimeout
     {
-        public const int NeverSleep = -1;
         public const int SystemSetting = -2;
     }
 
@@ -41,16 +26,8 @@ namespace UnityEngine
         public static event LowMemoryCallback lowMemory;
         public static event Action quitting;
 
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static string version { get { return "1.0"; } }
-        public static string identifier { get { return "com.example.game"; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static string persistentDataPath
         {
@@ -62,26 +39,9 @@ namespace UnityEngine
                 return dir;
             }
         }
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string dir = Path.Combine(persistentDataPath, "cache");
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 
         public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL " + url); }
-
-        // Sends OnApplicationQuit to the running behaviours and raises quitting; the host decides when the process ends.
-        public static void Quit()
-        {
-            EngineLoop.Broadcast("OnApplicationQuit");
-            quitting?.Invoke();
-        }
-        public static void Quit(int exitCode) { Quit(); }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
@@ -128,7 +88,6 @@ namespace UnityEngine
 
         public static int width { get { Init(); return s_Width; } }
         public static int height { get { Init(); return s_Height; } }
-        public static float dpi { get { return 320f; } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
         public static ScreenOrientation orientation
@@ -147,26 +106,13 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Init();
-            if (width == s_Width && height == s_Height) return;
-            s_Width = width; s_Height = height;
-            EngineLoop.s_ScreenChanged = true;
-        }
     }
 
     public sealed class SystemInfo
     {
         public static string deviceModel { get { return "Generic Android Device"; } }
-        public static string deviceName { get { return "Android"; } }
-        public static string deviceUniqueIdentifier { get { return "00000000000000000000000000000000"; } }
         public static DeviceType deviceType { get { return DeviceType.Handheld; } }
-        public static string operatingSystem { get { return "Android OS 10 / API-29"; } }
         public static int systemMemorySize { get { return 4096; } }
-        public static int graphicsMemorySize { get { return 1024; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
         public static string graphicsDeviceName { get { return "Generic GPU"; } }
         public static Rendering.GraphicsDeviceType graphicsDeviceType { get { return Rendering.GraphicsDeviceType.OpenGLES3; } }
     }
@@ -188,10 +134,6 @@ namespace UnityEngine
             }
         }
         public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
     }
 }
 

@@ -1,5 +1,5 @@
 // The engine stand-in's driver (not Unity API): the frame loop that the host and the tests run.
-// One frame: posted actions; scene loads/unloads; time advance; Start; FixedUpdate; Update; Invoke; coroutines;
+// One frame: posted actions; scene loads/unloads; time advance; Start; FixedUpdate; Update; coroutines;
 // Tick; LateUpdate; WaitForEndOfFrame coroutines; the destroy queue.
 // While HTTP requests are in flight (BeginRequest/EndRequest), Step first waits on the wall clock for their replies
 // (at most ~30 s), so the game's clock never outruns the server.
@@ -19,7 +19,7 @@ namespace UnityEngine
         static bool s_InStep;
 
         // game clock
-        internal static double s_Time, s_UnscaledTime, s_LevelLoadTime;
+        internal static double s_Time, s_UnscaledTime;
         internal static float s_DeltaTime, s_UnscaledDeltaTime, s_TimeScale = 1f;
         internal static int s_FrameCount;
         internal static bool s_ScreenChanged;
@@ -46,9 +46,6 @@ namespace UnityEngine
             if (Interlocked.Decrement(ref s_Requests) < 0) Interlocked.Exchange(ref s_Requests, 0);
             lock (s_Gate) Monitor.PulseAll(s_Gate);
         }
-
-        /// <summary>Requests in flight now.</summary>
-        public static int PendingRequests { get { return Volatile.Read(ref s_Requests); } }
 
         /// <summary>Runs one frame.</summary>
         public static void Step()
@@ -82,7 +79,6 @@ namespace UnityEngine
                 }
                 CallOnStarted(f => f.FixedUpdate);
                 CallOnStarted(f => f.Update);
-                RunInvokes();
                 RunCoroutines(false);
                 RaiseTick();
                 CallOnStarted(f => f.LateUpdate);
@@ -106,7 +102,6 @@ namespace UnityEngine
         /// <summary>Host: the builder creates the scene's objects when SceneManager loads that name.</summary>
         public static void RegisterScene(string name, Action builder)
         {
-            if (!s_BuildOrder.Contains(name)) s_BuildOrder.Add(name);
             s_Builders[name] = builder;
         }
 
@@ -117,11 +112,6 @@ namespace UnityEngine
             s_ResourceCache.Remove(path);
         }
 
-        /// <summary>Fills the component's null serialized fields as a scene would have (see the serialized-field rule).</summary>
-        public static void FillSerializedFields(Component c) { Serializer.Fill(c); }
-
-        /// <summary>Sends a message (e.g. "OnApplicationPause" with true) to every enabled MonoBehaviour on an active object.</summary>
-        public static void Broadcast(string message) { BroadcastRunning(message, null, false); }
         public static void Broadcast(string message, object arg) { BroadcastRunning(message, arg, true); }
 
         /// <summary>Tests: drops every object, scene, coroutine, callback and registration, and sets the clock to zero.</summary>
@@ -138,10 +128,8 @@ namespace UnityEngine
             s_SceneOps.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();
-            s_Invokes.Clear();
             s_DestroyQueue.Clear();
             s_Builders.Clear();
-            s_BuildOrder.Clear();
             s_Resources.Clear();
             s_ResourceCache.Clear();
             while (s_Posted.TryDequeue(out _)) { }
@@ -149,7 +137,7 @@ namespace UnityEngine
             Tick = null;
             SceneManagement.SceneManager.ClearEvents();
             Application.ClearEvents();
-            s_Time = s_UnscaledTime = s_LevelLoadTime = 0;
+            s_Time = s_UnscaledTime = 0;
             s_DeltaTime = s_UnscaledDeltaTime = 0f;
             s_TimeScale = 1f;
             s_FrameCount = 0;

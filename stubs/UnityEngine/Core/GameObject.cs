@@ -2,7 +2,6 @@
 // name, tag, layer; GetComponent* searches; Find by name or path and by tag among active objects.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -40,9 +39,6 @@ namespace UnityEngine
             get { return m_Tag; }
             set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         }
-        public bool CompareTag(string tag) { return m_Tag == tag; }
-
-        public Scene scene { get { return new Scene(EngineLoop.SceneOf(this)); } }
 
         // ---- activity ----
         public bool activeSelf { get { return m_ActiveSelf; } }
@@ -82,11 +78,6 @@ namespace UnityEngine
             foreach (var c in m_Components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
 
         public T[] GetComponents<T>()
         {
@@ -99,12 +90,6 @@ namespace UnityEngine
             results.Clear();
             foreach (var c in m_Components) if (c is T t) results.Add(t);
         }
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_Components) if (type.IsInstanceOfType(c)) list.Add(c);
-            return ToTypedArray(list, type);
-        }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -112,13 +97,6 @@ namespace UnityEngine
             foreach (var go in EngineLoop.Subtree(this, includeInactive))
                 foreach (var c in go.m_Components) if (c is T t) return t;
             return default(T);
-        }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            foreach (var go in EngineLoop.Subtree(this, includeInactive))
-                foreach (var c in go.m_Components) if (type.IsInstanceOfType(c)) return c;
-            return null;
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -128,14 +106,12 @@ namespace UnityEngine
             GetComponentsInChildren(includeInactive, list);
             return list.ToArray();
         }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             foreach (var go in EngineLoop.Subtree(this, includeInactive))
                 foreach (var c in go.m_Components) if (c is T t) results.Add(t);
         }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -153,28 +129,6 @@ namespace UnityEngine
                 foreach (var c in tr.gameObject.m_Components) if (c is T t) return t;
             }
             return default(T);
-        }
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            for (var tr = m_Transform as Transform; tr != null; tr = tr.m_Parent)
-            {
-                if (!includeInactive && !tr.gameObject.activeInHierarchy) continue;
-                foreach (var c in tr.gameObject.m_Components) if (type.IsInstanceOfType(c)) return c;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (var tr = m_Transform as Transform; tr != null; tr = tr.m_Parent)
-            {
-                if (!includeInactive && !tr.gameObject.activeInHierarchy) continue;
-                foreach (var c in tr.gameObject.m_Components) if (c is T t) list.Add(t);
-            }
-            return list.ToArray();
         }
 
         internal static Component[] ToTypedArray(List<Component> list, Type type)
@@ -211,21 +165,11 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (var go in EngineLoop.AllLiveObjects())
                 if (go.activeInHierarchy && go.m_Tag == tag) return go;
             return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in EngineLoop.AllLiveObjects())
-                if (go.activeInHierarchy && go.m_Tag == tag) list.Add(go);
-            return list.ToArray();
         }
     }
 }

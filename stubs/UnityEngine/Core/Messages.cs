@@ -35,8 +35,6 @@ namespace UnityEngine
             return found;
         }
 
-        public static bool Has(Object target, string name) { return FindByName(target.GetType(), name, 0) != null; }
-
         // Calls target's message; an exception is logged and swallowed. An IEnumerator result (Start) runs as a coroutine.
         public static void CallOn(Object target, string name, object arg = null, bool withArg = false)
         {
@@ -57,7 +55,7 @@ namespace UnityEngine
                 return;
             }
             if (result is IEnumerator routine && target is MonoBehaviour mb && !mb.m_Destroyed)
-                EngineLoop.StartCoroutine(mb, routine, null);
+                EngineLoop.StartCoroutine(mb, routine);
         }
 
         // The per-frame messages of a type, looked up once.

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal enum State { Loading, Loaded, Unloaded }
         internal int handle;
         internal string name;
-        internal int buildIndex = -1;
         internal State state;
         internal bool isAsset, isDontDestroy;
         internal readonly List<Transform> roots = new List<Transform>();
@@ -29,7 +28,6 @@ namespace UnityEngine
         static bool s_SuppressSync;                // while a scene builder runs: Awake/OnEnable wait for its end
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
-        static readonly List<string> s_BuildOrder = new List<string>();
         static readonly List<(Object obj, double at)> s_DestroyQueue = new List<(Object, double)>();
 
         sealed class SceneOp
@@ -192,8 +190,7 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent rc in t.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && go.GetComponent(req) == null) AddComponent(go, req, fill);
+                if (rc.m_Type0 != null && go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0, fill);
             Component c;
             try
             {
@@ -381,7 +378,6 @@ namespace UnityEngine
                 return null;
             }
             var sd = NewScene(name, SceneData.State.Loading);
-            sd.buildIndex = s_BuildOrder.IndexOf(name);
             s_Scenes.Add(sd);
             var op = new AsyncOperation();
             s_SceneOps.Add(new SceneOp { scene = sd, mode = mode, op = op });
@@ -425,7 +421,6 @@ namespace UnityEngine
                 s_Active = sd;
                 foreach (var other in s_Scenes.ToArray())
                     if (other != sd) UnloadScene(other);
-                s_LevelLoadTime = s_Time;
             }
             var prevLoading = s_Loading;
             bool prevSuppress = s_SuppressSync;

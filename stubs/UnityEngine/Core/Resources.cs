@@ -68,8 +68,6 @@ namespace UnityEngine
             }
             finally { s_AssetMode--; }
         }
-
-        internal static bool HasResource(string path) { return path != null && s_Resources.ContainsKey(path); }
     }
 
     public sealed class Resources
@@ -96,12 +94,9 @@ namespace UnityEngine
             s_Loaded.Add(this);
         }
 
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public Object LoadAsset(string name, Type type) { return EngineLoop.LoadAsset(name, type, true); }
-        public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             var req = new AssetBundleRequest();
@@ -109,8 +104,6 @@ namespace UnityEngine
             req.Complete();
             return req;
         }
-
-        public bool Contains(string name) { return EngineLoop.HasResource(name); }
 
         public void Unload(bool unloadAllLoadedObjects)
         {

@@ -2,7 +2,6 @@
 // (EngineLoop.RegisterScene), at the start of the next frame. Single mode drops the other scenes' objects (not the
 // DontDestroyOnLoad ones); Additive keeps them.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -19,10 +18,7 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_Handle; } }
         public string name { get { var d = Data; return d != null ? d.name : null; } }
-        public string path { get { var d = Data; return d != null && !d.isDontDestroy ? "Assets/Scenes/" + d.name + ".unity" : ""; } }
-        public int buildIndex { get { var d = Data; return d != null ? d.buildIndex : -1; } }
         public bool isLoaded { get { var d = Data; return d != null && d.state == SceneData.State.Loaded; } }
-        public int rootCount { get { var d = Data; return d != null ? d.roots.Count : 0; } }
 
         public bool IsValid()
         {
@@ -30,23 +26,6 @@ namespace UnityEngine.SceneManagement
             return d != null && d.state != SceneData.State.Unloaded;
         }
 
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            GetRootGameObjects(list);
-            return list.ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            var d = Data;
-            if (d == null) return;
-            foreach (var t in d.roots) rootGameObjects.Add(t.gameObject);
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Handle == rhs.m_Handle; }
-        public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Handle != rhs.m_Handle; }
         public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
         public override bool Equals(object other) { return other is Scene s && Equals(s); }
         public override int GetHashCode() { return m_Handle; }
@@ -57,17 +36,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
-
-        public static int sceneCount { get { return EngineLoop.LoadedScenes.Count; } }
-
-        public static Scene GetSceneAt(int index)
-        {
-            var list = EngineLoop.LoadedScenes;
-            if (index < 0 || index >= list.Count) throw new ArgumentException("The scene index is out of range.");
-            return new Scene(list[index]);
-        }
-
-        public static Scene GetActiveScene() { return new Scene(EngineLoop.ActiveOrDefault()); }
 
         public static bool SetActiveScene(Scene scene) { return EngineLoop.SetActive(EngineLoop.SceneByHandle(scene.handle)); }
 

@@ -1,5 +1,5 @@
 // Part of the Unity engine stand-in: runs coroutines (null, WaitForSeconds, WaitForEndOfFrame, nested IEnumerator and
-// CustomYieldInstruction, Coroutine, AsyncOperation) and Invoke/InvokeRepeating, on the frame loop.
+// CustomYieldInstruction, Coroutine, AsyncOperation), on the frame loop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,24 +12,14 @@ namespace UnityEngine
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static bool s_InEndOfFrame;
 
-        sealed class InvokeEntry
-        {
-            public MonoBehaviour mb;
-            public string method;
-            public double at;
-            public float rate;
-            public int readyFrame;
-        }
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
-
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
             if (mb.m_Destroyed || !mb.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { m_Owner = mb, m_Root = routine, m_MethodName = methodName, m_Wait = WaitNone };
+            var c = new Coroutine { m_Owner = mb, m_Wait = WaitNone };
             c.m_Stack.Push(routine);
             s_Coroutines.Add(c);
             mb.m_CoroutineCount++;
@@ -139,39 +129,6 @@ namespace UnityEngine
             finally
             {
                 s_InEndOfFrame = false;
-            }
-        }
-
-        // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate)
-        {
-            s_Invokes.Add(new InvokeEntry { mb = mb, method = method, at = s_Time + Math.Max(0f, time), rate = rate, readyFrame = s_FrameCount + 1 });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour mb, string method)
-        {
-            s_Invokes.RemoveAll(e => e.mb == (object)mb && (method == null || e.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            foreach (var e in s_Invokes)
-                if (e.mb == (object)mb && (method == null || e.method == method)) return true;
-            return false;
-        }
-
-        static void RunInvokes()
-        {
-            s_Invokes.RemoveAll(e => e.mb.m_Destroyed);
-            foreach (var e in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(e) || e.mb.m_Destroyed) continue;
-                if (s_FrameCount < e.readyFrame || s_Time < e.at - 1e-6) continue;
-                if (e.rate > 0f) e.at += e.rate; else s_Invokes.Remove(e);
-                if (Messages.FindByName(e.mb.GetType(), e.method, 0) == null)
-                    Debug.LogError("Trying to Invoke method: " + e.mb.GetType().Name + "." + e.method + " couldn't be called.");
-                else
-                    Messages.CallOn(e.mb, e.method);
             }
         }
     }

@@ -8,11 +8,8 @@ namespace UnityEngine
     {
         public static float time { get { return (float)EngineLoop.s_Time; } }
         public static float deltaTime { get { return EngineLoop.s_DeltaTime; } }
-        public static float unscaledTime { get { return (float)EngineLoop.s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return EngineLoop.s_UnscaledDeltaTime; } }
-        public static float smoothDeltaTime { get { return EngineLoop.s_DeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)EngineLoop.s_UnscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(EngineLoop.s_Time - EngineLoop.s_LevelLoadTime); } }
         public static int frameCount { get { return EngineLoop.s_FrameCount; } }
         public static float fixedDeltaTime
         {
@@ -43,20 +40,9 @@ namespace UnityEngine
         static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { Write(LogType.Log, Str(message), null); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, Str(message), null); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, Str(message), null); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString(), exception.StackTrace); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message), null); }
-
-        public static bool isDebugBuild { get { return false; } }
     }
 }

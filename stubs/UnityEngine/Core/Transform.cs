@@ -17,13 +17,11 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public bool hasChanged { get; set; }
-
         // ---- local values ----
         public Vector3 localPosition
         {
             get { return GetLocalPosition(); }
-            set { SetLocalPosition(value); hasChanged = true; }
+            set { SetLocalPosition(value); }
         }
         internal virtual Vector3 GetLocalPosition() { return m_LocalPosition; }
         internal virtual void SetLocalPosition(Vector3 v) { m_LocalPosition = v; }
@@ -31,12 +29,12 @@ namespace UnityEngine
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = value; hasChanged = true; }
+            set { m_LocalRotation = value; }
         }
         public Vector3 localScale
         {
             get { return m_LocalScale; }
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; }
         }
         public Vector3 localEulerAngles
         {
@@ -64,26 +62,18 @@ namespace UnityEngine
         {
             get { return m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale; }
         }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = localPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
             return m_Parent != null ? m_Parent.TransformPoint(local) : local;
         }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 local = m_Parent != null ? m_Parent.InverseTransformPoint(p) : p;
             return Div(Quaternion.Inverse(m_LocalRotation) * (local - localPosition), m_LocalScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         internal static Vector3 Div(Vector3 a, Vector3 b)
         {
@@ -116,7 +106,6 @@ namespace UnityEngine
                 rotation = wr;
                 localScale = p != null ? Div(ws, p.lossyScale) : ws;
             }
-            hasChanged = true;
             EngineLoop.SyncTree(gameObject);
         }
 
@@ -142,11 +131,6 @@ namespace UnityEngine
         {
             for (var t = this; t != null; t = t.m_Parent) if ((object)t == parent) return true;
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
         }
 
         // Path of child names separated by '/', inactive children included.
@@ -198,9 +182,6 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
@@ -242,17 +223,12 @@ namespace UnityEngine
         public Vector2 anchoredPosition
         {
             get { return m_AnchoredPosition; }
-            set { m_AnchoredPosition = value; hasChanged = true; }
+            set { m_AnchoredPosition = value; }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-            set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalPosition = new Vector3(0f, 0f, value.z); hasChanged = true; }
-        }
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; hasChanged = true; } }
+        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
+        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
+        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
+        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
 
         public Vector2 offsetMin
         {
@@ -262,7 +238,6 @@ namespace UnityEngine
                 Vector2 offset = value - offsetMin;
                 m_SizeDelta -= offset;
                 m_AnchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-                hasChanged = true;
             }
         }
         public Vector2 offsetMax
@@ -273,7 +248,6 @@ namespace UnityEngine
                 Vector2 offset = value - offsetMax;
                 m_SizeDelta += offset;
                 m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
-                hasChanged = true;
             }
         }
 
@@ -313,38 +287,6 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 sd = m_SizeDelta;
-            float parent = i == 0 ? ParentSize.x : ParentSize.y;
-            float span = i == 0 ? m_AnchorMax.x - m_AnchorMin.x : m_AnchorMax.y - m_AnchorMin.y;
-            if (i == 0) sd.x = size - parent * span; else sd.y = size - parent * span;
-            sizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 amin = m_AnchorMin, amax = m_AnchorMax, sd = m_SizeDelta, ap = m_AnchoredPosition;
-            if (axis == 0)
-            {
-                amin.x = amax.x = anchor; sd.x = size;
-                ap.x = end ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
-            }
-            else
-            {
-                amin.y = amax.y = anchor; sd.y = size;
-                ap.y = end ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
-            }
-            m_AnchorMin = amin; m_AnchorMax = amax; m_SizeDelta = sd; m_AnchoredPosition = ap;
-            hasChanged = true;
-        }
-
-        public void ForceUpdateRectTransforms() { }
-
         internal override void CopyLocalFrom(Transform src)
         {
             base.CopyLocalFrom(src);
@@ -368,13 +310,6 @@ namespace UnityEngine
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
             return new Vector2(worldPoint.x, worldPoint.y);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            Vector2 lp;
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out lp);
-            return rect.rect.Contains(lp);
         }
     }
 }

@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
-
     public enum TextAnchor
     {
         UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight

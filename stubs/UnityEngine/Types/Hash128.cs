@@ -10,8 +10,6 @@ namespace UnityEngine
 
         public Hash128(ulong u64_0, ulong u64_1) { this.u64_0 = u64_0; this.u64_1 = u64_1; }
 
-        public bool isValid { get { return u64_0 != 0 || u64_1 != 0; } }
-
         // Reads up to 32 hex digits; characters that are not hex digits end the read (Unity answers a zero hash for such strings).
         public static Hash128 Parse(string hashString)
         {
@@ -30,8 +28,6 @@ namespace UnityEngine
             return new Hash128(a, b);
         }
 
-        public static bool operator ==(Hash128 a, Hash128 b) { return a.Equals(b); }
-        public static bool operator !=(Hash128 a, Hash128 b) { return !a.Equals(b); }
         public bool Equals(Hash128 o) { return u64_0 == o.u64_0 && u64_1 == o.u64_1; }
         public override bool Equals(object obj) { return obj is Hash128 h && Equals(h); }
         public override int GetHashCode() { return HashCode.Combine(u64_0, u64_1); }

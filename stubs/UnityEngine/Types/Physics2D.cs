@@ -23,7 +23,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
     }
 
     public class BoxCollider2D : Collider2D { }
@@ -35,7 +34,5 @@ namespace UnityEngine
     // What OnCollisionEnter2D receives; no collision ever happens here.
     public class Collision2D
     {
-        public Collider2D collider { get; set; }
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
     }
 }

@@ -1,14 +1,10 @@
-// Stand-in for UnityEngine.Random: a seeded System.Random underneath.
-using System;
-
+// Stand-in for UnityEngine.Random: a System.Random underneath.
 namespace UnityEngine
 {
     public static class Random
     {
         static System.Random rng = new System.Random();
         static readonly object gate = new object();
-
-        public static void InitState(int seed) { lock (gate) rng = new System.Random(seed); }
 
         // Uniform in [0, 1], both ends included (as Unity's value).
         static double Next01() { lock (gate) return rng.Next(0, (1 << 24) + 1) / (double)(1 << 24); }
@@ -25,34 +21,6 @@ namespace UnityEngine
 
         public static float value { get { return (float)Next01(); } }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double a = Next01() * Math.PI * 2, r = Math.Sqrt(Next01());
-                return new Vector2((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r));
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                double z = Next01() * 2 - 1, a = Next01() * Math.PI * 2, r = Math.Sqrt(1 - z * z);
-                return new Vector3((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r), (float)z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Pow(Next01(), 1.0 / 3.0); } }
-
-        public static Quaternion rotation { get { return Quaternion.Euler(value * 360f, value * 360f, value * 360f); } }
-
-        public static Color ColorHSV() { return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f); }
-        public static Color ColorHSV(float hueMin, float hueMax) { return ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f); }
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-        {
-            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
-        }
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
         {
             return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);

@@ -16,60 +16,34 @@ namespace UnityEngine
 
         // Shaders are looked up by name; here every name resolves to a shader of that name.
         public static Shader Find(string name) { return string.IsNullOrEmpty(name) ? null : new Shader(name); }
-        public static int PropertyToID(string name) { return Animator.StringToHash(name); }
     }
 
     public class Material : Object
     {
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Material() : this(Shader.Find("Sprites/Default")) { }
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source)
         {
             shader = source.shader; name = source.name; renderQueue = source.renderQueue;
-            foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
-            foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
             foreach (var kv in source.vectors) vectors[kv.Key] = kv.Value;
-            foreach (var kv in source.textures) textures[kv.Key] = kv.Value;
         }
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 3000;
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetVector("_MainTex_ST_Offset"); } set { SetVector("_MainTex_ST_Offset", value); } }
-        public Vector2 mainTextureScale
-        {
-            get { return vectors.TryGetValue("_MainTex_ST_Scale", out var v) ? (Vector2)v : Vector2.one; }
-            set { SetVector("_MainTex_ST_Scale", value); }
-        }
 
-        public bool HasProperty(string name) { return floats.ContainsKey(name) || colors.ContainsKey(name) || vectors.ContainsKey(name) || textures.ContainsKey(name); }
-
-        public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0f; }
-        public void SetInt(string name, int value) { floats[name] = value; }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return colors.TryGetValue(name, out var v) ? v : Color.white; }
+        // Nothing is drawn and no float is read back, so none is kept.
+        public void SetFloat(string name, float value) { }
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
         public Vector4 GetVector(string name) { return vectors.TryGetValue(name, out var v) ? v : Vector4.zero; }
-        public void SetTexture(string name, Texture value) { textures[name] = value; }
-        public Texture GetTexture(string name) { return textures.TryGetValue(name, out var v) ? v : null; }
     }
 
     public class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-        public Material material { get; set; }
-        public int fontSize { get; set; }
-        public bool dynamic { get { return true; } }
     }
 
     public class Mesh : Object
@@ -118,9 +92,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -136,8 +107,6 @@ namespace UnityEngine
             get { Instance(); return m_Shared.Length > 0 ? m_Shared[0] : null; }
             set { sharedMaterial = value; m_Instanced = true; }
         }
-
-        public Material[] materials { get { Instance(); return (Material[])m_Shared.Clone(); } set { sharedMaterials = value; m_Instanced = true; } }
 
         void Instance()
         {
@@ -176,11 +145,8 @@ namespace UnityEngine
 
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public SpriteTileMode tileMode { get; set; }
-        public float adaptiveModeThreshold { get; set; } = 0.5f;
 
         // In Sliced/Tiled mode the drawn size; it starts as the sprite's size.
         public Vector2 size
@@ -201,10 +167,6 @@ namespace UnityEngine
     public class SpriteMask : Renderer
     {
         public Sprite sprite { get; set; }
-        public float alphaCutoff { get; set; } = 0.2f;
-        public bool isCustomRangeActive { get; set; }
-        public int frontSortingOrder { get; set; }
-        public int backSortingOrder { get; set; }
 
         internal override Bounds LocalBounds() { return sprite != null ? sprite.bounds : new Bounds(Vector3.zero, Vector3.zero); }
     }
@@ -214,7 +176,6 @@ namespace UnityEngine
         Vector3[] m_Positions = new Vector3[0];
 
         public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
@@ -234,7 +195,6 @@ namespace UnityEngine
                 endColor = value.Evaluate(1f);
             }
         }
-        public bool useWorldSpace { get; set; } = true;
 
         public int positionCount
         {
@@ -243,7 +203,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
 
         internal override Bounds LocalBounds()
         {
@@ -260,10 +219,7 @@ namespace UnityEngine
         public bool orthographic { get; set; } = true;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
@@ -280,8 +236,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get { return main; } }
-
         public static Camera[] allCameras
         {
             get
@@ -293,8 +247,6 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
-
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         int TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         int TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
@@ -313,8 +265,6 @@ namespace UnityEngine
             get { return m_Aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
             set { m_Aspect = value; }
         }
-
-        public void ResetAspect() { m_Aspect = null; }
 
         // Nothing is drawn.
         public void Render() { }
@@ -361,14 +311,7 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public bool overrideSorting { get; set; }
-        public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float planeDistance { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
 
         public bool isRootCanvas
         {
@@ -379,22 +322,6 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
-
-        public static void ForceUpdateCanvases() { }
     }
 
     public class CanvasGroup : Behaviour, ICanvasRaycastFilter
@@ -409,12 +336,8 @@ namespace UnityEngine
 
     public class CanvasRenderer : Component
     {
-        float m_Alpha = 1f;
         public Color GetColor() { return color; }
         public void SetColor(Color c) { color = c; }
-        public float GetAlpha() { return m_Alpha; }
-        public void SetAlpha(float alpha) { m_Alpha = alpha; }
-        public bool cull { get; set; }
         Color color = Color.white;
     }
 }

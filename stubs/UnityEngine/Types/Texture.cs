@@ -26,8 +26,6 @@ namespace UnityEngine
         {
             m_Width = Math.Max(1, width);
             m_Height = Math.Max(1, height);
-            format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(m_Width, m_Height), 2)) : 1;
         }
 
         // A blank asset, as a scene's placeholder would hold (64 x 64).
@@ -35,9 +33,6 @@ namespace UnityEngine
 
         public override int width { get { return m_Width; } set { throw new UnityException("Texture2D.width is read-only"); } }
         public override int height { get { return m_Height; } set { throw new UnityException("Texture2D.height is read-only"); } }
-        public TextureFormat format { get; private set; }
-        public int mipmapCount { get; private set; }
-        public bool isReadable { get { return m_Readable; } }
 
         Color32[] Pixels
         {
@@ -71,44 +66,7 @@ namespace UnityEngine
             return Color.LerpUnclamped(a, b, ty);
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-            Pixels[y * m_Width + x] = color;
-        }
-
-        public Color[] GetPixels()
-        {
-            var p = Pixels;
-            var r = new Color[p.Length];
-            for (int i = 0; i < p.Length; i++) r[i] = p[i];
-            return r;
-        }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return r;
-        }
-
         public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
-
-        public void SetPixels(Color[] colors)
-        {
-            var p = Pixels;
-            if (colors == null || colors.Length < p.Length) throw new ArgumentException("Texture2D.SetPixels: array size is wrong");
-            for (int i = 0; i < p.Length; i++) p[i] = colors[i];
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
 
         public void SetPixels32(Color32[] colors)
         {
@@ -118,22 +76,6 @@ namespace UnityEngine
         }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) m_Readable = false; }
-
-        // Unity's Resize drops the contents; the pixels become blank.
-        public bool Resize(int width, int height)
-        {
-            m_Width = Math.Max(1, width); m_Height = Math.Max(1, height);
-            m_Pixels = null;
-            return true;
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            return Resize(width, height);
-        }
 
         // Reads from the active render target. Nothing is drawn here, so the screen is black.
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -157,7 +99,6 @@ namespace UnityEngine
             if (ImageCodec.TryDecodePng(data, out w, out h, out px) || ImageCodec.TryReadJpegSize(data, out w, out h, out px))
             {
                 m_Width = w; m_Height = h; m_Pixels = px;
-                format = px != null && HasAlpha(data) ? TextureFormat.RGBA32 : TextureFormat.RGB24;
                 m_Readable = !markNonReadable;
                 return true;
             }
@@ -165,8 +106,6 @@ namespace UnityEngine
             m_Width = 8; m_Height = 8; m_Pixels = null;
             return false;
         }
-
-        static bool HasAlpha(byte[] png) { return png.Length > 25 && png[0] == 0x89 && (png[25] == 4 || png[25] == 6 || png[25] == 3); }
 
         public byte[] EncodeToPNG() { return ImageCodec.EncodePng(m_Width, m_Height, Pixels); }
         public byte[] EncodeToJPG() { return EncodeToJPG(75); }
@@ -179,24 +118,21 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth)
         {
-            this.width = width; this.height = height; this.depth = depth;
+            this.width = width; this.height = height;
         }
-
-        public int depth { get; set; }
     }
 
     public class Sprite : Object
     {
         // A blank asset, as a scene's placeholder would hold: a 100 x 100 px sprite at 100 px per unit, pivot centred.
-        public Sprite() : this(null, new Rect(0f, 0f, 100f, 100f), new Vector2(50f, 50f), 100f, Vector4.zero) { }
+        public Sprite() : this(null, new Rect(0f, 0f, 100f, 100f), new Vector2(50f, 50f), 100f) { }
 
-        Sprite(Texture2D texture, Rect rect, Vector2 pivotPx, float pixelsPerUnit, Vector4 border)
+        Sprite(Texture2D texture, Rect rect, Vector2 pivotPx, float pixelsPerUnit)
         {
             m_Texture = texture;
             this.rect = rect;
             pivot = pivotPx;
             this.pixelsPerUnit = pixelsPerUnit <= 0f ? 100f : pixelsPerUnit;
-            this.border = border;
         }
 
         Texture2D m_Texture;
@@ -211,11 +147,8 @@ namespace UnityEngine
         }
 
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }          // in pixels from the rect's bottom-left
         public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
-        public bool packed { get { return false; } }
 
         public Bounds bounds
         {
@@ -232,7 +165,7 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (texture == null) return null;
-            return new Sprite(texture, rect, new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit, Vector4.zero);
+            return new Sprite(texture, rect, new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit);
         }
     }
 
