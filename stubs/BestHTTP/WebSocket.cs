@@ -11,6 +11,7 @@ namespace BestHTTP.WebSocket
 {
     public delegate void OnWebSocketOpenDelegate(WebSocket webSocket);
     public delegate void OnWebSocketMessageDelegate(WebSocket webSocket, string message);
+    public delegate void OnWebSocketBinaryDelegate(WebSocket webSocket, byte[] data);
     public delegate void OnWebSocketClosedDelegate(WebSocket webSocket, UInt16 code, string message);
     public delegate void OnWebSocketErrorDelegate(WebSocket webSocket, Exception ex);
 
@@ -22,6 +23,7 @@ namespace BestHTTP.WebSocket
 
         public OnWebSocketOpenDelegate OnOpen;
         public OnWebSocketMessageDelegate OnMessage;
+        public OnWebSocketBinaryDelegate OnBinary;
         public OnWebSocketClosedDelegate OnClosed;
         public OnWebSocketErrorDelegate OnError;
 
@@ -100,6 +102,10 @@ namespace BestHTTP.WebSocket
                     {
                         string text = Encoding.UTF8.GetString(data);
                         EngineLoop.Post(() => { if (OnMessage != null) OnMessage(this, text); });
+                    }
+                    else
+                    {
+                        EngineLoop.Post(() => { if (OnBinary != null) OnBinary(this, data); });
                     }
                 }
             }
