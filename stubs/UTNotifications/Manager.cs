@@ -47,9 +47,6 @@ namespace UTNotifications
             }
         }
 
-        /// <summary>Ids of the notifications cancelled so far.</summary>
-        public readonly List<int> CancelledIds = new List<int>();
-
         public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
         {
             // A push provider answers registration later; the stand-in's made-up id comes on the next frame.
@@ -57,9 +54,9 @@ namespace UTNotifications
             return true;
         }
 
+        // No notification is ever scheduled, so there is none to cancel.
         public void CancelNotification(int id)
         {
-            CancelledIds.Add(id);
         }
 
         /// <summary>Tests: hand out a registration id as the push provider would.</summary>
