@@ -45,12 +45,7 @@ namespace UnityEngine.Purchasing
                 products = new ProductCollection(list);
             }
 
-            public T GetExtension<T>() where T : IStoreExtension
-            {
-                return default(T);
-            }
-
-            public void InitiatePurchase(Product product, string payload)
+            public void InitiatePurchase(Product product)
             {
                 if (product != null)
                     PurchaseAttempts.Add(product.definition.id);
@@ -81,28 +76,6 @@ namespace UnityEngine.Purchasing
                     if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
                         pending.Add(product);
                 });
-            }
-
-            public void InitiatePurchase(string productId, string payload)
-            {
-                Product product = products.WithID(productId);
-                if (product == null)
-                {
-                    PurchaseAttempts.Add(productId);
-                    EngineLoop.Post(() => listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                InitiatePurchase(product, payload);
-            }
-
-            public void InitiatePurchase(Product product)
-            {
-                InitiatePurchase(product, string.Empty);
-            }
-
-            public void InitiatePurchase(string productId)
-            {
-                InitiatePurchase(productId, string.Empty);
             }
 
             public void ConfirmPendingPurchase(Product product)
