@@ -13,7 +13,6 @@ namespace Facebook.Unity
 
     public interface ILoginResult : IResult
     {
-        AccessToken AccessToken { get; }
     }
 
     public interface IGraphResult : IResult
@@ -22,8 +21,6 @@ namespace Facebook.Unity
 
     public interface IAppRequestResult : IResult
     {
-        string RequestID { get; }
-        IEnumerable<string> To { get; }
     }
 
     internal class StandInResult : ILoginResult, IGraphResult, IAppRequestResult
@@ -32,9 +29,6 @@ namespace Facebook.Unity
         public IDictionary<string, object> ResultDictionary { get; private set; }
         public string RawResult { get; private set; }
         public bool Cancelled { get; private set; }
-        public AccessToken AccessToken { get { return null; } }
-        public string RequestID { get { return null; } }
-        public IEnumerable<string> To { get { return null; } }
 
         public static StandInResult MakeCancelled()
         {
