@@ -137,11 +137,6 @@ namespace BestHTTP.WebSocket
             });
         }
 
-        public void Close()
-        {
-            Close(1000, "Bye!");
-        }
-
         public void Close(UInt16 code, string message)
         {
             if (!IsOpen) return;
