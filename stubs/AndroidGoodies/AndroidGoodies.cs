@@ -75,17 +75,10 @@ namespace DeadMosquito.AndroidGoodies
 
     public static class AGCamera
     {
-        static readonly Queue<byte[]> next = new Queue<byte[]>();
-
-        /// <summary>Tests: the next photo answers with this image (PNG or JPEG bytes).</summary>
-        public static void StandInNextImage(byte[] imageBytes)
-        {
-            next.Enqueue(imageBytes);
-        }
-
+        // No camera: a photo is always cancelled.
         public static void TakePhoto(Action<ImagePickResult> onSuccess, Action<string> onError, ImageResultSize maxSize = ImageResultSize.Original, bool shouldGenerateThumbnails = true)
         {
-            StandInImages.Answer(next, "camera", onSuccess, onError);
+            StandInImages.Answer(new Queue<byte[]>(), "camera", onSuccess, onError);
         }
     }
 
