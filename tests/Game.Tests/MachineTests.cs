@@ -350,9 +350,9 @@ public class MachineTests
         BaseGame game = Enter("tumble01");
         Assert.True(game.isTumbleGame());
         List<JSONNode> outcomes = Outcomes();
-        // Three queens on line5 [2,1,0,1,2] tumble away; the refill shows three rubies on line4 [0,1,2,1,0] (300
-        // credits, x2), which tumble away once more with nothing after.
-        NextStops(0, 5, 11, 0, 0);
+        // Four aces on line5 [2,1,0,1,2] tumble away (each of the four, the 4th reel's too); the refill shows four
+        // queens on line5 (120 credits, x2), which tumble away once more with nothing after.
+        NextStops(4, 15, 5, 0, 9);
         Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
         var multipliers = new List<int>();
         for (int i = 0; i < 40; i++)
@@ -366,30 +366,16 @@ public class MachineTests
         JSONNode first = outcomes.Single()["engine"]["wins"].Children.Last();
         JSONNode second = first["wins"].Children.Last();
         Assert.Equal(2, first["multiplier"].AsInt);
-        Assert.Equal("line4", (string)first["wins"][0]["line"]);
+        Assert.Equal(4, first["wins"][0]["count"].AsInt);
         for (int r = 0; r < 5; r++)
         {
             int[] strip = game.reelStrips[r];
             Assert.Equal(second["mutated_stops"][r].Children.Select(n => strip[n.AsInt]), Shown(game, r));
         }
-        Assert.Equal(640, outcomes.Single()["payout"].AsInt64);
-        Assert.Contains("PayoutText: 640", Screen());
-        Assert.Equal(25000 - 100 + 640, Credits());
+        Assert.Equal(440, outcomes.Single()["payout"].AsInt64);
+        Assert.Contains("PayoutText: 440", Screen());
+        Assert.Equal(25000 - 100 + 440, Credits());
         Assert.False(game.isTumbling);
-    }
-
-    [Fact]
-    public void EveryWinningSymbolOfAFourOfAKindTumblesAway()
-    {
-        BaseGame game = Enter("tumble01");
-        List<JSONNode> outcomes = Outcomes();
-        // Four aces on line5 tumble away, then four queens: the 4th reel's symbol goes too, each time.
-        NextStops(4, 15, 5, 0, 9);
-        Call("SpinButton SpinButton.SpinClick");
-        Harness.Wait(20);
-        JSONNode last = outcomes.Single()["engine"]["wins"].Children.Last()["wins"].Children.Last();
-        for (int r = 0; r < 5; r++)
-            Assert.Equal(last["mutated_stops"][r].Children.Select(n => game.reelStrips[r][n.AsInt]), Shown(game, r));
     }
 
     [Fact]
