@@ -349,6 +349,10 @@ public class MachineTests
     {
         BaseGame game = Enter("tumble01");
         Assert.True(game.isTumbleGame());
+        Assert.DoesNotContain("mobile_log", Requests());
+        TumblerMultiplier panel = game.GetComponent<TumblerGame>().multiplierPanel;
+        Assert.Equal("CageBackground", panel.transform.parent.name);
+        Assert.True(panel.topPanel.activeSelf);
         List<JSONNode> outcomes = Outcomes();
         // Four aces on line5 [2,1,0,1,2] tumble away (each of the four, the 4th reel's too); the refill shows four
         // queens on line5 (120 credits, x2), which tumble away once more with nothing after.
@@ -358,7 +362,7 @@ public class MachineTests
         for (int i = 0; i < 40; i++)
         {
             Harness.Wait(0.5f);
-            multipliers.Add(game.getTumblerGameMultiplier());
+            multipliers.Add(panel.Multiplier);
         }
         Assert.Contains(2, multipliers);
         Assert.Contains(3, multipliers);
