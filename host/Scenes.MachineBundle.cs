@@ -81,12 +81,14 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>The free spins' intro (play button) and outro (ok button); the dialog's fields are its parts.</summary>
+    /// <summary>The free spins' intro (play button) and outro (ok button), which slide the reels off and back on; the
+    /// dialog's fields are its parts.</summary>
     static GameObject BundleIntroOutro()
     {
         GameObject go = BundlePrefab("IntroOutroDialog", typeof(IntroOutroDialog));
         var d = go.GetComponent<IntroOutroDialog>();
         d.intro_animation_prefab = null;
+        d.slideReelsOff = true;
         BundlePanel(d.intro_overlay, "Intro", d.intro_button, "PlayButton",
             (d.intro_tmpt_main1, "FREE SPINS!"), (d.intro_tmpt_main2, ""), (d.intro_tmpt_amt, ""), (d.intro_tmpt_sub, "GOOD LUCK!"));
         BundlePart(d.intro_button_play.gameObject, "Text", d.intro_button, "PLAY");

@@ -342,6 +342,18 @@ public class MachineTests
         Assert.Equal(SlotState.ready, game.state);
         Assert.False(game.freeSpinning);
         Assert.Equal(25000 - 100 + payout, Credits());
+        Assert.Equal(cageHeight, cage.size.y);
+
+        // The next round grows the cage again from its base size.
+        NextStops(12, 12, 12, 0, 0);
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(16);
+        Assert.Equal("", Commands.Execute("call PlayButton Button.OnPointerClick pointer"));
+        for (int i = 0; i < 60 && game.reelHeight == 3; i++)
+        {
+            Harness.Wait(1);
+        }
+        Assert.True(cage.size.y > cageHeight);
     }
 
     [Fact]
