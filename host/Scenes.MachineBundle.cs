@@ -98,8 +98,8 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>The pick'em: a board of six picks (Button, Image, the prize text under it) with the picks left and
-    /// the total, and the outro with its total and ok button.</summary>
+    /// <summary>The pick'em: a board of six picks (Button, Image, the prize text under it, PickTile) with the picks left
+    /// and the total, and the outro with its total and ok button.</summary>
     static GameObject BundlePickem()
     {
         GameObject go = BundlePrefab("PickemGame", typeof(PickemGame));
@@ -113,7 +113,7 @@ public static partial class Scenes
         BundlePart(p.gameTmptAmt.gameObject, "Total", board, "");
         for (int i = 0; i < 6; i++)
         {
-            GameObject pick = BundlePrefab("Pick" + i, typeof(Image), typeof(Button));
+            GameObject pick = BundlePrefab("Pick" + i, typeof(Image), typeof(Button), typeof(PickTile));
             pick.transform.SetParent(board.transform, false);
             TextLabel(pick, "Prize", "");
             p.picks.Add(pick);
@@ -201,5 +201,22 @@ public static partial class Scenes
         GameObject go = BundlePrefab(symbol, typeof(SpriteRenderer));
         go.GetComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(128, 128), new Rect(0f, 0f, 128f, 128f), new Vector2(0.5f, 0.5f), 100f);
         return go;
+    }
+}
+
+/// <summary>
+/// The pick'em prefab's wiring of a pick tile's button: a tap picks that tile's index (PickemGame.OnPickItem). Added on
+/// the board's copy when it wakes, as the stand-in's Instantiate copies no listeners. Typed: `call
+/// PickemGame(Clone)/Board/Pick2 Button.Press`.
+/// </summary>
+public class PickTile : MonoBehaviour
+{
+    void Awake()
+    {
+        GetComponent<Button>().onClick.AddListener(() =>
+        {
+            PickemGame game = GetComponentInParent<PickemGame>();
+            game.OnPickItem(game.picks.IndexOf(gameObject).ToString());
+        });
     }
 }

@@ -281,12 +281,15 @@ public class MachineTests
         long[] prizes = pick["prize"].Children.Select(p => p["credits"].AsInt64).ToArray();
         foreach (int i in new[] { 4, 0, 2 })
         {
-            Assert.Equal("", Commands.Execute("call PickemGame(Clone) PickemGame.OnPickItem " + i));
+            Assert.Equal("", Commands.Execute("call PickemGame(Clone)/Board/Pick" + i + " Button.Press"));
             Harness.Wait(1.5f);
             if (i == 4)
             {
+                Assert.Equal("", Commands.Execute("call PickemGame(Clone)/Board/Pick4 Button.Press"));
+                Harness.Wait(1.5f);
                 Assert.Contains("Board/Pick4/Prize: " + Localization.GetFormattedNumber(prizes[0]), Screen());
                 Assert.Contains("Board/Picks: 2", Screen());
+                Assert.Contains("Board/Total: " + Localization.GetFormattedNumber(prizes[0]), Screen());
             }
         }
         Assert.Contains("Outro/Total: " + Localization.GetFormattedNumber(prizes.Sum()), Screen());
