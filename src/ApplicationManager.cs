@@ -86,7 +86,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
 		DialogMan = Common.SafeComponent(persistentLoader, typeof(DialogManager)) as DialogManager;
 		NavMan = Common.SafeComponent(Common.SafeFind("LoadingCanvas/Root/Navigation"), typeof(NavigationManager)) as NavigationManager;
 
-		// May be null; the handlers below capture it and call it without a further check.
+		// May be null; the handlers below capture it and check it before each call.
 		var SessionInit = Common.SafeComponent(persistentLoader, typeof(SessionInitializer)) as SessionInitializer;
 		if (SessionInit)
 		{
@@ -129,7 +129,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
 		// each step finishes.
 		_initSession = (o, i) =>
 		{
-			SessionInit.UpdateDownloader(0.2f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.2f);
 			
 			Event e = ((EventQueueArgs) i).Item;
 			JSONNode response = e.data;
@@ -200,43 +200,43 @@ public class ApplicationManager : Singleton<ApplicationManager>
 			
 			Logger.Info("Last Wager: " + GameDataLoaderComponent.LastWageredAmount);
 
-			SessionInit.UpdateDownloader(0.3f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.3f);
 			
 			Wallet.Handle(o, i, true);
 
-			SessionInit.UpdateDownloader(0.4f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.4f);
 			
 			Experience.Handle(o, i, true);
 			
-			SessionInit.UpdateDownloader(0.45f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.45f);
 			
 			User.UpdateFriendRequest(o, i, true);
 
-			SessionInit.UpdateDownloader(0.5f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.5f);
 			
 			User.NotifPending(o, i, true);
 			
-			SessionInit.UpdateDownloader(0.55f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.55f);
 			
 			Lobby.Handle(o, i);
 			
-			SessionInit.UpdateDownloader(0.6f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.6f);
 			
 			User.UpdateFTUEData(o, i, true);
 			
-			SessionInit.UpdateDownloader(0.65f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.65f);
 			
 			User.UpdateGifting(o, i, true);
 			
-			SessionInit.UpdateDownloader(0.7f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.7f);
 			
 			User.UpdateTournamentData(o, i, true);
 			
-			SessionInit.UpdateDownloader(0.75f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.75f);
 			
 			User.TimedBonuses.Handle(o, i, true);
 			
-			SessionInit.UpdateDownloader(0.8f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.8f);
 			
 			User.UpdateQuestsData(o, i, true);
 				User.UpdateBoostsData(o, i, true);
@@ -245,7 +245,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
 			// reads o and i from this INIT_SESSION event, not from the later one.
 			EvtQueue.SubscribeAndForget(Constants.EVENT_TYPE.SESSION_INITIALIZED, (o2, i2) =>
 			{
-				SessionInit.UpdateDownloader(1.0f);
+				if (SessionInit) SessionInit.UpdateDownloader(1.0f);
 				
 				User.UpdateW2EData(o, i, true);
 				
@@ -293,7 +293,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
 		// the bug-report flag.
 		_lobbyPopulated = (o, i) =>
 		{
-			SessionInit.UpdateDownloader(0.8f);
+			if (SessionInit) SessionInit.UpdateDownloader(0.8f);
 			
 			// At this point all is loaded so fire this event
 			Event initialized = new Event(
