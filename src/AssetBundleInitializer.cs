@@ -869,8 +869,9 @@ public class AssetBundleInitializer : MonoBehaviour
 				StartCoroutine(RemoveComponent(slotWinsOnBaseGame));
 				// A fresh component of the bundle's SlotWins type is added and the bundle
 				// component's values are copied onto it.
-				Common.GetCopyOf(_baseGame.gameObject.AddComponent(slotWins.GetType()), slotWins);
-				_baseGame.slotWins = slotWins;
+				Component addedSlotWins = _baseGame.gameObject.AddComponent(slotWins.GetType());
+				Common.GetCopyOf(addedSlotWins, slotWins);
+				_baseGame.slotWins = addedSlotWins as SlotWins;
             }
         }
 
