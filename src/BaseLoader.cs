@@ -10,6 +10,10 @@ using Random = UnityEngine.Random;
 
 public class BaseLoader : Singleton<BaseLoader>
 {
+	// Raises the lobby's room change on every lobby load (the first and each return from a
+	// machine) while this loader lives.
+	private UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLobbyLoaded;
+
 	private void Awake()
 	{
 		Screen.orientation = ScreenOrientation.Portrait;
@@ -60,7 +64,8 @@ public class BaseLoader : Singleton<BaseLoader>
 		SceneManager.LoadScene(lobbyScene);
 		// LoadScene completes on the next frame, so a handler added after the call still sees the
 		// lobby load.
-		SceneManager.sceneLoaded += (Scene s, LoadSceneMode m) =>
+		SceneManager.sceneLoaded -= onLobbyLoaded;
+		onLobbyLoaded = (Scene s, LoadSceneMode m) =>
 		{
 			if (s.name == lobbyScene)
 			{
@@ -69,6 +74,14 @@ public class BaseLoader : Singleton<BaseLoader>
 				ApplicationManager.Instance.EvtQueue.Enqueue(evtRoomChange);
 			}
 		};
+		SceneManager.sceneLoaded += onLobbyLoaded;
+	}
+
+	private void OnDestroy()
+	{
+		SceneManager.sceneLoaded -= onLobbyLoaded;
+		Application.lowMemory -= LowMemory;
+		base.OnDestroy();
 	}
 
 	public void ReloadGame()

@@ -166,5 +166,17 @@ public class StartTests
 
         Assert.Equal(2, Harness.Requests().Count(r => r == "init_session"));
         Assert.Contains("Main Canvas/TopBar/GoldHUD/Credits: 25,000", Commands.Screen());
+
+        // Back from a machine, the lobby's room change comes once: the loader before the reload left no handler.
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DownloadOrPlay"));
+        Harness.Wait(1);
+        Assert.Equal("", Commands.Execute("call MachineItem_classic01 LobbyItem.DownloadOrPlay"));
+        Harness.Wait(5);
+        var rooms = new System.Collections.Generic.List<Machine>();
+        Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.ROOM_CHANGED,
+            (o, e) => rooms.Add(((RoomChangedEvent)((EventQueueArgs)e).Item).Room));
+        Assert.Equal("", Commands.Execute("call BackButton LobbySpecialItem.GotoLobby"));
+        Harness.Wait(5);
+        Assert.Equal(new[] { global::Machines.Lobby }, rooms);
     }
 }
