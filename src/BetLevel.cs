@@ -175,7 +175,8 @@ public class BetLevel : MonoBehaviour {
         }
 
         // current wager is still below the max wager allowed
-        if (SafeAllowedWagers(gdl.CurrentBetLevelIndex)
+        if (gdl.CurrentBetLevelIndex < m.AllowedWagers.Count - 1
+            && SafeAllowedWagers(gdl.CurrentBetLevelIndex)
             < Singleton<ApplicationManager>.Instance.GameDataLoaderComponent.MaxWagerAllowed) {
             gdl.CurrentBetLevelIndex++;
             this.setBetLevel();

@@ -188,6 +188,14 @@ public class MachineTests
         Harness.Wait(6);
         Assert.Equal(500, outcomes.Single()["wager"].AsInt64);
         Assert.Equal(25000 - 500 + outcomes.Single()["payout"].AsInt64, Credits());
+
+        // A max wager above the room's top wager: Plus stops at the top wager.
+        Singleton<ApplicationManager>.Instance.GameDataLoaderComponent.MaxWagerAllowed = 10000;
+        for (int i = 0; i < 6; i++)
+        {
+            Assert.Equal("", Commands.Execute("call Bet BetLevel.IncreaseBetLevel"));
+        }
+        Assert.Contains("Bet/Amount: 5,000", Screen());
     }
 
     [Fact]
