@@ -28,7 +28,7 @@ public class CanvasImageSwapper : MonoBehaviour
     void Start ()
 	{	
 		Image = gameObject.GetComponent<Image>();
-		deviceOrientation = Input.deviceOrientation;
+		deviceOrientation = DeviceOrientation.Portrait;
 		// Always starts in portrait, whatever the current orientation.
 		Image.sprite = PotraitImage;
         rectTransform = gameObject.GetComponent<RectTransform>();
