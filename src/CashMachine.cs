@@ -59,6 +59,7 @@ public class CashMachine : MonoBehaviour
 
     private void OnDestroy()
     {
+        SpinButton.OnWatchAdPressed -= WatchAd;
         if (Singleton<ApplicationManager>.Instance)
         {
             Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.ASSET_BUNDLE_LOADED, assetsLoaded);
@@ -172,8 +173,8 @@ public class CashMachine : MonoBehaviour
                 }
 
                 var spinButton = GetComponentInChildren<SpinButton>();
-                // The event is static, so it must be removed in resetSpinToNormal or later presses
-                // stay bound to this instance.
+                // The event is static, so it is removed in resetSpinToNormal and in OnDestroy, or
+                // later presses would stay bound to this instance.
                 SpinButton.OnWatchAdPressed += WatchAd;
                 spinButton.ShowAd = true;
             }
