@@ -101,6 +101,10 @@ public class CashMachineLeaderboardDialog : GenericDialog
         }
 
         TournamentInfo tInfo = ApplicationManager.Instance.User.Tournament.GetTournamentInfo(this.TournamentKey);
+        if (tInfo == null)
+        {
+            return;
+        }
         WinnersRect.GetComponent<LeaderboardSRIA>().StartFetching(this.TournamentKey);
         // Every banner is hidden and any timer aborted before the one for the current state is
         // shown.
