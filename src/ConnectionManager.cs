@@ -109,11 +109,14 @@ public class ConnectionManager : MonoBehaviour {
 		WWW req = new WWW(url);
 		int count = 0;
 
-		// Waits for the request at most three times; on the third pass the coroutine ends without
-		// config, so no connection is ever started.
+		// Tries the request at most three times; if the third attempt also fails the coroutine ends
+		// without config, so no connection is ever started.
 		do {
+			if(count > 0) {
+				req = new WWW(url);
+			}
 			yield return req;
-			if(++count >= 3) {
+			if(++count >= 3 && !string.IsNullOrEmpty(req.error)) {
 				Logger.Warn("Failed to get appConfig: " + url);
 				yield break;
 			}
@@ -226,8 +229,10 @@ public class ConnectionManager : MonoBehaviour {
 				}
 			}
 
-			// Essential files block startup until they finish or fail; the others retry in the
-			// background 3 times, 3 seconds apart, without holding up the connection.
+			// Essential files block startup until they download; a failure shows the error dialog and
+			// ends startup. The others retry in the background 3 times, 3 seconds apart, without
+			// holding up the connection.
+			bool essentialFailed = false;
 			if (Constants.LOC_DATA_ESSENTIAL) {
 				Logger.Info("Downloading Loc: Essential");
 				yield return new WaitForDownload (Constants.LOC_DATA_PATH, (HTTPRequest request) => {
@@ -235,8 +240,12 @@ public class ConnectionManager : MonoBehaviour {
 					Singleton<Localization>.Instance.OnLocDataDownloaded(request, request.Response);
 				}, () => {
 					Logger.Info ("Essential Loc file failed to download ");
+					essentialFailed = true;
 					ShowErrorDialog("loc");
 				});
+				if (essentialFailed) {
+					yield break;
+				}
 			} else {
 				Retry.Do (Singleton<Localization>.Instance.DownloadLocData, TimeSpan.FromSeconds (3), 3);
 			}
@@ -248,8 +257,12 @@ public class ConnectionManager : MonoBehaviour {
 					Singleton<GameDataLoader>.Instance.OnCommonDataDownloaded(request, request.Response);
 				}, () => {
 					Logger.Info ("Essential CommonData file failed to download ");
+					essentialFailed = true;
 					ShowErrorDialog("common");
 				});
+				if (essentialFailed) {
+					yield break;
+				}
 			} else {
 				Retry.Do (Singleton<GameDataLoader>.Instance.DownloadCommonData, TimeSpan.FromSeconds (3), 3);
 			}
@@ -261,8 +274,12 @@ public class ConnectionManager : MonoBehaviour {
 					Singleton<DialogManager>.Instance.OnGeneralDataDownloaded(request, request.Response);
 				}, () => {
 					Logger.Info ("Essential GeneralData file failed to download ");
+					essentialFailed = true;
 					ShowErrorDialog("general");
 				});
+				if (essentialFailed) {
+					yield break;
+				}
 			} else {
 				Retry.Do (Singleton<DialogManager>.Instance.DownloadGeneralData, TimeSpan.FromSeconds (3), 3);
 			}
@@ -320,7 +337,21 @@ public class ConnectionManager : MonoBehaviour {
 
 		HTTPRequest request = new HTTPRequest (new Uri (Constants.TOKEN_HOST), HTTPMethods.Post, (req, resp) => {
 			Logger.Info("issue_token response received");
-			JSONNode parsed = JSON.Parse(resp.DataAsText);
+			JSONNode parsed = null;
+			if(resp != null) {
+				try {
+					parsed = JSON.Parse(resp.DataAsText);
+				} catch(Exception e) {
+					Logger.Error(e.Message);
+				}
+			}
+			if(parsed == null) {
+				Logger.Error("issue_token request failed");
+				isConnInitDone = true;
+				lastTimeout = DateTime.Now;
+				status = ConnectionStatus.RETRYING;
+				return;
+			}
 			token = (string)parsed["data"]["token"];
 			int userId = parsed["data"]["userId"].AsInt;
 			string email = (string)parsed ["data"] ["emailAddress"];
