@@ -287,7 +287,6 @@ public class ConnectionManagerHTTP : MonoBehaviour
                         essential = gameFile["essential"].AsBool;
                     }
 
-                    essential = false;
                     //Determine if we want to assign to commondata or multi
                     switch (gameFile["file_name"].sanitizeJSON())
                     {
@@ -306,6 +305,7 @@ public class ConnectionManagerHTTP : MonoBehaviour
                 /**
                  * Conditionally block on data files being available
                  */                
+                bool essentialFailed = false;
                 if (Constants.LOC_DATA_ESSENTIAL)
                 {
                     // An essential file blocks startup until it downloads. A failure shows the
@@ -317,8 +317,13 @@ public class ConnectionManagerHTTP : MonoBehaviour
                         Singleton<Localization>.Instance.OnLocDataDownloaded(request, request.Response);
                     }, () => {
                         Logger.Info("Essential Loc file failed to download ");
+                        essentialFailed = true;
                         StartCoroutine(ShowErrorDialog("loc"));
                     });
+                    if (essentialFailed)
+                    {
+                        yield break;
+                    }
                 } else {
                     Retry.Do(Singleton<Localization>.Instance.DownloadLocData, TimeSpan.FromSeconds(3), 3);
                 }
@@ -331,8 +336,13 @@ public class ConnectionManagerHTTP : MonoBehaviour
                         Singleton<GameDataLoader>.Instance.OnCommonDataDownloaded(request, request.Response);
                     }, () => {
                         Logger.Info("Essential CommonData file failed to download ");
+                        essentialFailed = true;
                         StartCoroutine(ShowErrorDialog("common"));
                     });
+                    if (essentialFailed)
+                    {
+                        yield break;
+                    }
                 } else {
                     Retry.Do(Singleton<GameDataLoader>.Instance.DownloadCommonData, TimeSpan.FromSeconds(3), 3);
                 }
@@ -345,8 +355,13 @@ public class ConnectionManagerHTTP : MonoBehaviour
                         Singleton<DialogManager>.Instance.OnGeneralDataDownloaded(request, request.Response);
                     }, () => {
                         Logger.Info("Essential GeneralData file failed to download ");
+                        essentialFailed = true;
                         StartCoroutine(ShowErrorDialog("general"));
                     });
+                    if (essentialFailed)
+                    {
+                        yield break;
+                    }
                 } else {
                     Retry.Do(Singleton<DialogManager>.Instance.DownloadGeneralData, TimeSpan.FromSeconds(3), 3);
                 }
