@@ -117,8 +117,8 @@ public class DeeplinkAction : LobbyAction
             // scheme is left unparsed.
             if (deeplinkUrl.Contains("confetticasino://"))
             {
-                Uri thisUri = new Uri(deeplinkUrl);
-                if (thisUri != null)
+                Uri thisUri;
+                if (Uri.TryCreate(deeplinkUrl, UriKind.Absolute, out thisUri) && thisUri != null)
                 {
                     string action = thisUri.Host.ToLower();
                     // Every slash is stripped, so a multi-segment path collapses into one

@@ -51,6 +51,16 @@ public class SupportTests
     public void AMachineLinkOpensTheMachineFromTheLobbyAndFromAnotherMachine()
     {
         StandInServer server = SettingsTests.StartInLobby();
+        // A link that is no well-formed address changes nothing; an escaped title is read once.
+        Manager.Instance.Click(new ReceivedNotification("Casino", "Open", 7,
+            new Dictionary<string, string> { { "deep_link", Constants.URL_SCHEMA + "open machine/classic01" } }, null, 0));
+        Harness.Wait(2);
+        Assert.DoesNotContain("internal error", Commands.Screen());
+        Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "opendialog/one_button?title=1%2B1%20coins");
+        Harness.Wait(2);
+        Assert.Contains(Dialogs + "ONE_BUTTON/Title: 1+1 coins", Commands.Screen());
+        Harness.Call(Dialogs + "ONE_BUTTON", "PlainDialog.Accept");
+
         Harness.Call("UTNotificationsManager", "Manager.TapLink", Constants.URL_SCHEMA + "openmachine/classic01");
         Harness.Wait(10);
         Assert.Equal("classic01", Singleton<ApplicationManager>.Instance.CurrentRoom.Name);
