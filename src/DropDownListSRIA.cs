@@ -81,6 +81,8 @@ public class DropDownListSRIA : SRIA<DropDownListParams, DropDownItemViewsHolder
         newOrRecycled.Button.onClick.RemoveAllListeners();
     }
 
+	int _InsertedCount;
+
 	public void UpdateItems(IEnumerable<DropDownItemModel> lobbyitems)
     {
         // Appends to existing data; totalCapacity then tracks the full count.
@@ -98,7 +100,12 @@ public class DropDownListSRIA : SRIA<DropDownListParams, DropDownItemViewsHolder
             return Initialized;
         });
 
-        InsertItems(0, _Params.Data.Count, false);
+        int toInsert = _Params.Data.Count - _InsertedCount;
+        if (toInsert > 0)
+        {
+            InsertItems(_InsertedCount, toInsert, false);
+            _InsertedCount += toInsert;
+        }
         yield return null;
 	}
 
@@ -116,6 +123,7 @@ public class DropDownListSRIA : SRIA<DropDownListParams, DropDownItemViewsHolder
     void OnDataRetrieved()
     {
         ResetItems(_Params.Data.Count, false);
+        _InsertedCount = _Params.Data.Count;
     }
 
 
