@@ -252,7 +252,8 @@ public class Eight88RichesPickemGame : PickemGame
     pickemGame.pickemPanel.SetActive(true);
     pickemGame.outroPanel.SetActive(false);
     
-		pickemFadeIn(pickemGame.gameTmptSub,fadeInDuration,extraDelayForSubText);
+		if (pickemGame.gameTmptSub)
+			pickemFadeIn(pickemGame.gameTmptSub,fadeInDuration,extraDelayForSubText);
 
     pickemGame.totalWin = 0;
     if (pickemGame.gameTmptAmt != null)
