@@ -80,6 +80,13 @@ public class ExpandingReels : MonoBehaviour
 
         if (lockedRowPrefab != null && cageBackground != null)
         {
+            if (lockedRows != null)
+            {
+                foreach (GameObject oldRow in lockedRows)
+                {
+                    if (oldRow != null) { Destroy(oldRow); }
+                }
+            }
             lockedRows = new GameObject[numLockedRows];
             lockedChainLefts = new GameObject[numLockedRows];
             lockedChainRights = new GameObject[numLockedRows];
@@ -111,6 +118,7 @@ public class ExpandingReels : MonoBehaviour
 
         if (lockBreakEffectPrefab != null)
         {
+            if (lockBreak != null) { Destroy(lockBreak.gameObject); }
             lockBreak = Instantiate(lockBreakEffectPrefab);
             lockBreak.gameObject.ReapplyShaders();
         }
