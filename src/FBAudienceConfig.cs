@@ -143,7 +143,7 @@ public class FBAudienceConfig : Singleton<FBAudienceConfig>
     private void releaseCallbacks()
     {
         IAd.InterstitialAdDidLoad = null;
-        IAd.interstitialAdDidFailWithError = null;
+        IAd.InterstitialAdDidFailWithError = null;
         IAd.InterstitialAdDidClose = null;
     }
 }

@@ -22,13 +22,6 @@ namespace AudienceNetwork
         public FBInterstitialAdBridgeCallback InterstitialAdDidClose;
         public FBInterstitialAdBridgeErrorCallback InterstitialAdDidFailWithError;
 
-        // The lower-case spelling is the same delegate under another name (src clears it by that name).
-        public FBInterstitialAdBridgeErrorCallback interstitialAdDidFailWithError
-        {
-            get { return InterstitialAdDidFailWithError; }
-            set { InterstitialAdDidFailWithError = value; }
-        }
-
         public InterstitialAd(string placementId)
         {
         }
