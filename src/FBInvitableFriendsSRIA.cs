@@ -40,6 +40,8 @@ public class FBInvitableFriendsSRIA : GridAdapter<GridParams, FBGridViewsHolder>
 
 	bool fetchingDisabled = false;
 
+	bool lastPageReceived = false;
+
 	int numInvitationsSent;
 
 	bool wasDestroyedOrDisabled;
@@ -104,7 +106,7 @@ public class FBInvitableFriendsSRIA : GridAdapter<GridParams, FBGridViewsHolder>
 	protected override void Update()
 	{
 		base.Update();
-		if (fetchingDisabled)
+		if (fetchingDisabled || lastPageReceived)
 			return;
 
 		if (_Fetching) // already fetching
@@ -152,8 +154,8 @@ public class FBInvitableFriendsSRIA : GridAdapter<GridParams, FBGridViewsHolder>
 		UpdateFriendListCount();
 
 		Loader.SetActive(false);
-		// Cleared only here. If the Graph call returns no friends, onDone is never called and
-		// _Fetching stays true.
+		// Cleared only here. onDone is called after every Graph call, with an empty page when
+		// the call fails or returns no friends.
 		_Fetching = false;
 	}
 
@@ -215,11 +217,6 @@ public class FBInvitableFriendsSRIA : GridAdapter<GridParams, FBGridViewsHolder>
 							item.isChecked = SelectAllState;
 							results[i] = item;
 						}
-
-						if (!wasDestroyedOrDisabled)
-						{
-							onDone(results);
-						}
 					}
 
 					if (rd.ContainsKey("paging"))
@@ -233,12 +230,21 @@ public class FBInvitableFriendsSRIA : GridAdapter<GridParams, FBGridViewsHolder>
 						else
 						{
 							afterCursor = string.Empty;
-							// Disabling the component stops Update from fetching any further pages
+							// Marking the last page stops Update from fetching any further pages
 							// once the last page arrives.
-							this.enabled = false;
+							lastPageReceived = true;
 						}
 					}
 				}
+			}
+
+			// An empty or failed page ends paging, so Update does not ask again at once.
+			if (results.Length == 0)
+				lastPageReceived = true;
+
+			if (!wasDestroyedOrDisabled)
+			{
+				onDone(results);
 			}
 		});
 	}
