@@ -125,7 +125,7 @@ public class FairyFlying : MonoBehaviour
                     // sharply, so the fairy eases back upright ten times more slowly.
                     if (deltaMagnitude < 0.5f) {
                         float angle = 0.0f;
-                        float rot = Mathf.SmoothDampAngle (transform.rotation.z, angle, ref rotVelocity, leanSmoothTime*10.0f);
+                        float rot = Mathf.SmoothDampAngle (transform.eulerAngles.z, angle, ref rotVelocity, leanSmoothTime*10.0f);
                         transform.rotation = Quaternion.Euler (0.0f, 0.0f, rot);
                     }
                     else {
@@ -133,7 +133,7 @@ public class FairyFlying : MonoBehaviour
                         // Atan2 measures from the +x axis, so subtracting 90 points the sprite's
                         // up along the heading. Heading right gives -90.
                         float angle = (Mathf.Atan2(deltapos.y,deltapos.x)*Mathf.Rad2Deg-90.0f);
-                        float rot = Mathf.SmoothDampAngle (transform.rotation.z, angle, ref rotVelocity, leanSmoothTime);
+                        float rot = Mathf.SmoothDampAngle (transform.eulerAngles.z, angle, ref rotVelocity, leanSmoothTime);
                         transform.rotation = Quaternion.Euler (0.0f, 0.0f, rot);
                     }
                 }
