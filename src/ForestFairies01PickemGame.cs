@@ -20,6 +20,7 @@ public class ForestFairies01PickemGame : PickemGame
 	public TextMeshProUGUI bonusPickTmptMain2;
 	public TextMeshProUGUI bonusPickTmptAmt;
 	private List<GameObject> flyingFairies = new List<GameObject>();
+	private bool bunnyPicked = false;	// set once a bunny has been chosen.
 	private JackpotInfo[] jackpots;		// list of jackpots.
 	private PickDoorInfo[] pickDoors;	// list of pick door info.
 	private GameObject[] fairies;       // list of fairies.
@@ -220,7 +221,8 @@ public class ForestFairies01PickemGame : PickemGame
         // fade in
 
         
-        pickemFadeIn(pickemGame.gameTmptSub, fadeInDuration, delayForPan + extraDelayForSubText);
+        if (pickemGame.gameTmptSub)
+            pickemFadeIn(pickemGame.gameTmptSub, fadeInDuration, delayForPan + extraDelayForSubText);
         
         pickemGame.totalWin = 0;
         if (pickemGame.gameTmptAmt != null)
@@ -350,7 +352,7 @@ public class ForestFairies01PickemGame : PickemGame
                                                 for (int k = 0; k < numHeads; k++)
                                                 {
                                                     GameObject nextHead = jackpots[colorIndex].pickemJackpotScript.heads[k];
-                                                    if (nextHead != null && nextHead != nextHeadGenerated && nextHead.activeSelf == false)
+                                                    if (nextHead != null && nextHead != nextHeadGenerated && nextHead.activeSelf == false && !isHeadTargeted(nextHead))
                                                     {
                                                         nextHeadGenerated = nextHead;
                                                         foundHead = true;
@@ -427,6 +429,19 @@ public class ForestFairies01PickemGame : PickemGame
             Debug.Log(" ForestFairies01PickemGame.OnPickDoor doorGO was null for pickOrder=" + pickOrder + " and doorName=" + doorName);
         }        
     }    
+    // Returns true if a flying fairy is already aimed at the given head.
+    private bool isHeadTargeted(GameObject head)
+    {
+        for (int j = 0; j < flyingFairies.Count; j++)
+        {
+            FairyFlying ff = flyingFairies[j] ? flyingFairies[j].GetComponent<FairyFlying>() : null;
+            if (ff && ff.targetGO == head)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
     bool layoutOutro()
     {
         // This relies on the base class's bg and data fields, not on the parameters passed to
@@ -629,6 +644,7 @@ public class ForestFairies01PickemGame : PickemGame
         {
             pickemGame.bonusPickTmptMain1.gameObject.SetActive(true);
         }
+        pickemGame.bunnyPicked = false;
         showBunny("Button1");
         showBunny("Button2");
         revealBunnyButtonDesc("Button1",false);
@@ -673,6 +689,11 @@ public class ForestFairies01PickemGame : PickemGame
     }
     public void OnPickBunny(string bunnyName)
     {   
+        if (bunnyPicked)
+        {
+            return;
+        }
+        bunnyPicked = true;
         string prizeName = data["prize_name"];
         string pickgame = "PICK GAME";
         string freespins = "FREE SPINS";
@@ -769,8 +790,8 @@ public class ForestFairies01PickemGame : PickemGame
         bg.SetPlayingWinsState();
 
         SlotWins slotWins = Common.SafeComponent(bg.gameObject, typeof(SlotWins)) as SlotWins;
-        // Closing notifies SlotWins before the celebration starts. The celebration coroutine is
-        // started on bg, so it keeps running after this object is destroyed below.
+        // Closing notifies SlotWins before the celebration starts. The celebration itself runs on
+        // BigWinEffects, so it keeps running after this object is destroyed below.
         if (slotWins)
         {
             slotWins.OnPickemGameClosed();
