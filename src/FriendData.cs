@@ -324,7 +324,7 @@ public class FriendData : MonoBehaviour
         if(gb.GetComponent<RawImage>()) return;
         // Image and RawImage are both Graphic components and cannot share one GameObject, so the
         // Image must go first.
-        if(gb.GetComponent<Image>()) Destroy(gb.GetComponent<Image>());
+        if(gb.GetComponent<Image>()) DestroyImmediate(gb.GetComponent<Image>());
 
         //Adding the RawImage (the Image component was destroyed)
         gb.AddComponent<RawImage>();
@@ -363,7 +363,8 @@ public class FriendData : MonoBehaviour
         if(wc.Result != null && wc.Result.URL == Info.Photo && wc.Result.IsSuccess) {
             ProfileTexture = wc.Result.CreateTextureFromReceivedData();
         } else {
-            SetDefaultPhoto();
+            if(wc.Result == null || wc.Result.URL == Info.Photo) SetDefaultPhoto();
+            yield break;
         }
 
         if(ProfilePic) {
