@@ -175,7 +175,7 @@ public class GameDataLoader : Singleton<GameDataLoader>, INotifyPropertyChanged
 		}
 		catch (System.Exception e)
 		{
-			Logger.Error("JSON Decode Exception " + e.Message + " response=" + response.DataAsText);
+			Logger.Error("JSON Decode Exception " + e.Message + " response=" + (response != null ? response.DataAsText : "null"));
 		}
 	}
 
@@ -238,7 +238,7 @@ public class GameDataLoader : Singleton<GameDataLoader>, INotifyPropertyChanged
     public enum ColorKey { WINBOX, WINLINE_START, WINLINE_END };
     public void OnCommonDataDownloaded(HTTPRequest request, HTTPResponse response)
     {
-        if(response.IsSuccess)
+        if(response != null && response.IsSuccess)
         {
             Logger.Info("Common Data Downloaded");
             try

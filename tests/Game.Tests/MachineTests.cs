@@ -199,6 +199,28 @@ public class MachineTests
     }
 
     [Fact]
+    public void AMachineDataDownloadThatGetsNoReplyStillCallsBack()
+    {
+        Harness.StartWithServer();
+        Harness.Wait(5);
+        string url = Constants.MACHINE_DATA_URL;
+        bool called = false;
+        try
+        {
+            // Nothing listens on port 1, so the request ends without a response.
+            Constants.MACHINE_DATA_URL = "http://127.0.0.1:1/machines/";
+            var machine = new Machine("classic01");
+            Singleton<ApplicationManager>.Instance.GameDataLoaderComponent.DownloadGame(machine, Singleton<LobbyData>.Instance.GetMachineData(machine), () => called = true);
+            Harness.Wait(2);
+        }
+        finally
+        {
+            Constants.MACHINE_DATA_URL = url;
+        }
+        Assert.True(called);
+    }
+
+    [Fact]
     public void ThePayTableOpensOverTheMachineAndCloses()
     {
         BaseGame game = Enter("classic01");
