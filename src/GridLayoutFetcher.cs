@@ -160,9 +160,12 @@ public class GridLayoutFetcher : GridAdapter<GridParams, GridCellViewsHolder> {
         SubscribeAsync subAsync = new SubscribeAsync(eventType);
         yield return subAsync.Fire();
 
-        // If no data arrives, onDone is never called and _Fetching stays true, so no further fetch
-        // is tried.
-        if (subAsync.Data != null) {
+        // If no data arrives, the list ends as on an empty page and onDone is called with no
+        // models, so _Fetching clears.
+        if (subAsync.Data == null) {
+            totalCapacity = Data.Count;
+            onDone(new FriendInfo[0]);
+        } else {
             JSONArray resp = subAsync.Data["friends"].AsArray;
             int size = resp.Count;
 
