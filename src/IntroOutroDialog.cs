@@ -90,7 +90,10 @@ public class IntroOutroDialog : MonoBehaviour
 
             // Texts start invisible so the sequence can fade them in. main2 is not animated and
             // shows as the prefab has it.
-            bg.introOutroDialog.intro_tmpt_amt.alpha = 0.0f;
+            if (bg.introOutroDialog.intro_tmpt_amt != null)
+            {
+                bg.introOutroDialog.intro_tmpt_amt.alpha = 0.0f;
+            }
             bg.introOutroDialog.intro_tmpt_main1.alpha = 0.0f;
             bg.introOutroDialog.intro_tmpt_sub.alpha = 0.0f;
 
@@ -105,9 +108,12 @@ public class IntroOutroDialog : MonoBehaviour
             sequence.Append(bg.introOutroDialog.intro_tmpt_main1.DOFade(1.0f, 0.3f));
             sequence.Append(bg.introOutroDialog.intro_tmpt_main1.transform.DOScale(1.5f, 0.3f));
             sequence.Append(bg.introOutroDialog.intro_tmpt_main1.transform.DOScale(1.0f, 0.3f));
-            sequence.Append(bg.introOutroDialog.intro_tmpt_amt.DOFade(1.0f, 0.3f));
-            sequence.Append(bg.introOutroDialog.intro_tmpt_amt.transform.DOScale(1.5f, 0.3f));
-            sequence.Append(bg.introOutroDialog.intro_tmpt_amt.transform.DOScale(1.0f, 0.3f));
+            if (bg.introOutroDialog.intro_tmpt_amt != null)
+            {
+                sequence.Append(bg.introOutroDialog.intro_tmpt_amt.DOFade(1.0f, 0.3f));
+                sequence.Append(bg.introOutroDialog.intro_tmpt_amt.transform.DOScale(1.5f, 0.3f));
+                sequence.Append(bg.introOutroDialog.intro_tmpt_amt.transform.DOScale(1.0f, 0.3f));
+            }
             sequence.Append(bg.introOutroDialog.intro_tmpt_sub.DOFade(1.0f, 0.3f));
             sequence.Append(bg.introOutroDialog.intro_tmpt_sub.transform.DOScale(1.5f, 0.3f));
             sequence.Append(bg.introOutroDialog.intro_tmpt_sub.transform.DOScale(1.0f, 0.3f));
@@ -125,7 +131,10 @@ public class IntroOutroDialog : MonoBehaviour
 
             bg.introOutroDialog.gameObject.SetActive(true);
             bg.introOutroDialog.intro_overlay.SetActive(true);
-            bg.introOutroDialog.outro_overlay.SetActive(false);
+            if (bg.introOutroDialog.outro_overlay != null)
+            {
+                bg.introOutroDialog.outro_overlay.SetActive(false);
+            }
 
             Button collectButton = bg.introOutroDialog.intro_overlay.GetComponent<Button>();
             if (collectButton != null)
