@@ -142,6 +142,9 @@ public class JackpotTopper : MonoBehaviour
 	private void OnSetBetLevel (long num)
 	{
 		currentWager = num;
+		toMinorScore = minorJackpotMultiplier * currentWager;
+		toMajorScore = majorJackpotMultiplier * currentWager;
+		toGrandScore = grandJackpotMultiplier * currentWager;
 
 		// Each amount counts from its last shown value to multiplier times the new bet over one
 		// second; the shown value is updated only on completion, so a bet change mid-count starts
