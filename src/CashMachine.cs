@@ -110,7 +110,7 @@ public class CashMachine : MonoBehaviour
             var info = Singleton<ApplicationManager>.Instance.User.Tournament.GetTournamentInfo(Singleton<ApplicationManager>.Instance.Globals.TournamentKey);
             // Only an empty token count triggers the summary; each spin that ends with tokens left
             // does nothing here.
-            if (!info.HasTokens())            {                Logger.Info("Spin Ended and no tokens, showing summary");                StartCoroutine(_showsummary());
+            if (info != null && !info.HasTokens())            {                Logger.Info("Spin Ended and no tokens, showing summary");                StartCoroutine(_showsummary());
             }
         }
         else
@@ -153,8 +153,9 @@ public class CashMachine : MonoBehaviour
             && Singleton<ApplicationManager>.Instance.User.Tournament.isTournamentMachine())
         {
             TournamentInfo info = Singleton<ApplicationManager>.Instance.User.Tournament.GetTournamentInfo(Singleton<ApplicationManager>.Instance.Globals.TournamentKey);
-            // A score of zero or less counts as a first visit, so help is shown instead of an ad.
-            if (info.CurrentScore <= 0)
+            // No score yet, or a score of zero or less, counts as a first visit, so help is shown
+            // instead of an ad.
+            if (info == null || info.CurrentScore <= 0)
             {
                 Logger.Info("score is 0, showing help");
                 ShowMoreInfo();

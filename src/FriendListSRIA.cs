@@ -153,6 +153,7 @@ public class FriendListSRIA : SRIA<FriendInfoParams, FriendInfoViewsHolder>
 			int removeFrom = newCapacity;
 			int removeCount = _Params.Data.Count - newCapacity;
 			RemoveItems(removeFrom, removeCount, _Params.freezeContentEndEdge);
+			_Params.Data.RemoveRange(removeFrom, removeCount);
 		}
     }
 

@@ -44,9 +44,10 @@ public class LeaderboardSRIA : SRIA<LeaderboardParams, LeaderboardFriendInfoView
 				// Fetching uses the global key, but startingScore is read below with the
 				// TournamentKey field, which is only assigned after this call.
 				StartFetching(ApplicationManager.Instance.Globals.TournamentKey);
-				startingScore = (ApplicationManager.Instance.User.Tournament != null ?
-													ApplicationManager.Instance.User.Tournament.GetTournamentInfo(TournamentKey).CurrentScore
-												:0);
+				var startInfo = (ApplicationManager.Instance.User.Tournament != null ?
+													ApplicationManager.Instance.User.Tournament.GetTournamentInfo(TournamentKey)
+												:null);
+				startingScore = (startInfo != null ? startInfo.CurrentScore : 0);
 				currentScore = startingScore;
 
 				TournamentKey = ApplicationManager.Instance.Globals.TournamentKey;
@@ -218,6 +219,7 @@ public class LeaderboardSRIA : SRIA<LeaderboardParams, LeaderboardFriendInfoView
 						int fromIndex = newCapacity;
 						int count = _Params.Data.Count - newCapacity;
 						RemoveItems(fromIndex, count, _Params.freezeContentEndEdge);
+						_Params.Data.RemoveRange(fromIndex, count);
 				}
 		}
 

@@ -258,6 +258,7 @@ public class MachineListSRIA : SRIA<MachineListParams, MachineListViewsHolder>
 			int idx = newCapacity;
 			int itemsToRemoveCount = _Params.Data.Count - newCapacity;
 			RemoveItems(idx, itemsToRemoveCount, _Params.freezeContentEndEdge);
+			_Params.Data.RemoveRange(idx, itemsToRemoveCount);
 		}
 	}
 

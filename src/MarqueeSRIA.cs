@@ -282,6 +282,7 @@ public class MarqueeSRIA : SRIA<MarqueeParams, MarqueeViewsHolder>
 			int idx = newCapacity;
 			int itemsToRemoveCount = _Params.Data.Count - newCapacity;
 			RemoveItems(idx, itemsToRemoveCount, _Params.freezeContentEndEdge);
+			_Params.Data.RemoveRange(idx, itemsToRemoveCount);
 		}
 	}
 

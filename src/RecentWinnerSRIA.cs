@@ -104,6 +104,7 @@ public class RecentWinnerSRIA : SRIA<RecentWinnerParams, RecentWinnerViewsHolder
 			int idx = newCapacity;
 			int itemsToRemoveCount = _Params.Data.Count - newCapacity;
 			RemoveItems(idx, itemsToRemoveCount, _Params.freezeContentEndEdge);
+			_Params.Data.RemoveRange(idx, itemsToRemoveCount);
 		}
 	}
 }

@@ -61,8 +61,8 @@ public class SpinButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 		if (IsTournamentSpin && Singleton<ApplicationManager>.Instance.User.Tournament != null &&
 		    Singleton<ApplicationManager>.Instance.User.Tournament.isTournamentMachine())
 		{
-			if (!Singleton<ApplicationManager>.Instance.User.Tournament.GetTournamentInfo(Singleton<ApplicationManager>.Instance.Globals
-				    .TournamentKey).HasTokens())
+			if (Singleton<ApplicationManager>.Instance.User.Tournament.GetTournamentInfo(Singleton<ApplicationManager>.Instance.Globals
+				    .TournamentKey)?.HasTokens() != true)
 			{
 				button.interactable = false;
 			}
