@@ -374,6 +374,7 @@ public struct MachineAvailability
     {
         Req = new RequirementData(av["requirements"]);
         EarlyAccess = new EarlyAccessData();
+        EarlyAccess.BannerType = LOBBY_BANNER_TYPE.INVALID;
         status = STATUS.INVALID;
         unlockType = UNLOCK_TYPE.INVALID;
         try
