@@ -581,6 +581,7 @@ public class LobbyItem : MonoBehaviour
                 {
                     Singleton<DialogManager>.Instance.Show(DialogData.DIALOG.HEART_HELP);
                 }
+                foreach (var btn in buttons) { btn.interactable = true; }
                 yield break;
             }
             Logger.Info("Spinning Heart Machine: " + Exchange.ExchangeKey);

@@ -9,6 +9,7 @@ using Pathfinding.Serialization.JsonFx;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 using static Harness;
 
@@ -227,6 +228,8 @@ public class BonusTests
         Assert.NotNull(Open(DialogData.DIALOG.HEART_HELP));
         Assert.DoesNotContain("use_gift_exchange", Requests());
         Assert.Equal(5, Wallet(Constants.CURRENCY.HEARTS));
+        // The tile takes taps again once the dialog is answered.
+        Assert.True(med.GetComponentsInChildren<Button>().All(b => b.interactable));
     }
 
     // Out of coins, keep playing offers the coin pack and a heart machine (no ad is ready); converting hearts plays the machine.
