@@ -41,8 +41,8 @@ public class MachineData : INotifyPropertyChanged {
 
   public Dictionary<Constants.QUALITY, string> AssetBundles = new Dictionary<Constants.QUALITY, string>();
 
-  // Lock object to prevent race condition
-  private object DownloadLockObject = new object();
+  // Request of the most recent download, checked before a new one starts
+  private WWW activeRequest;
 
   // Create notify change
   public event PropertyChangedEventHandler PropertyChanged;
@@ -170,7 +170,10 @@ public class MachineData : INotifyPropertyChanged {
     // a previous download has finished. This can happen if
     // the user presses the stop button, which then automatically
     // starts a redownload
-    lock (DownloadLockObject) {
+    while (activeRequest != null && !activeRequest.isDone) {
+      yield return null;
+    }
+    {
       MachineStatus = MachineData.CACHE_STATUS.DOWNLOADING;
       string baseURI = Constants.ASSET_BUNDLE_URL;
       // The asset name is read from the LobbyData entry for this machine at the current graphics
@@ -178,6 +181,7 @@ public class MachineData : INotifyPropertyChanged {
       string machineAsset = Singleton<LobbyData>.Instance.GetMachineData(Machine).AssetBundles[Constants.GetGraphicsQuality()];
       baseURI += machineAsset;
       var request = WWW.LoadFromCacheOrDownload(baseURI, Hash128.Parse(machineAsset));
+      activeRequest = request;
       Logger.Warn("Starting asb download from: " + baseURI);
       
       while (!request.isDone) {
