@@ -69,8 +69,8 @@ public class MachineListSRIA : SRIA<MachineListParams, MachineListViewsHolder>
     }
 
     /// <summary>
-    /// Appends rather than replaces, then inserts the whole of Data at index 0, so a second call
-    /// adds every earlier item to the adapter again.
+    /// Appends rather than replaces, then inserts only the items the adapter does not yet hold,
+    /// at the end.
     /// </summary>
     public void UpdateItems(List<LobbyLayoutItem> lobbyitems)
     {
@@ -85,7 +85,9 @@ public class MachineListSRIA : SRIA<MachineListParams, MachineListViewsHolder>
 		// it.
 		yield return new WaitUntil(() => Initialized);
 
-		InsertItems(0, _Params.Data.Count, false, true);
+		int currentCount = GetItemsCount();
+		if(_Params.Data.Count > currentCount)
+			InsertItems(currentCount, _Params.Data.Count - currentCount, false, true);
 		yield return null;
 	}
 

@@ -188,7 +188,9 @@ public class MarqueeSRIA : SRIA<MarqueeParams, MarqueeViewsHolder>
 	{
 		yield return new WaitUntil(() => Initialized);
 
-		InsertItems(0, _Params.Data.Count, false, true);
+		int currentCount = GetItemsCount();
+		if(_Params.Data.Count > currentCount)
+			InsertItems(currentCount, _Params.Data.Count - currentCount, false, true);
 		// Reports the first centred item once the items exist, as no scroll event has fired yet.
 		OnScrolled(0f);
 		yield return null;

@@ -47,8 +47,7 @@ public class RecentWinnerSRIA : SRIA<RecentWinnerParams, RecentWinnerViewsHolder
     }
 
     /// <summary>
-    /// Appends to Data and inserts the whole list after initialization, so repeated calls add
-    /// earlier items again.
+    /// Appends to Data and inserts the items the adapter does not yet hold after initialization.
     /// </summary>
     public void UpdateItems(List<LobbyLayoutItem> lobbyitems)
     {
@@ -62,7 +61,9 @@ public class RecentWinnerSRIA : SRIA<RecentWinnerParams, RecentWinnerViewsHolder
 		// InsertItems needs an initialized adapter, so the insert waits for it.
 		yield return new WaitUntil(() => Initialized);
 
-		InsertItems(0, _Params.Data.Count, false, true);
+		int currentCount = GetItemsCount();
+		if(_Params.Data.Count > currentCount)
+			InsertItems(currentCount, _Params.Data.Count - currentCount, false, true);
 		yield return null;
 	}
 
