@@ -178,6 +178,10 @@ public class MachineSpecialEffects : MonoBehaviour
 						});
 
 						// beginning of respin loops
+						if (respinRun != null) {
+							respinRun.Abort ();
+						}
+
 						respinRun = Run.Every(slotsBaseGame.spinTime / 2f, slotsBaseGame.spinTime / 2f, () => {
 							slotsBaseGame.spinToStops (slotsBaseGame.spinDataStops, slotsBaseGame.freeSpinning);
 						});
