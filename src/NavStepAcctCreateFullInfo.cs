@@ -13,6 +13,7 @@ using Pathfinding.Serialization.JsonFx;
 class NavStepAcctCreateFullInfo : NavStep
 {
     Run InputRun;
+    static System.Action PendingEmailVerify;
     public NavStepAcctCreateFullInfo() : base(NavigationManager.NAV_STEPS.STEP_ACCT_CREATE_FULL_INFO)
     {
 
@@ -191,6 +192,12 @@ class NavStepAcctCreateFullInfo : NavStep
 
             // The reply handler is subscribed now, but the request itself is sent only once the
             // email re-entry step goes forward.
+            if (PendingEmailVerify != null)
+            {
+                NavStepEmailReenter.ForwardAction -= PendingEmailVerify;
+                PendingEmailVerify = null;
+                Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(EVENT_TYPE.MIGRATE_USER_STATUS, onEmailVerifyCode);
+            }
             Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(EVENT_TYPE.MIGRATE_USER_STATUS, onEmailVerifyCode);
 
             System.Action emailVerify = null;
@@ -199,10 +206,12 @@ class NavStepAcctCreateFullInfo : NavStep
                 // The forward handler removes itself so a later visit does not send the request
                 // twice.
                 NavStepEmailReenter.ForwardAction -= emailVerify;
+                PendingEmailVerify = null;
                 Singleton<NavigationManager>.Instance.ChangeStep(NavigationManager.NAV_STEPS.STEP_PLEASE_WAIT);
                 Singleton<ApplicationManager>.Instance.API.MIGRATEUSER(Singleton<ApplicationManager>.Instance.User.Email, true, "");
             };
             NavStepEmailReenter.ForwardAction += emailVerify;
+            PendingEmailVerify = emailVerify;
             Singleton<NavigationManager>.Instance.ChangeStep(NavigationManager.NAV_STEPS.STEP_EMAIL_REENTER);
 
         }
