@@ -77,6 +77,7 @@ class NavStepEmailReenter : NavStep
 			Singleton<ApplicationManager>.Instance.API.TRACKEVENT("events", "account_selection", "loading_screen", "", "email_reenter", "", "dialog_view", "", "", "", "", "");
 			// The enable button starts hidden until both entries match.
 			ds.EnableButton.gameObject.SetActive(false);
+			OnValueChange();
 		}
 		yield return null;
 	}

@@ -69,6 +69,7 @@ class NavStepStart : NavStep
 		Singleton<NavigationManager>.Instance.UserData.MigrationPending = true;
 
 		ds.EnableButton.gameObject.SetActive(false);
+		OnValueChange();
 	}
 
 	void onSelect()

@@ -183,6 +183,30 @@ public class AccountTests
         Harness.Wait(1);
         Assert.Equal(Step.STEP_START, NavMan.CurrentStep);
         Assert.True(User.isBasicUser());
+        // The name is still there, so submit is offered.
+        Assert.NotNull(Commands.Find(Nav + "/STEP_START/EnableButton"));
+    }
+
+    [Fact]
+    public void TheEmailCheckShownAgainWithMatchingEntriesOffersConfirm()
+    {
+        StartWith(tutorial: "step_0");
+        Type("STEP_START/NameInputField", "Alice");
+        Press("DoMainAction");
+        Press("DoSecondaryAction");
+        Type("STEP_ACCT_CREATE_FULL_INFO/EmailField", "alice");
+        Press("DoMainAction");
+        Type("STEP_EMAIL_REENTER/VerifyStage/NameInputField", "alice");
+        Type("STEP_EMAIL_REENTER/VerifyStage/VerifyInputField", "alice");
+        Press("DoMainAction", 1);
+        Dialog("YESNO", "Accept");
+        Harness.Wait(5);
+        Assert.Contains("STEP_ACCT_CREATE_FULL_INFO/DefaultHeader: invalid_email", Commands.Screen());
+
+        // Submitted again, the check still holds the two matching entries and offers its confirm button.
+        Press("DoMainAction");
+        Assert.Equal(Step.STEP_EMAIL_REENTER, NavMan.CurrentStep);
+        Assert.NotNull(Commands.Find(Nav + "/STEP_EMAIL_REENTER/VerifyStage/EnableButton"));
     }
 
     [Fact]
