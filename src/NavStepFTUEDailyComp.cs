@@ -23,8 +23,8 @@ internal class NavStepFTUEDailyComp : NavStep
 		string text = (!string.IsNullOrEmpty(Singleton<ApplicationManager>.Instance.User.FirstName)) ? (Singleton<ApplicationManager>.Instance.User.FirstName + ", ") : "";
 		component.PortraitMessage.GetComponent<TMPro.TMP_Text>().text = text + "I have a special Comp Package for you!";
 		component.LandscapeMessage.GetComponent<TMPro.TMP_Text>().text = text + "I have a special Comp Package for you!";
-		// Must be unsubscribed in SpinOutcome; otherwise every later spin would fade out and hide
-		// navigation again.
+		// Unsubscribed in SpinOutcome or MainAction; otherwise every later spin would fade out and
+		// hide navigation again.
 		Singleton<ApplicationManager>.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.SPIN_OUTCOME, SpinOutcome);
 		FadeIn();
 	}
@@ -46,6 +46,7 @@ internal class NavStepFTUEDailyComp : NavStep
 
 	public override void MainAction()
 	{
+		Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.SPIN_OUTCOME, SpinOutcome);
 		LobbySpecialItem.GotoLobbyStatic();
 		// The next step opens only after the lobby session reports initialized, so ChangeStep does
 		// not run against an unready lobby.
