@@ -42,6 +42,7 @@ internal class NavStepFTUELevelUp : NavStep
 
 	public override void MainAction()
 	{
+		Singleton<ApplicationManager>.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.SPIN_OUTCOME, SpinOutcome);
 		Singleton<ApplicationManager>.Instance.API.TRACKEVENT("events", "ftue", "ftue_1_step_7", "", "ftue_1_step_7", "info_level_up", "dialog_click", "level_up", "", "", "", "");
 		FadeOutAfter(0f, delegate
 		{
