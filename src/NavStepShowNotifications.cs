@@ -110,8 +110,17 @@ class NavStepShowNotifications : NavStep
 			return;
 		}
 
-		// clearFeed is always true here, so a non-empty page replaces the whole feed, including
-		// any earlier pages.
+		// A non-empty page is appended when a load-more row is present; that row is removed so a
+		// new one can go at the bottom. Otherwise the whole feed, spinner included, is replaced.
+		for (int i = ds.NotifFeedContentRoot.transform.childCount - 1; i >= 0; i--)
+		{
+			NotifFeedData row = ds.NotifFeedContentRoot.transform.GetChild(i).GetComponent<NotifFeedData>();
+			if (row && row.NotificationType == NotifFeedData.FEED_TYPE.LOAD_MORE)
+			{
+				UnityEngine.Object.Destroy(row.gameObject);
+				clearFeed = false;
+			}
+		}
 		if (clearFeed)
 		{
 			CommonExtensions.CommonExtensions.DestoryAllChilds(ds.NotifFeedContentRoot.transform);

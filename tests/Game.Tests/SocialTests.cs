@@ -209,10 +209,10 @@ public class SocialTests
         Call("NotifFeedContentRoot/LoadMore(Clone) NotifFeedData.LoadMore");
         Harness.Wait(2);
         screen = Commands.Screen();
-        // The next page (the two oldest) replaces the feed; they are older than the marks set on the first page.
+        // The next page (the two oldest) goes below the first; they are older than the marks set on the first page.
         Assert.Contains("MultiSentYouAHeart(Clone)/Name: Ava Moss<font=\"Lato-Notif SDF\"><size=50>  & 1 others accepted your friend request", screen);
         Assert.Contains("NotifFeedContentRoot/SentYouAHeart(Clone)/Time: 3d ago", screen);
-        Assert.DoesNotContain("ThankYouForPurchase", screen);
+        Assert.Contains("NotifFeedContentRoot/ThankYouForPurchase(Clone)/Name: Thanks for your purchase! You have been awarded 50,000 Coins.", screen);
 
         // No request is left: the full list is empty.
         Call("Navigation NavigationManager.DoMainAction");
