@@ -143,6 +143,7 @@ class NavStepShowShowHeartFriends : NavStep
 	{
 		// Subscribes before sending, so the STATS_UPDATE that follows the gift refreshes the inbox
 		// count and the list.
+		ApplicationManager.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.STATS_UPDATE, StatsUpdate);
 		ApplicationManager.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.STATS_UPDATE, StatsUpdate);
 		ApplicationManager.Instance.API.SENDUSERTOUSERGIFT(SelectedUsers, Constants.CURRENCY.HEARTS);
 
