@@ -208,6 +208,7 @@ class NavStepStartAgeGate : NavStep
 			if (Convert.ToInt32(selected) > DateTime.Today.Year - 18) {
 				agecheck = false;
 				tries ++;
+				checkInput();
 				// The second failed pick hides both buttons and shows the lockout panel in place
 				// of the retry message.
 				if (tries >= maxtries) {

@@ -128,9 +128,12 @@ public class AccountTests
         Func<string, bool> shown = part => Commands.Find(Nav + "/STEP_START_AGE_GATE/" + part) != null;
         int year18 = DateTime.Today.Year - 18;
 
+        pickYear(year18);
+        Assert.True(shown("EnableButton"));
         pickYear(year18 + 1);
         Assert.True(shown("RetryMessage"));
         Assert.False(shown("EnableButton"));
+        Assert.True(shown("DisabledButton"));
         pickYear(year18);
         Assert.True(shown("EnableButton"));
         Assert.False(shown("LockedOut"));
