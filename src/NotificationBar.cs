@@ -304,6 +304,10 @@ public class NotificationBar : MonoBehaviour
 			var kvp = Singleton<ApplicationManager>.Instance.User.Quests.Layouts.First(i => i.Value.Type == QuestLayout.LAYOUT_TYPE.DAILY_QUEST);
 
 			FillQuest(kvp.Value, string.Empty, false);
+			if (ExpiryRun != null)
+			{
+				ExpiryRun.Abort();
+			}
 			ExpiryRun = Run.Every(2f, 0, () =>
 			{
 				StartCoroutine(_CheckForExpiry(kvp.Value.Key));
