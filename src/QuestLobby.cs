@@ -132,6 +132,14 @@ public class QuestLobby : MonoBehaviour
         yield return null;
     }
 
+    void OnEnable()
+    {
+        if (started && ApplicationManager.Instance) {
+            ApplicationManager.Instance.EvtQueue.Unsubscribe(Constants.EVENT_TYPE.QUEST_UPDATE, UpdateLayoutViaEvent);
+            ApplicationManager.Instance.EvtQueue.Subscribe(Constants.EVENT_TYPE.QUEST_UPDATE, UpdateLayoutViaEvent);
+        }
+    }
+
     void OnDisable() 
     {
         if (ApplicationManager.Instance) { 

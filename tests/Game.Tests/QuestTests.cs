@@ -64,6 +64,11 @@ public class QuestTests
         Assert.Contains("QuestCard(Clone)/ActiveSection/ActiveTitle: *DAILY QUEST", tab);
         Assert.Contains("QuestCard(Clone)/ActiveSection/Reward: X5", tab);
 
+        // The tab is shown again before the card is opened; the card still follows quest updates.
+        Harness.Call("BottomNav", "BottomNavigator.GoToLobby");
+        Harness.Wait(1);
+        Harness.Call("BottomNav", "BottomNavigator.GoToQuests");
+        Harness.Wait(1);
         Harness.Call("QuestCard(Clone)/Button", "Button.Press");
         Harness.Wait(1);
         string dialog = Commands.Screen();
