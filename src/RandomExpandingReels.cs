@@ -24,6 +24,7 @@ public class RandomExpandingReels : MonoBehaviour {
 	
 	void Start()
 	{
+		reelHeight = numStartingRows;
 		slot = GetComponent<Slot>();
 		if(slot == null)
 		{
