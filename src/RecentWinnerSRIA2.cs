@@ -300,6 +300,8 @@ public class RecentWinnerSRIA2 : SRIA<RecentWinner2Params, RecentWinner2ViewsHol
             }
             else
             {
+                _Params.NextTimestampOffset = subscribe.Data["next_start"].AsInt64;
+
                 // In index paging the end of data fixes totalCapacity at the final count, which
                 // caps later fetch targets in Update.
                 if (subscribe.Data["next_start"].AsInt64 == -1 || responseItemsCount == 0 || responseItemsCount < count)
