@@ -52,7 +52,7 @@ public class ReferralCode : MonoBehaviour
         yield return asyncreq.Fire();
 
         var json = asyncreq.Data;
-        // With null data neither branch runs, so the loader stays up and the entry stays hidden.
+        // With null data the loader is hidden and the entry comes back so the user can retry.
         if (json != null)
         {
             if (json["success"].AsBool == true)
@@ -71,6 +71,11 @@ public class ReferralCode : MonoBehaviour
                 ErrorLabel.gameObject.SetActive(true);
                 ErrorLabel.text = "Invalid Code!";
             }
+        }
+        else
+        {
+            CodeEntry.SetActive(true);
+            CodeLoader.SetActive(false);
         }
 
         yield return null;
