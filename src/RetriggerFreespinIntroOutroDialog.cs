@@ -29,7 +29,7 @@ public class RetriggerFreespinIntroOutroDialog : IntroOutroDialog
         {
             if (bg.introOutroDialog != null)
             {
-                RetriggerFreespinIntroOutroDialog d = (RetriggerFreespinIntroOutroDialog)bg.introOutroDialog;
+                RetriggerFreespinIntroOutroDialog d = bg.introOutroDialog as RetriggerFreespinIntroOutroDialog;
                 if (d != null)
                 {
                     if (d.textOverlay != null)
@@ -140,7 +140,7 @@ public class RetriggerFreespinIntroOutroDialog : IntroOutroDialog
         {
             if (bg.introOutroDialog != null)
             {
-                RetriggerFreespinIntroOutroDialog d = (RetriggerFreespinIntroOutroDialog)bg.introOutroDialog;
+                RetriggerFreespinIntroOutroDialog d = bg.introOutroDialog as RetriggerFreespinIntroOutroDialog;
                 if (d != null)
                 {
                     if (d.textOverlay != null)
