@@ -134,6 +134,7 @@ public class SlotReel : MonoBehaviour
 
     public void destroyReelSymbols()
     {
+        retatchBackgrounds();
         // Removes from the end first, so returnToPool, which always takes the last entry, pools
         // the same symbol that RemoveAt then drops.
         while (symbols.Count > 0)
@@ -258,6 +259,7 @@ public class SlotReel : MonoBehaviour
         snapped = false;
         stopped = false;
         speed = slot.spinSpeed;
+        retatchBackgrounds();
         // Number of symbol steps before stopping. For example, a spinTime of 2 with speed 0.1
         // gives 20.
         symbolsSpinRemaining = (int)(spinTime / speed);
@@ -282,6 +284,7 @@ public class SlotReel : MonoBehaviour
     public float spinToStop(int stopToSpinTo, float spinTime, float secsPerSymbol)
     {
         speed = secsPerSymbol;
+        retatchBackgrounds();
         int numSymbolsToSpinPast = (int)(spinTime / speed);
         // Spins past at least two reel heights. For example, a reelHeight of 3 forces at least 6
         // symbols, even for a short spinTime.
@@ -413,7 +416,7 @@ public class SlotReel : MonoBehaviour
         for (int i = 0; i < symbols.Count; i++)
         {
             GameObject symb = symbols[i];
-            for (int c = 0; c < symb.transform.childCount; c++)
+            for (int c = symb.transform.childCount - 1; c >= 0; c--)
             {
                 Transform child = symb.transform.GetChild(c);
                 symbolsParents.Add(child.parent);
@@ -617,6 +620,7 @@ public class SlotReel : MonoBehaviour
     /// <returns></returns>
     public float tumbleToStop(int stopToSpinTo, float spinTime, float secsPerSymbol)
     {
+        retatchBackgrounds();
         // Destroy all previous symbols.
         while (symbols.Count > 0)
         {
@@ -743,8 +747,8 @@ public class SlotReel : MonoBehaviour
             Debug.Log(" SlotReel teaseSymbol ASSERT symb=null!");
             return false;
         }
-        // Symbols whose list index is below numEdgeSymbols are never teased.
-        if (index < slot.numEdgeSymbols) // do not call teaseSymbol on the bottom edge symbols
+        // Symbols with a known list index below numEdgeSymbols are never teased.
+        if (index >= 0 && index < slot.numEdgeSymbols) // do not call teaseSymbol on the bottom edge symbols
             return false;
         if (symb.activeSelf == false)
             return false;
@@ -907,6 +911,7 @@ public class SlotReel : MonoBehaviour
         float offset = desiredExtraSpinTimePerReel * (reelIndex - 1);  // This is how you stagger reels in a seiqeunce
         float relativeMaxTime = 0;
 
+        retatchBackgrounds();
         ResetReelSymbolAnimation(); // places all symbols into thier spin/default animations
 
         var seq = DOTween.Sequence();
