@@ -703,10 +703,10 @@ public class SlotWins : MonoBehaviour
                 if (animator)
                 {
                     animator.Play("Winning", -1, 0f);
-                    // The part that was hit, not the animated symbol, is recorded here, so
-                    // restoreWinSymbols resets that object.
-                    winSymbols.Add(winSymbol);
                 }
+                // The animated symbol is recorded here, so restoreWinSymbols resets its
+                // animation and sorting order.
+                winSymbols.Add(animSymbol);
                 SpriteRenderer renderer = animSymbol.GetComponent<SpriteRenderer> ();
                 if (renderer != null && renderer.sortingOrder < 1)
                 {
