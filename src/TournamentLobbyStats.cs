@@ -91,6 +91,14 @@ public class TournamentLobbyStats : MonoBehaviour
             var whiskeyTime = Constants.GetWhiskyTime();
             var diff = tInfo.ContestEnd - whiskeyTime;
 
+            // Clear the state shown by any earlier fill before choosing the current one.
+            PlayButton.SetActive(false);
+            NoSpinsLeftButton.SetActive(false);
+            EndingSoon.SetActive(false);
+            TournamentOverProcessingResult.SetActive(false);
+            TournamentOverLoser.SetActive(false);
+            TournamentOverWinner.SetActive(false);
+
             // At or past contest end there is no play button; a result banner shows only once
             // results are finalized.
             if (diff.TotalSeconds <= 0)

@@ -39,6 +39,25 @@ public class TournamentTests
     }
 
     [Fact]
+    public void TheTournamentCardShownAgainAfterTheSpinsAreSpentOffersNoPlay()
+    {
+        QuestsHarness.StartLobby();
+        QuestsHarness.BecomeFullUser();
+        Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Wait(2);
+        Assert.Contains("TournamentCard(Clone)/FullUserRoot/PlayButton/Label: PLAY", Commands.Screen());
+        Harness.Call("BottomNav", "BottomNavigator.GoToLobby");
+        Harness.Wait(2);
+        TournamentInfo info = QuestsHarness.App.User.Tournament.GetTournamentInfo(Active);
+        info.EventTokens = 0;
+        info.PeriodicTokens = 0;
+
+        Harness.Call("BottomNav", "BottomNavigator.GoToTournament");
+        Harness.Wait(2);
+        Assert.DoesNotContain("TournamentCard(Clone)/FullUserRoot/PlayButton/Label: PLAY", Commands.Screen());
+    }
+
+    [Fact]
     public void AFullPlayerSpendsTheTournamentSpinsForPointsAndRankAndThenSeesTheSummary()
     {
         QuestsHarness.StartLobby();
