@@ -82,8 +82,8 @@ public class TournamentLobbyStats : MonoBehaviour
             }
             data.SetRankAndScore(tInfo.LastRank, tInfo.CurrentScore, tInfo.CurrentScore);
             // Shows the first name plus the initial of the trimmed last name; a last name made
-            // only of spaces would throw on the index.
-            data.Name.GetComponent<TMP_Text>().text = ApplicationManager.Instance.User.FirstName + " " + (ApplicationManager.Instance.User.LastName == string.Empty ? "" : ApplicationManager.Instance.User.LastName.Trim()[0].ToString());
+            // only of spaces shows no initial.
+            data.Name.GetComponent<TMP_Text>().text = ApplicationManager.Instance.User.FirstName + " " + (string.IsNullOrWhiteSpace(ApplicationManager.Instance.User.LastName) ? "" : ApplicationManager.Instance.User.LastName.Trim()[0].ToString());
 
             // Available spins are event tokens plus periodic tokens.
             Spins.text = (tInfo.EventTokens + tInfo.PeriodicTokens).ToString();

@@ -14,6 +14,7 @@ public class TournamentStats:MonoBehaviour
 
 
     Run TimerRun;
+    Action TimerTick;
 
     public bool ignoreDate = false;
 
@@ -41,8 +42,8 @@ public class TournamentStats:MonoBehaviour
 
             ld.SetRankAndScore(tInfo.LastRank, tInfo.CurrentScore,tInfo.CurrentScore);
             // Shows the first name plus the last name's initial. The initial is taken after Trim,
-            // so a last name of spaces only would have no first character.
-            ld.Name.GetComponent<TMP_Text>().text = ApplicationManager.Instance.User.FirstName+" "+(ApplicationManager.Instance.User.LastName == string.Empty?"": ApplicationManager.Instance.User.LastName.Trim()[0].ToString());
+            // so a last name of spaces only shows no initial.
+            ld.Name.GetComponent<TMP_Text>().text = ApplicationManager.Instance.User.FirstName+" "+(string.IsNullOrWhiteSpace(ApplicationManager.Instance.User.LastName)?"": ApplicationManager.Instance.User.LastName.Trim()[0].ToString());
 
             if (!ignoreDate) {
                 // Both displays are hidden first so only one of them ends up visible.
@@ -65,7 +66,7 @@ public class TournamentStats:MonoBehaviour
                 {
                     HoursRemaining.SetActive(true);
 
-                    TimerRun = Run.Every(0, 5f, () =>
+                    TimerTick = () =>
                     {
 
                 timeLeft = tInfo.ContestEnd - Constants.GetWhiskyTime();
@@ -83,11 +84,13 @@ public class TournamentStats:MonoBehaviour
                                 TimerRun.Abort();
 
                             ApplicationManager.Instance.API.GETLOBBYLAYOUT();
+                            TimerTick = null;
                         }
                         else
                             HoursText.text = string.Format("{0}:{1}", hrs, mins);
 
-                    });
+                    };
+                    TimerRun = Run.Every(0, 5f, TimerTick);
                 }
 
             }
@@ -99,6 +102,12 @@ public class TournamentStats:MonoBehaviour
 
         if(ApplicationManager.Instance)
             ApplicationManager.Instance.User.PropertyChanged += UpdateProfilePhoto;
+    }
+
+    void OnEnable()
+    {
+        if (TimerTick != null && TimerRun != null)
+            TimerRun = Run.Every(0, 5f, TimerTick);
     }
 
     void OnDisable()
@@ -153,7 +162,7 @@ public class TournamentStats:MonoBehaviour
 
             if (text != null)
             {
-                ld.Name.GetComponent<TMP_Text>().text = ApplicationManager.Instance.User.FirstName + " " + (ApplicationManager.Instance.User.LastName == string.Empty ? "" : ApplicationManager.Instance.User.LastName.Trim()[0].ToString());
+                ld.Name.GetComponent<TMP_Text>().text = ApplicationManager.Instance.User.FirstName + " " + (string.IsNullOrWhiteSpace(ApplicationManager.Instance.User.LastName) ? "" : ApplicationManager.Instance.User.LastName.Trim()[0].ToString());
             }
         }
     }
