@@ -547,11 +547,11 @@ public class TweenAnimation: MonoBehaviour
             else
             {
                 StartCoroutine(PlayTweenAtIdxCoroutine(si.EventIdx));
-                KillAllIndependentTweens();
-                KillAllTweens();
-                this.gameObject.SetActive(false);
             }
         }
+        KillAllIndependentTweens();
+        KillAllTweens();
+        this.gameObject.SetActive(false);
         yield return null;
     }
 }
