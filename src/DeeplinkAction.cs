@@ -153,7 +153,7 @@ public class DeeplinkAction : LobbyAction
                                     {
                                         // The title is only set when present and non-empty,
                                         // leaving any existing title in place otherwise.
-                                        parameters["title"] = WWW.UnEscapeURL(query["title"]);
+                                        parameters["title"] = query["title"];
                                     }
                                     break;
                                 case ACTION_TYPES.CLAIM_INCENTIVE:

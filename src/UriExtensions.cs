@@ -15,7 +15,7 @@ public static class UriExtensions {
 
 		var query = ParseQueryString(ub.Query);
 
-		if(!query.AllKeys.All(paramName.Contains)) {
+		if(query.AllKeys.Contains(paramName)) {
 			query[paramName] = paramValue;
 		} else {
 			query.Add(paramName, paramValue);
@@ -27,8 +27,8 @@ public static class UriExtensions {
 	}
 
 	/// <summary>
-	/// Splits on "&amp;" and "=" only; a pair with more than one "=" is stored under its first part
-	/// with an empty value.
+	/// Splits on "&amp;" and "=" only and unescapes each value; a pair with more than one "=" is
+	/// stored under its first part with an empty value.
 	/// </summary>
 	public static NameValueCollection ParseQueryString(string s) {
 		var nvc = new NameValueCollection();
@@ -42,7 +42,7 @@ public static class UriExtensions {
 		foreach (string vp in Regex.Split(s, "&")) {
 			string[] singlePair = Regex.Split(vp, "=");
 			if (singlePair.Length == 2) {
-				nvc.Add(singlePair[0], singlePair[1]);
+				nvc.Add(singlePair[0], WWW.UnEscapeURL(singlePair[1]));
 			} else {
 				nvc.Add(singlePair[0], string.Empty);
 			}
@@ -75,7 +75,7 @@ public static class UriExtensions {
 				return array;
 			}
 			for(int j = 0; j < values.Length; j++) {
-				array[i] = string.Format(values.Length > 1 ? "{0}[]={1}" : "{0}={1}", key, WWW.EscapeURL(values[j]), j);
+				array[i] = (j > 0 ? array[i] + "&" : "") + string.Format(values.Length > 1 ? "{0}[]={1}" : "{0}={1}", key, WWW.EscapeURL(values[j]), j);
 			}
 			i++;
 		}
