@@ -148,7 +148,7 @@ public class FriendListSRIA : SRIA<FriendInfoParams, FriendInfoViewsHolder>
     {
 		_Params.totalCapacity = newCapacity;
 		// Lowering the capacity below the loaded count removes the extra items from the end.
-		if (newCapacity < _Params.Data.Count)
+		if (newCapacity > -1 && newCapacity < _Params.Data.Count)
         {
 			int removeFrom = newCapacity;
 			int removeCount = _Params.Data.Count - newCapacity;

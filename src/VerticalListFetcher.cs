@@ -74,10 +74,11 @@ public class VerticalListFetcher : frame8.Logic.Misc.Visual.UI.ScrollRectItemsAd
 	public void UpdateCapacity (int newCapacity) {
 		_Params.totalCapacity = newCapacity;
 
-		if (newCapacity < _Params.Data.Count) {
+		if (newCapacity > -1 && newCapacity < _Params.Data.Count) {
 			var fromIdx = newCapacity;
 			var count = _Params.Data.Count - newCapacity;
 			var freezeEndEdge = _Params.freezeContentEndEdge;
+			_Params.Data.RemoveRange (fromIdx, count);
 			RemoveItems (fromIdx, count, freezeEndEdge, false);
 		}
 	}
