@@ -153,9 +153,9 @@ public class WatchAdUnity : WatchAdBase
         }
         else if (result == ShowResult.Skipped)
         {
-            // A skipped ad still sets isSuccess, but only Finished sends ad_complete.
+            // A skipped ad is not a success, and only Finished sends ad_complete.
             isDone = true;
-            isSuccess = true;
+            isSuccess = false;
         }
         else if (result == ShowResult.Failed)
         {

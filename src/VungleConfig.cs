@@ -110,13 +110,16 @@ public class WatchAdVungle : WatchAdBase
 
         Vungle.playAd(Provider.ZoneId);
 
-        // The finish handler is attached after playAd and never removed, so each attempt adds one
-        // more handler to the static event and earlier attempts' handlers also run on later
-        // finishes.
-        Vungle.onAdFinishedEvent += (string s, AdFinishedEventArgs a) =>
+        // The finish handler is attached after playAd and removes itself once this placement
+        // finishes, so earlier attempts' handlers do not run on later finishes.
+        System.Action<string, AdFinishedEventArgs> onFinished = null;
+        onFinished = (string s, AdFinishedEventArgs a) =>
         {
+            if (s != Provider.ZoneId)
+                return;
+            Vungle.onAdFinishedEvent -= onFinished;
             isDone = true;
-            isSuccess = true;
+            isSuccess = a.IsCompletedView;
             Singleton<ApplicationManager>.Instance.API.TRACKEVENT(
                 "events", funnelName,
                 "", "",
@@ -126,6 +129,7 @@ public class WatchAdVungle : WatchAdBase
                 "", ""
             );
         };
+        Vungle.onAdFinishedEvent += onFinished;
 
         yield return null;
     }

@@ -4,6 +4,7 @@ using UnityEngine;
 
 public class AdFinishedEventArgs : EventArgs
 {
+    public bool IsCompletedView;
 }
 
 public class Vungle
