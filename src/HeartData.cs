@@ -42,18 +42,16 @@ public class HeartData : Singleton<HeartData>
 	/// </summary>
 	public void HandleExchanges(System.Object o, System.EventArgs i, bool update = false)
 	{
-		JSONNode val1 = ((EventQueueArgs)i).Item.data;
-		JSONArray results = (val1["exchanges"].AsArray ?? null);
+		JSONNode data = ((EventQueueArgs)i).Item.data;
+		JSONArray results = data["exchanges"].AsArray;
 		if (results != null)
 		{
-			foreach (JSONNode item in (JSONArray) results)
+			foreach (JSONNode item in results)
 			{
-				HeartExchange val2 = new HeartExchange(item);
-				ExchangeList.Add(val2);
+				ExchangeList.Add(new HeartExchange(item));
 			}
 		}
-		Event val3 = new Event(this, Constants.EVENT_TYPE.GIFTING_LOBBY_DATA_LOADED);
-		Singleton<ApplicationManager>.Instance.EvtQueue.Enqueue(val3);
+		Singleton<ApplicationManager>.Instance.EvtQueue.Enqueue(new Event(this, Constants.EVENT_TYPE.GIFTING_LOBBY_DATA_LOADED));
 	}
 
 	public void ClearSenders()
@@ -67,22 +65,22 @@ public class HeartData : Singleton<HeartData>
 	/// </summary>
 	public void HandleSenders(System.Object o, System.EventArgs i, bool update = false)
 	{
-		JSONNode val1 = ((EventQueueArgs)i).Item.data;
-		JSONArray val2 = val1["current_interval_senders"].AsArray ?? null;
-		if (val2 != null)
+		JSONNode data = ((EventQueueArgs)i).Item.data;
+		JSONArray currentSenders = data["current_interval_senders"].AsArray;
+		if (currentSenders != null)
 		{
-			foreach (JSONNode val in val2)
+			foreach (JSONNode sender in currentSenders)
 			{
-				CurrentSenders.Add(new FriendInfo(val));
+				CurrentSenders.Add(new FriendInfo(sender));
 			}
 		}
 		
-		JSONArray val3 = val1["previous_interval_senders"].AsArray ?? null;
-		if (val3 != null)
+		JSONArray previousSenders = data["previous_interval_senders"].AsArray;
+		if (previousSenders != null)
 		{
-			foreach (JSONNode val in val3)
+			foreach (JSONNode sender in previousSenders)
 			{
-				PreviousSenders.Add(new FriendInfo(val));
+				PreviousSenders.Add(new FriendInfo(sender));
 			}
 		}
 	}

@@ -81,21 +81,19 @@ public class LobbyData : Singleton<LobbyData>
 	/// </summary>
 	public void HandleMachines(System.Object o, System.EventArgs i, bool update = false)
 	{
-		JSONNode val1 = ((EventQueueArgs)i).Item.data;
-		JSONArray val3 = null;
+		JSONNode data = ((EventQueueArgs)i).Item.data;
+		JSONArray machines = null;
 		if (update)
 		{
-			JSONArray asArray = val1["data"]["machine"].AsArray;
-			val3 = ((asArray != null) ? asArray : null);
+			machines = data["data"]["machine"].AsArray;
 		}
 		else
 		{
-			JSONArray asArray2 = val1["data"]["session"]["machines"].AsArray;
-			val3 = ((asArray2 != null) ? asArray2 : null);
+			machines = data["data"]["session"]["machines"].AsArray;
 		} 
-		if (val3 != null)
+		if (machines != null)
 		{
-			foreach (object item in val3)
+			foreach (object item in machines)
 			{
 				MachineData machineData = new MachineData((JSONNode) item);
 				machineList[machineData.MACHINE.Name] = machineData;
@@ -130,7 +128,7 @@ public class LobbyData : Singleton<LobbyData>
 		{
 			return null;
 		}
-		return machineList[m.Name] ?? null;
+		return machineList[m.Name];
 	}
 
 	/// <summary>
@@ -138,24 +136,22 @@ public class LobbyData : Singleton<LobbyData>
 	/// </summary>
 	public void HandleLobby(System.Object sender, System.EventArgs i, bool update = false)
 	{
-		JSONNode val1 = ((EventQueueArgs) i).Item.data;
-		JSONArray val2;
+		JSONNode data = ((EventQueueArgs) i).Item.data;
+		JSONArray layouts;
 		if (update)
 		{
-			JSONArray asArray = val1["data"]["layout"].AsArray;
-			val2 = ((asArray != null) ? asArray : null);
+			layouts = data["data"]["layout"].AsArray;
 			Logger.Info("get_lobby_layout flow");
 		}
 		else
 		{
-			JSONArray asArray2 = val1["data"]["session"]["lobby_layout"].AsArray;
-			val2 = ((asArray2 != null) ? asArray2 : null);
+			layouts = data["data"]["session"]["lobby_layout"].AsArray;
 			Logger.Info("init_session flow");
 		}
 
 		// Throws if the payload has no layout array, and the loaded event is then not queued.
-		Logger.Info(string.Format("Found {0} lobby layouts", val2.Count));
-		foreach (JSONNode item in (JSONArray) val2)
+		Logger.Info(string.Format("Found {0} lobby layouts", layouts.Count));
+		foreach (JSONNode item in layouts)
 		{
 			// The cash-machine type gets the subclass so its winners and tournament key are kept.
 			if ((String) item["type"] == "cash_machine")
@@ -167,8 +163,7 @@ public class LobbyData : Singleton<LobbyData>
 				AllLobbyLayout.Add(new LobbyLayout(item));
 			}
 		}
-		Event val3 = new Event(this, Constants.EVENT_TYPE.LOBBY_DATA_LOADED);
-		Singleton<ApplicationManager>.Instance.EvtQueue.Enqueue(val3);
+		Singleton<ApplicationManager>.Instance.EvtQueue.Enqueue(new Event(this, Constants.EVENT_TYPE.LOBBY_DATA_LOADED));
 		
 	}
 
