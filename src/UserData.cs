@@ -353,34 +353,33 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateFriendRequest(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
 		// When setOrUpdate is true, the block is read from the full session payload at
 		// data.session.friend_requests. When it is false, it is read from the top level of an
 		// update event.
-		jSONNode = ((!setOrUpdate) ? data["friend_requests"] : data["data"]["session"]["friend_requests"]);
-		if (jSONNode == null || jSONNode.AsObject == null)
+		JSONNode friendRequests = ((!setOrUpdate) ? data["friend_requests"] : data["data"]["session"]["friend_requests"]);
+		if (friendRequests == null || friendRequests.AsObject == null)
 		{
 			return;
 		}
-		bool flag = false;
-		long asInt = jSONNode["last_seen"].AsInt64;
-		LastSeenNotifTimestamp = asInt;
-		if (jSONNode["recent_requests"] != null)
+		bool pending = false;
+		long lastSeen = friendRequests["last_seen"].AsInt64;
+		LastSeenNotifTimestamp = lastSeen;
+		if (friendRequests["recent_requests"] != null)
 		{
-			JSONArray asArray = jSONNode["recent_requests"].AsArray;
-			if (asArray.Count > 0)
+			JSONArray recentRequests = friendRequests["recent_requests"].AsArray;
+			if (recentRequests.Count > 0)
 			{
 				// ResetNotifs zeroes NotifCount as well as FriendRequestCount, so a non-empty
 				// request list also clears the notification count. A missing or empty list leaves
 				// both counts unchanged.
 				ResetNotifs();
-				for (int j = 0; j < asArray.Count; j++)
+				for (int j = 0; j < recentRequests.Count; j++)
 				{
 					// Only entries updated strictly after last_seen are counted. For example, with
 					// last_seen 1000 and entries at 900, 1000 and 1500, the count is 1.
-					if (asArray[j]["last_updated_milli_ts"].AsInt64 > asInt)
+					if (recentRequests[j]["last_updated_milli_ts"].AsInt64 > lastSeen)
 					{
-						flag = true;
+						pending = true;
 						FriendRequestCount++;
 					}
 				}
@@ -388,57 +387,55 @@ public class UserData : INotifyPropertyChanged
 		}
 		// The OR can raise the pending flag but never lower it. Only assigning false clears it,
 		// which also zeroes FriendRequestCount.
-		FriendRequestPending |= flag;
-		Logger.Info("Friend Requests Pending: " + flag);
+		FriendRequestPending |= pending;
+		Logger.Info("Friend Requests Pending: " + pending);
 		Logger.Info("Friend Requests So far: " + FriendRequestCount);
 	}
 
 	public void NotifPending(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		jSONNode = ((!setOrUpdate) ? data["notifications"] : data["data"]["session"]["notifications"]);
-		if (jSONNode == null || jSONNode.AsObject == null)
+		JSONNode notifs = ((!setOrUpdate) ? data["notifications"] : data["data"]["session"]["notifications"]);
+		if (notifs == null || notifs.AsObject == null)
 		{
 			return;
 		}
 		// This is computed before ResetNotifs, so counts that were already above zero keep the
 		// flag raised even when the reset drops them.
-		bool flag = NotifCount > 0 || FriendRequestCount > 0;
-		long asInt = jSONNode["last_seen"].AsInt64;
-		LastSeenNotifTimestamp = asInt;
-		if (jSONNode["notifications"] != null)
+		bool pending = NotifCount > 0 || FriendRequestCount > 0;
+		long lastSeen = notifs["last_seen"].AsInt64;
+		LastSeenNotifTimestamp = lastSeen;
+		if (notifs["notifications"] != null)
 		{
-			JSONArray asArray = jSONNode["notifications"].AsArray;
-			if (asArray.Count > 0)
+			JSONArray notifications = notifs["notifications"].AsArray;
+			if (notifications.Count > 0)
 			{
 				ResetNotifs();
-				for (int j = 0; j < asArray.Count; j++)
+				for (int j = 0; j < notifications.Count; j++)
 				{
-					if (asArray[j]["last_updated_milli_ts"].AsInt64 > asInt)
+					if (notifications[j]["last_updated_milli_ts"].AsInt64 > lastSeen)
 					{
-						flag = true;
+						pending = true;
 						NotifCount++;
 					}
 				}
 			}
 		}
 		// Notifications raise the same FriendRequestPending flag that friend requests use.
-		FriendRequestPending |= flag;
-		Logger.Info("Notifs Pending: " + flag);
+		FriendRequestPending |= pending;
+		Logger.Info("Notifs Pending: " + pending);
 		Logger.Info("Notifs So far: " + NotifCount);
 	}
 
 	public void UpdateGifting(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		jSONNode = ((!setOrUpdate) ? data["gifting"] : data["data"]["session"]["gifting"]);
-		if (jSONNode == null || jSONNode.AsObject == null)
+		JSONNode gifting = ((!setOrUpdate) ? data["gifting"] : data["data"]["session"]["gifting"]);
+		if (gifting == null || gifting.AsObject == null)
 		{
 			return;
 		}
-		foreach (KeyValuePair<string, JSONNode> item in jSONNode.AsObject)
+		foreach (KeyValuePair<string, JSONNode> item in gifting.AsObject)
 		{
 			// Each currency gets its own try, so an unparsable key is logged and skipped. Its
 			// previous GiftingData entry is kept, and the remaining currencies are still read.
@@ -459,9 +456,8 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateFTUEData(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		jSONNode = ((!setOrUpdate) ? data["ftue"] : data["data"]["session"]["ftue"]);
-		if (jSONNode == null || jSONNode.AsObject == null)
+		JSONNode ftue = ((!setOrUpdate) ? data["ftue"] : data["data"]["session"]["ftue"]);
+		if (ftue == null || ftue.AsObject == null)
 		{
 			// A missing block clears FTUE data only on a full session set. On an update, the
 			// existing data is kept.
@@ -473,7 +469,7 @@ public class UserData : INotifyPropertyChanged
 		}
 		else
 		{
-			FTUEUserData = new FTUEData(jSONNode);
+			FTUEUserData = new FTUEData(ftue);
 		}
 	}
 
@@ -485,9 +481,8 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateW2EData(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		jSONNode = ((!setOrUpdate) ? data["w2e"] : data["data"]["session"]["w2e"]);
-		if (jSONNode == null || jSONNode.AsObject == null)
+		JSONNode w2e = ((!setOrUpdate) ? data["w2e"] : data["data"]["session"]["w2e"]);
+		if (w2e == null || w2e.AsObject == null)
 		{
 			if (setOrUpdate)
 			{
@@ -504,10 +499,9 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateAdPlacementData(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		jSONNode = ((!setOrUpdate) ? data["ad_placements"] : data["data"]["session"]["ad_placements"]);
+		JSONNode adPlacements = ((!setOrUpdate) ? data["ad_placements"] : data["data"]["session"]["ad_placements"]);
 		// Only null is checked here, so a non-object node still reaches AdPlacementData.
-		if (jSONNode == null)
+		if (adPlacements == null)
 		{
 			if (setOrUpdate)
 			{
@@ -524,8 +518,8 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateBoostsData(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		if ((jSONNode = ((!setOrUpdate) ? data["boosts"] : data["data"]["session"]["boosts"])) == null || jSONNode.AsObject == null)
+		JSONNode boosts = ((!setOrUpdate) ? data["boosts"] : data["data"]["session"]["boosts"]);
+		if (boosts == null || boosts.AsObject == null)
 		{
 			if (setOrUpdate)
 			{
@@ -543,9 +537,8 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateTournamentData(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
-		jSONNode = ((!setOrUpdate) ? data["tournaments"] : data["data"]["session"]["tournaments"]);
-		if (jSONNode == null || jSONNode.AsObject == null)
+		JSONNode tournaments = ((!setOrUpdate) ? data["tournaments"] : data["data"]["session"]["tournaments"]);
+		if (tournaments == null || tournaments.AsObject == null)
 		{
 			if (setOrUpdate)
 			{
@@ -568,10 +561,9 @@ public class UserData : INotifyPropertyChanged
 	public void UpdateQuestsData(object sender, EventArgs i, bool setOrUpdate = true)
 	{
 		JSONNode data = (i as EventQueueArgs).Item.data;
-		JSONNode jSONNode = null;
 		// On an update, the whole event data is treated as the quests array.
-		jSONNode = ((!setOrUpdate) ? data : data["data"]["session"]["quests"]);
-		if (jSONNode == null || jSONNode.AsArray == null)
+		JSONNode quests = ((!setOrUpdate) ? data : data["data"]["session"]["quests"]);
+		if (quests == null || quests.AsArray == null)
 		{
 			if (setOrUpdate)
 			{
