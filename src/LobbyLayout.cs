@@ -118,9 +118,9 @@ public class LobbyLayout
 					}
 					else
 					{
-						LobbyLayoutItem item1 = new LobbyLayoutItem(item, ITEM_TYPE);
-						items.Add(item1);
-						Singleton<ApplicationManager>.Instance.Lobby.CacheLobbyLayoutItem(item1);
+						LobbyLayoutItem newItem = new LobbyLayoutItem(item, ITEM_TYPE);
+						items.Add(newItem);
+						Singleton<ApplicationManager>.Instance.Lobby.CacheLobbyLayoutItem(newItem);
 					}
 				}
 				catch (System.Exception e)

@@ -224,8 +224,8 @@ public class SessionInitializer : Singleton<SessionInitializer> {
 
     public void ShowDownloader() {
         ProgressBar.gameObject.SetActive(value: true);
-        UnityEngine.RectTransform component = ProgressBar.GetComponent<UnityEngine.RectTransform>();
-        component.sizeDelta = new UnityEngine.Vector2(MinProgressValue, component.sizeDelta.y);
+        UnityEngine.RectTransform bar = ProgressBar.GetComponent<UnityEngine.RectTransform>();
+        bar.sizeDelta = new UnityEngine.Vector2(MinProgressValue, bar.sizeDelta.y);
     }
 
     public void UpdateDownloader(float value) {
@@ -234,21 +234,21 @@ public class SessionInitializer : Singleton<SessionInitializer> {
         if (!(value > 0.1f)) {
             ProgressBar.gameObject.SetActive(value: false);
             lastvalue = MinProgressValue;
-            UnityEngine.RectTransform component = ProgressBar.GetComponent<UnityEngine.RectTransform>();
-            component.sizeDelta = new UnityEngine.Vector2(lastvalue, component.sizeDelta.y);
+            UnityEngine.RectTransform hiddenBar = ProgressBar.GetComponent<UnityEngine.RectTransform>();
+            hiddenBar.sizeDelta = new UnityEngine.Vector2(lastvalue, hiddenBar.sizeDelta.y);
             return;
         }
         // Equivalent to Min + value * (Max - Min). With the defaults 70 and 550, a value of 0.5
         // gives 70 + 0.5 * 480 = 310, and 1 gives 550.
-        float num = value * 100f * (MaxProgressValue - MinProgressValue) / 100f + MinProgressValue;
+        float width = value * 100f * (MaxProgressValue - MinProgressValue) / 100f + MinProgressValue;
         ProgressBar.gameObject.SetActive(value: true);
-        UnityEngine.RectTransform component2 = ProgressBar.GetComponent<UnityEngine.RectTransform>();
+        UnityEngine.RectTransform bar = ProgressBar.GetComponent<UnityEngine.RectTransform>();
         // Start from the last target and finish any running size tween first, so that two tweens
         // never drive the bar at once. The new tween runs for 0.75 s and snaps to whole pixels.
-        component2.sizeDelta = new UnityEngine.Vector2(lastvalue, component2.sizeDelta.y);
-        component2.DOComplete(true);
-        component2.DOSizeDelta(new UnityEngine.Vector2(num, component2.sizeDelta.y), 0.75f, true);
-        lastvalue = num;
+        bar.sizeDelta = new UnityEngine.Vector2(lastvalue, bar.sizeDelta.y);
+        bar.DOComplete(true);
+        bar.DOSizeDelta(new UnityEngine.Vector2(width, bar.sizeDelta.y), 0.75f, true);
+        lastvalue = width;
     }
 
     public void HideDownloader() {
