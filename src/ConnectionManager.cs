@@ -419,7 +419,7 @@ public class ConnectionManager : MonoBehaviour {
 		wsUri = wsUri.AddOrUpdateParameter ("osId", osId.ToString ());
 		wsUri = wsUri.AddOrUpdateParameter ("ffId", formFactorId.ToString ());
 		wsUri = wsUri.AddOrUpdateParameter ("gameId", ((int)GameIdData.GameId.Game).ToString ());
-		wsUri = wsUri.AddOrUpdateParameter ("buildVersion", 46.ToString ());
+		wsUri = wsUri.AddOrUpdateParameter ("buildVersion", Constants.RELEASE_VERSION.ToString ());
 
 		Logger.Info("Initiating WebSocket Connection to " + Constants.WEBSOCKET_HOST);
 

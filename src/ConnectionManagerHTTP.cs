@@ -105,7 +105,7 @@ public class ConnectionManagerHTTP : MonoBehaviour
     IEnumerator DownloadAppConfig()
     {
         string url = Environment.GetEnvironmentVariable("GAME_CONFIG_URL") ?? string.Format("https://static-01.example/{0}/{1}/appConfig.json",
-       1,
+       Constants.GAME_ID,
        (int)Singleton<ApplicationManager>.Instance.GetDistributionID()
        );
 
@@ -448,17 +448,17 @@ public class ConnectionManagerHTTP : MonoBehaviour
         switch (requestType)
         {
             case "init_session":
-                ConnectionFields["build_version"] = 46;
+                ConnectionFields["build_version"] = Constants.RELEASE_VERSION;
                 ConnectionFields["token"] = !string.IsNullOrEmpty(Singleton<ApplicationManager>.Instance.User.FullToken) ? Singleton<ApplicationManager>.Instance.User.FullToken : Singleton<ApplicationManager>.Instance.User.Token;
-                ConnectionFields["game_id"] = 1;
+                ConnectionFields["game_id"] = Constants.GAME_ID;
                 break;
             case "issue_token":
-                ConnectionFields["game_id"] = 1;
+                ConnectionFields["game_id"] = Constants.GAME_ID;
                 break;
             default:
                 ConnectionFields["token"] = !string.IsNullOrEmpty(Singleton<ApplicationManager>.Instance.User.FullToken) ? Singleton<ApplicationManager>.Instance.User.FullToken : Singleton<ApplicationManager>.Instance.User.Token;
-                ConnectionFields["game_id"] = 1;
-                ConnectionFields["build_version"] = 46;
+                ConnectionFields["game_id"] = Constants.GAME_ID;
+                ConnectionFields["build_version"] = Constants.RELEASE_VERSION;
                 ConnectionFields["connection_key"] = ConnectionKey;
                 ConnectionFields["request_key"] = GenerateLowerCaseString(16, rng);
                 break;

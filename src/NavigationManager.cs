@@ -294,7 +294,7 @@ public class NavigationManager : Singleton<NavigationManager>
       Dictionary<string, string> data = new Dictionary<string, string>();
       data["source"] = "migrate_from_non_lobby";;
       data["s_d_stack_trace"] = Logger.GenerateDiagonosticsStacktrace();
-      data["build"] = 46.ToString();
+      data["build"] = Constants.RELEASE_VERSION.ToString();
       Logger.ReloadGame("migrate_from_non_lobby");
       yield break;
     }
