@@ -481,8 +481,8 @@ public class IntroOutroDialog : MonoBehaviour
         Common.UnlockScreenOrientation();
         if (bg.lastPayout > 0)
         {
-            // The coroutine runs on this dialog, so destroying the dialog, as the next
-            // InstantiatePrefab does, stops the celebration.
+            // The celebration itself runs on BigWinEffects, so destroying the dialog, as the next
+            // InstantiatePrefab does, does not cut it short.
             StartCoroutine(bg.startWinCelebration(bg.lastPayout));
         }
 

@@ -41,8 +41,8 @@ public class LeaderboardSRIA : SRIA<LeaderboardParams, LeaderboardFriendInfoView
 		{
 			if (ApplicationManager.Instance.User.Tournament != null && ApplicationManager.Instance.User.Tournament.isTournamentMachine())
 			{
-				// Fetching uses the global key, but startingScore is read below with the
-				// TournamentKey field, which is only assigned after this call.
+				// StartFetching sets the TournamentKey field to the global key, so startingScore is
+				// read below with that key too.
 				StartFetching(ApplicationManager.Instance.Globals.TournamentKey);
 				var startInfo = (ApplicationManager.Instance.User.Tournament != null ?
 													ApplicationManager.Instance.User.Tournament.GetTournamentInfo(TournamentKey)
