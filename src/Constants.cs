@@ -7,7 +7,7 @@ using System.Globalization;
 
 using UnityEngine;
 
-using Reaper = Pathfinding.Serialization.JsonFx;
+using Pathfinding.Serialization.JsonFx;
 using DialogButtonDef = System.Collections.Generic.KeyValuePair<string, System.Action<string>>;
 
 /// <summary>
@@ -253,12 +253,12 @@ public class Constants
         /// The ignore list is read only when the filter is active. An inactive filter keeps an
         /// empty list.
         /// </summary>
-        public MobileLogFilter(Reaper.JSONNode node)
+        public MobileLogFilter(JSONNode node)
         {
             Active = node["active"].AsBool;
             if (Active)
             {
-                 Reaper.JSONArray a = node["ignored_sha"].AsArray;
+                 JSONArray a = node["ignored_sha"].AsArray;
                  for (int i = 0; i < a.Count; ++i)
                  {
                      IgnoredSHA.Add((string)a[i]);
@@ -311,7 +311,7 @@ public class Constants
     
     public const int RELEASE_VERSION = 46;
 
-    public static Reaper.JSONNode ClientVars = null;
+    public static JSONNode ClientVars = null;
 
     public static float MAX_ACTIVE_BATCH_INTERVAL_SECONDS = 180.0f;
     public static float MAX_INACTIVE_INTERVAL_SECONDS = 120.0f;
