@@ -413,8 +413,8 @@ public class BaseGame : Slot
 				if (paylineText)
 				{
 					paylineText.text = Localization.GetLocString(Localization.STRINGS.INSUFFICIENT_CREDITS);
-					return;
 				}
+				return;
 			}
 
 			//spin the reels

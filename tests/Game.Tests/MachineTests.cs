@@ -165,6 +165,14 @@ public class MachineTests
         Assert.DoesNotContain("spin", Requests());
         Assert.Equal(SlotState.ready, game.state);
         Assert.Equal(50, Credits());
+
+        // A machine whose layout has no payline text stops the spin just the same.
+        game.paylineTextLandscape = game.paylineTextPortrait = null;
+        Assert.Equal("", Commands.Execute("call SpinButton SpinButton.SpinClick"));
+        Harness.Wait(1);
+        Assert.DoesNotContain("spin", Requests());
+        Assert.Equal(SlotState.ready, game.state);
+        Assert.Equal(50, Credits());
     }
 
     [Fact]
