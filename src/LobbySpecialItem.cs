@@ -103,16 +103,10 @@ public class LobbySpecialItem : MonoBehaviour
         }
     }
 
-    void OnDisable()
-    {
-        // Unsubscribes on disable while Start subscribes only once, so a disabled then re-enabled
-        // item no longer follows slot changes.
-        Slot.OnSlotStateChangeTo -= slotChange;
-    }
-
     void OnDestroy()
     {
-
+        // Start subscribes only once, so the handler stays through a disable and goes with the item.
+        Slot.OnSlotStateChangeTo -= slotChange;
     }
 
     public void ShowInvite() 
