@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Swaps between portrait and landscape sprites and computes a scale to fill an orthographic camera
+/// Swaps between portrait and landscape sprites and scales the object to fill an orthographic camera
 /// view.
 /// </summary>
 public class AutoStretchSprite : MonoBehaviour
@@ -82,9 +82,9 @@ public class AutoStretchSprite : MonoBehaviour
         }
         else
         {
-            // imgScale is only computed here. Nothing applies it to the transform.
             imgScale.x = worldScreenWidth / width;
             imgScale.y = worldScreenHeight / height;
         }
+        transform.localScale = imgScale;
     }
 }
