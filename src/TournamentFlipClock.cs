@@ -18,8 +18,8 @@ public class TournamentFlipClock : FlipClock
             if (tournament == null)
                 return;
 
-            // Time left until the contest starts; it is negative once the start has passed.
-            TimeSpan time = tournament.ContestStart - Constants.GetWhiskyTime();
+            // Time left until the contest ends; setFaces shows zero once the end has passed.
+            TimeSpan time = tournament.ContestEnd - Constants.GetWhiskyTime();
             setFaces(time);
         }
     }
